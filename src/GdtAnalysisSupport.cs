@@ -187,7 +187,7 @@ namespace MidaVex.GdtAnalysisSupport
 
     // Types for Annotation collection changed events
     [System.Runtime.InteropServices.GuidAttribute("A3731668-348F-4F3B-8807-0A8128124AD5")]
-    public class AnnotationCollectionChangedEventArgs : EventArgs
+    public partial class AnnotationCollectionChangedEventArgs : EventArgs
     {
         /// <summary>
         /// Carries one change event. ChangedAnnotation is null for AnnotationsCleared.
@@ -944,7 +944,7 @@ namespace MidaVex.GdtAnalysisSupport
 
     // Types for feature collection changed events
     [System.Runtime.InteropServices.GuidAttribute("E507B6FD-D632-4F36-92D3-F5186FDF5270")]
-    public class FeatureCollectionChangedEventArgs : EventArgs
+    public partial class FeatureCollectionChangedEventArgs : EventArgs
     {
         /// <summary>
         /// Mirror of the annotation event args, used for changes to a feature collection.

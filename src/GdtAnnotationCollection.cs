@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
+using MidaVex.GdtAnalysis;
 namespace MidaVex.GdtAnalysisSupport
 {
   //Helper enum for communicating what actually occured with the sender
@@ -12,10 +13,9 @@ namespace MidaVex.GdtAnalysisSupport
   }
 
   //Helper class for communicating what occured with the sender
-  [Guid("312ECF42-8C2C-4E70-BC32-CD4505EF35A5")]
   [ComVisible(true)]
   [ClassInterface(ClassInterfaceType.None)]
-  public class AnnotationCollectionChangedEventArgs : EventArgs
+  public partial class AnnotationCollectionChangedEventArgs : EventArgs
   {
     #region Construction/Destruction
 

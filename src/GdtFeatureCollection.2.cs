@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
+using MidaVex.GdtAnalysis;
 namespace MidaVex.GdtAnalysisSupport
 {
   //Helper enum for communicating what actually occured with the sender
@@ -11,10 +12,9 @@ namespace MidaVex.GdtAnalysisSupport
     FeaturesCleared
   }
 
-  [Guid("036C8E2E-DCAE-4447-AE9B-ECB3BAD5069E")]
   [ComVisible(true)]
   [ClassInterface(ClassInterfaceType.None)]
-  public class FeatureCollectionChangedEventArgs : EventArgs
+  public partial class FeatureCollectionChangedEventArgs : EventArgs
   {
     #region Construction/Destruction
 

@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
+using MidaVex.GdtAnalysis;
 namespace MidaVex.GdtAnalysisSupport
 {
   //Helper enum for communicating what actually occured with the sender
@@ -18,10 +19,9 @@ namespace MidaVex.GdtAnalysisSupport
   }
 
   //Helper class for communicating what occured with the sender
-  [Guid("8414606C-6D8D-48BC-95B9-A62D7EE9A147")]
   [ComVisible(true)]
   [ClassInterface(ClassInterfaceType.None)]
-  public class PartChangedEventArgs : EventArgs
+  public partial class PartChangedEventArgs : EventArgs
   {
     #region Construction/Destruction
 

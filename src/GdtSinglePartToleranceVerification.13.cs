@@ -2,8 +2,6 @@ using System;
 using System.Linq;
 using System.Text;
 using MidaVex.Geometry;
-using MidaVex.Cad;
-using MidaVex.Cad.Inventor;
 using MidaVex.GdtAnalysis;
 using System.Globalization;
 using System.Resources;
@@ -29,8 +27,8 @@ namespace MidaVex.GdtAnalysisSupport
                 // Each call overwrites the three out flags, so after this condition they describe
                 // distb2 (or distb1 if the first call fails), never both. Branches that test a
                 // flag must call ControlsSize on distb1 alone.
-                if (ControlsSize(vfeat, distb1, out isLinear, out isRotational, out isCircular)
-                    && ControlsSize(vfeat, distb2, out isLinear, out isRotational, out isCircular))
+                if (ControlsSize(vfeat, distb1, ref isLinear, ref isRotational, ref isCircular)
+                    && ControlsSize(vfeat, distb2, ref isLinear, ref isRotational, ref isCircular))
                 {
                     // A fresh CultureInfo from the current UI culture name picks the resource
                     // translation. The formatted message is what gets deduplicated, so the same
@@ -156,7 +154,7 @@ namespace MidaVex.GdtAnalysisSupport
                 // A false flag means the datum reference frame fixes that translation, going by
                 // how the flags are read below. Only translations x, y, z are checked here; the
                 // rotational flags are read but not used.
-                prof.NominalDOFs(out dofx1, out dofy1, out dofz1, out dofu1, out dofv1, out dofw1);
+                prof.NominalDOFs(ref dofx1, ref dofy1, ref dofz1, ref dofu1, ref dofv1, ref dofw1);
                 GeoTransform datxf = prof.VerifyNominalDatums();
                 // If the datums do not resolve to a transform, no conflict is reported for this
                 // pair.
@@ -219,7 +217,7 @@ namespace MidaVex.GdtAnalysisSupport
                 Boolean isCircular = false;
                 // Here the flags come from distb1 only. A width tolerance conflicts with a
                 // dimension that controls rotational size.
-                if (ControlsSize(vfeat, distb1, out isLinear, out isRotational, out isCircular) && isRotational)
+                if (ControlsSize(vfeat, distb1, ref isLinear, ref isRotational, ref isCircular) && isRotational)
                 {
                     CultureInfo info = new CultureInfo(CultureInfo.CurrentUICulture.Name);
                     String culturemsg = rm.GetString(errormsg, info);
@@ -239,7 +237,7 @@ namespace MidaVex.GdtAnalysisSupport
                 Boolean isRotational = false;
                 Boolean isCircular = false;
                 // A length tolerance conflicts with a dimension that controls circular size.
-                if (ControlsSize(vfeat, distb1, out isLinear, out isRotational, out isCircular) && isCircular)
+                if (ControlsSize(vfeat, distb1, ref isLinear, ref isRotational, ref isCircular) && isCircular)
                 {
                     CultureInfo info = new CultureInfo(CultureInfo.CurrentUICulture.Name);
                     String culturemsg = rm.GetString(errormsg, info);
@@ -259,7 +257,7 @@ namespace MidaVex.GdtAnalysisSupport
                 Boolean isRotational = false;
                 Boolean isCircular = false;
                 // A depth tolerance conflicts with a dimension that controls linear size.
-                if (ControlsSize(vfeat, distb1, out isLinear, out isRotational, out isCircular) && isLinear)
+                if (ControlsSize(vfeat, distb1, ref isLinear, ref isRotational, ref isCircular) && isLinear)
                 {
                     CultureInfo info = new CultureInfo(CultureInfo.CurrentUICulture.Name);
                     String culturemsg = rm.GetString(errormsg, info);

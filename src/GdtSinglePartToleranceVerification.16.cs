@@ -7,7 +7,6 @@ using MidaVex.GdtAnalysis;
 
 namespace MidaVex.GdtAnalysisSupport {
     // GdtSinglePartToleranceVerification Class
-    [GuidAttribute("09B5ADC5-4DC6-4165-94C4-7C72BF760B0E")]
     public partial class GdtSinglePartToleranceVerification {
 
         //-----------------------------------------------------------

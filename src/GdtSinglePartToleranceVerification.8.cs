@@ -3,9 +3,7 @@ using System.Linq;
 using System.Text;
 using System.Globalization;
 using MidaVex;
-using MidaVex.Units;
 using MidaVex.Geometry;
-using MidaVex.Math3D;
 using MidaVex.GdtAnalysis;
 using System.Resources;
 

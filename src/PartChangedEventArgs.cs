@@ -5,7 +5,7 @@ using MidaVex.GdtAnalysis;
 namespace MidaVex.GdtAnalysisSupport
 {
     [Guid("6B57260B-B7E8-41C5-AB76-5E942853BD4A")]
-    public class PartChangedEventArgs : EventArgs
+    public partial class PartChangedEventArgs : EventArgs
     {
         PartChangedAction eAction;
         GdtObject oGdtObject;
