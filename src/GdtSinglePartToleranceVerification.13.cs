@@ -24,7 +24,7 @@ namespace MidaVex.GdtAnalysisSupport
                 Boolean isRotational = false;
                 Boolean isCircular = false;
                 GdtDistanceBetween distb2 = tol2 as GdtDistanceBetween;
-                // Each call overwrites the three out flags, so after this condition they describe
+                // Each call overwrites the three flags, so after this condition they describe
                 // distb2 (or distb1 if the first call fails), never both. Branches that test a
                 // flag must call ControlsSize on distb1 alone.
                 if (ControlsSize(vfeat, distb1, ref isLinear, ref isRotational, ref isCircular)

@@ -2663,7 +2663,7 @@ namespace MidaVex.GdtAnalysisSupport
 
                     for (int i = 0; i < vfeat.RxControls.Count; i++)
                     {
-                        bool compare1 = DuplicateCompare(vfeat, tol as GdtAngleBetween, vfeat.RxControls[i], "DUPLICATE_CONTROL_ORIENTATION");
+                        bool compare1 = DuplicateCompare(vfeat, tol as GdtAngleBetweenCircular, vfeat.RxControls[i], "DUPLICATE_CONTROL_ORIENTATION");
                         bool compare2 = RefinementCompare(vfeat, tol, vfeat.RxControls[i]);
 
                         if (!compare1 || !compare2)
@@ -2685,7 +2685,7 @@ namespace MidaVex.GdtAnalysisSupport
 
                     for (int i = 0; i < vfeat.RyControls.Count; i++)
                     {
-                        bool compare1 = DuplicateCompare(vfeat, tol as GdtAngleBetween, vfeat.RyControls[i], "DUPLICATE_CONTROL_ORIENTATION");
+                        bool compare1 = DuplicateCompare(vfeat, tol as GdtAngleBetweenCircular, vfeat.RyControls[i], "DUPLICATE_CONTROL_ORIENTATION");
                         bool compare2 = RefinementCompare(vfeat, tol, vfeat.RyControls[i]);
 
                         if (!compare1 || !compare2)
@@ -2707,7 +2707,7 @@ namespace MidaVex.GdtAnalysisSupport
 
                     for (int i = 0; i < vfeat.RzControls.Count; i++)
                     {
-                        bool compare1 = DuplicateCompare(vfeat, tol as GdtAngleBetween, vfeat.RzControls[i], "DUPLICATE_CONTROL_ORIENTATION");
+                        bool compare1 = DuplicateCompare(vfeat, tol as GdtAngleBetweenCircular, vfeat.RzControls[i], "DUPLICATE_CONTROL_ORIENTATION");
                         bool compare2 = RefinementCompare(vfeat, tol, vfeat.RzControls[i]);
 
                         if (!compare1 || !compare2)

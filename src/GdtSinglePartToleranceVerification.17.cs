@@ -23,7 +23,7 @@ public partial class GdtSinglePartToleranceVerification {
         for (int i = 0; i < _part.Annotations.Count; i++) {
             if (!_part.Annotations[i].IsSuppressed) {
                 if (!_part.Annotations[i].CheckPerStandard(GdtObject.GdtStandard.Any_Standard, true)) {
-                    GdtAnalysis.ErrorMessageCollection msgs = new GdtAnalysis.ErrorMessageCollection();
+                    GdtAnalysis.ErrorMessageCollection msgs = _part.Annotations[i].ErrorMessages;
                     long cnt = msgs.Count;
                     for (int j = 0; j < cnt; j++) {
                         this._messages.Add(msgs[j].ErrorString);

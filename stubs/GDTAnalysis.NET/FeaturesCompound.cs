@@ -1,0 +1,1082 @@
+// Replacement of the core assembly GDTAnalysis.NET (namespace MidaVex.GdtAnalysis), written from this library's callers in src/; the maker's assembly is not available.
+// This file: the features built from other features (best-fit planes, extrudes, patterns, the compound hole, slot,
+// notch, width and wedge, the intersect line, plane, point and circle) and the ISO size characteristics.
+//
+// Every relation to another feature is a feature-typed field or a List<GdtFeature> field assigned through
+// SetFeature / SetFeatures, so it is persisted and each referenced feature lists this feature in its
+// GetAppliedFeatures(). Where the callers read an origin that follows from the defining features (intersect
+// features, best-fit planes, patterns, compound holes), it is computed from their nominal origins on each call, so it
+// follows the changes that GdtMedianPart makes to them.
+//
+// Bases: GdtCompoundClosedSlot3D derives from GdtSimpleClosedSlot and GdtCompoundNotch from GdtSimpleNotch, because
+// V.16 (InitializeFeature) tests `is GdtCompoundClosedSlot3D` / `is GdtCompoundNotch` only inside its GdtSimpleClosedSlot /
+// GdtSimpleNotch branches, and V.3 reads GetNomClosedSlot of a GdtCompoundClosedSlot3D through `as GdtSimpleClosedSlot`.
+// GdtCompoundWidth is not a GdtOpenSlot (V.16 tests GdtOpenSlot before GdtCompoundWidth). None of them is IMeasurePoints
+// (V.2 IsConstructSubFeature counts the compounds as construct features).
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using MidaVex.Geometry;
+
+namespace MidaVex.GdtAnalysis
+{
+	/// <summary>one ISO size characteristic (modifier) of a size dimension, with its restricted portion</summary>
+	public class GdtSizeCharacteristic
+	{
+		public int Characteristic { get; set; }
+
+		public bool HasRestrictedPortion { get; set; }
+
+		public double RestrictedPortion { get; set; }
+	}
+
+	/// <summary>
+	/// The ISO size characteristics of one limit of a size dimension. It is persistable, so an annotation that holds it
+	/// in a field has it persisted as a related object.
+	/// </summary>
+	public class GdtSizeCharacteristicCollection : CollectionBase, IGdtPersistance
+	{
+		public void Add(GdtSizeCharacteristic characteristic)
+		{
+			List.Add(characteristic);
+		}
+
+		public GdtSizeCharacteristic this[int index]
+		{
+			get { return (GdtSizeCharacteristic)List[index]; }
+		}
+
+		GdtPersistBag Save()
+		{
+			GdtPersistBag bag = new GdtPersistBag();
+			bag.Integers.Add(new GdtPersistancePair("Count", Count));
+			for (int ii = 0; ii < Count; ii++) GdtPersist.Save(this[ii], "S" + ii + "_", bag);
+			return bag;
+		}
+
+		public int GetVersion()
+		{
+			return 1;
+		}
+
+		public GdtPersistancePairCollection GetStrings()
+		{
+			return Save().Strings;
+		}
+
+		public GdtPersistancePairCollection GetIntegers()
+		{
+			return Save().Integers;
+		}
+
+		public GdtPersistancePairCollection GetDoubles()
+		{
+			return Save().Doubles;
+		}
+
+		public GdtPersistancePairCollection GetFeatures()
+		{
+			return Save().Features;
+		}
+
+		public GdtPersistancePairCollection GetAnnotations()
+		{
+			return Save().Annotations;
+		}
+
+		public GdtPersistancePairCollection GetRelatedObjects()
+		{
+			return Save().Related;
+		}
+
+		public GdtPersistancePairCollection ReferencedFeatures(GdtPersistancePairCollection current)
+		{
+			return current ?? new GdtPersistancePairCollection();
+		}
+
+		public GdtPersistancePairCollection ReferencedAnnotations(GdtPersistancePairCollection current)
+		{
+			return current ?? new GdtPersistancePairCollection();
+		}
+
+		public bool LoadObject(int version, GdtPersistancePairCollection integers, GdtPersistancePairCollection doubles, GdtPersistancePairCollection strings,
+			GdtPersistancePairCollection features, GdtPersistancePairCollection annotations, GdtPersistancePairCollection relatedobjects)
+		{
+			GdtPersistBag bag = new GdtPersistBag(integers, doubles, strings, features, annotations, relatedobjects);
+			Clear();
+			int count = 0;
+			foreach (GdtPersistancePair pair in bag.Integers)
+			{
+				if (pair != null && pair.Name == "Count") count = Convert.ToInt32(pair.NamedObject);
+			}
+			for (int ii = 0; ii < count; ii++)
+			{
+				GdtSizeCharacteristic characteristic = new GdtSizeCharacteristic();
+				GdtPersist.Load(characteristic, "S" + ii + "_", bag);
+				Add(characteristic);
+			}
+			return true;
+		}
+	}
+
+	/// <summary>
+	/// The origin arithmetic of the features in this file: nominal origins of the defining features (as their
+	/// DistanceBetweenOriginData gives them) and their intersections.
+	/// </summary>
+	internal static class GdtCompoundOrigin
+	{
+		const double Parallel = 1e-9;
+
+		internal struct V3
+		{
+			public double X, Y, Z;
+
+			public V3(double x, double y, double z)
+			{
+				X = x;
+				Y = y;
+				Z = z;
+			}
+
+			public static V3 operator +(V3 a, V3 b) { return new V3(a.X + b.X, a.Y + b.Y, a.Z + b.Z); }
+			public static V3 operator -(V3 a, V3 b) { return new V3(a.X - b.X, a.Y - b.Y, a.Z - b.Z); }
+			public static V3 operator *(V3 a, double s) { return new V3(a.X * s, a.Y * s, a.Z * s); }
+			public double Dot(V3 b) { return X * b.X + Y * b.Y + Z * b.Z; }
+			public V3 Cross(V3 b) { return new V3(Y * b.Z - Z * b.Y, Z * b.X - X * b.Z, X * b.Y - Y * b.X); }
+			public double Length() { return Math.Sqrt(Dot(this)); }
+
+			/// <summary>this scaled to length 1, or zero when it is (nearly) zero</summary>
+			public V3 Unit()
+			{
+				double len = Length();
+				return len < 1e-12 || double.IsNaN(len) ? new V3() : this * (1.0 / len);
+			}
+
+			public bool IsZero { get { return X == 0.0 && Y == 0.0 && Z == 0.0; } }
+		}
+
+		/// <summary>an origin: its type, a point and a unit direction (zero when it has none)</summary>
+		internal sealed class Data
+		{
+			public GdtFeature.GdtDistanceBetweenOriginType Type;
+			public V3 Point;
+			public V3 Direction;
+
+			public Data(GdtFeature.GdtDistanceBetweenOriginType type, V3 point, V3 direction)
+			{
+				Type = type;
+				Point = point;
+				Direction = direction.Unit();
+			}
+
+			public bool IsPlane { get { return Type == GdtFeature.GdtDistanceBetweenOriginType.DistanceBetweenOriginPlanes && !Direction.IsZero; } }
+
+			/// <summary>an axis: a line origin, or a point origin with a direction (circle, cone)</summary>
+			public bool IsLine
+			{
+				get
+				{
+					return (Type == GdtFeature.GdtDistanceBetweenOriginType.DistanceBetweenOriginLines || Type == GdtFeature.GdtDistanceBetweenOriginType.kPointMethod)
+						&& !Direction.IsZero;
+				}
+			}
+
+			public bool IsPoint { get { return Type != GdtFeature.GdtDistanceBetweenOriginType.none && Direction.IsZero; } }
+		}
+
+		[ThreadStatic]
+		static List<GdtFeature> _busy;
+
+		/// <summary>the origin of a feature, or null (also for a feature whose origin is being computed, which breaks cycles)</summary>
+		public static Data Of(GdtFeature feature, GdtActualNominal which)
+		{
+			if (feature == null) return null;
+			if (_busy == null) _busy = new List<GdtFeature>();
+			if (_busy.Contains(feature)) return null;
+			_busy.Add(feature);
+			try
+			{
+				GeoPoint point = new GeoPoint();
+				GeoUnitVector direction = new GeoUnitVector();
+				GdtFeature.GdtDistanceBetweenOriginType type = feature.DistanceBetweenOriginData(which, point, direction);
+				if (type == GdtFeature.GdtDistanceBetweenOriginType.none) return null;
+				return new Data(type, new V3(point.X, point.Y, point.Z), new V3(direction.I, direction.J, direction.K));
+			}
+			finally
+			{
+				_busy.Remove(feature);
+			}
+		}
+
+		/// <summary>the origins of features, the features without one left out</summary>
+		public static List<Data> Of(IEnumerable<GdtFeature> features, GdtActualNominal which)
+		{
+			List<Data> list = new List<Data>();
+			foreach (GdtFeature feature in features)
+			{
+				Data data = Of(feature, which);
+				if (data != null) list.Add(data);
+			}
+			return list;
+		}
+
+		/// <summary>fills point and direction from origin (untouched when it is null) and returns its type</summary>
+		public static GdtFeature.GdtDistanceBetweenOriginType Fill(Data origin, GeoPoint point, GeoUnitVector direction)
+		{
+			if (origin == null) return GdtFeature.GdtDistanceBetweenOriginType.none;
+			if (point != null) point.XYZ(origin.Point.X, origin.Point.Y, origin.Point.Z);
+			if (direction != null) direction.IJK(origin.Direction.X, origin.Direction.Y, origin.Direction.Z);
+			return origin.Type;
+		}
+
+		/// <summary>fills direction with the direction of origin, when it has one</summary>
+		public static void FillDirection(Data origin, GeoUnitVector direction)
+		{
+			if (origin != null && !origin.Direction.IsZero && direction != null) direction.IJK(origin.Direction.X, origin.Direction.Y, origin.Direction.Z);
+		}
+
+		public static V3 Centroid(List<Data> origins)
+		{
+			V3 sum = new V3();
+			foreach (Data data in origins) sum = sum + data.Point;
+			return origins.Count == 0 ? sum : sum * (1.0 / origins.Count);
+		}
+
+		/// <summary>the direction of the first origin when every origin has a direction parallel to it, else zero</summary>
+		public static V3 CommonDirection(List<Data> origins)
+		{
+			if (origins.Count == 0 || origins[0].Direction.IsZero) return new V3();
+			V3 first = origins[0].Direction;
+			foreach (Data data in origins)
+			{
+				if (data.Direction.IsZero || Math.Abs(data.Direction.Dot(first)) < 1.0 - Parallel) return new V3();
+			}
+			return first;
+		}
+
+		/// <summary>the line where two plane origins meet (through the point of it nearest their two points), or null</summary>
+		public static Data PlanePlane(Data a, Data b)
+		{
+			if (a == null || b == null || !a.IsPlane || !b.IsPlane) return null;
+			V3 n1 = a.Direction, n2 = b.Direction;
+			V3 u = n1.Cross(n2);
+			double uu = u.Dot(u);
+			if (uu < Parallel) return null;
+			double h1 = n1.Dot(a.Point), h2 = n2.Dot(b.Point), c = n1.Dot(n2);
+			// the point of the line nearest the global origin: x = c1 n1 + c2 n2 with n1.x = h1 and n2.x = h2
+			double c1 = (h1 - h2 * c) / uu, c2 = (h2 - h1 * c) / uu;
+			V3 onLine = n1 * c1 + n2 * c2;
+			V3 dir = u.Unit();
+			V3 mid = (a.Point + b.Point) * 0.5;
+			V3 point = onLine + dir * dir.Dot(mid - onLine);
+			return new Data(GdtFeature.GdtDistanceBetweenOriginType.DistanceBetweenOriginLines, point, dir);
+		}
+
+		/// <summary>
+		/// the point where two origins meet: a plane and an axis (directed by the axis), a plane and a point (the point
+		/// projected, directed by the normal), an axis and a point (the point projected, directed by the axis), two axes (the
+		/// middle of their nearest points, no direction); null for two planes, two points or parallel pairs
+		/// </summary>
+		public static Data Intersect(Data a, Data b)
+		{
+			if (a == null || b == null) return null;
+			if (!a.IsPlane && b.IsPlane) return Intersect(b, a);
+			if (a.IsPlane)
+			{
+				if (b.IsLine)
+				{
+					double den = a.Direction.Dot(b.Direction);
+					if (Math.Abs(den) < Parallel) return null;
+					double t = a.Direction.Dot(a.Point - b.Point) / den;
+					return new Data(GdtFeature.GdtDistanceBetweenOriginType.kPointMethod, b.Point + b.Direction * t, b.Direction);
+				}
+				if (b.IsPoint)
+				{
+					V3 projected = b.Point - a.Direction * a.Direction.Dot(b.Point - a.Point);
+					return new Data(GdtFeature.GdtDistanceBetweenOriginType.kPointMethod, projected, a.Direction);
+				}
+				return null;
+			}
+			if (!a.IsLine && b.IsLine) return Intersect(b, a);
+			if (a.IsLine && b.IsPoint)
+			{
+				V3 projected = a.Point + a.Direction * a.Direction.Dot(b.Point - a.Point);
+				return new Data(GdtFeature.GdtDistanceBetweenOriginType.kPointMethod, projected, a.Direction);
+			}
+			if (a.IsLine && b.IsLine)
+			{
+				V3 w = a.Point - b.Point;
+				double c = a.Direction.Dot(b.Direction), den = 1.0 - c * c;
+				if (den < Parallel) return null;
+				double d = a.Direction.Dot(w), e = b.Direction.Dot(w);
+				double s = (c * e - d) / den, t = (e - c * d) / den;
+				V3 middle = ((a.Point + a.Direction * s) + (b.Point + b.Direction * t)) * 0.5;
+				return new Data(GdtFeature.GdtDistanceBetweenOriginType.kPointMethod, middle, new V3());
+			}
+			return null;
+		}
+
+		/// <summary>
+		/// the plane of the circle where a cone meets a coaxial cylinder: normal to the cone axis, at R / tan(half angle)
+		/// from the apex along the axis (a cone opens along its axis, as GdtMedianPart moves a countersink's apex)
+		/// </summary>
+		public static Data ConeCylinder(GeoCone cone, GeoCylinder cylinder)
+		{
+			if (cone == null || cylinder == null || cone.FullAngle <= 0.0 || cone.FullAngle >= Math.PI) return null;
+			V3 axis = new V3(cone.I, cone.J, cone.K).Unit();
+			if (axis.IsZero) return null;
+			double along = cylinder.R / Math.Tan(cone.FullAngle / 2.0);
+			return new Data(GdtFeature.GdtDistanceBetweenOriginType.DistanceBetweenOriginPlanes, new V3(cone.X, cone.Y, cone.Z) + axis * along, axis);
+		}
+
+		/// <summary>
+		/// the plane through the origins: the mean of the plane normals (each turned to the first) through the centroid,
+		/// or with no plane among them the plane through three or more points (the largest triangle of them), turned to
+		/// the mean direction of the points
+		/// </summary>
+		public static Data BestFitPlane(List<Data> origins)
+		{
+			if (origins.Count == 0) return null;
+			V3 centroid = Centroid(origins);
+			V3 normal = new V3();
+			foreach (Data data in origins)
+			{
+				if (!data.IsPlane) continue;
+				normal = normal + (normal.Dot(data.Direction) < 0.0 ? data.Direction * -1.0 : data.Direction);
+			}
+			if (normal.Unit().IsZero && origins.Count >= 3)
+			{
+				V3 p0 = origins[0].Point, p1 = p0;
+				foreach (Data data in origins)
+				{
+					if ((data.Point - p0).Length() > (p1 - p0).Length()) p1 = data.Point;
+				}
+				foreach (Data data in origins)
+				{
+					V3 candidate = (p1 - p0).Cross(data.Point - p0);
+					if (candidate.Length() > normal.Length()) normal = candidate;
+				}
+				V3 mean = new V3();
+				foreach (Data data in origins) mean = mean + data.Direction;
+				if (normal.Dot(mean) < 0.0) normal = normal * -1.0;
+			}
+			normal = normal.Unit();
+			if (normal.IsZero) return null;
+			return new Data(GdtFeature.GdtDistanceBetweenOriginType.DistanceBetweenOriginPlanes, centroid, normal);
+		}
+
+		/// <summary>the features of values without nulls and without owner (a feature cannot be built from itself)</summary>
+		public static List<GdtFeature> Members(IEnumerable<GdtFeature> values, GdtFeature owner)
+		{
+			List<GdtFeature> list = new List<GdtFeature>();
+			if (values == null) return list;
+			foreach (GdtFeature feature in values)
+			{
+				if (feature != null && feature != owner) list.Add(feature);
+			}
+			return list;
+		}
+
+		/// <summary>an end or closed-end feature given as IMeasurePoints (it must be a feature)</summary>
+		public static GdtFeature Feature(IMeasurePoints measured, string parameter)
+		{
+			if (measured == null) return null;
+			GdtFeature feature = measured as GdtFeature;
+			if (feature == null) throw new ArgumentException("The end feature must be a GdtFeature.", parameter);
+			return feature;
+		}
+	}
+
+	/// <summary>
+	/// A plane fitted through its sub-features (usually coplanar faces). Its origin is that plane; V.7 hands its
+	/// controls down to its GdtPlane sub-features.
+	/// </summary>
+	public class GdtBestfitPlane : GdtFeature, IGdtSubFeatures
+	{
+		List<GdtFeature> _subFeatures = new List<GdtFeature>();
+
+		public GdtAppliedFeatureCollection GetSubFeatures()
+		{
+			return new GdtAppliedFeatureCollection(_subFeatures);
+		}
+
+		/// <summary>replaces the features that the plane is fitted through (null entries are skipped)</summary>
+		public void SetSubFeatures(IEnumerable<GdtFeature> features)
+		{
+			SetFeatures(_subFeatures, GdtCompoundOrigin.Members(features, this));
+		}
+
+		GdtCompoundOrigin.Data Origin(GdtActualNominal which)
+		{
+			return GdtCompoundOrigin.BestFitPlane(GdtCompoundOrigin.Of(_subFeatures, which));
+		}
+
+		public override GdtDistanceBetweenOriginType DistanceBetweenOriginData(GdtActualNominal which, GeoPoint point, GeoUnitVector direction)
+		{
+			return GdtCompoundOrigin.Fill(Origin(which), point, direction);
+		}
+
+		public override void AngleBetweenOriginData(GdtActualNominal which, GeoUnitVector direction)
+		{
+			GdtCompoundOrigin.FillDirection(Origin(which), direction);
+		}
+	}
+
+	/// <summary>
+	/// A profile extruded along its normal: the profile features (sub-features), the feature it starts from (reference)
+	/// and, when blind, the feature it ends at (bottom). Its origin is the plane through the reference feature's origin
+	/// (else the first sub-feature's) normal to the extrusion.
+	/// </summary>
+	public class GdtExtrude : GdtFeature, IGdtSubFeatures
+	{
+		List<GdtFeature> _subFeatures = new List<GdtFeature>();
+		GdtFeature _referenceFeature;
+		GdtFeature _bottomFeature;
+		GeoUnitVector _nomNormal;
+
+		public bool IsBlind { get; set; }
+
+		public GdtAppliedFeatureCollection GetSubFeatures()
+		{
+			return new GdtAppliedFeatureCollection(_subFeatures);
+		}
+
+		/// <summary>replaces the profile features (null entries are skipped)</summary>
+		public void SetSubFeatures(IEnumerable<GdtFeature> features)
+		{
+			SetFeatures(_subFeatures, GdtCompoundOrigin.Members(features, this));
+		}
+
+		public GdtFeature GetReferenceFeature()
+		{
+			return _referenceFeature;
+		}
+
+		public void SetReferenceFeature(GdtFeature feature)
+		{
+			SetFeature(ref _referenceFeature, feature == this ? null : feature);
+		}
+
+		public GdtFeature GetBottomFeature()
+		{
+			return _bottomFeature;
+		}
+
+		public void SetBottomFeature(GdtFeature feature)
+		{
+			SetFeature(ref _bottomFeature, feature == this ? null : feature);
+		}
+
+		/// <summary>a copy of the extrusion direction (null when unset)</summary>
+		public GeoUnitVector GetNomNormal()
+		{
+			return GdtPersist.CopyGeometry(_nomNormal);
+		}
+
+		public void SetNomNormal(GeoUnitVector normal)
+		{
+			_nomNormal = GdtPersist.CopyGeometry(normal);
+		}
+
+		/// <summary>the reference and bottom features: they bound the extrude and are not part of it (V.2 IsExtrudeSub, V.17)</summary>
+		public override GdtObjectCollection GetNotRequiredReferenceFeatures()
+		{
+			GdtObjectCollection list = new GdtObjectCollection();
+			foreach (GdtFeature feature in new GdtFeature[] { _referenceFeature, _bottomFeature })
+			{
+				if (feature != null && !_subFeatures.Contains(feature) && !list.Contains(feature)) list.Add(feature);
+			}
+			return list;
+		}
+
+		GdtCompoundOrigin.Data Origin(GdtActualNominal which)
+		{
+			if (_nomNormal == null || !_nomNormal.IsValid) return null;
+			GdtCompoundOrigin.Data start = GdtCompoundOrigin.Of(_referenceFeature, which);
+			if (start == null)
+			{
+				List<GdtCompoundOrigin.Data> subs = GdtCompoundOrigin.Of(_subFeatures, which);
+				if (subs.Count == 0) return null;
+				start = subs[0];
+			}
+			return new GdtCompoundOrigin.Data(GdtDistanceBetweenOriginType.DistanceBetweenOriginPlanes, start.Point,
+				new GdtCompoundOrigin.V3(_nomNormal.I, _nomNormal.J, _nomNormal.K));
+		}
+
+		public override GdtDistanceBetweenOriginType DistanceBetweenOriginData(GdtActualNominal which, GeoPoint point, GeoUnitVector direction)
+		{
+			return GdtCompoundOrigin.Fill(Origin(which), point, direction);
+		}
+
+		public override void AngleBetweenOriginData(GdtActualNominal which, GeoUnitVector direction)
+		{
+			if (_nomNormal != null && _nomNormal.IsValid && direction != null) direction.IJK(_nomNormal.I, _nomNormal.J, _nomNormal.K);
+		}
+	}
+
+	/// <summary>
+	/// A pattern of features (sub-features, in their order; members may be patterns or compound holes). Its origin is
+	/// the centroid of the members' origins: a plane or an axis when all members are parallel planes or parallel axes,
+	/// otherwise a point without direction, so that V.19 (GetPlanarZoneVector) falls back to the first member of a
+	/// pattern that is not a row.
+	/// </summary>
+	public class GdtPattern : GdtFeature, IGdtSubFeatures
+	{
+		public enum GdtPatternType
+		{
+			/// <summary>any pattern that is not a row</summary>
+			kGeneral = 0,
+			kRow = 1,
+		}
+
+		List<GdtFeature> _subFeatures = new List<GdtFeature>();
+		GdtPatternType _patternType;
+
+		public GdtAppliedFeatureCollection GetSubFeatures()
+		{
+			return new GdtAppliedFeatureCollection(_subFeatures);
+		}
+
+		/// <summary>replaces the members (null entries are skipped)</summary>
+		public void SetSubFeatures(IEnumerable<GdtFeature> features)
+		{
+			SetFeatures(_subFeatures, GdtCompoundOrigin.Members(features, this));
+		}
+
+		public GdtPatternType PatternType()
+		{
+			return _patternType;
+		}
+
+		public void SetPatternType(GdtPatternType type)
+		{
+			_patternType = type;
+		}
+
+		public override GdtDistanceBetweenOriginType DistanceBetweenOriginData(GdtActualNominal which, GeoPoint point, GeoUnitVector direction)
+		{
+			List<GdtCompoundOrigin.Data> subs = GdtCompoundOrigin.Of(_subFeatures, which);
+			if (subs.Count == 0) return GdtDistanceBetweenOriginType.none;
+			GdtDistanceBetweenOriginType type = subs[0].Type;
+			foreach (GdtCompoundOrigin.Data data in subs)
+			{
+				if (data.Type != type) type = GdtDistanceBetweenOriginType.kPointMethod;
+			}
+			GdtCompoundOrigin.V3 common = GdtCompoundOrigin.CommonDirection(subs);
+			bool planesOrAxes = type == GdtDistanceBetweenOriginType.DistanceBetweenOriginPlanes || type == GdtDistanceBetweenOriginType.DistanceBetweenOriginLines;
+			if (!planesOrAxes || common.IsZero)
+			{
+				type = GdtDistanceBetweenOriginType.kPointMethod;
+				common = new GdtCompoundOrigin.V3();
+			}
+			return GdtCompoundOrigin.Fill(new GdtCompoundOrigin.Data(type, GdtCompoundOrigin.Centroid(subs), common), point, direction);
+		}
+
+		/// <summary>the direction of the members when they are all parallel</summary>
+		public override void AngleBetweenOriginData(GdtActualNominal which, GeoUnitVector direction)
+		{
+			GdtCompoundOrigin.V3 common = GdtCompoundOrigin.CommonDirection(GdtCompoundOrigin.Of(_subFeatures, which));
+			if (!common.IsZero && direction != null) direction.IJK(common.X, common.Y, common.Z);
+		}
+	}
+
+	/// <summary>
+	/// A hole made of several features along one axis (bores, countersink cones, planes), with the feature at its
+	/// bottom when blind (usually one of the sub-features too). Its origin is the axis of its smallest cylinder (the main
+	/// bore, as V.5 and V.16 take it), else of its first cone.
+	/// </summary>
+	public class GdtCompoundHole : GdtFeature, IGdtSubFeatures
+	{
+		public enum GdtCompoundHoleType
+		{
+			BiFeature = 0,
+			CounterSunk = 1,
+			CountersinkCounterdrill = 2,
+		}
+
+		List<GdtFeature> _subFeatures = new List<GdtFeature>();
+		GdtFeature _bottomFeature;
+		GdtCompoundHoleType _compoundType;
+
+		public bool IsBlind { get; set; }
+
+		public GdtAppliedFeatureCollection GetSubFeatures()
+		{
+			return new GdtAppliedFeatureCollection(_subFeatures);
+		}
+
+		/// <summary>replaces the features of the hole, in their order (null entries are skipped)</summary>
+		public void SetSubFeatures(IEnumerable<GdtFeature> features)
+		{
+			SetFeatures(_subFeatures, GdtCompoundOrigin.Members(features, this));
+		}
+
+		public GdtFeature GetBottomFeature()
+		{
+			return _bottomFeature;
+		}
+
+		public void SetBottomFeature(GdtFeature feature)
+		{
+			SetFeature(ref _bottomFeature, feature == this ? null : feature);
+		}
+
+		public GdtCompoundHoleType CompoundType()
+		{
+			return _compoundType;
+		}
+
+		public void SetCompoundType(GdtCompoundHoleType type)
+		{
+			_compoundType = type;
+		}
+
+		GdtCompoundOrigin.Data Origin(GdtActualNominal which)
+		{
+			GdtFeature axis = null;
+			double radius = double.MaxValue;
+			foreach (GdtFeature feature in _subFeatures)
+			{
+				GdtSimpleCylinder cylinder = feature as GdtSimpleCylinder;
+				GeoCylinder nom = cylinder == null ? null : cylinder.GetNomCylinder();
+				if (nom != null && nom.R < radius)
+				{
+					radius = nom.R;
+					axis = cylinder;
+				}
+			}
+			if (axis == null)
+			{
+				foreach (GdtFeature feature in _subFeatures)
+				{
+					if (feature is GdtSimpleCone && feature != _bottomFeature)
+					{
+						axis = feature;
+						break;
+					}
+				}
+			}
+			GdtCompoundOrigin.Data origin = GdtCompoundOrigin.Of(axis, which);
+			if (origin == null || !origin.IsLine) return null;
+			return new GdtCompoundOrigin.Data(GdtDistanceBetweenOriginType.DistanceBetweenOriginLines, origin.Point, origin.Direction);
+		}
+
+		public override GdtDistanceBetweenOriginType DistanceBetweenOriginData(GdtActualNominal which, GeoPoint point, GeoUnitVector direction)
+		{
+			return GdtCompoundOrigin.Fill(Origin(which), point, direction);
+		}
+
+		public override void AngleBetweenOriginData(GdtActualNominal which, GeoUnitVector direction)
+		{
+			GdtCompoundOrigin.FillDirection(Origin(which), direction);
+		}
+	}
+
+	/// <summary>
+	/// A closed slot through a depth built from its two side planes, its two ends and, when blind, its bottom. Its
+	/// nominal slot is held by the base (SetNomClosedSlot); like GdtClosedSlot3D its origin is its centre axis.
+	/// </summary>
+	public class GdtCompoundClosedSlot3D : GdtSimpleClosedSlot
+	{
+		GdtPlane _planeFeature1;
+		GdtPlane _planeFeature2;
+		GdtFeature _endFeature1;
+		GdtFeature _endFeature2;
+		GdtFeature _bottomFeature;
+
+		public bool IsBlind { get; set; }
+
+		protected override GdtDistanceBetweenOriginType SlotOriginType
+		{
+			get { return GdtDistanceBetweenOriginType.DistanceBetweenOriginLines; }
+		}
+
+		public GdtPlane GetPlaneFeature1()
+		{
+			return _planeFeature1;
+		}
+
+		public GdtPlane GetPlaneFeature2()
+		{
+			return _planeFeature2;
+		}
+
+		public void SetPlaneFeatures(GdtPlane plane1, GdtPlane plane2)
+		{
+			SetFeature(ref _planeFeature1, plane1);
+			SetFeature(ref _planeFeature2, plane2);
+		}
+
+		public IMeasurePoints GetEndFeature1()
+		{
+			return _endFeature1 as IMeasurePoints;
+		}
+
+		public IMeasurePoints GetEndFeature2()
+		{
+			return _endFeature2 as IMeasurePoints;
+		}
+
+		/// <summary>sets the two end features (planes or cylinders); each must be a GdtFeature</summary>
+		public void SetEndFeatures(IMeasurePoints end1, IMeasurePoints end2)
+		{
+			SetFeature(ref _endFeature1, GdtCompoundOrigin.Feature(end1, "end1"));
+			SetFeature(ref _endFeature2, GdtCompoundOrigin.Feature(end2, "end2"));
+		}
+
+		public GdtFeature GetBottomFeature()
+		{
+			return _bottomFeature;
+		}
+
+		public void SetBottomFeature(GdtFeature feature)
+		{
+			SetFeature(ref _bottomFeature, feature == this ? null : feature);
+		}
+	}
+
+	/// <summary>
+	/// A notch built from its two side planes, its closed end, when blind its bottom, and the feature its open side
+	/// (length) is measured from. Its nominal notch is held by the base (SetNomNotch), whose origin is its mid plane.
+	/// </summary>
+	public class GdtCompoundNotch : GdtSimpleNotch
+	{
+		GdtPlane _planeFeature1;
+		GdtPlane _planeFeature2;
+		GdtFeature _closedEndFeature;
+		GdtFeature _bottomFeature;
+		GdtFeature _openSideReferenceFeature;
+
+		public bool IsBlind { get; set; }
+
+		public GdtPlane GetPlaneFeature1()
+		{
+			return _planeFeature1;
+		}
+
+		public GdtPlane GetPlaneFeature2()
+		{
+			return _planeFeature2;
+		}
+
+		public void SetPlaneFeatures(GdtPlane plane1, GdtPlane plane2)
+		{
+			SetFeature(ref _planeFeature1, plane1);
+			SetFeature(ref _planeFeature2, plane2);
+		}
+
+		public IMeasurePoints GetClosedEndFeature()
+		{
+			return _closedEndFeature as IMeasurePoints;
+		}
+
+		/// <summary>sets the closed end feature (a plane or a cylinder); it must be a GdtFeature</summary>
+		public void SetClosedEndFeature(IMeasurePoints end)
+		{
+			SetFeature(ref _closedEndFeature, GdtCompoundOrigin.Feature(end, "end"));
+		}
+
+		public GdtFeature GetBottomFeature()
+		{
+			return _bottomFeature;
+		}
+
+		public void SetBottomFeature(GdtFeature feature)
+		{
+			SetFeature(ref _bottomFeature, feature == this ? null : feature);
+		}
+
+		public GdtFeature GetOpenSideReferenceFeature()
+		{
+			return _openSideReferenceFeature;
+		}
+
+		public void SetOpenSideReferenceFeature(GdtFeature feature)
+		{
+			SetFeature(ref _openSideReferenceFeature, feature == this ? null : feature);
+		}
+
+		/// <summary>
+		/// the open-side reference feature: it is not part of the notch, so it is no compound sub-feature (V.2
+		/// IsCompoundSubFeature) and the sort wrapper orders it through the notch's GdtLength instead
+		/// </summary>
+		public override GdtObjectCollection GetNotRequiredReferenceFeatures()
+		{
+			GdtObjectCollection list = new GdtObjectCollection();
+			GdtFeature open = _openSideReferenceFeature;
+			if (open != null && open != _planeFeature1 && open != _planeFeature2 && open != _closedEndFeature && open != _bottomFeature) list.Add(open);
+			return list;
+		}
+	}
+
+	/// <summary>a width between two planes; its nominal is an open slot (position, direction across the width, width) whose mid plane is its origin</summary>
+	public class GdtCompoundWidth : GdtFeature
+	{
+		GdtFeature _planeFeature1;
+		GdtFeature _planeFeature2;
+		GeoOpenSlot _nomCompoundWidth;
+
+		public GdtFeature GetPlaneFeature1()
+		{
+			return _planeFeature1;
+		}
+
+		public GdtFeature GetPlaneFeature2()
+		{
+			return _planeFeature2;
+		}
+
+		public void SetPlaneFeatures(GdtFeature plane1, GdtFeature plane2)
+		{
+			SetFeature(ref _planeFeature1, plane1 == this ? null : plane1);
+			SetFeature(ref _planeFeature2, plane2 == this ? null : plane2);
+		}
+
+		public GeoOpenSlot GetNomCompoundWidth()
+		{
+			return GdtPersist.CopyGeometry(_nomCompoundWidth);
+		}
+
+		public void SetNomCompoundWidth(GeoOpenSlot width)
+		{
+			_nomCompoundWidth = GdtPersist.CopyGeometry(width);
+		}
+
+		public override GdtDistanceBetweenOriginType DistanceBetweenOriginData(GdtActualNominal which, GeoPoint point, GeoUnitVector direction)
+		{
+			GeoOpenSlot nom = _nomCompoundWidth;
+			if (nom == null) return GdtDistanceBetweenOriginType.none;
+			return GdtCompoundOrigin.Fill(new GdtCompoundOrigin.Data(GdtDistanceBetweenOriginType.DistanceBetweenOriginPlanes,
+				new GdtCompoundOrigin.V3(nom.X, nom.Y, nom.Z), new GdtCompoundOrigin.V3(nom.I, nom.J, nom.K)), point, direction);
+		}
+
+		public override void AngleBetweenOriginData(GdtActualNominal which, GeoUnitVector direction)
+		{
+			if (_nomCompoundWidth != null && direction != null) direction.IJK(_nomCompoundWidth.I, _nomCompoundWidth.J, _nomCompoundWidth.K);
+		}
+	}
+
+	/// <summary>
+	/// A wedge between two planes at an angle; its nominal is a GeoWedge (position, normal of its mid plane, direction,
+	/// angle) whose mid plane is its origin, as V.16 frames it like an open slot.
+	/// </summary>
+	public class GdtCompoundWedge : GdtFeature
+	{
+		GdtFeature _planeFeature1;
+		GdtFeature _planeFeature2;
+		GeoWedge _nomCompoundWedge;
+
+		public GdtFeature GetPlaneFeature1()
+		{
+			return _planeFeature1;
+		}
+
+		public GdtFeature GetPlaneFeature2()
+		{
+			return _planeFeature2;
+		}
+
+		public void SetPlaneFeatures(GdtFeature plane1, GdtFeature plane2)
+		{
+			SetFeature(ref _planeFeature1, plane1 == this ? null : plane1);
+			SetFeature(ref _planeFeature2, plane2 == this ? null : plane2);
+		}
+
+		public GeoWedge GetNomCompoundWedge()
+		{
+			return GdtPersist.CopyGeometry(_nomCompoundWedge);
+		}
+
+		/// <summary>position, normal, direction and angle (the angle is the size GdtMedianPart changes)</summary>
+		public void SetNomCompoundWedge(GeoWedge wedge)
+		{
+			_nomCompoundWedge = GdtPersist.CopyGeometry(wedge);
+		}
+
+		public override GdtDistanceBetweenOriginType DistanceBetweenOriginData(GdtActualNominal which, GeoPoint point, GeoUnitVector direction)
+		{
+			GeoWedge nom = _nomCompoundWedge;
+			if (nom == null) return GdtDistanceBetweenOriginType.none;
+			return GdtCompoundOrigin.Fill(new GdtCompoundOrigin.Data(GdtDistanceBetweenOriginType.DistanceBetweenOriginPlanes,
+				new GdtCompoundOrigin.V3(nom.X, nom.Y, nom.Z), new GdtCompoundOrigin.V3(nom.I, nom.J, nom.K)), point, direction);
+		}
+
+		public override void AngleBetweenOriginData(GdtActualNominal which, GeoUnitVector direction)
+		{
+			if (_nomCompoundWedge != null && direction != null) direction.IJK(_nomCompoundWedge.I, _nomCompoundWedge.J, _nomCompoundWedge.K);
+		}
+	}
+
+	/// <summary>the line where two planes meet; its line (and origin) is computed from the planes' nominal origins</summary>
+	public class GdtIntersectLine : GdtFeature
+	{
+		GdtFeature _planeFeature1;
+		GdtFeature _planeFeature2;
+
+		/// <summary>the first plane (an applied feature whose Feature is null when unset)</summary>
+		public GdtAppliedFeature GetPlaneFeature1()
+		{
+			return new GdtAppliedFeature(_planeFeature1);
+		}
+
+		public GdtAppliedFeature GetPlaneFeature2()
+		{
+			return new GdtAppliedFeature(_planeFeature2);
+		}
+
+		public void SetIntersectFeatures(GdtFeature plane1, GdtFeature plane2)
+		{
+			SetFeature(ref _planeFeature1, plane1 == this ? null : plane1);
+			SetFeature(ref _planeFeature2, plane2 == this ? null : plane2);
+		}
+
+		GdtCompoundOrigin.Data Origin(GdtActualNominal which)
+		{
+			return GdtCompoundOrigin.PlanePlane(GdtCompoundOrigin.Of(_planeFeature1, which), GdtCompoundOrigin.Of(_planeFeature2, which));
+		}
+
+		/// <summary>the nominal line; a line without direction (IsValid false) when the planes do not define one</summary>
+		public GeoLine GetNomLine()
+		{
+			GeoLine line = new GeoLine();
+			GdtCompoundOrigin.Data origin = Origin(GdtActualNominal.Nominal);
+			if (origin != null) line.XYZIJK(origin.Point.X, origin.Point.Y, origin.Point.Z, origin.Direction.X, origin.Direction.Y, origin.Direction.Z);
+			return line;
+		}
+
+		public override GdtDistanceBetweenOriginType DistanceBetweenOriginData(GdtActualNominal which, GeoPoint point, GeoUnitVector direction)
+		{
+			return GdtCompoundOrigin.Fill(Origin(which), point, direction);
+		}
+
+		public override void AngleBetweenOriginData(GdtActualNominal which, GeoUnitVector direction)
+		{
+			GdtCompoundOrigin.FillDirection(Origin(which), direction);
+		}
+	}
+
+	/// <summary>
+	/// the plane of the circle where a cone meets a cylinder (V.7 handles a cone and a cylinder only); its origin is
+	/// that plane, computed from their nominal geometry
+	/// </summary>
+	public class GdtIntersectPlane : GdtFeature
+	{
+		GdtFeature _feature1;
+		GdtFeature _feature2;
+
+		public GdtAppliedFeature GetFeature1()
+		{
+			return new GdtAppliedFeature(_feature1);
+		}
+
+		public GdtAppliedFeature GetFeature2()
+		{
+			return new GdtAppliedFeature(_feature2);
+		}
+
+		public void SetIntersectFeatures(GdtFeature feature1, GdtFeature feature2)
+		{
+			SetFeature(ref _feature1, feature1 == this ? null : feature1);
+			SetFeature(ref _feature2, feature2 == this ? null : feature2);
+		}
+
+		GdtCompoundOrigin.Data Origin()
+		{
+			GdtSimpleCone cone = (_feature1 as GdtSimpleCone) ?? (_feature2 as GdtSimpleCone);
+			GdtSimpleCylinder cylinder = (_feature1 as GdtSimpleCylinder) ?? (_feature2 as GdtSimpleCylinder);
+			if (cone == null || cylinder == null) return null;
+			return GdtCompoundOrigin.ConeCylinder(cone.GetNomCone(), cylinder.GetNomCylinder());
+		}
+
+		public override GdtDistanceBetweenOriginType DistanceBetweenOriginData(GdtActualNominal which, GeoPoint point, GeoUnitVector direction)
+		{
+			return GdtCompoundOrigin.Fill(Origin(), point, direction);
+		}
+
+		public override void AngleBetweenOriginData(GdtActualNominal which, GeoUnitVector direction)
+		{
+			GdtCompoundOrigin.FillDirection(Origin(), direction);
+		}
+	}
+
+	/// <summary>the point where two features meet (e.g. a plane pierced by an axis); its origin is that point</summary>
+	public class GdtIntersectPoint : GdtFeature
+	{
+		GdtFeature _feature1;
+		GdtFeature _feature2;
+
+		public GdtAppliedFeature GetFeature1()
+		{
+			return new GdtAppliedFeature(_feature1);
+		}
+
+		public GdtAppliedFeature GetFeature2()
+		{
+			return new GdtAppliedFeature(_feature2);
+		}
+
+		public void SetIntersectFeatures(GdtFeature feature1, GdtFeature feature2)
+		{
+			SetFeature(ref _feature1, feature1 == this ? null : feature1);
+			SetFeature(ref _feature2, feature2 == this ? null : feature2);
+		}
+
+		GdtCompoundOrigin.Data Origin(GdtActualNominal which)
+		{
+			return GdtCompoundOrigin.Intersect(GdtCompoundOrigin.Of(_feature1, which), GdtCompoundOrigin.Of(_feature2, which));
+		}
+
+		public override GdtDistanceBetweenOriginType DistanceBetweenOriginData(GdtActualNominal which, GeoPoint point, GeoUnitVector direction)
+		{
+			return GdtCompoundOrigin.Fill(Origin(which), point, direction);
+		}
+
+		public override void AngleBetweenOriginData(GdtActualNominal which, GeoUnitVector direction)
+		{
+			GdtCompoundOrigin.FillDirection(Origin(which), direction);
+		}
+	}
+
+	/// <summary>
+	/// the circle where a plane cuts a feature (V.7 handles a cone); its origin is the centre, where the feature's axis
+	/// pierces the plane, directed by that axis
+	/// </summary>
+	public class GdtIntersectCircle : GdtFeature
+	{
+		GdtFeature _planeFeature;
+		GdtFeature _intersectFeature;
+
+		public GdtFeature GetPlaneFeature()
+		{
+			return _planeFeature;
+		}
+
+		public GdtAppliedFeature GetIntersectFeature()
+		{
+			return new GdtAppliedFeature(_intersectFeature);
+		}
+
+		public void SetIntersectFeatures(GdtFeature planeFeature, GdtFeature intersectFeature)
+		{
+			SetFeature(ref _planeFeature, planeFeature == this ? null : planeFeature);
+			SetFeature(ref _intersectFeature, intersectFeature == this ? null : intersectFeature);
+		}
+
+		GdtCompoundOrigin.Data Origin(GdtActualNominal which)
+		{
+			GdtCompoundOrigin.Data plane = GdtCompoundOrigin.Of(_planeFeature, which);
+			if (plane == null || !plane.IsPlane) return null;
+			return GdtCompoundOrigin.Intersect(plane, GdtCompoundOrigin.Of(_intersectFeature, which));
+		}
+
+		public override GdtDistanceBetweenOriginType DistanceBetweenOriginData(GdtActualNominal which, GeoPoint point, GeoUnitVector direction)
+		{
+			return GdtCompoundOrigin.Fill(Origin(which), point, direction);
+		}
+
+		public override void AngleBetweenOriginData(GdtActualNominal which, GeoUnitVector direction)
+		{
+			GdtCompoundOrigin.FillDirection(Origin(which), direction);
+		}
+	}
+}

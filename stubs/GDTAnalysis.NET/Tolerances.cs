@@ -1,0 +1,1140 @@
+// Replacement of the core assembly GDTAnalysis.NET (namespace MidaVex.GdtAnalysis), written from this library's callers in src/; the maker's assembly is not available.
+// This file: datums, datum targets, the geometric tolerances (form, orientation, runout, profile, location) and GdtPartComparer.
+//
+// Every value that the comparers and the verification read is a settable auto-property (persisted by GdtPersist). Datum
+// reference frames are held as three GdtAppliedDatumCollection fields (related objects). The frame geometry
+// (VerifyNominalDatums, NominalDOFs, GetDatumClassInfo) is computed by GdtDatumFrame from the nominal origin data of the
+// datum features (GdtFeature.DistanceBetweenOriginData / AngleBetweenOriginData with GdtActualNominal.Nominal).
+using System;
+using System.Collections.Generic;
+using MidaVex.Geometry;
+
+namespace MidaVex.GdtAnalysis
+{
+	/// <summary>a datum feature symbol applied to a feature</summary>
+	public class GdtDatum : GdtAnnotation
+	{
+		string _datumIdentifier = "";
+
+		/// <summary>the datum letter(s), never null (GdtFeatureSort reads its Length)</summary>
+		public string DatumIdentifier
+		{
+			get { return _datumIdentifier ?? ""; }
+			set { _datumIdentifier = value ?? ""; }
+		}
+
+		protected override void CheckRules(GdtStandard standard, List<string> messages)
+		{
+			base.CheckRules(standard, messages);
+			if (DatumIdentifier.Trim().Length == 0) messages.Add(string.Format("{0} has no datum identifier.", GdtToleranceHelp.Label(this)));
+		}
+	}
+
+	/// <summary>a datum target (point, line or area) applied to a feature</summary>
+	public class GdtDatumTarget : GdtAnnotation
+	{
+		public enum GdtDatumTargetAreaType
+		{
+			gdtDatumTargetAreaTypeCircular = 0,
+			gdtDatumTargetAreaTypeRectangular = 1,
+			gdtDatumTargetAreaTypeSquare = 2,
+		}
+
+		public string TargetIdentifier { get; set; } = "";
+
+		public GdtDatumTargetAreaType AreaType { get; set; }
+
+		public double CircularAreaDiameter { get; set; }
+
+		public double RectangularAreaLength { get; set; }
+
+		public double RectangularAreaWidth { get; set; }
+
+		public double SquareAreaLength { get; set; }
+
+		public bool IsMovable { get; set; }
+
+		protected override void CheckRules(GdtStandard standard, List<string> messages)
+		{
+			base.CheckRules(standard, messages);
+			string label = GdtToleranceHelp.Label(this);
+			if (string.IsNullOrEmpty(TargetIdentifier) || TargetIdentifier.Trim().Length == 0) messages.Add(string.Format("{0} has no target identifier.", label));
+			if (CircularAreaDiameter < 0.0 || RectangularAreaLength < 0.0 || RectangularAreaWidth < 0.0 || SquareAreaLength < 0.0)
+				messages.Add(string.Format("{0} has a negative target area size.", label));
+		}
+	}
+
+	/// <summary>the root of the geometric tolerances (feature control frames)</summary>
+	public class GdtGeometricTolerance : GdtAnnotation
+	{
+		public double Tolerance { get; set; }
+
+		public GdtMCM Modifier { get; set; }
+
+		public bool IsMaxTolerance { get; set; }
+
+		public double MaxTolerance { get; set; }
+
+		public bool IsoIntersectPlaneIndicator { get; set; }
+
+		public GdtDatum IsoIntersectPlaneIndicatorDatum { get; set; }
+
+		public int IsoIntersectPlaneIndicatorSymbol { get; set; }
+
+		public bool IsoOrientationPlaneIndicator { get; set; }
+
+		public GdtDatum IsoOrientationPlaneIndicatorDatum { get; set; }
+
+		public int IsoOrientationPlaneIndicatorSymbol { get; set; }
+
+		public bool IsoDirectionFeatureIndicator { get; set; }
+
+		public GdtDatum IsoDirectionFeatureIndicatorDatum { get; set; }
+
+		public int IsoDirectionFeatureIndicatorSymbol { get; set; }
+
+		public bool IsoCollectionPlaneIndicator { get; set; }
+
+		public GdtDatum IsoCollectionPlaneIndicatorDatum { get; set; }
+
+		public int IsoCollectionPlaneIndicatorSymbol { get; set; }
+
+		public bool IsoAssociatedToleranceSpec { get; set; }
+
+		public int IsoAssociatedToleranceSpecSymbol { get; set; }
+
+		public bool IsoReferenceToleranceSpec { get; set; }
+
+		public int IsoReferenceToleranceSpecSymbol { get; set; }
+
+		public bool IsoDerivedFeature { get; set; }
+
+		public bool IsoParameterSpec { get; set; }
+
+		public int IsoParameterSpecSymbol { get; set; }
+
+		public bool IsoUnitedFeature { get; set; }
+
+		public bool IsoThreadedFeatureIdentifier { get; set; }
+
+		public int IsoThreadedFeatureIdentifierSymbol { get; set; }
+
+		public bool IsoAnyCrossSection { get; set; }
+
+		public bool IsoAnyLongitudinalSection { get; set; }
+
+		public bool IsoReciprocity { get; set; }
+
+		public bool HasSecondTolerance { get; set; }
+
+		public double SecondTolerance { get; set; }
+
+		public string IsoFilterDefinition { get; set; } = "";
+
+		public bool IsoOrientationOnly { get; set; }
+
+		string _tolerance1Identifier = "";
+		string _tolerance2Identifier = "";
+
+		/// <summary>the "from" identifier of a between indication (e.g. J of J<->K)</summary>
+		public string GetTolerance1Identifier()
+		{
+			return _tolerance1Identifier ?? "";
+		}
+
+		public void SetTolerance1Identifier(string identifier)
+		{
+			_tolerance1Identifier = identifier ?? "";
+		}
+
+		/// <summary>the "to" identifier of a between indication (e.g. K of J<->K)</summary>
+		public string GetTolerance2Identifier()
+		{
+			return _tolerance2Identifier ?? "";
+		}
+
+		public void SetTolerance2Identifier(string identifier)
+		{
+			_tolerance2Identifier = identifier ?? "";
+		}
+
+		protected override void CheckRules(GdtStandard standard, List<string> messages)
+		{
+			base.CheckRules(standard, messages);
+			string label = GdtToleranceHelp.Label(this);
+			// zero is a valid tolerance at a material condition (0 at MMC / LMC), not regardless of feature size
+			if (Tolerance < 0.0 || (Tolerance == 0.0 && Modifier == GdtMCM.Regardless) || double.IsNaN(Tolerance))
+				messages.Add(string.Format("{0} has a tolerance that is not greater than zero.", label));
+			if (IsMaxTolerance && MaxTolerance < Tolerance)
+				messages.Add(string.Format("{0} has a maximum tolerance smaller than its tolerance.", label));
+			if (HasSecondTolerance && !(SecondTolerance > 0.0))
+				messages.Add(string.Format("{0} has a second tolerance that is not greater than zero.", label));
+			if ((IsoIntersectPlaneIndicator && IsoIntersectPlaneIndicatorDatum == null) || (IsoOrientationPlaneIndicator && IsoOrientationPlaneIndicatorDatum == null)
+				|| (IsoDirectionFeatureIndicator && IsoDirectionFeatureIndicatorDatum == null) || (IsoCollectionPlaneIndicator && IsoCollectionPlaneIndicatorDatum == null))
+				messages.Add(string.Format("{0} has an ISO plane or feature indicator without a datum.", label));
+		}
+	}
+
+	/// <summary>a geometric tolerance with a datum reference frame (primary, secondary and tertiary datums)</summary>
+	public class GdtWithDatums : GdtGeometricTolerance
+	{
+		GdtAppliedDatumCollection _primaryDatums = new GdtAppliedDatumCollection();
+		GdtAppliedDatumCollection _secondaryDatums = new GdtAppliedDatumCollection();
+		GdtAppliedDatumCollection _tertiaryDatums = new GdtAppliedDatumCollection();
+
+		/// <summary>the held primary tier (never null; callers only read it)</summary>
+		public GdtAppliedDatumCollection GetPrimaryDatums()
+		{
+			return _primaryDatums ?? (_primaryDatums = new GdtAppliedDatumCollection());
+		}
+
+		public GdtAppliedDatumCollection GetSecondaryDatums()
+		{
+			return _secondaryDatums ?? (_secondaryDatums = new GdtAppliedDatumCollection());
+		}
+
+		public GdtAppliedDatumCollection GetTertiaryDatums()
+		{
+			return _tertiaryDatums ?? (_tertiaryDatums = new GdtAppliedDatumCollection());
+		}
+
+		/// <summary>stores the collection itself (null clears the tier)</summary>
+		public void SetPrimaryDatums(GdtAppliedDatumCollection dc)
+		{
+			_primaryDatums = dc ?? new GdtAppliedDatumCollection();
+		}
+
+		public void SetSecondaryDatums(GdtAppliedDatumCollection dc)
+		{
+			_secondaryDatums = dc ?? new GdtAppliedDatumCollection();
+		}
+
+		public void SetTertiaryDatums(GdtAppliedDatumCollection dc)
+		{
+			_tertiaryDatums = dc ?? new GdtAppliedDatumCollection();
+		}
+
+		public bool PrimaryAnyCrossSection { get; set; }
+
+		public bool PrimaryAnyLongitudinalSection { get; set; }
+
+		public bool PrimaryContactingFeature { get; set; }
+
+		public bool PrimaryIsFreeState { get; set; }
+
+		public bool SecondaryAnyCrossSection { get; set; }
+
+		public bool SecondaryAnyLongitudinalSection { get; set; }
+
+		public bool SecondaryContactingFeature { get; set; }
+
+		public bool SecondaryIsFreeState { get; set; }
+
+		public bool TertiaryAnyCrossSection { get; set; }
+
+		public bool TertiaryAnyLongitudinalSection { get; set; }
+
+		public bool TertiaryContactingFeature { get; set; }
+
+		public bool TertiaryIsFreeState { get; set; }
+
+		public bool ProjectedZoneEnabled { get; set; }
+
+		public bool ProjectedZoneFromTop { get; set; }
+
+		public double ProjectedZoneValue { get; set; }
+
+		/// <summary>the features of the datums of the three tiers (common datum groups included), each once</summary>
+		public override GdtObjectCollection GetControllingFeatures()
+		{
+			GdtObjectCollection features = new GdtObjectCollection();
+			foreach (GdtAppliedDatumCollection tier in new GdtAppliedDatumCollection[] { GetPrimaryDatums(), GetSecondaryDatums(), GetTertiaryDatums() })
+			{
+				foreach (GdtAppliedDatum applied in GdtDatumFrame.TierDatums(tier))
+				{
+					GdtFeature feature = applied.Datum != null ? applied.Datum.Feature : null;
+					if (feature != null && !features.Contains(feature)) features.Add(feature);
+				}
+			}
+			return features;
+		}
+
+		/// <summary>
+		/// The nominal datum reference frame (origin and axes in part coordinates): the primary datum sets z (a plane's
+		/// normal, an axis's direction) and the origin, the secondary fixes x, the tertiary what is left. Null when there
+		/// are no datums, a datum has no feature or no nominal geometry, a tier follows an empty tier, or a tier adds no
+		/// degree of freedom to the ones before it (e.g. a secondary plane parallel to the primary plane).
+		/// </summary>
+		public GeoTransform VerifyNominalDatums()
+		{
+			GdtDatumFrame frame = GdtDatumFrame.Build(this);
+			return frame.IsValid ? frame.ToTransform() : null;
+		}
+
+		/// <summary>
+		/// Clears the flags of the degrees of freedom (translations along and rotations about the x, y, z axes of the
+		/// nominal datum frame) that the datums constrain; the others are left as the caller set them (callers set them
+		/// true first). E.g. a primary plane clears tz, rx, ry; a primary axis tx, ty, rx, ry; a point tx, ty, tz. With
+		/// no datums nothing is cleared; with a frame that fails part way, what the datums before the failure constrain.
+		/// </summary>
+		public void NominalDOFs(ref bool tx, ref bool ty, ref bool tz, ref bool rx, ref bool ry, ref bool rz)
+		{
+			GdtDatumFrame frame = GdtDatumFrame.Build(this);
+			if (frame.IsTranslationFixed(0)) tx = false;
+			if (frame.IsTranslationFixed(1)) ty = false;
+			if (frame.IsTranslationFixed(2)) tz = false;
+			if (frame.HasZ)
+			{
+				rx = false;
+				ry = false;
+			}
+			if (frame.HasX) rz = false;
+		}
+
+		/// <summary>
+		/// datumClass: -1 without a valid frame; otherwise the number of tiers followed by the case number of the
+		/// datum kinds (see GdtDatumFrame.ClassOf), e.g. 28 = axis then plane, 311 = three tiers ending axis, plane.
+		/// fullyConstrained: whether the datums fix all six degrees of freedom.
+		/// </summary>
+		public void GetDatumClassInfo(ref int datumClass, ref bool fullyConstrained)
+		{
+			GdtDatumFrame frame = GdtDatumFrame.Build(this);
+			datumClass = frame.IsValid ? frame.DatumClass : -1;
+			fullyConstrained = frame.IsValid && frame.Dofs == 6;
+		}
+
+		protected override void CheckRules(GdtStandard standard, List<string> messages)
+		{
+			base.CheckRules(standard, messages);
+			string label = GdtToleranceHelp.Label(this);
+			List<GdtAppliedDatum> primary = GdtDatumFrame.TierDatums(GetPrimaryDatums());
+			List<GdtAppliedDatum> secondary = GdtDatumFrame.TierDatums(GetSecondaryDatums());
+			List<GdtAppliedDatum> tertiary = GdtDatumFrame.TierDatums(GetTertiaryDatums());
+			if (primary.Count == 0 && NeedsPrimaryDatum())
+				messages.Add(string.Format("{0} needs a primary datum.", label));
+			if (secondary.Count > 0 && primary.Count == 0)
+				messages.Add(string.Format("{0} has a secondary datum but no primary datum.", label));
+			if (tertiary.Count > 0 && secondary.Count == 0)
+				messages.Add(string.Format("{0} has a tertiary datum but no secondary datum.", label));
+			List<GdtDatum> seen = new List<GdtDatum>();
+			bool missing = false;
+			foreach (List<GdtAppliedDatum> tier in new List<GdtAppliedDatum>[] { primary, secondary, tertiary })
+			{
+				foreach (GdtAppliedDatum applied in tier)
+				{
+					if (applied.Datum == null)
+					{
+						missing = true;
+						continue;
+					}
+					if (seen.Contains(applied.Datum))
+						messages.Add(string.Format("{0} refers to datum {1} more than once.", label, applied.Datum.DatumIdentifier));
+					else
+						seen.Add(applied.Datum);
+				}
+			}
+			if (missing) messages.Add(string.Format("{0} refers to a datum that does not exist.", label));
+		}
+
+		/// <summary>orientation, runout, symmetry and concentricity always need a datum; position unless it locates a pattern</summary>
+		bool NeedsPrimaryDatum()
+		{
+			if (this is GdtOrientation || this is GdtCircularRunout || this is GdtTotalRunout || this is GdtSymmetry || this is GdtConcentricity)
+				return true;
+			if (this is GdtPosition || this is GdtCompositePosition)
+				return !(Feature is GdtPattern);
+			return false;
+		}
+	}
+
+	public class GdtFlatness : GdtGeometricTolerance
+	{
+		public enum GdtPerUnitAreaType
+		{
+			Circular = 0,
+			Rectangular = 1,
+		}
+
+		public bool PerUnitArea { get; set; }
+
+		public GdtPerUnitAreaType PerUnitAreaType { get; set; }
+
+		public double PerUnitAreaDiameter { get; set; }
+
+		public double PerUnitAreaLength { get; set; }
+
+		public double PerUnitAreaWidth { get; set; }
+
+		protected override void CheckRules(GdtStandard standard, List<string> messages)
+		{
+			base.CheckRules(standard, messages);
+			if (!PerUnitArea) return;
+			bool bad = PerUnitAreaType == GdtPerUnitAreaType.Circular ? !(PerUnitAreaDiameter > 0.0) : !(PerUnitAreaLength > 0.0) || !(PerUnitAreaWidth > 0.0);
+			if (bad) messages.Add(string.Format("{0} has a unit area that is not greater than zero.", GdtToleranceHelp.Label(this)));
+		}
+	}
+
+	public class GdtStraightness : GdtGeometricTolerance
+	{
+		public enum GdtStraightnessZoneType
+		{
+			PlanarZone = 0,
+			Planar = 0,
+			GDT_PLANE = 0,
+			CylindricalZone = 1,
+			GDT_CYLINDER = 1,
+			Distance = 2,
+		}
+
+		public GdtStraightnessZoneType ZoneType { get; set; }
+
+		public bool PerUnitLength { get; set; }
+
+		public double PerUnitLengthDistance { get; set; }
+
+		GeoUnitVector _planarZoneVector;
+
+		public void SetPlanarZoneVector(GeoUnitVector vector)
+		{
+			_planarZoneVector = GdtPersist.CopyGeometry(vector);
+		}
+
+		/// <summary>the zone vector that was set, else the direction of the feature (a copy; invalid when there is none)</summary>
+		public GeoUnitVector GetResolvedPlanarZoneVector()
+		{
+			if (_planarZoneVector != null && _planarZoneVector.IsValid) return GdtPersist.CopyGeometry(_planarZoneVector);
+			return GdtToleranceHelp.FeatureDirection(Feature);
+		}
+
+		protected override void CheckRules(GdtStandard standard, List<string> messages)
+		{
+			base.CheckRules(standard, messages);
+			if (PerUnitLength && !(PerUnitLengthDistance > 0.0))
+				messages.Add(string.Format("{0} has a unit length that is not greater than zero.", GdtToleranceHelp.Label(this)));
+		}
+	}
+
+	public class GdtCircularity : GdtGeometricTolerance
+	{
+	}
+
+	public class GdtCylindricity : GdtGeometricTolerance
+	{
+	}
+
+	/// <summary>angularity, parallelism and perpendicularity</summary>
+	public class GdtOrientation : GdtWithDatums
+	{
+		public enum GdtOrientationZoneType
+		{
+			PlaneToPlane = 0,
+			GDT_TWO_PARALLEL_PLANES = 0,
+			CenterPlane = 1,
+			GDT_ONE_PLANE = 1,
+			GDT_CYLINDER = 2,
+			Distance = 3,
+			Absolute = 4,
+		}
+
+		public GdtOrientationZoneType ZoneType { get; set; }
+
+		public bool IsTangentPlane { get; set; }
+
+		GeoVector _planarZoneVector;
+
+		public void SetPlanarZoneVector(GeoVector vector)
+		{
+			_planarZoneVector = GdtPersist.CopyGeometry(vector);
+		}
+
+		/// <summary>the zone vector that was set, else the direction of the feature (a copy; zero when there is none)</summary>
+		public GeoVector GetResolvedPlanarZoneVector()
+		{
+			return GdtToleranceHelp.Resolve(_planarZoneVector, Feature);
+		}
+	}
+
+	public class GdtAngularity : GdtOrientation
+	{
+	}
+
+	public class GdtParallelism : GdtOrientation
+	{
+	}
+
+	public class GdtPerpendicularity : GdtOrientation
+	{
+	}
+
+	public class GdtCircularRunout : GdtWithDatums
+	{
+	}
+
+	public class GdtTotalRunout : GdtWithDatums
+	{
+	}
+
+	public class GdtProfile : GdtWithDatums
+	{
+		public double OuterToleranceValue { get; set; }
+
+		public int OffsetZone { get; set; }
+
+		public int VariableAngle { get; set; }
+
+		public bool IsDynamicProfile { get; set; }
+	}
+
+	public class GdtLineProfile : GdtProfile
+	{
+		GeoLine _zoneVector;
+
+		public void SetZoneVector(GeoLine line)
+		{
+			_zoneVector = GdtPersist.CopyGeometry(line);
+		}
+
+		/// <summary>
+		/// The line (point and direction) of the cross sections: the one that was set, else the origin point and
+		/// direction of the feature (zero direction when there is none). hasFlipped is set false: this replacement
+		/// never reverses the vector.
+		/// </summary>
+		public GeoLine GetResolvedZoneVector(ref bool hasFlipped)
+		{
+			hasFlipped = false;
+			if (_zoneVector != null && (_zoneVector.I != 0.0 || _zoneVector.J != 0.0 || _zoneVector.K != 0.0)) return GdtPersist.CopyGeometry(_zoneVector);
+			GeoPoint point = new GeoPoint();
+			if (Feature != null) Feature.DistanceBetweenOriginData(GdtActualNominal.Nominal, point, new GeoUnitVector());
+			GeoUnitVector direction = GdtToleranceHelp.FeatureDirection(Feature);
+			GeoLine line = new GeoLine();
+			line.XYZIJK(point.X, point.Y, point.Z, direction.I, direction.J, direction.K);
+			return line;
+		}
+	}
+
+	public class GdtSurfaceProfile : GdtProfile
+	{
+	}
+
+	public class GdtCompositeLineProfile : GdtWithDatums
+	{
+		public double ToleranceLowerTier { get; set; }
+
+		public double OuterToleranceValueLowerTier { get; set; }
+
+		public bool PrimaryInLowerTier { get; set; }
+
+		public bool SecondaryInLowerTier { get; set; }
+
+		public bool TertiaryInLowerTier { get; set; }
+
+		public bool IsStatisticalLowerTier { get; set; }
+
+		public bool IsDynamicProfileLowerTier { get; set; }
+
+		protected override void CheckRules(GdtStandard standard, List<string> messages)
+		{
+			base.CheckRules(standard, messages);
+			GdtToleranceHelp.CheckLowerTier(this, ToleranceLowerTier, messages);
+		}
+	}
+
+	public class GdtCompositeSurfaceProfile : GdtWithDatums
+	{
+		public double ToleranceLowerTier { get; set; }
+
+		public double OuterToleranceValueLowerTier { get; set; }
+
+		public bool PrimaryInLowerTier { get; set; }
+
+		public bool SecondaryInLowerTier { get; set; }
+
+		public bool TertiaryInLowerTier { get; set; }
+
+		public bool IsStatisticalLowerTier { get; set; }
+
+		public bool IsDynamicProfileLowerTier { get; set; }
+
+		protected override void CheckRules(GdtStandard standard, List<string> messages)
+		{
+			base.CheckRules(standard, messages);
+			GdtToleranceHelp.CheckLowerTier(this, ToleranceLowerTier, messages);
+		}
+	}
+
+	public class GdtSymmetry : GdtWithDatums
+	{
+		GeoUnitVector _zoneDirection;
+
+		public void SetZoneDirection(GeoUnitVector direction)
+		{
+			_zoneDirection = GdtPersist.CopyGeometry(direction);
+		}
+
+		/// <summary>the direction across the zone that was set, else the direction of the feature (a copy; invalid when there is none)</summary>
+		public GeoUnitVector GetZoneDirection()
+		{
+			if (_zoneDirection != null && _zoneDirection.IsValid) return GdtPersist.CopyGeometry(_zoneDirection);
+			return GdtToleranceHelp.FeatureDirection(Feature);
+		}
+	}
+
+	public class GdtConcentricity : GdtWithDatums
+	{
+	}
+
+	public class GdtPosition : GdtWithDatums
+	{
+		public enum GdtPositionZoneType
+		{
+			Planar = 0,
+			GDT_TWO_PARALLEL_PLANES = 0,
+			Cylindrical = 1,
+			GDT_CYLINDER = 1,
+			CylindricalDiameter = 1,
+			Diameter = 1,
+			gdt_sPositiveTolerance = 1,
+			SphericalDiameter = 2,
+			gdt_sSpherical = 2,
+			gdt_sRectangular = 3,
+			gdt_sSquareTolerance = 4,
+			Absolute = 5,
+		}
+
+		public GdtPositionZoneType ZoneType { get; set; }
+
+		GeoVector _planarZoneVector;
+
+		public void SetPlanarZoneVector(GeoVector vector)
+		{
+			_planarZoneVector = GdtPersist.CopyGeometry(vector);
+		}
+
+		/// <summary>the zone vector that was set, else the direction of the feature (a copy; zero when there is none)</summary>
+		public GeoVector GetResolvedPlanarZoneVector()
+		{
+			return GdtToleranceHelp.Resolve(_planarZoneVector, Feature);
+		}
+	}
+
+	/// <summary>a composite position (pattern-locating upper tier, feature-relating lower tier); not a GdtPosition</summary>
+	public class GdtCompositePosition : GdtWithDatums
+	{
+		public GdtPosition.GdtPositionZoneType ZoneType { get; set; }
+
+		public double ToleranceLowerTier { get; set; }
+
+		public GdtMCM ModifierLowerTier { get; set; }
+
+		public bool PrimaryInLowerTier { get; set; }
+
+		public bool SecondaryInLowerTier { get; set; }
+
+		public bool TertiaryInLowerTier { get; set; }
+
+		public bool IsStatisticalLowerTier { get; set; }
+
+		GeoVector _planarZoneVector;
+
+		public void SetPlanarZoneVector(GeoVector vector)
+		{
+			_planarZoneVector = GdtPersist.CopyGeometry(vector);
+		}
+
+		/// <summary>the zone vector that was set, else the direction of the feature (a copy; zero when there is none)</summary>
+		public GeoVector GetResolvedPlanarZoneVector()
+		{
+			return GdtToleranceHelp.Resolve(_planarZoneVector, Feature);
+		}
+
+		protected override void CheckRules(GdtStandard standard, List<string> messages)
+		{
+			base.CheckRules(standard, messages);
+			if (ToleranceLowerTier < 0.0 || (ToleranceLowerTier == 0.0 && ModifierLowerTier == GdtMCM.Regardless))
+				messages.Add(string.Format("{0} has a lower tier tolerance that is not greater than zero.", GdtToleranceHelp.Label(this)));
+			else if (ToleranceLowerTier > Tolerance)
+				messages.Add(string.Format("{0} has a lower tier tolerance larger than its upper tier tolerance.", GdtToleranceHelp.Label(this)));
+		}
+	}
+
+	/// <summary>compares features and datum frames of two parts</summary>
+	public class GdtPartComparer
+	{
+		const double Tolerance = 1e-6;
+
+		/// <summary>
+		/// Whether two features are the same: both null, or the same type and name with the same doubles (nominal
+		/// geometry and sizes) by their persisted names, each within 1e-6.
+		/// </summary>
+		public bool CompareFeatures(GdtFeature f1, GdtFeature f2)
+		{
+			if (f1 == null || f2 == null) return f1 == null && f2 == null;
+			if (ReferenceEquals(f1, f2)) return true;
+			if (f1.GetType() != f2.GetType() || f1.Name != f2.Name) return false;
+			GdtPersistancePairCollection d1 = f1.GetDoubles();
+			GdtPersistancePairCollection d2 = f2.GetDoubles();
+			if (d1.Count != d2.Count) return false;
+			Dictionary<string, double> values = new Dictionary<string, double>();
+			foreach (GdtPersistancePair pair in d2) values[pair.Name] = Convert.ToDouble(pair.NamedObject);
+			foreach (GdtPersistancePair pair in d1)
+			{
+				double other;
+				if (!values.TryGetValue(pair.Name, out other)) return false;
+				double value = Convert.ToDouble(pair.NamedObject);
+				if (double.IsNaN(value) != double.IsNaN(other)) return false;
+				if (!double.IsNaN(value) && Math.Abs(value - other) > Tolerance) return false;
+			}
+			return true;
+		}
+
+		/// <summary>
+		/// Whether two datum tiers are the same: the same count and, by position, the same datum identifiers,
+		/// modifiers and usages; with a common datum group, the same groups compared the same way. Null counts as empty.
+		/// </summary>
+		public static bool CompareDatums(GdtAppliedDatumCollection dc1, GdtAppliedDatumCollection dc2)
+		{
+			if (dc1 == null) dc1 = new GdtAppliedDatumCollection();
+			if (dc2 == null) dc2 = new GdtAppliedDatumCollection();
+			if (dc1.Count != dc2.Count || dc1.IsUsingCommonDatumGroup != dc2.IsUsingCommonDatumGroup) return false;
+			for (int ii = 0; ii < dc1.Count; ii++)
+			{
+				if (!SameDatum(dc1[ii], dc2[ii])) return false;
+			}
+			if (dc1.IsUsingCommonDatumGroup)
+			{
+				if (dc1.CommonDatumGroup.Count != dc2.CommonDatumGroup.Count || dc1.CommonDatumGroup.Usage != dc2.CommonDatumGroup.Usage) return false;
+				for (int ii = 0; ii < dc1.CommonDatumGroup.Count; ii++)
+				{
+					GdtCommonDatumGroup g1 = dc1.CommonDatumGroup[ii];
+					GdtCommonDatumGroup g2 = dc2.CommonDatumGroup[ii];
+					if (g1.Count != g2.Count || g1.Usage != g2.Usage) return false;
+					for (int jj = 0; jj < g1.Count; jj++)
+					{
+						if (!SameDatum(g1[jj], g2[jj])) return false;
+					}
+				}
+			}
+			return true;
+		}
+
+		static bool SameDatum(GdtAppliedDatum a1, GdtAppliedDatum a2)
+		{
+			if (a1 == null || a2 == null) return a1 == null && a2 == null;
+			string id1 = a1.Datum != null ? a1.Datum.DatumIdentifier : null;
+			string id2 = a2.Datum != null ? a2.Datum.DatumIdentifier : null;
+			return id1 == id2 && a1.Modifier == a2.Modifier && a1.Usage == a2.Usage;
+		}
+	}
+
+	/// <summary>small helpers shared by the tolerance classes</summary>
+	internal static class GdtToleranceHelp
+	{
+		/// <summary>the name of an annotation for messages, or its type name when it has none</summary>
+		public static string Label(GdtAnnotation annotation)
+		{
+			return string.IsNullOrEmpty(annotation.Name) ? annotation.GetType().Name : annotation.Name;
+		}
+
+		/// <summary>the nominal direction of a feature: its angle direction, else its origin direction (invalid when none)</summary>
+		public static GeoUnitVector FeatureDirection(GdtFeature feature)
+		{
+			GeoUnitVector direction = new GeoUnitVector();
+			if (feature == null) return direction;
+			feature.AngleBetweenOriginData(GdtActualNominal.Nominal, direction);
+			if (!direction.IsValid) feature.DistanceBetweenOriginData(GdtActualNominal.Nominal, new GeoPoint(), direction);
+			return direction;
+		}
+
+		/// <summary>a copy of the vector that was set when it is not zero, else the direction of the feature</summary>
+		public static GeoVector Resolve(GeoVector vector, GdtFeature feature)
+		{
+			if (vector != null && vector.Length() > 0.0) return GdtPersist.CopyGeometry(vector);
+			GeoUnitVector direction = FeatureDirection(feature);
+			return new GeoVector(direction.I, direction.J, direction.K);
+		}
+
+		public static void CheckLowerTier(GdtGeometricTolerance tolerance, double lowerTier, List<string> messages)
+		{
+			if (!(lowerTier > 0.0))
+				messages.Add(string.Format("{0} has a lower tier tolerance that is not greater than zero.", Label(tolerance)));
+			else if (lowerTier > tolerance.Tolerance)
+				messages.Add(string.Format("{0} has a lower tier tolerance larger than its upper tier tolerance.", Label(tolerance)));
+		}
+	}
+
+	/// <summary>
+	/// The nominal datum reference frame of a GdtWithDatums, built tier by tier. Each datum becomes an element: a plane
+	/// (point and normal), an axis (point and direction) or a point (with an axis direction when the feature has one);
+	/// a closed slot also carries its longitude, a pattern of holes its common axis and the direction to its first
+	/// member. An element fixes the translations along its constraint directions (a plane's normal, the two directions
+	/// across an axis, all three for a point) that are still free, moving the origin onto it along those directions
+	/// only; and the orientation: the first direction becomes z, the next direction not parallel to z gives x (its part
+	/// across z). An axis parallel to z or a point that adds no translation gives x by its offset from the origin.
+	/// </summary>
+	internal sealed class GdtDatumFrame
+	{
+		const double Eps = 1e-6;
+
+		enum Kind
+		{
+			Plane = 1,
+			Axis = 2,
+			Point = 3,
+			Pattern = 4,
+		}
+
+		sealed class Element
+		{
+			public Kind Kind;
+			public double[] P;
+			public double[] D;
+			public double[] L;
+			public bool IsPattern;
+		}
+
+		// two tiers: case by (primary kind, secondary kind); three tiers: by (secondary kind, tertiary kind); kinds in
+		// the order plane, axis, point, pattern. The case numbers follow the _datumCase exceptions of V.14 (points
+		// among the datums 22-26, 29, 215 / 32-35, 310, 316; patterns 214, 220 / 312, 317) and V.3 (28 and 311: a
+		// plane after an axis, re-initialised along the frame's x).
+		static readonly int[,] TwoTiers = { { 1, 7, 2, 14 }, { 8, 10, 3, 20 }, { 4, 5, 6, 15 }, { 11, 12, 9, 13 } };
+		static readonly int[,] ThreeTiers = { { 1, 6, 2, 12 }, { 11, 7, 3, 17 }, { 4, 5, 10, 15 }, { 8, 9, 16, 13 } };
+
+		double[] _origin;
+		readonly List<double[]> _fixed = new List<double[]>();
+		double[] _z;
+		double[] _x;
+
+		public bool IsValid { get; private set; }
+
+		public int DatumClass { get; private set; } = -1;
+
+		public bool HasZ
+		{
+			get { return _z != null; }
+		}
+
+		public bool HasX
+		{
+			get { return _x != null; }
+		}
+
+		/// <summary>the number of constrained degrees of freedom</summary>
+		public int Dofs
+		{
+			get { return _fixed.Count + (_z != null ? 2 : 0) + (_x != null ? 1 : 0); }
+		}
+
+		/// <summary>the applied datums of a tier: its own, then those of its common datum groups when it uses them</summary>
+		public static List<GdtAppliedDatum> TierDatums(GdtAppliedDatumCollection tier)
+		{
+			List<GdtAppliedDatum> list = new List<GdtAppliedDatum>();
+			if (tier == null) return list;
+			for (int ii = 0; ii < tier.Count; ii++)
+			{
+				if (tier[ii] != null) list.Add(tier[ii]);
+			}
+			if (tier.IsUsingCommonDatumGroup)
+			{
+				for (int ii = 0; ii < tier.CommonDatumGroup.Count; ii++)
+				{
+					GdtCommonDatumGroup group = tier.CommonDatumGroup[ii];
+					for (int jj = 0; jj < group.Count; jj++)
+					{
+						if (group[jj] != null) list.Add(group[jj]);
+					}
+				}
+			}
+			return list;
+		}
+
+		public static GdtDatumFrame Build(GdtWithDatums tolerance)
+		{
+			GdtDatumFrame frame = new GdtDatumFrame();
+			GdtAppliedDatumCollection[] tiers = { tolerance.GetPrimaryDatums(), tolerance.GetSecondaryDatums(), tolerance.GetTertiaryDatums() };
+			List<Kind> kinds = new List<Kind>();
+			bool gap = false;
+			foreach (GdtAppliedDatumCollection tier in tiers)
+			{
+				List<GdtAppliedDatum> datums = TierDatums(tier);
+				if (datums.Count == 0)
+				{
+					gap = true;
+					continue;
+				}
+				if (gap) return frame;
+				bool contributes = false;
+				Kind kind = 0;
+				foreach (GdtAppliedDatum applied in datums)
+				{
+					Element element = ElementOf(applied);
+					if (element == null) return frame;
+					if (kind == 0) kind = element.IsPattern ? Kind.Pattern : element.Kind;
+					if (frame.Apply(element)) contributes = true;
+				}
+				if (!contributes) return frame;
+				kinds.Add(kind);
+			}
+			if (kinds.Count == 0) return frame;
+			frame.IsValid = true;
+			frame.DatumClass = ClassOf(kinds);
+			return frame;
+		}
+
+		/// <summary>the number of tiers followed by the case number of their kinds (e.g. "2" and "8" give 28)</summary>
+		static int ClassOf(List<Kind> kinds)
+		{
+			int number;
+			if (kinds.Count == 1) number = (int)kinds[0];
+			else if (kinds.Count == 2) number = TwoTiers[(int)kinds[0] - 1, (int)kinds[1] - 1];
+			else number = ThreeTiers[(int)kinds[1] - 1, (int)kinds[2] - 1];
+			return int.Parse(kinds.Count.ToString() + number.ToString());
+		}
+
+		static double[] Vec(GeoPoint p)
+		{
+			return new double[] { p.X, p.Y, p.Z };
+		}
+
+		static double[] Unit(double i, double j, double k)
+		{
+			double len = Math.Sqrt(i * i + j * j + k * k);
+			if (!(len > 1e-12) || double.IsInfinity(len)) return null;
+			return new double[] { i / len, j / len, k / len };
+		}
+
+		static double[] Unit(double[] v)
+		{
+			return v == null ? null : Unit(v[0], v[1], v[2]);
+		}
+
+		static double[] Unit(GeoUnitVector u)
+		{
+			return u != null && u.IsValid ? Unit(u.I, u.J, u.K) : null;
+		}
+
+		static double Dot(double[] a, double[] b)
+		{
+			return a[0] * b[0] + a[1] * b[1] + a[2] * b[2];
+		}
+
+		static double[] Cross(double[] a, double[] b)
+		{
+			return new double[] { a[1] * b[2] - a[2] * b[1], a[2] * b[0] - a[0] * b[2], a[0] * b[1] - a[1] * b[0] };
+		}
+
+		static double[] Sub(double[] a, double[] b)
+		{
+			return new double[] { a[0] - b[0], a[1] - b[1], a[2] - b[2] };
+		}
+
+		static double Length(double[] a)
+		{
+			return Math.Sqrt(Dot(a, a));
+		}
+
+		/// <summary>a unit vector across v (GeoVector.PerpVector)</summary>
+		static double[] Perp(double[] v)
+		{
+			GeoVector perp = new GeoVector(v[0], v[1], v[2]).PerpVector();
+			return Unit(perp.I, perp.J, perp.K);
+		}
+
+		/// <summary>the part of v across the unit vector n</summary>
+		static double[] Across(double[] v, double[] n)
+		{
+			double d = Dot(v, n);
+			return new double[] { v[0] - d * n[0], v[1] - d * n[1], v[2] - d * n[2] };
+		}
+
+		/// <summary>the part of v that is not along the fixed translations</summary>
+		double[] Residual(double[] v)
+		{
+			double[] r = (double[])v.Clone();
+			foreach (double[] t in _fixed) r = Across(r, t);
+			return r;
+		}
+
+		/// <summary>the datum of an applied datum as a frame element; null when it has no feature or no nominal geometry</summary>
+		static Element ElementOf(GdtAppliedDatum applied)
+		{
+			GdtFeature feature = applied.Datum != null ? applied.Datum.Feature : null;
+			if (feature == null) return null;
+
+			GdtSimpleClosedSlot slot = feature as GdtSimpleClosedSlot;
+			GeoClosedSlot nomSlot = slot != null ? slot.GetNomClosedSlot() : null;
+			if (nomSlot != null)
+			{
+				double[] depth = Unit(nomSlot.I, nomSlot.J, nomSlot.K);
+				double[] longitude = Unit(nomSlot.LongitudeI, nomSlot.LongitudeJ, nomSlot.LongitudeK);
+				double[] centre = { nomSlot.X, nomSlot.Y, nomSlot.Z };
+				// a slot used as a sliced dimension is the mid plane across its width
+				if (applied.Usage == GdtAppliedDatum.GdtDatumUsage.slicedDimension && depth != null && longitude != null)
+				{
+					double[] across = Unit(Cross(depth, longitude));
+					if (across != null) return new Element { Kind = Kind.Plane, P = centre, D = across };
+				}
+				Element slotElement = OriginElement(feature);
+				if (slotElement != null) slotElement.L = longitude;
+				return slotElement;
+			}
+
+			if (feature is GdtPattern)
+			{
+				Element pattern = PatternElement(feature as IGdtSubFeatures);
+				if (pattern != null) return pattern;
+			}
+			return OriginElement(feature);
+		}
+
+		/// <summary>the element of a feature's nominal origin data</summary>
+		static Element OriginElement(GdtFeature feature)
+		{
+			GeoPoint point = new GeoPoint();
+			GeoUnitVector direction = new GeoUnitVector();
+			GdtFeature.GdtDistanceBetweenOriginType type = feature.DistanceBetweenOriginData(GdtActualNominal.Nominal, point, direction);
+			double[] d = Unit(direction);
+			if (d == null && type != GdtFeature.GdtDistanceBetweenOriginType.kPointMethod)
+			{
+				GeoUnitVector angle = new GeoUnitVector();
+				feature.AngleBetweenOriginData(GdtActualNominal.Nominal, angle);
+				d = Unit(angle);
+			}
+			double[] p = Vec(point);
+			if (double.IsNaN(p[0] + p[1] + p[2]) || double.IsInfinity(p[0] + p[1] + p[2])) return null;
+			switch (type)
+			{
+				case GdtFeature.GdtDistanceBetweenOriginType.DistanceBetweenOriginPlanes:
+					return d == null ? null : new Element { Kind = Kind.Plane, P = p, D = d };
+				case GdtFeature.GdtDistanceBetweenOriginType.DistanceBetweenOriginLines:
+					return d == null ? null : new Element { Kind = Kind.Axis, P = p, D = d };
+				case GdtFeature.GdtDistanceBetweenOriginType.kPointMethod:
+					// the vector of a point feature is its surface normal, not an axis: a point datum only fixes translations
+					return new Element { Kind = Kind.Point, P = p, D = feature is GdtSimplePoint ? null : d };
+				default:
+					return null;
+			}
+		}
+
+		/// <summary>a pattern of at least two members: their centroid, their common direction and the direction to the first</summary>
+		static Element PatternElement(IGdtSubFeatures pattern)
+		{
+			if (pattern == null) return null;
+			GdtAppliedFeatureCollection subs = pattern.GetSubFeatures();
+			List<Element> members = new List<Element>();
+			for (int ii = 0; subs != null && ii < subs.Count; ii++)
+			{
+				Element member = subs[ii] != null && subs[ii].Feature != null ? OriginElement(subs[ii].Feature) : null;
+				if (member != null) members.Add(member);
+			}
+			if (members.Count < 2) return null;
+			double[] centroid = new double[3];
+			foreach (Element member in members)
+			{
+				for (int kk = 0; kk < 3; kk++) centroid[kk] += member.P[kk] / members.Count;
+			}
+			Element first = members[0];
+			Kind kind = first.Kind == Kind.Point ? (first.D != null ? Kind.Axis : Kind.Point) : first.Kind;
+			return new Element { Kind = kind, P = centroid, D = first.D, L = Unit(Sub(first.P, centroid)), IsPattern = true };
+		}
+
+		/// <summary>applies an element; whether it constrained a degree of freedom that was free</summary>
+		bool Apply(Element e)
+		{
+			int before = Dofs;
+			int translationsBefore = _fixed.Count;
+			double[] offset = _origin != null ? Sub(e.P, _origin) : null;
+			switch (e.Kind)
+			{
+				case Kind.Plane:
+					Orient(e.D);
+					Translate(e.P, new double[][] { e.D });
+					break;
+				case Kind.Axis:
+				{
+					bool parallel = _z != null && Length(Across(e.D, _z)) <= Eps;
+					Orient(e.D);
+					double[] u = Perp(e.D);
+					Translate(e.P, new double[][] { u, Cross(e.D, u) });
+					if (parallel && _x == null && _fixed.Count == translationsBefore && offset != null) OrientByOffset(offset);
+					break;
+				}
+				default:
+					if (e.D != null) Orient(e.D);
+					Translate(e.P, new double[][] { new double[] { 1, 0, 0 }, new double[] { 0, 1, 0 }, new double[] { 0, 0, 1 } });
+					if (_fixed.Count == translationsBefore && offset != null) OrientByOffset(offset);
+					break;
+			}
+			if (e.L != null && _z != null && _x == null) OrientAcross(e.L);
+			return Dofs > before;
+		}
+
+		/// <summary>a direction: z when there is none, else x from its part across z</summary>
+		void Orient(double[] d)
+		{
+			if (_z == null) _z = d;
+			else if (_x == null) OrientAcross(d);
+		}
+
+		void OrientAcross(double[] d)
+		{
+			double[] r = Across(d, _z);
+			if (Length(r) > Eps) _x = Unit(r);
+		}
+
+		/// <summary>the offset of an element from the origin: z when there is none, else x from its part across z</summary>
+		void OrientByOffset(double[] offset)
+		{
+			if (_z == null)
+			{
+				if (Length(offset) > Eps) _z = Unit(offset);
+			}
+			else if (_x == null) OrientAcross(offset);
+		}
+
+		/// <summary>fixes the free translations along the constraint directions n of an element through p</summary>
+		void Translate(double[] p, double[][] directions)
+		{
+			if (_origin == null) _origin = (double[])p.Clone();
+			foreach (double[] n in directions)
+			{
+				if (n == null) continue;
+				double[] r = Residual(n);
+				if (Length(r) <= Eps) continue;
+				r = Unit(r);
+				double step = Dot(n, Sub(p, _origin)) / Dot(n, r);
+				for (int kk = 0; kk < 3; kk++) _origin[kk] += step * r[kk];
+				_fixed.Add(r);
+			}
+		}
+
+		double[] ZAxis()
+		{
+			return _z ?? new double[] { 0, 0, 1 };
+		}
+
+		double[] XAxis()
+		{
+			return _x ?? Perp(ZAxis());
+		}
+
+		/// <summary>whether the translation along axis 0 (x), 1 (y) or 2 (z) of the frame is constrained</summary>
+		public bool IsTranslationFixed(int axis)
+		{
+			if (_fixed.Count == 0) return false;
+			double[] z = ZAxis();
+			double[] x = XAxis();
+			double[] a = axis == 0 ? x : axis == 1 ? Cross(z, x) : z;
+			return Length(Residual(a)) <= Eps;
+		}
+
+		public GeoTransform ToTransform()
+		{
+			double[] z = ZAxis();
+			double[] x = XAxis();
+			double[] y = Cross(z, x);
+			GeoTransform transform = new GeoTransform();
+			transform.Transform(new GeoPoint(_origin[0], _origin[1], _origin[2]), new GeoVector(x[0], x[1], x[2]), new GeoVector(y[0], y[1], y[2]));
+			return transform;
+		}
+	}
+}
