@@ -309,6 +309,9 @@ namespace MidaVex.GdtAnalysisSupport
 					_name = doc.Name;
 
 					_blockTolerances = doc.BlockTolerances;
+					// The loaded part's collections now belong to this part: its finalizer must
+					// not close them.
+					GC.SuppressFinalize(doc);
 				}
 				sr.Close();
 			}
@@ -1307,6 +1310,8 @@ namespace MidaVex.GdtAnalysisSupport
 			bool commit = false;
 			if (_rollBackPart != null)
 			{
+				// The snapshot is closed when it is dropped, as CompareTo closes its clones.
+				_rollBackPart.Close();
 				_rollBackPart = null;
 				commit = true;
 			}
@@ -1327,6 +1332,7 @@ namespace MidaVex.GdtAnalysisSupport
 				// Close empties this part before the saved clone is copied back in. Without it,
 				// the restored features and annotations would be added next to the current ones.
 				rolled = CopyTo(_rollBackPart, this);
+				_rollBackPart.Close();
 				_rollBackPart = null;
 			}
 			return rolled;
