@@ -660,31 +660,15 @@ namespace MidaVex.GdtAnalysis
 	/// <summary>compares features and datum frames of two parts</summary>
 	public class GdtPartComparer
 	{
-		const double Tolerance = 1e-6;
-
 		/// <summary>
-		/// Whether two features are the same: both null, or the same type and name with the same doubles (nominal
-		/// geometry and sizes) by their persisted names, each within 1e-6.
+		/// Whether two features are the same feature of their parts: both null, or the same type and name. Their geometry is
+		/// not compared: a feature that moved is still the same feature (the annotation comparer reports the changed nominal
+		/// on its own and takes features that do not match as the ends of a dimension drawn the other way round).
 		/// </summary>
 		public bool CompareFeatures(GdtFeature f1, GdtFeature f2)
 		{
 			if (f1 == null || f2 == null) return f1 == null && f2 == null;
-			if (ReferenceEquals(f1, f2)) return true;
-			if (f1.GetType() != f2.GetType() || f1.Name != f2.Name) return false;
-			GdtPersistancePairCollection d1 = f1.GetDoubles();
-			GdtPersistancePairCollection d2 = f2.GetDoubles();
-			if (d1.Count != d2.Count) return false;
-			Dictionary<string, double> values = new Dictionary<string, double>();
-			foreach (GdtPersistancePair pair in d2) values[pair.Name] = Convert.ToDouble(pair.NamedObject);
-			foreach (GdtPersistancePair pair in d1)
-			{
-				double other;
-				if (!values.TryGetValue(pair.Name, out other)) return false;
-				double value = Convert.ToDouble(pair.NamedObject);
-				if (double.IsNaN(value) != double.IsNaN(other)) return false;
-				if (!double.IsNaN(value) && Math.Abs(value - other) > Tolerance) return false;
-			}
-			return true;
+			return f1.GetType() == f2.GetType() && f1.Name == f2.Name;
 		}
 
 		/// <summary>
