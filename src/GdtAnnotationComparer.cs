@@ -1044,7 +1044,7 @@ namespace MidaVex.GdtAnalysisSupport
 			{
 				GdtAngleBetween angle1 = first as GdtAngleBetween;
 				GdtAngleBetween angle2 = second as GdtAngleBetween;
-				if ((angle1.Feature != null) && (angle2.Feature != null) && angle1.Feature.UserAttribute != angle2.Feature.UserAttribute)
+				if ((angle1.OriginFeature != null) && (angle2.OriginFeature != null) && angle1.OriginFeature.UserAttribute != angle2.OriginFeature.UserAttribute)
 				{
 					_diffs.Add(new GdtAnnotationAttribute(GdtAnnotationAttributes.DimensionsOriginFeatureUserAttribute, "", ""));
 					_diffs[_diffs.Count - 1].IsAngle = true;
