@@ -89,6 +89,16 @@ namespace GdtExample
 			Console.WriteLine("CompareTo: {0}", same ? "the same part" : "different");
 			foreach (string message in messages) Console.WriteLine("  " + message);
 
+			// compare the position with a changed copy of it (the one read back) and print the differences
+			GdtPosition changed = read.Annotations[position.Name] as GdtPosition;
+			changed.Tolerance = 0.3;
+			changed.Modifier = GdtMCM.Maximum;
+			GdtAnnotationComparer comparer = new GdtAnnotationComparer();
+			bool equal = comparer.Compare(position, changed);
+			Console.WriteLine("Compare {0} with a changed copy: {1}", position.Name, equal ? "equal" : "different");
+			foreach (GdtAnnotationAttribute difference in comparer.Differences)
+				Console.WriteLine("  {0}: {1} / {2}", difference.DifferenceType, difference.Annotation1Value, difference.Annotation2Value);
+
 			read.Close();
 			part.Close();
 		}
