@@ -294,8 +294,8 @@ namespace MidaVex.GdtAnalysisSupport
 		}
 
 		/// <summary>
-		/// The value is passed straight through as the cone's full angle. The angle annotation and
-		/// FullAngle have to use the same angle convention for this to hold.
+		/// The mean angle (degrees, like every angle annotation) becomes the cone's full angle,
+		/// which is held in radians.
 		/// </summary>
 		private void FixSizeConeAngle(GdtVerifiedFeature vf, GdtConeAngle tol)
 		{
@@ -502,7 +502,7 @@ namespace MidaVex.GdtAnalysisSupport
 		private void FixSizeCone(GdtCone feat, double nom)
 		{
 			GeoCone nomCone = feat.GetNomCone();
-			nomCone.XYZIJKA(nomCone.X, nomCone.Y, nomCone.Z, nomCone.I, nomCone.J, nomCone.K, nom);
+			nomCone.XYZIJKA(nomCone.X, nomCone.Y, nomCone.Z, nomCone.I, nomCone.J, nomCone.K, nom * Math.PI / 180.0);
 			feat.SetNomCone(nomCone);
 		}
 
@@ -550,7 +550,7 @@ namespace MidaVex.GdtAnalysisSupport
 
 		private void FixSizeFillet(GdtFillet feat, double nom)
 		{
-			feat.Radius = nom;
+			feat.Radius = nom / 2.0;
 		}
 
 		/// <summary>
