@@ -99,6 +99,13 @@ namespace GdtExample
 			foreach (GdtAnnotationAttribute difference in comparer.Differences)
 				Console.WriteLine("  {0}: {1} / {2}", difference.DifferenceType, difference.Annotation1Value, difference.Annotation2Value);
 
+			// the median (mean-condition) model: each size moved to the middle of its band
+			GdtPart median = part.CreateMedianModel();
+			Console.WriteLine("Median model: {0} radius {1:0.###}", hole.Name, ((GdtCylinder)median.Features[hole.Name]).GetNomCylinder().R);
+			GdtDiameter medianDiameter = (GdtDiameter)median.Annotations[diameter.Name];
+			Console.WriteLine("  {0}: {1:0.###} +{2:0.###}/{3:0.###}", medianDiameter.Name, medianDiameter.Nominal, medianDiameter.PlusTolerance, medianDiameter.MinusTolerance);
+			median.Close();
+
 			read.Close();
 			part.Close();
 		}
