@@ -1153,27 +1153,27 @@ namespace MidaVex.GdtAnalysis
 			return double.NaN;
 		}
 
+		/// <summary>the nominal shape of an ellipse, closed slot or notch (null for other features)</summary>
+		static GeoOblong Oblong(GdtFeature feature)
+		{
+			if (feature is GdtSimpleEllipse) return ((GdtSimpleEllipse)feature).GetNomEllipse();
+			if (feature is GdtSimpleClosedSlot) return ((GdtSimpleClosedSlot)feature).GetNomClosedSlot();
+			if (feature is GdtSimpleNotch) return ((GdtSimpleNotch)feature).GetNomNotch();
+			return null;
+		}
+
 		/// <summary>the nominal length of an ellipse, closed slot or notch (NaN for other features)</summary>
 		public static double ShapeLength(GdtFeature feature)
 		{
-			GeoEllipse ellipse = feature is GdtSimpleEllipse ? ((GdtSimpleEllipse)feature).GetNomEllipse() : null;
-			if (ellipse != null) return ellipse.Length;
-			GeoClosedSlot slot = feature is GdtSimpleClosedSlot ? ((GdtSimpleClosedSlot)feature).GetNomClosedSlot() : null;
-			if (slot != null) return slot.Length;
-			GeoNotch notch = feature is GdtSimpleNotch ? ((GdtSimpleNotch)feature).GetNomNotch() : null;
-			if (notch != null) return notch.Length;
-			return double.NaN;
+			GeoOblong oblong = Oblong(feature);
+			return oblong != null ? oblong.Length : double.NaN;
 		}
 
 		/// <summary>the nominal width of an ellipse, closed or open slot, notch or compound width (NaN for other features)</summary>
 		public static double ShapeWidth(GdtFeature feature)
 		{
-			GeoEllipse ellipse = feature is GdtSimpleEllipse ? ((GdtSimpleEllipse)feature).GetNomEllipse() : null;
-			if (ellipse != null) return ellipse.Width;
-			GeoClosedSlot slot = feature is GdtSimpleClosedSlot ? ((GdtSimpleClosedSlot)feature).GetNomClosedSlot() : null;
-			if (slot != null) return slot.Width;
-			GeoNotch notch = feature is GdtSimpleNotch ? ((GdtSimpleNotch)feature).GetNomNotch() : null;
-			if (notch != null) return notch.Width;
+			GeoOblong oblong = Oblong(feature);
+			if (oblong != null) return oblong.Width;
 			GeoOpenSlot open = feature is GdtOpenSlot ? ((GdtOpenSlot)feature).GetNomOpenSlot() : null;
 			if (open != null) return open.Width;
 			GeoOpenSlot width = feature is GdtCompoundWidth ? ((GdtCompoundWidth)feature).GetNomCompoundWidth() : null;

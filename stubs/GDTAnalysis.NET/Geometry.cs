@@ -484,9 +484,9 @@ namespace MidaVex.Geometry
 	}
 
 	/// <summary>
-	/// An ellipse: centre, normal, longitude (major axis) direction, length and width.
+	/// An elongated planar shape: centre, normal, longitude (long axis) direction, length and width.
 	/// </summary>
-	public class GeoEllipse
+	public abstract class GeoOblong
 	{
 		public double X { get; private set; }
 		public double Y { get; private set; }
@@ -499,10 +499,6 @@ namespace MidaVex.Geometry
 		public double LongitudeK { get; private set; }
 		public double Length { get; private set; }
 		public double Width { get; private set; }
-
-		public GeoEllipse()
-		{
-		}
 
 		public void XYZIJK(double x, double y, double z, double i, double j, double k, double li, double lj, double lk, double length, double width)
 		{
@@ -521,81 +517,31 @@ namespace MidaVex.Geometry
 	}
 
 	/// <summary>
-	/// A closed slot: type code, centre, normal, longitude direction, length and width.
+	/// An ellipse: the longitude is its major axis.
 	/// </summary>
-	public class GeoClosedSlot
+	public class GeoEllipse : GeoOblong
+	{
+	}
+
+	/// <summary>
+	/// A closed slot, with its type code.
+	/// </summary>
+	public class GeoClosedSlot : GeoOblong
 	{
 		public int Type { get; private set; }
-		public double X { get; private set; }
-		public double Y { get; private set; }
-		public double Z { get; private set; }
-		public double I { get; private set; }
-		public double J { get; private set; }
-		public double K { get; private set; }
-		public double LongitudeI { get; private set; }
-		public double LongitudeJ { get; private set; }
-		public double LongitudeK { get; private set; }
-		public double Length { get; private set; }
-		public double Width { get; private set; }
-
-		public GeoClosedSlot()
-		{
-		}
 
 		public void XYZIJK(int type, double x, double y, double z, double i, double j, double k, double li, double lj, double lk, double length, double width)
 		{
 			Type = type;
-			X = x;
-			Y = y;
-			Z = z;
-			I = i;
-			J = j;
-			K = k;
-			LongitudeI = li;
-			LongitudeJ = lj;
-			LongitudeK = lk;
-			Length = length;
-			Width = width;
+			XYZIJK(x, y, z, i, j, k, li, lj, lk, length, width);
 		}
 	}
 
 	/// <summary>
-	/// A notch: type code, position, normal, longitude direction, length and width.
+	/// A notch (a slot open at one end), with its type code.
 	/// </summary>
-	public class GeoNotch
+	public class GeoNotch : GeoClosedSlot
 	{
-		public int Type { get; private set; }
-		public double X { get; private set; }
-		public double Y { get; private set; }
-		public double Z { get; private set; }
-		public double I { get; private set; }
-		public double J { get; private set; }
-		public double K { get; private set; }
-		public double LongitudeI { get; private set; }
-		public double LongitudeJ { get; private set; }
-		public double LongitudeK { get; private set; }
-		public double Length { get; private set; }
-		public double Width { get; private set; }
-
-		public GeoNotch()
-		{
-		}
-
-		public void XYZIJK(int type, double x, double y, double z, double i, double j, double k, double li, double lj, double lk, double length, double width)
-		{
-			Type = type;
-			X = x;
-			Y = y;
-			Z = z;
-			I = i;
-			J = j;
-			K = k;
-			LongitudeI = li;
-			LongitudeJ = lj;
-			LongitudeK = lk;
-			Length = length;
-			Width = width;
-		}
 	}
 
 	/// <summary>

@@ -329,8 +329,10 @@ namespace MidaVex.GdtAnalysis
 		{
 			if (geometry == null) return null;
 			T copy = (T)Activator.CreateInstance(geometry.GetType());
-			foreach (FieldInfo f in geometry.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
-				f.SetValue(copy, f.GetValue(geometry));
+			FieldInfo[] fields;
+			string[] names;
+			Fields(geometry.GetType(), out fields, out names);
+			foreach (FieldInfo f in fields) f.SetValue(copy, f.GetValue(geometry));
 			return copy;
 		}
 
