@@ -89,6 +89,16 @@ namespace GdtExample
 			Console.WriteLine("CompareTo: {0}", same ? "the same part" : "different");
 			foreach (string message in messages) Console.WriteLine("  " + message);
 
+			// verify the part: its messages and what each feature has controlled, in the order it is solved
+			GdtSinglePartToleranceVerification verification = new GdtSinglePartToleranceVerification(part);
+			verification.Verify();
+			Console.WriteLine("Verification: {0} message(s)", verification.Messages.Count);
+			foreach (string message in verification.Messages) Console.WriteLine("  " + message);
+			foreach (GdtVerifiedFeature verified in verification.SortedFeatures)
+				Console.WriteLine("  {0}: x {1}, y {2}, z {3}, rx {4}, ry {5}, rz {6}, size {7}, form {8}", verified.Feature.Name,
+					verified.XControlled, verified.YControlled, verified.ZControlled, verified.RxControlled, verified.RyControlled, verified.RzControlled,
+					verified.SizeControlled, verified.FormControlled);
+
 			// compare the position with a changed copy of it (the one read back) and print the differences
 			GdtPosition changed = read.Annotations[position.Name] as GdtPosition;
 			changed.Tolerance = 0.3;
