@@ -54,19 +54,18 @@ namespace MidaVex.GdtAnalysis
 		}
 	}
 
+	/// <summary>
+	/// The hooks around a serialization. The core has nothing to prepare or release for it: an object is keyed by its
+	/// COM interface pointer, which stays the same while the object lives.
+	/// </summary>
 	public static class GDTAnalysis
 	{
-		/// <summary>Depth of the serializations in progress.</summary>
-		public static int SerializeDepth { get; private set; }
-
 		public static void OnBeforeSerialize()
 		{
-			SerializeDepth++;
 		}
 
 		public static void OnAfterSerialize()
 		{
-			if (SerializeDepth > 0) SerializeDepth--;
 		}
 	}
 
