@@ -35,20 +35,18 @@ namespace MidaVex.GdtAnalysis
 			Unilateral = 2,
 			/// <summary>the stored UpperLimit and LowerLimit</summary>
 			Limits = 3,
-			/// <summary>a nominal without tolerance</summary>
+			/// <summary>a nominal with its plus and minus values (as GdtAnnotationComparer compares them)</summary>
 			Nominal = 4,
-			/// <summary>a basic (theoretically exact) dimension</summary>
-			Basic = 5,
 			/// <summary>toleranced by the part's block tolerances</summary>
-			InBlock = 6,
-			OutBlock = 7,
+			InBlock = 5,
+			OutBlock = 6,
 			/// <summary>ISO 286 fit of a shaft (LimitsAndFitsOdCode) or a hole (LimitsAndFitsIdCode)</summary>
-			LimitsAndFits_OD = 8,
-			LimitsAndFits_ID = 9,
-			Statistical = 10,
-			StackMin = 11,
-			StackMax = 12,
-			StackMean = 13,
+			LimitsAndFits_OD = 7,
+			LimitsAndFits_ID = 8,
+			Statistical = 9,
+			StackMin = 10,
+			StackMax = 11,
+			StackMean = 12,
 		}
 
 		/// <summary>how a dimension applied to a pattern applies to its members</summary>
@@ -152,9 +150,6 @@ namespace MidaVex.GdtAnalysis
 			{
 			case GdtDimensionType.Limits:
 				return UpperLimit;
-			case GdtDimensionType.Nominal:
-			case GdtDimensionType.Basic:
-				return LimitNominal();
 			case GdtDimensionType.InBlock:
 			case GdtDimensionType.OutBlock:
 				return LimitNominal() + BlockValue();
@@ -171,9 +166,6 @@ namespace MidaVex.GdtAnalysis
 			{
 			case GdtDimensionType.Limits:
 				return LowerLimit;
-			case GdtDimensionType.Nominal:
-			case GdtDimensionType.Basic:
-				return LimitNominal();
 			case GdtDimensionType.InBlock:
 			case GdtDimensionType.OutBlock:
 				return LimitNominal() - BlockValue();
@@ -187,7 +179,7 @@ namespace MidaVex.GdtAnalysis
 		protected override void CheckRules(GdtStandard standard, List<string> messages)
 		{
 			base.CheckRules(standard, messages);
-			if (Type == GdtDimensionType.Nominal || Type == GdtDimensionType.Basic) return;
+			if (Type == GdtDimensionType.Nominal) return;
 			if (!(GetUpperLimit() > GetLowerLimit()))
 				messages.Add(string.Format("{0} has an upper limit that is not above its lower limit.", GdtDimensionMath.Label(this)));
 		}

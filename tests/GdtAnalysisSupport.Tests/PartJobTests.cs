@@ -143,6 +143,47 @@ namespace MidaVex.GdtAnalysisSupport.Tests
 		}
 
 		[Fact]
+		public void DimensionLimits_FollowTheTypeAndThePartsBlockTolerances()
+		{
+			GdtPlane top;
+			GdtCylinder hole;
+			GdtPart part = SmallPart(out top, out hole);
+			part.BlockTolerances.OnePlace = 0.3;
+			part.BlockTolerances.Angular = 1;
+			GdtDiameter inBlock = PartBuilder.Dimension<GdtDiameter>(part, hole, "Diameter2", 10, 0, 0);
+			inBlock.Type = GdtDimensionTolerance.GdtDimensionType.InBlock;
+			inBlock.BlockToleranceDecimalPlaces = 1;
+			GdtPlane side = PartBuilder.Plane(part, "Side", 0, 0, 0, 1, 0, 0);
+			GdtAngleBetween angle = PartBuilder.Dimension<GdtAngleBetween>(part, side, "Angle1", 90, 0, 0);
+			angle.OriginFeature = top;
+			angle.Type = GdtDimensionTolerance.GdtDimensionType.OutBlock;
+			GdtDiameter limits = PartBuilder.Dimension<GdtDiameter>(part, hole, "Diameter3", 10, 0, 0);
+			limits.Type = GdtDimensionTolerance.GdtDimensionType.Limits;
+			limits.UpperLimit = 10.4;
+			limits.LowerLimit = 10.1;
+
+			Assert.Equal(new[] { 10.3, 9.7 }, new[] { inBlock.GetUpperLimit(), inBlock.GetLowerLimit() });
+			Assert.Equal(new[] { 91.0, 89.0 }, new[] { angle.GetUpperLimit(), angle.GetLowerLimit() });
+			Assert.Equal(new[] { 10.4, 10.1 }, new[] { limits.GetUpperLimit(), limits.GetLowerLimit() });
+
+			string file = Path.GetTempFileName();
+			try
+			{
+				part.WriteXml(file);
+				GdtPart read = NewPart();
+				read.ReadXml(file);
+				GdtDiameter readInBlock = (GdtDiameter)read.Annotations["Diameter2"];
+				Assert.Same(read.BlockTolerances, readInBlock.BlockTolerances);
+				Assert.Equal(10.3, readInBlock.GetUpperLimit(), 9);
+				Assert.Equal(10.1, ((GdtDiameter)read.Annotations["Diameter3"]).GetLowerLimit(), 9);
+			}
+			finally
+			{
+				File.Delete(file);
+			}
+		}
+
+		[Fact]
 		public void J3_BinaryFormat_KeepsFeatureKindsGeometryAndReferences()
 		{
 			GdtPlane top;
@@ -176,6 +217,20 @@ namespace MidaVex.GdtAnalysisSupport.Tests
 			Assert.Same(read.Features["Top"], readEdge.GetPlaneFeature1().Feature);
 			Assert.Same(read.Features["Side"], readEdge.GetPlaneFeature2().Feature);
 			Assert.Equal(1, Math.Abs(readEdge.GetNomLine().J), 9);
+		}
+
+		[Fact]
+		public void J3_ComStream_WritesAndReadsThePart()
+		{
+			GdtPlane top;
+			GdtCylinder hole;
+			GdtPart part = SmallPart(out top, out hole);
+			MemoryStreamIStream stream = new MemoryStreamIStream();
+			GdtBinaryPersistance persistance = new GdtBinaryPersistance();
+			Assert.True(persistance.GdtBinarySerialize(stream, part));
+			stream.Data.Position = 0;
+			GdtPart read = Track(Assert.IsType<GdtPart>(persistance.GdtBinaryDeSerialize(stream)));
+			AssertSameAsSmallPart(read);
 		}
 
 		[Fact]
@@ -241,6 +296,67 @@ namespace MidaVex.GdtAnalysisSupport.Tests
 			List<object> list = new List<object>();
 			foreach (object item in items) list.Add(item);
 			return list;
+		}
+	}
+
+	/// <summary>a COM IStream over a MemoryStream, as a caller hands one in</summary>
+	internal class MemoryStreamIStream : System.Runtime.InteropServices.ComTypes.IStream
+	{
+		public readonly MemoryStream Data = new MemoryStream();
+
+		public void Read(byte[] pv, int cb, IntPtr pcbRead)
+		{
+			int read = Data.Read(pv, 0, cb);
+			if (pcbRead != IntPtr.Zero) System.Runtime.InteropServices.Marshal.WriteInt32(pcbRead, read);
+		}
+
+		public void Write(byte[] pv, int cb, IntPtr pcbWritten)
+		{
+			Data.Write(pv, 0, cb);
+			if (pcbWritten != IntPtr.Zero) System.Runtime.InteropServices.Marshal.WriteInt32(pcbWritten, cb);
+		}
+
+		public void Seek(long dlibMove, int dwOrigin, IntPtr plibNewPosition)
+		{
+			long position = Data.Seek(dlibMove, (SeekOrigin)dwOrigin);
+			if (plibNewPosition != IntPtr.Zero) System.Runtime.InteropServices.Marshal.WriteInt64(plibNewPosition, position);
+		}
+
+		public void SetSize(long libNewSize)
+		{
+			Data.SetLength(libNewSize);
+		}
+
+		public void Stat(out System.Runtime.InteropServices.ComTypes.STATSTG pstatstg, int grfStatFlag)
+		{
+			pstatstg = new System.Runtime.InteropServices.ComTypes.STATSTG();
+			pstatstg.cbSize = Data.Length;
+		}
+
+		public void Commit(int grfCommitFlags)
+		{
+		}
+
+		public void Clone(out System.Runtime.InteropServices.ComTypes.IStream ppstm)
+		{
+			throw new NotSupportedException();
+		}
+
+		public void CopyTo(System.Runtime.InteropServices.ComTypes.IStream pstm, long cb, IntPtr pcbRead, IntPtr pcbWritten)
+		{
+			throw new NotSupportedException();
+		}
+
+		public void LockRegion(long libOffset, long cb, int dwLockType)
+		{
+		}
+
+		public void Revert()
+		{
+		}
+
+		public void UnlockRegion(long libOffset, long cb, int dwLockType)
+		{
 		}
 	}
 }
