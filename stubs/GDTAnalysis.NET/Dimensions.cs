@@ -189,13 +189,13 @@ namespace MidaVex.GdtAnalysis
 			base.CheckRules(standard, messages);
 			if (Type == GdtDimensionType.Nominal || Type == GdtDimensionType.Basic) return;
 			if (!(GetUpperLimit() > GetLowerLimit()))
-				messages.Add(string.Format("{0} has an upper limit that is not above its lower limit.", GdtDimensionMath.Label(this)));
+				messages.Add(string.Format("{0} has an upper limit that is not above its lower limit.", GdtLabel.Of(this)));
 		}
 
 		/// <summary>adds the "has no origin feature" message of the dimensions measured from an origin</summary>
 		internal static void CheckOrigin(GdtAnnotation annotation, GdtFeature origin, List<string> messages)
 		{
-			if (origin == null) messages.Add(string.Format("{0} has no origin feature.", GdtDimensionMath.Label(annotation)));
+			if (origin == null) messages.Add(string.Format("{0} has no origin feature.", GdtLabel.Of(annotation)));
 		}
 	}
 
@@ -348,12 +348,12 @@ namespace MidaVex.GdtAnalysis
 			List<GdtFeature> members = GdtDimensionMath.Members(Feature);
 			GdtFeature lead = _originFeatureIntraFeature;
 			members.Remove(lead);
-			GdtDimensionMath.V3 direction = GdtDimensionMath.V3.Of(GetDirectionVector());
-			GdtDimensionMath.V3 start = GdtDimensionMath.PointOf(lead ?? (members.Count > 0 ? members[0] : null));
+			GdtVector3 direction = GdtVector3.Of(GetDirectionVector());
+			GdtVector3 start = GdtOrigin.NominalPoint(lead ?? (members.Count > 0 ? members[0] : null));
 			List<KeyValuePair<double, GdtFeature>> ordered = new List<KeyValuePair<double, GdtFeature>>();
 			for (int ii = 0; ii < members.Count; ii++)
 			{
-				double at = direction.IsZero ? ii : (GdtDimensionMath.PointOf(members[ii]) - start).Dot(direction);
+				double at = direction.IsZero ? ii : (GdtOrigin.NominalPoint(members[ii]) - start).Dot(direction);
 				ordered.Add(new KeyValuePair<double, GdtFeature>(at, members[ii]));
 			}
 			// stable: members at the same place keep their order
@@ -446,8 +446,8 @@ namespace MidaVex.GdtAnalysis
 		public GeoUnitVector GetDirectionVector()
 		{
 			if (_directionVector != null) return new GeoUnitVector(_directionVector.I, _directionVector.J, _directionVector.K);
-			GdtDimensionMath.V3 origin = GdtDimensionMath.DirectionOf(_originFeature);
-			GdtDimensionMath.V3 feature = GdtDimensionMath.DirectionOf(Feature);
+			GdtVector3 origin = GdtVector3.Of(GdtOrigin.FeatureDirection(_originFeature));
+			GdtVector3 feature = GdtVector3.Of(GdtOrigin.FeatureDirection(Feature));
 			return origin.Cross(feature).Unit().ToUnitVector();
 		}
 
@@ -459,11 +459,11 @@ namespace MidaVex.GdtAnalysis
 		/// <summary>the nominal angle in degrees (0 to 180) between the origin's and the feature's directions</summary>
 		public override double ComputeNominal()
 		{
-			GdtDimensionMath.V3 origin = GdtDimensionMath.DirectionOf(_originFeature);
-			GdtDimensionMath.V3 feature = GdtDimensionMath.DirectionOf(Feature);
+			GdtVector3 origin = GdtVector3.Of(GdtOrigin.FeatureDirection(_originFeature));
+			GdtVector3 feature = GdtVector3.Of(GdtOrigin.FeatureDirection(Feature));
 			if (Dimension == GdtAngleDimension.TwoDim && _directionVector != null)
 			{
-				GdtDimensionMath.V3 axis = GdtDimensionMath.V3.Of(_directionVector).Unit();
+				GdtVector3 axis = GdtVector3.Of(_directionVector).Unit();
 				origin = origin.Across(axis);
 				feature = feature.Across(axis);
 			}
@@ -512,14 +512,14 @@ namespace MidaVex.GdtAnalysis
 		/// </summary>
 		public override double ComputeNominal()
 		{
-			GdtDimensionMath.Origin center = GdtDimensionMath.OriginOf(_centerFeature);
-			GdtDimensionMath.Origin feature = GdtDimensionMath.OriginOf(Feature);
-			GdtDimensionMath.Origin origin = GdtDimensionMath.OriginOf(_originFeature);
+			GdtOrigin center = GdtOrigin.Nominal(_centerFeature);
+			GdtOrigin feature = GdtOrigin.Nominal(Feature);
+			GdtOrigin origin = GdtOrigin.Nominal(_originFeature);
 			if (center == null || feature == null || origin == null || center.Direction.IsZero) return StatedNominal;
-			GdtDimensionMath.V3 axis = center.Direction;
-			GdtDimensionMath.V3 toFeature = (feature.Point - center.Point).Across(axis);
-			GdtDimensionMath.V3 toOrigin;
-			if (origin.Type == GdtFeature.GdtDistanceBetweenOriginType.DistanceBetweenOriginPlanes && !origin.Direction.IsZero)
+			GdtVector3 axis = center.Direction;
+			GdtVector3 toFeature = (feature.Point - center.Point).Across(axis);
+			GdtVector3 toOrigin;
+			if (origin.IsPlane)
 			{
 				toOrigin = axis.Cross(origin.Direction);
 				if (toOrigin.Dot(toFeature) < 0.0) toOrigin = toOrigin * -1.0;
@@ -581,10 +581,10 @@ namespace MidaVex.GdtAnalysis
 		/// <summary>the coordinate of the feature's nominal origin point along the axis</summary>
 		public override double ComputeNominal()
 		{
-			GdtDimensionMath.Origin feature = GdtDimensionMath.OriginOf(Feature);
+			GdtOrigin feature = GdtOrigin.Nominal(Feature);
 			if (feature == null) return StatedNominal;
 			GeoVector axis = ComputeDirectionVector();
-			return feature.Point.Dot(new GdtDimensionMath.V3(axis.I, axis.J, axis.K));
+			return feature.Point.Dot(new GdtVector3(axis.I, axis.J, axis.K));
 		}
 	}
 
@@ -853,12 +853,12 @@ namespace MidaVex.GdtAnalysis
 			GeoCone cone = GdtDimensionMath.ConeOf(_referenceFeature, Feature);
 			GeoPlane plane = GdtDimensionMath.EntryPlaneOf(_referenceFeature, Feature);
 			if (cone == null || plane == null) return StatedNominal;
-			GdtDimensionMath.V3 axis = new GdtDimensionMath.V3(cone.I, cone.J, cone.K).Unit();
-			GdtDimensionMath.V3 normal = new GdtDimensionMath.V3(plane.I, plane.J, plane.K).Unit();
+			GdtVector3 axis = new GdtVector3(cone.I, cone.J, cone.K).UnitKeepingNaN();
+			GdtVector3 normal = new GdtVector3(plane.I, plane.J, plane.K).UnitKeepingNaN();
 			double across = axis.Dot(normal);
 			if (Math.Abs(across) < 1e-12) return StatedNominal;
-			GdtDimensionMath.V3 apex = new GdtDimensionMath.V3(cone.X, cone.Y, cone.Z);
-			double along = (new GdtDimensionMath.V3(plane.X, plane.Y, plane.Z) - apex).Dot(normal) / across;
+			GdtVector3 apex = new GdtVector3(cone.X, cone.Y, cone.Z);
+			double along = (new GdtVector3(plane.X, plane.Y, plane.Z) - apex).Dot(normal) / across;
 			return 2.0 * Math.Abs(along) * Math.Tan(cone.FullAngle / 2.0);
 		}
 	}
@@ -903,127 +903,13 @@ namespace MidaVex.GdtAnalysis
 		}
 	}
 
-	/// <summary>the nominal geometry of the dimensions: origins, directions, distances, angles and sizes of features</summary>
+	/// <summary>the nominal geometry of the dimensions: distances, directions, angles and sizes of features</summary>
 	internal static class GdtDimensionMath
 	{
-		internal struct V3
+		public static double AngleDegrees(GdtVector3 a, GdtVector3 b)
 		{
-			public readonly double X, Y, Z;
-
-			public V3(double x, double y, double z)
-			{
-				X = x;
-				Y = y;
-				Z = z;
-			}
-
-			public static V3 Of(GeoUnitVector v)
-			{
-				return v != null && v.IsValid ? new V3(v.I, v.J, v.K) : new V3();
-			}
-
-			public static V3 operator -(V3 a, V3 b)
-			{
-				return new V3(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
-			}
-
-			public static V3 operator *(V3 a, double s)
-			{
-				return new V3(a.X * s, a.Y * s, a.Z * s);
-			}
-
-			public double Dot(V3 b)
-			{
-				return X * b.X + Y * b.Y + Z * b.Z;
-			}
-
-			public V3 Cross(V3 b)
-			{
-				return new V3(Y * b.Z - Z * b.Y, Z * b.X - X * b.Z, X * b.Y - Y * b.X);
-			}
-
-			public double Length
-			{
-				get { return Math.Sqrt(Dot(this)); }
-			}
-
-			public bool IsZero
-			{
-				get { return Length < 1e-12; }
-			}
-
-			public V3 Unit()
-			{
-				double length = Length;
-				return length < 1e-12 ? new V3() : this * (1.0 / length);
-			}
-
-			/// <summary>the part of this vector across the unit vector axis</summary>
-			public V3 Across(V3 axis)
-			{
-				return this - axis * Dot(axis);
-			}
-
-			public GeoUnitVector ToUnitVector()
-			{
-				return IsZero ? new GeoUnitVector() : new GeoUnitVector(X, Y, Z);
-			}
-		}
-
-		/// <summary>the nominal origin of a feature: its kind, point and unit direction (zero when it has none)</summary>
-		internal sealed class Origin
-		{
-			public GdtFeature.GdtDistanceBetweenOriginType Type;
-			public V3 Point;
-			public V3 Direction;
-		}
-
-		public static string Label(GdtAnnotation annotation)
-		{
-			return string.IsNullOrEmpty(annotation.Name) ? annotation.GetType().Name : annotation.Name;
-		}
-
-		public static Origin OriginOf(GdtFeature feature)
-		{
-			if (feature == null) return null;
-			GeoPoint point = new GeoPoint();
-			GeoUnitVector direction = new GeoUnitVector();
-			GdtFeature.GdtDistanceBetweenOriginType type = feature.DistanceBetweenOriginData(GdtActualNominal.Nominal, point, direction);
-			if (type == GdtFeature.GdtDistanceBetweenOriginType.none) return null;
-			return new Origin { Type = type, Point = new V3(point.X, point.Y, point.Z), Direction = V3.Of(direction) };
-		}
-
-		public static V3 PointOf(GdtFeature feature)
-		{
-			Origin origin = OriginOf(feature);
-			return origin == null ? new V3() : origin.Point;
-		}
-
-		/// <summary>the nominal direction of a feature for angles: its angle direction, else its origin direction</summary>
-		public static V3 DirectionOf(GdtFeature feature)
-		{
-			if (feature == null) return new V3();
-			GeoUnitVector direction = new GeoUnitVector();
-			feature.AngleBetweenOriginData(GdtActualNominal.Nominal, direction);
-			if (direction.IsValid) return V3.Of(direction);
-			Origin origin = OriginOf(feature);
-			return origin == null ? new V3() : origin.Direction;
-		}
-
-		public static double AngleDegrees(V3 a, V3 b)
-		{
-			double cos = a.Unit().Dot(b.Unit());
+			double cos = a.UnitKeepingNaN().Dot(b.UnitKeepingNaN());
 			return Math.Acos(Math.Max(-1.0, Math.Min(1.0, cos))) * 180.0 / Math.PI;
-		}
-
-		static bool IsPlane(Origin origin)
-		{
-			return origin.Type == GdtFeature.GdtDistanceBetweenOriginType.DistanceBetweenOriginPlanes && !origin.Direction.IsZero;
-		}
-
-		static bool IsLine(Origin origin)
-		{
-			return origin.Type == GdtFeature.GdtDistanceBetweenOriginType.DistanceBetweenOriginLines && !origin.Direction.IsZero;
 		}
 
 		/// <summary>
@@ -1031,23 +917,23 @@ namespace MidaVex.GdtAnalysis
 		/// normal of an origin (else feature) plane; across an origin (else feature) axis; for 2D across the features'
 		/// axis; else the whole offset between the two origin points. False when a feature gives no origin.
 		/// </summary>
-		static bool Measured(GdtFeature feature, GdtFeature originFeature, GdtDistanceBetween.GdtDistanceDimension kind, GeoUnitVector given, out V3 measured)
+		static bool Measured(GdtFeature feature, GdtFeature originFeature, GdtDistanceBetween.GdtDistanceDimension kind, GeoUnitVector given, out GdtVector3 measured)
 		{
-			measured = new V3();
-			Origin target = OriginOf(feature);
-			Origin origin = OriginOf(originFeature);
+			measured = new GdtVector3();
+			GdtOrigin target = GdtOrigin.Nominal(feature);
+			GdtOrigin origin = GdtOrigin.Nominal(originFeature);
 			if (target == null || origin == null) return false;
-			V3 offset = target.Point - origin.Point;
-			V3 along = V3.Of(given);
-			if (along.IsZero && IsPlane(origin)) along = origin.Direction;
-			if (along.IsZero && IsPlane(target)) along = target.Direction;
+			GdtVector3 offset = target.Point - origin.Point;
+			GdtVector3 along = GdtVector3.Of(given);
+			if (along.IsZero && origin.IsPlane) along = origin.Direction;
+			if (along.IsZero && target.IsPlane) along = target.Direction;
 			if (!along.IsZero)
 			{
 				measured = along.Unit() * offset.Dot(along.Unit());
 				return true;
 			}
-			if (IsLine(origin)) measured = offset.Across(origin.Direction);
-			else if (IsLine(target)) measured = offset.Across(target.Direction);
+			if (origin.IsLine) measured = offset.Across(origin.Direction);
+			else if (target.IsLine) measured = offset.Across(target.Direction);
 			else if (kind == GdtDistanceBetween.GdtDistanceDimension.TwoDim && !(target.Direction.IsZero && origin.Direction.IsZero))
 				measured = offset.Across(target.Direction.IsZero ? origin.Direction : target.Direction);
 			else measured = offset;
@@ -1057,7 +943,7 @@ namespace MidaVex.GdtAnalysis
 		/// <summary>the nominal distance of a distance between (fallback when a feature gives no origin)</summary>
 		public static double Distance(GdtFeature feature, GdtFeature originFeature, GdtDistanceBetween.GdtDistanceDimension kind, GeoUnitVector given, double fallback)
 		{
-			V3 measured;
+			GdtVector3 measured;
 			return Measured(feature, originFeature, kind, given, out measured) ? measured.Length : fallback;
 		}
 
@@ -1065,13 +951,13 @@ namespace MidaVex.GdtAnalysis
 		public static GeoUnitVector DistanceDirection(GdtFeature feature, GdtFeature originFeature, GdtDistanceBetween.GdtDistanceDimension kind, GeoUnitVector given)
 		{
 			if (given != null && given.IsValid) return new GeoUnitVector(given.I, given.J, given.K);
-			V3 measured;
+			GdtVector3 measured;
 			if (!Measured(feature, originFeature, kind, null, out measured) || measured.IsZero)
 			{
 				// coincident features: the normal or axis of the origin, else of the feature
-				Origin origin = OriginOf(originFeature);
-				Origin target = OriginOf(feature);
-				measured = origin != null && !origin.Direction.IsZero ? origin.Direction : target != null ? target.Direction : new V3();
+				GdtOrigin origin = GdtOrigin.Nominal(originFeature);
+				GdtOrigin target = GdtOrigin.Nominal(feature);
+				measured = origin != null && !origin.Direction.IsZero ? origin.Direction : target != null ? target.Direction : new GdtVector3();
 			}
 			return measured.Unit().ToUnitVector();
 		}

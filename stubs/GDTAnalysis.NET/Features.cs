@@ -14,23 +14,6 @@ using MidaVex.Geometry;
 
 namespace MidaVex.GdtAnalysis
 {
-	/// <summary>fills the origin arguments of DistanceBetweenOriginData / AngleBetweenOriginData</summary>
-	internal static class GdtFeatureOrigin
-	{
-		public static GdtFeature.GdtDistanceBetweenOriginType Fill(GeoPoint point, GeoUnitVector direction, double x, double y, double z, double i, double j, double k,
-			GdtFeature.GdtDistanceBetweenOriginType type)
-		{
-			if (point != null) point.XYZ(x, y, z);
-			if (direction != null) direction.IJK(i, j, k);
-			return type;
-		}
-
-		public static void Direction(GeoUnitVector direction, double i, double j, double k)
-		{
-			if (direction != null) direction.IJK(i, j, k);
-		}
-	}
-
 	/// <summary>a point with its nominal (surface) vector; its origin is the point, directed by the vector</summary>
 	public class GdtSimplePoint : GdtFeature
 	{
@@ -62,12 +45,12 @@ namespace MidaVex.GdtAnalysis
 		{
 			if (_nomPoint == null) return GdtDistanceBetweenOriginType.none;
 			GeoUnitVector v = _nomVector ?? new GeoUnitVector();
-			return GdtFeatureOrigin.Fill(point, direction, _nomPoint.X, _nomPoint.Y, _nomPoint.Z, v.I, v.J, v.K, GdtDistanceBetweenOriginType.kPointMethod);
+			return GdtOrigin.Fill(point, direction, _nomPoint.X, _nomPoint.Y, _nomPoint.Z, v.I, v.J, v.K, GdtDistanceBetweenOriginType.kPointMethod);
 		}
 
 		public override void AngleBetweenOriginData(GdtActualNominal which, GeoUnitVector direction)
 		{
-			if (_nomVector != null) GdtFeatureOrigin.Direction(direction, _nomVector.I, _nomVector.J, _nomVector.K);
+			if (_nomVector != null) GdtOrigin.FillDirection(direction, _nomVector.I, _nomVector.J, _nomVector.K);
 		}
 	}
 
@@ -97,12 +80,12 @@ namespace MidaVex.GdtAnalysis
 		public override GdtDistanceBetweenOriginType DistanceBetweenOriginData(GdtActualNominal which, GeoPoint point, GeoUnitVector direction)
 		{
 			if (_nomLine == null) return GdtDistanceBetweenOriginType.none;
-			return GdtFeatureOrigin.Fill(point, direction, _nomLine.X, _nomLine.Y, _nomLine.Z, _nomLine.I, _nomLine.J, _nomLine.K, GdtDistanceBetweenOriginType.DistanceBetweenOriginLines);
+			return GdtOrigin.Fill(point, direction, _nomLine.X, _nomLine.Y, _nomLine.Z, _nomLine.I, _nomLine.J, _nomLine.K, GdtDistanceBetweenOriginType.DistanceBetweenOriginLines);
 		}
 
 		public override void AngleBetweenOriginData(GdtActualNominal which, GeoUnitVector direction)
 		{
-			if (_nomLine != null) GdtFeatureOrigin.Direction(direction, _nomLine.I, _nomLine.J, _nomLine.K);
+			if (_nomLine != null) GdtOrigin.FillDirection(direction, _nomLine.I, _nomLine.J, _nomLine.K);
 		}
 	}
 
@@ -152,12 +135,12 @@ namespace MidaVex.GdtAnalysis
 		public override GdtDistanceBetweenOriginType DistanceBetweenOriginData(GdtActualNominal which, GeoPoint point, GeoUnitVector direction)
 		{
 			if (_nomPlane == null) return GdtDistanceBetweenOriginType.none;
-			return GdtFeatureOrigin.Fill(point, direction, _nomPlane.X, _nomPlane.Y, _nomPlane.Z, _nomPlane.I, _nomPlane.J, _nomPlane.K, GdtDistanceBetweenOriginType.DistanceBetweenOriginPlanes);
+			return GdtOrigin.Fill(point, direction, _nomPlane.X, _nomPlane.Y, _nomPlane.Z, _nomPlane.I, _nomPlane.J, _nomPlane.K, GdtDistanceBetweenOriginType.DistanceBetweenOriginPlanes);
 		}
 
 		public override void AngleBetweenOriginData(GdtActualNominal which, GeoUnitVector direction)
 		{
-			if (_nomPlane != null) GdtFeatureOrigin.Direction(direction, _nomPlane.I, _nomPlane.J, _nomPlane.K);
+			if (_nomPlane != null) GdtOrigin.FillDirection(direction, _nomPlane.I, _nomPlane.J, _nomPlane.K);
 		}
 	}
 
@@ -184,12 +167,12 @@ namespace MidaVex.GdtAnalysis
 		public override GdtDistanceBetweenOriginType DistanceBetweenOriginData(GdtActualNominal which, GeoPoint point, GeoUnitVector direction)
 		{
 			if (_nomCircle == null) return GdtDistanceBetweenOriginType.none;
-			return GdtFeatureOrigin.Fill(point, direction, _nomCircle.X, _nomCircle.Y, _nomCircle.Z, _nomCircle.I, _nomCircle.J, _nomCircle.K, GdtDistanceBetweenOriginType.kPointMethod);
+			return GdtOrigin.Fill(point, direction, _nomCircle.X, _nomCircle.Y, _nomCircle.Z, _nomCircle.I, _nomCircle.J, _nomCircle.K, GdtDistanceBetweenOriginType.kPointMethod);
 		}
 
 		public override void AngleBetweenOriginData(GdtActualNominal which, GeoUnitVector direction)
 		{
-			if (_nomCircle != null) GdtFeatureOrigin.Direction(direction, _nomCircle.I, _nomCircle.J, _nomCircle.K);
+			if (_nomCircle != null) GdtOrigin.FillDirection(direction, _nomCircle.I, _nomCircle.J, _nomCircle.K);
 		}
 	}
 
@@ -222,12 +205,12 @@ namespace MidaVex.GdtAnalysis
 		public override GdtDistanceBetweenOriginType DistanceBetweenOriginData(GdtActualNominal which, GeoPoint point, GeoUnitVector direction)
 		{
 			if (_nomCylinder == null) return GdtDistanceBetweenOriginType.none;
-			return GdtFeatureOrigin.Fill(point, direction, _nomCylinder.X, _nomCylinder.Y, _nomCylinder.Z, _nomCylinder.I, _nomCylinder.J, _nomCylinder.K, GdtDistanceBetweenOriginType.DistanceBetweenOriginLines);
+			return GdtOrigin.Fill(point, direction, _nomCylinder.X, _nomCylinder.Y, _nomCylinder.Z, _nomCylinder.I, _nomCylinder.J, _nomCylinder.K, GdtDistanceBetweenOriginType.DistanceBetweenOriginLines);
 		}
 
 		public override void AngleBetweenOriginData(GdtActualNominal which, GeoUnitVector direction)
 		{
-			if (_nomCylinder != null) GdtFeatureOrigin.Direction(direction, _nomCylinder.I, _nomCylinder.J, _nomCylinder.K);
+			if (_nomCylinder != null) GdtOrigin.FillDirection(direction, _nomCylinder.I, _nomCylinder.J, _nomCylinder.K);
 		}
 	}
 
@@ -258,12 +241,12 @@ namespace MidaVex.GdtAnalysis
 		public override GdtDistanceBetweenOriginType DistanceBetweenOriginData(GdtActualNominal which, GeoPoint point, GeoUnitVector direction)
 		{
 			if (_nomCone == null) return GdtDistanceBetweenOriginType.none;
-			return GdtFeatureOrigin.Fill(point, direction, _nomCone.X, _nomCone.Y, _nomCone.Z, _nomCone.I, _nomCone.J, _nomCone.K, GdtDistanceBetweenOriginType.kPointMethod);
+			return GdtOrigin.Fill(point, direction, _nomCone.X, _nomCone.Y, _nomCone.Z, _nomCone.I, _nomCone.J, _nomCone.K, GdtDistanceBetweenOriginType.kPointMethod);
 		}
 
 		public override void AngleBetweenOriginData(GdtActualNominal which, GeoUnitVector direction)
 		{
-			if (_nomCone != null) GdtFeatureOrigin.Direction(direction, _nomCone.I, _nomCone.J, _nomCone.K);
+			if (_nomCone != null) GdtOrigin.FillDirection(direction, _nomCone.I, _nomCone.J, _nomCone.K);
 		}
 	}
 
@@ -302,7 +285,7 @@ namespace MidaVex.GdtAnalysis
 		public override GdtDistanceBetweenOriginType DistanceBetweenOriginData(GdtActualNominal which, GeoPoint point, GeoUnitVector direction)
 		{
 			if (_nomSphere == null) return GdtDistanceBetweenOriginType.none;
-			return GdtFeatureOrigin.Fill(point, direction, _nomSphere.X, _nomSphere.Y, _nomSphere.Z, 0.0, 0.0, 0.0, GdtDistanceBetweenOriginType.kPointMethod);
+			return GdtOrigin.Fill(point, direction, _nomSphere.X, _nomSphere.Y, _nomSphere.Z, 0.0, 0.0, 0.0, GdtDistanceBetweenOriginType.kPointMethod);
 		}
 	}
 
@@ -334,12 +317,12 @@ namespace MidaVex.GdtAnalysis
 		public override GdtDistanceBetweenOriginType DistanceBetweenOriginData(GdtActualNominal which, GeoPoint point, GeoUnitVector direction)
 		{
 			if (_nomEllipse == null) return GdtDistanceBetweenOriginType.none;
-			return GdtFeatureOrigin.Fill(point, direction, _nomEllipse.X, _nomEllipse.Y, _nomEllipse.Z, _nomEllipse.I, _nomEllipse.J, _nomEllipse.K, GdtDistanceBetweenOriginType.kPointMethod);
+			return GdtOrigin.Fill(point, direction, _nomEllipse.X, _nomEllipse.Y, _nomEllipse.Z, _nomEllipse.I, _nomEllipse.J, _nomEllipse.K, GdtDistanceBetweenOriginType.kPointMethod);
 		}
 
 		public override void AngleBetweenOriginData(GdtActualNominal which, GeoUnitVector direction)
 		{
-			if (_nomEllipse != null) GdtFeatureOrigin.Direction(direction, _nomEllipse.I, _nomEllipse.J, _nomEllipse.K);
+			if (_nomEllipse != null) GdtOrigin.FillDirection(direction, _nomEllipse.I, _nomEllipse.J, _nomEllipse.K);
 		}
 	}
 
@@ -375,12 +358,12 @@ namespace MidaVex.GdtAnalysis
 		public override GdtDistanceBetweenOriginType DistanceBetweenOriginData(GdtActualNominal which, GeoPoint point, GeoUnitVector direction)
 		{
 			if (_nomClosedSlot == null) return GdtDistanceBetweenOriginType.none;
-			return GdtFeatureOrigin.Fill(point, direction, _nomClosedSlot.X, _nomClosedSlot.Y, _nomClosedSlot.Z, _nomClosedSlot.I, _nomClosedSlot.J, _nomClosedSlot.K, SlotOriginType);
+			return GdtOrigin.Fill(point, direction, _nomClosedSlot.X, _nomClosedSlot.Y, _nomClosedSlot.Z, _nomClosedSlot.I, _nomClosedSlot.J, _nomClosedSlot.K, SlotOriginType);
 		}
 
 		public override void AngleBetweenOriginData(GdtActualNominal which, GeoUnitVector direction)
 		{
-			if (_nomClosedSlot != null) GdtFeatureOrigin.Direction(direction, _nomClosedSlot.I, _nomClosedSlot.J, _nomClosedSlot.K);
+			if (_nomClosedSlot != null) GdtOrigin.FillDirection(direction, _nomClosedSlot.I, _nomClosedSlot.J, _nomClosedSlot.K);
 		}
 	}
 
@@ -416,12 +399,12 @@ namespace MidaVex.GdtAnalysis
 		public override GdtDistanceBetweenOriginType DistanceBetweenOriginData(GdtActualNominal which, GeoPoint point, GeoUnitVector direction)
 		{
 			if (_nomOpenSlot == null) return GdtDistanceBetweenOriginType.none;
-			return GdtFeatureOrigin.Fill(point, direction, _nomOpenSlot.X, _nomOpenSlot.Y, _nomOpenSlot.Z, _nomOpenSlot.I, _nomOpenSlot.J, _nomOpenSlot.K, GdtDistanceBetweenOriginType.DistanceBetweenOriginPlanes);
+			return GdtOrigin.Fill(point, direction, _nomOpenSlot.X, _nomOpenSlot.Y, _nomOpenSlot.Z, _nomOpenSlot.I, _nomOpenSlot.J, _nomOpenSlot.K, GdtDistanceBetweenOriginType.DistanceBetweenOriginPlanes);
 		}
 
 		public override void AngleBetweenOriginData(GdtActualNominal which, GeoUnitVector direction)
 		{
-			if (_nomOpenSlot != null) GdtFeatureOrigin.Direction(direction, _nomOpenSlot.I, _nomOpenSlot.J, _nomOpenSlot.K);
+			if (_nomOpenSlot != null) GdtOrigin.FillDirection(direction, _nomOpenSlot.I, _nomOpenSlot.J, _nomOpenSlot.K);
 		}
 	}
 
@@ -449,13 +432,13 @@ namespace MidaVex.GdtAnalysis
 			if (_nomNotch == null) return GdtDistanceBetweenOriginType.none;
 			GeoUnitVector across = new GeoUnitVector(_nomNotch.I, _nomNotch.J, _nomNotch.K).Cross(
 				new GeoUnitVector(_nomNotch.LongitudeI, _nomNotch.LongitudeJ, _nomNotch.LongitudeK));
-			return GdtFeatureOrigin.Fill(point, direction, _nomNotch.X, _nomNotch.Y, _nomNotch.Z, across.I, across.J, across.K, GdtDistanceBetweenOriginType.DistanceBetweenOriginPlanes);
+			return GdtOrigin.Fill(point, direction, _nomNotch.X, _nomNotch.Y, _nomNotch.Z, across.I, across.J, across.K, GdtDistanceBetweenOriginType.DistanceBetweenOriginPlanes);
 		}
 
 		/// <summary>the normal, which is the direction GdtMedianPart rotates</summary>
 		public override void AngleBetweenOriginData(GdtActualNominal which, GeoUnitVector direction)
 		{
-			if (_nomNotch != null) GdtFeatureOrigin.Direction(direction, _nomNotch.I, _nomNotch.J, _nomNotch.K);
+			if (_nomNotch != null) GdtOrigin.FillDirection(direction, _nomNotch.I, _nomNotch.J, _nomNotch.K);
 		}
 	}
 

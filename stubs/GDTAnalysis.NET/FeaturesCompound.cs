@@ -119,157 +119,46 @@ namespace MidaVex.GdtAnalysis
 		}
 	}
 
-	/// <summary>
-	/// The origin arithmetic of the features in this file: nominal origins of the defining features (as their
-	/// DistanceBetweenOriginData gives them) and their intersections.
-	/// </summary>
+	/// <summary>the origin arithmetic of the features in this file: intersections, centroids and fits of the defining features' origins</summary>
 	internal static class GdtCompoundOrigin
 	{
 		const double Parallel = 1e-9;
 
-		internal struct V3
+		public static GdtVector3 Centroid(List<GdtOrigin> origins)
 		{
-			public double X, Y, Z;
-
-			public V3(double x, double y, double z)
-			{
-				X = x;
-				Y = y;
-				Z = z;
-			}
-
-			public static V3 operator +(V3 a, V3 b) { return new V3(a.X + b.X, a.Y + b.Y, a.Z + b.Z); }
-			public static V3 operator -(V3 a, V3 b) { return new V3(a.X - b.X, a.Y - b.Y, a.Z - b.Z); }
-			public static V3 operator *(V3 a, double s) { return new V3(a.X * s, a.Y * s, a.Z * s); }
-			public double Dot(V3 b) { return X * b.X + Y * b.Y + Z * b.Z; }
-			public V3 Cross(V3 b) { return new V3(Y * b.Z - Z * b.Y, Z * b.X - X * b.Z, X * b.Y - Y * b.X); }
-			public double Length() { return Math.Sqrt(Dot(this)); }
-
-			/// <summary>this scaled to length 1, or zero when it is (nearly) zero</summary>
-			public V3 Unit()
-			{
-				double len = Length();
-				return len < 1e-12 || double.IsNaN(len) ? new V3() : this * (1.0 / len);
-			}
-
-			public bool IsZero { get { return X == 0.0 && Y == 0.0 && Z == 0.0; } }
-		}
-
-		/// <summary>an origin: its type, a point and a unit direction (zero when it has none)</summary>
-		internal sealed class Data
-		{
-			public GdtFeature.GdtDistanceBetweenOriginType Type;
-			public V3 Point;
-			public V3 Direction;
-
-			public Data(GdtFeature.GdtDistanceBetweenOriginType type, V3 point, V3 direction)
-			{
-				Type = type;
-				Point = point;
-				Direction = direction.Unit();
-			}
-
-			public bool IsPlane { get { return Type == GdtFeature.GdtDistanceBetweenOriginType.DistanceBetweenOriginPlanes && !Direction.IsZero; } }
-
-			/// <summary>an axis: a line origin, or a point origin with a direction (circle, cone)</summary>
-			public bool IsLine
-			{
-				get
-				{
-					return (Type == GdtFeature.GdtDistanceBetweenOriginType.DistanceBetweenOriginLines || Type == GdtFeature.GdtDistanceBetweenOriginType.kPointMethod)
-						&& !Direction.IsZero;
-				}
-			}
-
-			public bool IsPoint { get { return Type != GdtFeature.GdtDistanceBetweenOriginType.none && Direction.IsZero; } }
-		}
-
-		[ThreadStatic]
-		static List<GdtFeature> _busy;
-
-		/// <summary>the origin of a feature, or null (also for a feature whose origin is being computed, which breaks cycles)</summary>
-		public static Data Of(GdtFeature feature, GdtActualNominal which)
-		{
-			if (feature == null) return null;
-			if (_busy == null) _busy = new List<GdtFeature>();
-			if (_busy.Contains(feature)) return null;
-			_busy.Add(feature);
-			try
-			{
-				GeoPoint point = new GeoPoint();
-				GeoUnitVector direction = new GeoUnitVector();
-				GdtFeature.GdtDistanceBetweenOriginType type = feature.DistanceBetweenOriginData(which, point, direction);
-				if (type == GdtFeature.GdtDistanceBetweenOriginType.none) return null;
-				return new Data(type, new V3(point.X, point.Y, point.Z), new V3(direction.I, direction.J, direction.K));
-			}
-			finally
-			{
-				_busy.Remove(feature);
-			}
-		}
-
-		/// <summary>the origins of features, the features without one left out</summary>
-		public static List<Data> Of(IEnumerable<GdtFeature> features, GdtActualNominal which)
-		{
-			List<Data> list = new List<Data>();
-			foreach (GdtFeature feature in features)
-			{
-				Data data = Of(feature, which);
-				if (data != null) list.Add(data);
-			}
-			return list;
-		}
-
-		/// <summary>fills point and direction from origin (untouched when it is null) and returns its type</summary>
-		public static GdtFeature.GdtDistanceBetweenOriginType Fill(Data origin, GeoPoint point, GeoUnitVector direction)
-		{
-			if (origin == null) return GdtFeature.GdtDistanceBetweenOriginType.none;
-			if (point != null) point.XYZ(origin.Point.X, origin.Point.Y, origin.Point.Z);
-			if (direction != null) direction.IJK(origin.Direction.X, origin.Direction.Y, origin.Direction.Z);
-			return origin.Type;
-		}
-
-		/// <summary>fills direction with the direction of origin, when it has one</summary>
-		public static void FillDirection(Data origin, GeoUnitVector direction)
-		{
-			if (origin != null && !origin.Direction.IsZero && direction != null) direction.IJK(origin.Direction.X, origin.Direction.Y, origin.Direction.Z);
-		}
-
-		public static V3 Centroid(List<Data> origins)
-		{
-			V3 sum = new V3();
-			foreach (Data data in origins) sum = sum + data.Point;
+			GdtVector3 sum = new GdtVector3();
+			foreach (GdtOrigin data in origins) sum = sum + data.Point;
 			return origins.Count == 0 ? sum : sum * (1.0 / origins.Count);
 		}
 
 		/// <summary>the direction of the first origin when every origin has a direction parallel to it, else zero</summary>
-		public static V3 CommonDirection(List<Data> origins)
+		public static GdtVector3 CommonDirection(List<GdtOrigin> origins)
 		{
-			if (origins.Count == 0 || origins[0].Direction.IsZero) return new V3();
-			V3 first = origins[0].Direction;
-			foreach (Data data in origins)
+			if (origins.Count == 0 || origins[0].Direction.IsZero) return new GdtVector3();
+			GdtVector3 first = origins[0].Direction;
+			foreach (GdtOrigin data in origins)
 			{
-				if (data.Direction.IsZero || Math.Abs(data.Direction.Dot(first)) < 1.0 - Parallel) return new V3();
+				if (data.Direction.IsZero || Math.Abs(data.Direction.Dot(first)) < 1.0 - Parallel) return new GdtVector3();
 			}
 			return first;
 		}
 
 		/// <summary>the line where two plane origins meet (through the point of it nearest their two points), or null</summary>
-		public static Data PlanePlane(Data a, Data b)
+		public static GdtOrigin PlanePlane(GdtOrigin a, GdtOrigin b)
 		{
 			if (a == null || b == null || !a.IsPlane || !b.IsPlane) return null;
-			V3 n1 = a.Direction, n2 = b.Direction;
-			V3 u = n1.Cross(n2);
+			GdtVector3 n1 = a.Direction, n2 = b.Direction;
+			GdtVector3 u = n1.Cross(n2);
 			double uu = u.Dot(u);
 			if (uu < Parallel) return null;
 			double h1 = n1.Dot(a.Point), h2 = n2.Dot(b.Point), c = n1.Dot(n2);
 			// the point of the line nearest the global origin: x = c1 n1 + c2 n2 with n1.x = h1 and n2.x = h2
 			double c1 = (h1 - h2 * c) / uu, c2 = (h2 - h1 * c) / uu;
-			V3 onLine = n1 * c1 + n2 * c2;
-			V3 dir = u.Unit();
-			V3 mid = (a.Point + b.Point) * 0.5;
-			V3 point = onLine + dir * dir.Dot(mid - onLine);
-			return new Data(GdtFeature.GdtDistanceBetweenOriginType.DistanceBetweenOriginLines, point, dir);
+			GdtVector3 onLine = n1 * c1 + n2 * c2;
+			GdtVector3 dir = u.Unit();
+			GdtVector3 mid = (a.Point + b.Point) * 0.5;
+			GdtVector3 point = onLine + dir * dir.Dot(mid - onLine);
+			return new GdtOrigin(GdtFeature.GdtDistanceBetweenOriginType.DistanceBetweenOriginLines, point, dir);
 		}
 
 		/// <summary>
@@ -277,41 +166,41 @@ namespace MidaVex.GdtAnalysis
 		/// projected, directed by the normal), an axis and a point (the point projected, directed by the axis), two axes (the
 		/// middle of their nearest points, no direction); null for two planes, two points or parallel pairs
 		/// </summary>
-		public static Data Intersect(Data a, Data b)
+		public static GdtOrigin Intersect(GdtOrigin a, GdtOrigin b)
 		{
 			if (a == null || b == null) return null;
 			if (!a.IsPlane && b.IsPlane) return Intersect(b, a);
 			if (a.IsPlane)
 			{
-				if (b.IsLine)
+				if (b.IsAxis)
 				{
 					double den = a.Direction.Dot(b.Direction);
 					if (Math.Abs(den) < Parallel) return null;
 					double t = a.Direction.Dot(a.Point - b.Point) / den;
-					return new Data(GdtFeature.GdtDistanceBetweenOriginType.kPointMethod, b.Point + b.Direction * t, b.Direction);
+					return new GdtOrigin(GdtFeature.GdtDistanceBetweenOriginType.kPointMethod, b.Point + b.Direction * t, b.Direction);
 				}
 				if (b.IsPoint)
 				{
-					V3 projected = b.Point - a.Direction * a.Direction.Dot(b.Point - a.Point);
-					return new Data(GdtFeature.GdtDistanceBetweenOriginType.kPointMethod, projected, a.Direction);
+					GdtVector3 projected = b.Point - a.Direction * a.Direction.Dot(b.Point - a.Point);
+					return new GdtOrigin(GdtFeature.GdtDistanceBetweenOriginType.kPointMethod, projected, a.Direction);
 				}
 				return null;
 			}
-			if (!a.IsLine && b.IsLine) return Intersect(b, a);
-			if (a.IsLine && b.IsPoint)
+			if (!a.IsAxis && b.IsAxis) return Intersect(b, a);
+			if (a.IsAxis && b.IsPoint)
 			{
-				V3 projected = a.Point + a.Direction * a.Direction.Dot(b.Point - a.Point);
-				return new Data(GdtFeature.GdtDistanceBetweenOriginType.kPointMethod, projected, a.Direction);
+				GdtVector3 projected = a.Point + a.Direction * a.Direction.Dot(b.Point - a.Point);
+				return new GdtOrigin(GdtFeature.GdtDistanceBetweenOriginType.kPointMethod, projected, a.Direction);
 			}
-			if (a.IsLine && b.IsLine)
+			if (a.IsAxis && b.IsAxis)
 			{
-				V3 w = a.Point - b.Point;
+				GdtVector3 w = a.Point - b.Point;
 				double c = a.Direction.Dot(b.Direction), den = 1.0 - c * c;
 				if (den < Parallel) return null;
 				double d = a.Direction.Dot(w), e = b.Direction.Dot(w);
 				double s = (c * e - d) / den, t = (e - c * d) / den;
-				V3 middle = ((a.Point + a.Direction * s) + (b.Point + b.Direction * t)) * 0.5;
-				return new Data(GdtFeature.GdtDistanceBetweenOriginType.kPointMethod, middle, new V3());
+				GdtVector3 middle = ((a.Point + a.Direction * s) + (b.Point + b.Direction * t)) * 0.5;
+				return new GdtOrigin(GdtFeature.GdtDistanceBetweenOriginType.kPointMethod, middle, new GdtVector3());
 			}
 			return null;
 		}
@@ -320,13 +209,13 @@ namespace MidaVex.GdtAnalysis
 		/// the plane of the circle where a cone meets a coaxial cylinder: normal to the cone axis, at R / tan(half angle)
 		/// from the apex along the axis (a cone opens along its axis, as GdtMedianPart moves a countersink's apex)
 		/// </summary>
-		public static Data ConeCylinder(GeoCone cone, GeoCylinder cylinder)
+		public static GdtOrigin ConeCylinder(GeoCone cone, GeoCylinder cylinder)
 		{
 			if (cone == null || cylinder == null || cone.FullAngle <= 0.0 || cone.FullAngle >= Math.PI) return null;
-			V3 axis = new V3(cone.I, cone.J, cone.K).Unit();
+			GdtVector3 axis = new GdtVector3(cone.I, cone.J, cone.K).Unit();
 			if (axis.IsZero) return null;
 			double along = cylinder.R / Math.Tan(cone.FullAngle / 2.0);
-			return new Data(GdtFeature.GdtDistanceBetweenOriginType.DistanceBetweenOriginPlanes, new V3(cone.X, cone.Y, cone.Z) + axis * along, axis);
+			return new GdtOrigin(GdtFeature.GdtDistanceBetweenOriginType.DistanceBetweenOriginPlanes, new GdtVector3(cone.X, cone.Y, cone.Z) + axis * along, axis);
 		}
 
 		/// <summary>
@@ -334,35 +223,35 @@ namespace MidaVex.GdtAnalysis
 		/// or with no plane among them the plane through three or more points (the largest triangle of them), turned to
 		/// the mean direction of the points
 		/// </summary>
-		public static Data BestFitPlane(List<Data> origins)
+		public static GdtOrigin BestFitPlane(List<GdtOrigin> origins)
 		{
 			if (origins.Count == 0) return null;
-			V3 centroid = Centroid(origins);
-			V3 normal = new V3();
-			foreach (Data data in origins)
+			GdtVector3 centroid = Centroid(origins);
+			GdtVector3 normal = new GdtVector3();
+			foreach (GdtOrigin data in origins)
 			{
 				if (!data.IsPlane) continue;
 				normal = normal + (normal.Dot(data.Direction) < 0.0 ? data.Direction * -1.0 : data.Direction);
 			}
 			if (normal.Unit().IsZero && origins.Count >= 3)
 			{
-				V3 p0 = origins[0].Point, p1 = p0;
-				foreach (Data data in origins)
+				GdtVector3 p0 = origins[0].Point, p1 = p0;
+				foreach (GdtOrigin data in origins)
 				{
-					if ((data.Point - p0).Length() > (p1 - p0).Length()) p1 = data.Point;
+					if ((data.Point - p0).Length > (p1 - p0).Length) p1 = data.Point;
 				}
-				foreach (Data data in origins)
+				foreach (GdtOrigin data in origins)
 				{
-					V3 candidate = (p1 - p0).Cross(data.Point - p0);
-					if (candidate.Length() > normal.Length()) normal = candidate;
+					GdtVector3 candidate = (p1 - p0).Cross(data.Point - p0);
+					if (candidate.Length > normal.Length) normal = candidate;
 				}
-				V3 mean = new V3();
-				foreach (Data data in origins) mean = mean + data.Direction;
+				GdtVector3 mean = new GdtVector3();
+				foreach (GdtOrigin data in origins) mean = mean + data.Direction;
 				if (normal.Dot(mean) < 0.0) normal = normal * -1.0;
 			}
 			normal = normal.Unit();
 			if (normal.IsZero) return null;
-			return new Data(GdtFeature.GdtDistanceBetweenOriginType.DistanceBetweenOriginPlanes, centroid, normal);
+			return new GdtOrigin(GdtFeature.GdtDistanceBetweenOriginType.DistanceBetweenOriginPlanes, centroid, normal);
 		}
 
 		/// <summary>the features of values without nulls and without owner (a feature cannot be built from itself)</summary>
@@ -406,19 +295,19 @@ namespace MidaVex.GdtAnalysis
 			SetFeatures(_subFeatures, GdtCompoundOrigin.Members(features, this));
 		}
 
-		GdtCompoundOrigin.Data Origin(GdtActualNominal which)
+		GdtOrigin Origin(GdtActualNominal which)
 		{
-			return GdtCompoundOrigin.BestFitPlane(GdtCompoundOrigin.Of(_subFeatures, which));
+			return GdtCompoundOrigin.BestFitPlane(GdtOrigin.Of(_subFeatures, which));
 		}
 
 		public override GdtDistanceBetweenOriginType DistanceBetweenOriginData(GdtActualNominal which, GeoPoint point, GeoUnitVector direction)
 		{
-			return GdtCompoundOrigin.Fill(Origin(which), point, direction);
+			return GdtOrigin.Fill(Origin(which), point, direction);
 		}
 
 		public override void AngleBetweenOriginData(GdtActualNominal which, GeoUnitVector direction)
 		{
-			GdtCompoundOrigin.FillDirection(Origin(which), direction);
+			GdtOrigin.FillDirection(Origin(which), direction);
 		}
 	}
 
@@ -489,23 +378,23 @@ namespace MidaVex.GdtAnalysis
 			return list;
 		}
 
-		GdtCompoundOrigin.Data Origin(GdtActualNominal which)
+		GdtOrigin Origin(GdtActualNominal which)
 		{
 			if (_nomNormal == null || !_nomNormal.IsValid) return null;
-			GdtCompoundOrigin.Data start = GdtCompoundOrigin.Of(_referenceFeature, which);
+			GdtOrigin start = GdtOrigin.Of(_referenceFeature, which);
 			if (start == null)
 			{
-				List<GdtCompoundOrigin.Data> subs = GdtCompoundOrigin.Of(_subFeatures, which);
+				List<GdtOrigin> subs = GdtOrigin.Of(_subFeatures, which);
 				if (subs.Count == 0) return null;
 				start = subs[0];
 			}
-			return new GdtCompoundOrigin.Data(GdtDistanceBetweenOriginType.DistanceBetweenOriginPlanes, start.Point,
-				new GdtCompoundOrigin.V3(_nomNormal.I, _nomNormal.J, _nomNormal.K));
+			return new GdtOrigin(GdtDistanceBetweenOriginType.DistanceBetweenOriginPlanes, start.Point,
+				new GdtVector3(_nomNormal.I, _nomNormal.J, _nomNormal.K));
 		}
 
 		public override GdtDistanceBetweenOriginType DistanceBetweenOriginData(GdtActualNominal which, GeoPoint point, GeoUnitVector direction)
 		{
-			return GdtCompoundOrigin.Fill(Origin(which), point, direction);
+			return GdtOrigin.Fill(Origin(which), point, direction);
 		}
 
 		public override void AngleBetweenOriginData(GdtActualNominal which, GeoUnitVector direction)
@@ -555,27 +444,27 @@ namespace MidaVex.GdtAnalysis
 
 		public override GdtDistanceBetweenOriginType DistanceBetweenOriginData(GdtActualNominal which, GeoPoint point, GeoUnitVector direction)
 		{
-			List<GdtCompoundOrigin.Data> subs = GdtCompoundOrigin.Of(_subFeatures, which);
+			List<GdtOrigin> subs = GdtOrigin.Of(_subFeatures, which);
 			if (subs.Count == 0) return GdtDistanceBetweenOriginType.none;
 			GdtDistanceBetweenOriginType type = subs[0].Type;
-			foreach (GdtCompoundOrigin.Data data in subs)
+			foreach (GdtOrigin data in subs)
 			{
 				if (data.Type != type) type = GdtDistanceBetweenOriginType.kPointMethod;
 			}
-			GdtCompoundOrigin.V3 common = GdtCompoundOrigin.CommonDirection(subs);
+			GdtVector3 common = GdtCompoundOrigin.CommonDirection(subs);
 			bool planesOrAxes = type == GdtDistanceBetweenOriginType.DistanceBetweenOriginPlanes || type == GdtDistanceBetweenOriginType.DistanceBetweenOriginLines;
 			if (!planesOrAxes || common.IsZero)
 			{
 				type = GdtDistanceBetweenOriginType.kPointMethod;
-				common = new GdtCompoundOrigin.V3();
+				common = new GdtVector3();
 			}
-			return GdtCompoundOrigin.Fill(new GdtCompoundOrigin.Data(type, GdtCompoundOrigin.Centroid(subs), common), point, direction);
+			return GdtOrigin.Fill(new GdtOrigin(type, GdtCompoundOrigin.Centroid(subs), common), point, direction);
 		}
 
 		/// <summary>the direction of the members when they are all parallel</summary>
 		public override void AngleBetweenOriginData(GdtActualNominal which, GeoUnitVector direction)
 		{
-			GdtCompoundOrigin.V3 common = GdtCompoundOrigin.CommonDirection(GdtCompoundOrigin.Of(_subFeatures, which));
+			GdtVector3 common = GdtCompoundOrigin.CommonDirection(GdtOrigin.Of(_subFeatures, which));
 			if (!common.IsZero && direction != null) direction.IJK(common.X, common.Y, common.Z);
 		}
 	}
@@ -631,7 +520,7 @@ namespace MidaVex.GdtAnalysis
 			_compoundType = type;
 		}
 
-		GdtCompoundOrigin.Data Origin(GdtActualNominal which)
+		GdtOrigin Origin(GdtActualNominal which)
 		{
 			GdtFeature axis = null;
 			double radius = double.MaxValue;
@@ -656,19 +545,19 @@ namespace MidaVex.GdtAnalysis
 					}
 				}
 			}
-			GdtCompoundOrigin.Data origin = GdtCompoundOrigin.Of(axis, which);
-			if (origin == null || !origin.IsLine) return null;
-			return new GdtCompoundOrigin.Data(GdtDistanceBetweenOriginType.DistanceBetweenOriginLines, origin.Point, origin.Direction);
+			GdtOrigin origin = GdtOrigin.Of(axis, which);
+			if (origin == null || !origin.IsAxis) return null;
+			return new GdtOrigin(GdtDistanceBetweenOriginType.DistanceBetweenOriginLines, origin.Point, origin.Direction);
 		}
 
 		public override GdtDistanceBetweenOriginType DistanceBetweenOriginData(GdtActualNominal which, GeoPoint point, GeoUnitVector direction)
 		{
-			return GdtCompoundOrigin.Fill(Origin(which), point, direction);
+			return GdtOrigin.Fill(Origin(which), point, direction);
 		}
 
 		public override void AngleBetweenOriginData(GdtActualNominal which, GeoUnitVector direction)
 		{
-			GdtCompoundOrigin.FillDirection(Origin(which), direction);
+			GdtOrigin.FillDirection(Origin(which), direction);
 		}
 	}
 
@@ -846,8 +735,8 @@ namespace MidaVex.GdtAnalysis
 		{
 			GeoOpenSlot nom = _nomCompoundWidth;
 			if (nom == null) return GdtDistanceBetweenOriginType.none;
-			return GdtCompoundOrigin.Fill(new GdtCompoundOrigin.Data(GdtDistanceBetweenOriginType.DistanceBetweenOriginPlanes,
-				new GdtCompoundOrigin.V3(nom.X, nom.Y, nom.Z), new GdtCompoundOrigin.V3(nom.I, nom.J, nom.K)), point, direction);
+			return GdtOrigin.Fill(new GdtOrigin(GdtDistanceBetweenOriginType.DistanceBetweenOriginPlanes,
+				new GdtVector3(nom.X, nom.Y, nom.Z), new GdtVector3(nom.I, nom.J, nom.K)), point, direction);
 		}
 
 		public override void AngleBetweenOriginData(GdtActualNominal which, GeoUnitVector direction)
@@ -897,8 +786,8 @@ namespace MidaVex.GdtAnalysis
 		{
 			GeoWedge nom = _nomCompoundWedge;
 			if (nom == null) return GdtDistanceBetweenOriginType.none;
-			return GdtCompoundOrigin.Fill(new GdtCompoundOrigin.Data(GdtDistanceBetweenOriginType.DistanceBetweenOriginPlanes,
-				new GdtCompoundOrigin.V3(nom.X, nom.Y, nom.Z), new GdtCompoundOrigin.V3(nom.I, nom.J, nom.K)), point, direction);
+			return GdtOrigin.Fill(new GdtOrigin(GdtDistanceBetweenOriginType.DistanceBetweenOriginPlanes,
+				new GdtVector3(nom.X, nom.Y, nom.Z), new GdtVector3(nom.I, nom.J, nom.K)), point, direction);
 		}
 
 		public override void AngleBetweenOriginData(GdtActualNominal which, GeoUnitVector direction)
@@ -930,28 +819,28 @@ namespace MidaVex.GdtAnalysis
 			SetFeature(ref _planeFeature2, plane2 == this ? null : plane2);
 		}
 
-		GdtCompoundOrigin.Data Origin(GdtActualNominal which)
+		GdtOrigin Origin(GdtActualNominal which)
 		{
-			return GdtCompoundOrigin.PlanePlane(GdtCompoundOrigin.Of(_planeFeature1, which), GdtCompoundOrigin.Of(_planeFeature2, which));
+			return GdtCompoundOrigin.PlanePlane(GdtOrigin.Of(_planeFeature1, which), GdtOrigin.Of(_planeFeature2, which));
 		}
 
 		/// <summary>the nominal line; a line without direction (IsValid false) when the planes do not define one</summary>
 		public GeoLine GetNomLine()
 		{
 			GeoLine line = new GeoLine();
-			GdtCompoundOrigin.Data origin = Origin(GdtActualNominal.Nominal);
+			GdtOrigin origin = Origin(GdtActualNominal.Nominal);
 			if (origin != null) line.XYZIJK(origin.Point.X, origin.Point.Y, origin.Point.Z, origin.Direction.X, origin.Direction.Y, origin.Direction.Z);
 			return line;
 		}
 
 		public override GdtDistanceBetweenOriginType DistanceBetweenOriginData(GdtActualNominal which, GeoPoint point, GeoUnitVector direction)
 		{
-			return GdtCompoundOrigin.Fill(Origin(which), point, direction);
+			return GdtOrigin.Fill(Origin(which), point, direction);
 		}
 
 		public override void AngleBetweenOriginData(GdtActualNominal which, GeoUnitVector direction)
 		{
-			GdtCompoundOrigin.FillDirection(Origin(which), direction);
+			GdtOrigin.FillDirection(Origin(which), direction);
 		}
 	}
 
@@ -980,7 +869,7 @@ namespace MidaVex.GdtAnalysis
 			SetFeature(ref _feature2, feature2 == this ? null : feature2);
 		}
 
-		GdtCompoundOrigin.Data Origin()
+		GdtOrigin Origin()
 		{
 			GdtSimpleCone cone = (_feature1 as GdtSimpleCone) ?? (_feature2 as GdtSimpleCone);
 			GdtSimpleCylinder cylinder = (_feature1 as GdtSimpleCylinder) ?? (_feature2 as GdtSimpleCylinder);
@@ -990,12 +879,12 @@ namespace MidaVex.GdtAnalysis
 
 		public override GdtDistanceBetweenOriginType DistanceBetweenOriginData(GdtActualNominal which, GeoPoint point, GeoUnitVector direction)
 		{
-			return GdtCompoundOrigin.Fill(Origin(), point, direction);
+			return GdtOrigin.Fill(Origin(), point, direction);
 		}
 
 		public override void AngleBetweenOriginData(GdtActualNominal which, GeoUnitVector direction)
 		{
-			GdtCompoundOrigin.FillDirection(Origin(), direction);
+			GdtOrigin.FillDirection(Origin(), direction);
 		}
 	}
 
@@ -1021,19 +910,19 @@ namespace MidaVex.GdtAnalysis
 			SetFeature(ref _feature2, feature2 == this ? null : feature2);
 		}
 
-		GdtCompoundOrigin.Data Origin(GdtActualNominal which)
+		GdtOrigin Origin(GdtActualNominal which)
 		{
-			return GdtCompoundOrigin.Intersect(GdtCompoundOrigin.Of(_feature1, which), GdtCompoundOrigin.Of(_feature2, which));
+			return GdtCompoundOrigin.Intersect(GdtOrigin.Of(_feature1, which), GdtOrigin.Of(_feature2, which));
 		}
 
 		public override GdtDistanceBetweenOriginType DistanceBetweenOriginData(GdtActualNominal which, GeoPoint point, GeoUnitVector direction)
 		{
-			return GdtCompoundOrigin.Fill(Origin(which), point, direction);
+			return GdtOrigin.Fill(Origin(which), point, direction);
 		}
 
 		public override void AngleBetweenOriginData(GdtActualNominal which, GeoUnitVector direction)
 		{
-			GdtCompoundOrigin.FillDirection(Origin(which), direction);
+			GdtOrigin.FillDirection(Origin(which), direction);
 		}
 	}
 
@@ -1062,21 +951,21 @@ namespace MidaVex.GdtAnalysis
 			SetFeature(ref _intersectFeature, intersectFeature == this ? null : intersectFeature);
 		}
 
-		GdtCompoundOrigin.Data Origin(GdtActualNominal which)
+		GdtOrigin Origin(GdtActualNominal which)
 		{
-			GdtCompoundOrigin.Data plane = GdtCompoundOrigin.Of(_planeFeature, which);
+			GdtOrigin plane = GdtOrigin.Of(_planeFeature, which);
 			if (plane == null || !plane.IsPlane) return null;
-			return GdtCompoundOrigin.Intersect(plane, GdtCompoundOrigin.Of(_intersectFeature, which));
+			return GdtCompoundOrigin.Intersect(plane, GdtOrigin.Of(_intersectFeature, which));
 		}
 
 		public override GdtDistanceBetweenOriginType DistanceBetweenOriginData(GdtActualNominal which, GeoPoint point, GeoUnitVector direction)
 		{
-			return GdtCompoundOrigin.Fill(Origin(which), point, direction);
+			return GdtOrigin.Fill(Origin(which), point, direction);
 		}
 
 		public override void AngleBetweenOriginData(GdtActualNominal which, GeoUnitVector direction)
 		{
-			GdtCompoundOrigin.FillDirection(Origin(which), direction);
+			GdtOrigin.FillDirection(Origin(which), direction);
 		}
 	}
 }

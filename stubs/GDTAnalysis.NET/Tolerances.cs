@@ -26,7 +26,7 @@ namespace MidaVex.GdtAnalysis
 		protected override void CheckRules(GdtStandard standard, List<string> messages)
 		{
 			base.CheckRules(standard, messages);
-			if (DatumIdentifier.Trim().Length == 0) messages.Add(string.Format("{0} has no datum identifier.", GdtToleranceHelp.Label(this)));
+			if (DatumIdentifier.Trim().Length == 0) messages.Add(string.Format("{0} has no datum identifier.", GdtLabel.Of(this)));
 		}
 	}
 
@@ -57,7 +57,7 @@ namespace MidaVex.GdtAnalysis
 		protected override void CheckRules(GdtStandard standard, List<string> messages)
 		{
 			base.CheckRules(standard, messages);
-			string label = GdtToleranceHelp.Label(this);
+			string label = GdtLabel.Of(this);
 			if (string.IsNullOrEmpty(TargetIdentifier) || TargetIdentifier.Trim().Length == 0) messages.Add(string.Format("{0} has no target identifier.", label));
 			if (CircularAreaDiameter < 0.0 || RectangularAreaLength < 0.0 || RectangularAreaWidth < 0.0 || SquareAreaLength < 0.0)
 				messages.Add(string.Format("{0} has a negative target area size.", label));
@@ -161,7 +161,7 @@ namespace MidaVex.GdtAnalysis
 		protected override void CheckRules(GdtStandard standard, List<string> messages)
 		{
 			base.CheckRules(standard, messages);
-			string label = GdtToleranceHelp.Label(this);
+			string label = GdtLabel.Of(this);
 			// zero is a valid tolerance at a material condition (0 at MMC / LMC), not regardless of feature size
 			if (Tolerance < 0.0 || (Tolerance == 0.0 && Modifier == GdtMCM.Regardless) || double.IsNaN(Tolerance))
 				messages.Add(string.Format("{0} has a tolerance that is not greater than zero.", label));
@@ -306,7 +306,7 @@ namespace MidaVex.GdtAnalysis
 		protected override void CheckRules(GdtStandard standard, List<string> messages)
 		{
 			base.CheckRules(standard, messages);
-			string label = GdtToleranceHelp.Label(this);
+			string label = GdtLabel.Of(this);
 			List<GdtAppliedDatum> primary = GdtDatumFrame.TierDatums(GetPrimaryDatums());
 			List<GdtAppliedDatum> secondary = GdtDatumFrame.TierDatums(GetSecondaryDatums());
 			List<GdtAppliedDatum> tertiary = GdtDatumFrame.TierDatums(GetTertiaryDatums());
@@ -370,7 +370,7 @@ namespace MidaVex.GdtAnalysis
 			base.CheckRules(standard, messages);
 			if (!PerUnitArea) return;
 			bool bad = PerUnitAreaType == GdtPerUnitAreaType.Circular ? !(PerUnitAreaDiameter > 0.0) : !(PerUnitAreaLength > 0.0) || !(PerUnitAreaWidth > 0.0);
-			if (bad) messages.Add(string.Format("{0} has a unit area that is not greater than zero.", GdtToleranceHelp.Label(this)));
+			if (bad) messages.Add(string.Format("{0} has a unit area that is not greater than zero.", GdtLabel.Of(this)));
 		}
 	}
 
@@ -403,14 +403,14 @@ namespace MidaVex.GdtAnalysis
 		public GeoUnitVector GetResolvedPlanarZoneVector()
 		{
 			if (_planarZoneVector != null && _planarZoneVector.IsValid) return GdtPersist.CopyGeometry(_planarZoneVector);
-			return GdtToleranceHelp.FeatureDirection(Feature);
+			return GdtOrigin.FeatureDirection(Feature);
 		}
 
 		protected override void CheckRules(GdtStandard standard, List<string> messages)
 		{
 			base.CheckRules(standard, messages);
 			if (PerUnitLength && !(PerUnitLengthDistance > 0.0))
-				messages.Add(string.Format("{0} has a unit length that is not greater than zero.", GdtToleranceHelp.Label(this)));
+				messages.Add(string.Format("{0} has a unit length that is not greater than zero.", GdtLabel.Of(this)));
 		}
 	}
 
@@ -505,7 +505,7 @@ namespace MidaVex.GdtAnalysis
 			if (_zoneVector != null && (_zoneVector.I != 0.0 || _zoneVector.J != 0.0 || _zoneVector.K != 0.0)) return GdtPersist.CopyGeometry(_zoneVector);
 			GeoPoint point = new GeoPoint();
 			if (Feature != null) Feature.DistanceBetweenOriginData(GdtActualNominal.Nominal, point, new GeoUnitVector());
-			GeoUnitVector direction = GdtToleranceHelp.FeatureDirection(Feature);
+			GeoUnitVector direction = GdtOrigin.FeatureDirection(Feature);
 			GeoLine line = new GeoLine();
 			line.XYZIJK(point.X, point.Y, point.Z, direction.I, direction.J, direction.K);
 			return line;
@@ -575,7 +575,7 @@ namespace MidaVex.GdtAnalysis
 		public GeoUnitVector GetZoneDirection()
 		{
 			if (_zoneDirection != null && _zoneDirection.IsValid) return GdtPersist.CopyGeometry(_zoneDirection);
-			return GdtToleranceHelp.FeatureDirection(Feature);
+			return GdtOrigin.FeatureDirection(Feature);
 		}
 	}
 
@@ -651,9 +651,9 @@ namespace MidaVex.GdtAnalysis
 		{
 			base.CheckRules(standard, messages);
 			if (ToleranceLowerTier < 0.0 || (ToleranceLowerTier == 0.0 && ModifierLowerTier == GdtMCM.Regardless))
-				messages.Add(string.Format("{0} has a lower tier tolerance that is not greater than zero.", GdtToleranceHelp.Label(this)));
+				messages.Add(string.Format("{0} has a lower tier tolerance that is not greater than zero.", GdtLabel.Of(this)));
 			else if (ToleranceLowerTier > Tolerance)
-				messages.Add(string.Format("{0} has a lower tier tolerance larger than its upper tier tolerance.", GdtToleranceHelp.Label(this)));
+				messages.Add(string.Format("{0} has a lower tier tolerance larger than its upper tier tolerance.", GdtLabel.Of(this)));
 		}
 	}
 
@@ -713,36 +713,20 @@ namespace MidaVex.GdtAnalysis
 	/// <summary>small helpers shared by the tolerance classes</summary>
 	internal static class GdtToleranceHelp
 	{
-		/// <summary>the name of an annotation for messages, or its type name when it has none</summary>
-		public static string Label(GdtAnnotation annotation)
-		{
-			return string.IsNullOrEmpty(annotation.Name) ? annotation.GetType().Name : annotation.Name;
-		}
-
-		/// <summary>the nominal direction of a feature: its angle direction, else its origin direction (invalid when none)</summary>
-		public static GeoUnitVector FeatureDirection(GdtFeature feature)
-		{
-			GeoUnitVector direction = new GeoUnitVector();
-			if (feature == null) return direction;
-			feature.AngleBetweenOriginData(GdtActualNominal.Nominal, direction);
-			if (!direction.IsValid) feature.DistanceBetweenOriginData(GdtActualNominal.Nominal, new GeoPoint(), direction);
-			return direction;
-		}
-
 		/// <summary>a copy of the vector that was set when it is not zero, else the direction of the feature</summary>
 		public static GeoVector Resolve(GeoVector vector, GdtFeature feature)
 		{
 			if (vector != null && vector.Length() > 0.0) return GdtPersist.CopyGeometry(vector);
-			GeoUnitVector direction = FeatureDirection(feature);
+			GeoUnitVector direction = GdtOrigin.FeatureDirection(feature);
 			return new GeoVector(direction.I, direction.J, direction.K);
 		}
 
 		public static void CheckLowerTier(GdtGeometricTolerance tolerance, double lowerTier, List<string> messages)
 		{
 			if (!(lowerTier > 0.0))
-				messages.Add(string.Format("{0} has a lower tier tolerance that is not greater than zero.", Label(tolerance)));
+				messages.Add(string.Format("{0} has a lower tier tolerance that is not greater than zero.", GdtLabel.Of(tolerance)));
 			else if (lowerTier > tolerance.Tolerance)
-				messages.Add(string.Format("{0} has a lower tier tolerance larger than its upper tier tolerance.", Label(tolerance)));
+				messages.Add(string.Format("{0} has a lower tier tolerance larger than its upper tier tolerance.", GdtLabel.Of(tolerance)));
 		}
 	}
 
@@ -770,9 +754,9 @@ namespace MidaVex.GdtAnalysis
 		sealed class Element
 		{
 			public Kind Kind;
-			public double[] P;
-			public double[] D;
-			public double[] L;
+			public GdtVector3 P;
+			public GdtVector3? D;
+			public GdtVector3? L;
 			public bool IsPattern;
 		}
 
@@ -783,10 +767,10 @@ namespace MidaVex.GdtAnalysis
 		static readonly int[,] TwoTiers = { { 1, 7, 2, 14 }, { 8, 10, 3, 20 }, { 4, 5, 6, 15 }, { 11, 12, 9, 13 } };
 		static readonly int[,] ThreeTiers = { { 1, 6, 2, 12 }, { 11, 7, 3, 17 }, { 4, 5, 10, 15 }, { 8, 9, 16, 13 } };
 
-		double[] _origin;
-		readonly List<double[]> _fixed = new List<double[]>();
-		double[] _z;
-		double[] _x;
+		GdtVector3? _origin;
+		readonly List<GdtVector3> _fixed = new List<GdtVector3>();
+		GdtVector3? _z;
+		GdtVector3? _x;
 
 		public bool IsValid { get; private set; }
 
@@ -874,67 +858,36 @@ namespace MidaVex.GdtAnalysis
 			return int.Parse(kinds.Count.ToString() + number.ToString());
 		}
 
-		static double[] Vec(GeoPoint p)
+		/// <summary>v scaled to length 1 (by division), or null when it is not longer than 1e-12 or not finite</summary>
+		static GdtVector3? Unit(GdtVector3 v)
 		{
-			return new double[] { p.X, p.Y, p.Z };
-		}
-
-		static double[] Unit(double i, double j, double k)
-		{
-			double len = Math.Sqrt(i * i + j * j + k * k);
+			double len = v.Length;
 			if (!(len > 1e-12) || double.IsInfinity(len)) return null;
-			return new double[] { i / len, j / len, k / len };
+			return v / len;
 		}
 
-		static double[] Unit(double[] v)
+		static GdtVector3? Unit(double i, double j, double k)
 		{
-			return v == null ? null : Unit(v[0], v[1], v[2]);
+			return Unit(new GdtVector3(i, j, k));
 		}
 
-		static double[] Unit(GeoUnitVector u)
+		static GdtVector3? Unit(GeoUnitVector u)
 		{
 			return u != null && u.IsValid ? Unit(u.I, u.J, u.K) : null;
 		}
 
-		static double Dot(double[] a, double[] b)
-		{
-			return a[0] * b[0] + a[1] * b[1] + a[2] * b[2];
-		}
-
-		static double[] Cross(double[] a, double[] b)
-		{
-			return new double[] { a[1] * b[2] - a[2] * b[1], a[2] * b[0] - a[0] * b[2], a[0] * b[1] - a[1] * b[0] };
-		}
-
-		static double[] Sub(double[] a, double[] b)
-		{
-			return new double[] { a[0] - b[0], a[1] - b[1], a[2] - b[2] };
-		}
-
-		static double Length(double[] a)
-		{
-			return Math.Sqrt(Dot(a, a));
-		}
-
 		/// <summary>a unit vector across v (GeoVector.PerpVector)</summary>
-		static double[] Perp(double[] v)
+		static GdtVector3? Perp(GdtVector3 v)
 		{
-			GeoVector perp = new GeoVector(v[0], v[1], v[2]).PerpVector();
+			GeoVector perp = new GeoVector(v.X, v.Y, v.Z).PerpVector();
 			return Unit(perp.I, perp.J, perp.K);
 		}
 
-		/// <summary>the part of v across the unit vector n</summary>
-		static double[] Across(double[] v, double[] n)
-		{
-			double d = Dot(v, n);
-			return new double[] { v[0] - d * n[0], v[1] - d * n[1], v[2] - d * n[2] };
-		}
-
 		/// <summary>the part of v that is not along the fixed translations</summary>
-		double[] Residual(double[] v)
+		GdtVector3 Residual(GdtVector3 v)
 		{
-			double[] r = (double[])v.Clone();
-			foreach (double[] t in _fixed) r = Across(r, t);
+			GdtVector3 r = v;
+			foreach (GdtVector3 t in _fixed) r = r.Across(t);
 			return r;
 		}
 
@@ -948,13 +901,13 @@ namespace MidaVex.GdtAnalysis
 			GeoClosedSlot nomSlot = slot != null ? slot.GetNomClosedSlot() : null;
 			if (nomSlot != null)
 			{
-				double[] depth = Unit(nomSlot.I, nomSlot.J, nomSlot.K);
-				double[] longitude = Unit(nomSlot.LongitudeI, nomSlot.LongitudeJ, nomSlot.LongitudeK);
-				double[] centre = { nomSlot.X, nomSlot.Y, nomSlot.Z };
+				GdtVector3? depth = Unit(nomSlot.I, nomSlot.J, nomSlot.K);
+				GdtVector3? longitude = Unit(nomSlot.LongitudeI, nomSlot.LongitudeJ, nomSlot.LongitudeK);
+				GdtVector3 centre = new GdtVector3(nomSlot.X, nomSlot.Y, nomSlot.Z);
 				// a slot used as a sliced dimension is the mid plane across its width
 				if (applied.Usage == GdtAppliedDatum.GdtDatumUsage.slicedDimension && depth != null && longitude != null)
 				{
-					double[] across = Unit(Cross(depth, longitude));
+					GdtVector3? across = Unit(depth.Value.Cross(longitude.Value));
 					if (across != null) return new Element { Kind = Kind.Plane, P = centre, D = across };
 				}
 				Element slotElement = OriginElement(feature);
@@ -976,15 +929,15 @@ namespace MidaVex.GdtAnalysis
 			GeoPoint point = new GeoPoint();
 			GeoUnitVector direction = new GeoUnitVector();
 			GdtFeature.GdtDistanceBetweenOriginType type = feature.DistanceBetweenOriginData(GdtActualNominal.Nominal, point, direction);
-			double[] d = Unit(direction);
+			GdtVector3? d = Unit(direction);
 			if (d == null && type != GdtFeature.GdtDistanceBetweenOriginType.kPointMethod)
 			{
 				GeoUnitVector angle = new GeoUnitVector();
 				feature.AngleBetweenOriginData(GdtActualNominal.Nominal, angle);
 				d = Unit(angle);
 			}
-			double[] p = Vec(point);
-			if (double.IsNaN(p[0] + p[1] + p[2]) || double.IsInfinity(p[0] + p[1] + p[2])) return null;
+			GdtVector3 p = new GdtVector3(point.X, point.Y, point.Z);
+			if (double.IsNaN(p.X + p.Y + p.Z) || double.IsInfinity(p.X + p.Y + p.Z)) return null;
 			switch (type)
 			{
 				case GdtFeature.GdtDistanceBetweenOriginType.DistanceBetweenOriginPlanes:
@@ -1011,14 +964,11 @@ namespace MidaVex.GdtAnalysis
 				if (member != null) members.Add(member);
 			}
 			if (members.Count < 2) return null;
-			double[] centroid = new double[3];
-			foreach (Element member in members)
-			{
-				for (int kk = 0; kk < 3; kk++) centroid[kk] += member.P[kk] / members.Count;
-			}
+			GdtVector3 centroid = new GdtVector3();
+			foreach (Element member in members) centroid = centroid + member.P / members.Count;
 			Element first = members[0];
 			Kind kind = first.Kind == Kind.Point ? (first.D != null ? Kind.Axis : Kind.Point) : first.Kind;
-			return new Element { Kind = kind, P = centroid, D = first.D, L = Unit(Sub(first.P, centroid)), IsPattern = true };
+			return new Element { Kind = kind, P = centroid, D = first.D, L = Unit(first.P - centroid), IsPattern = true };
 		}
 
 		/// <summary>applies an element; whether it constrained a degree of freedom that was free</summary>
@@ -1026,98 +976,99 @@ namespace MidaVex.GdtAnalysis
 		{
 			int before = Dofs;
 			int translationsBefore = _fixed.Count;
-			double[] offset = _origin != null ? Sub(e.P, _origin) : null;
+			GdtVector3? offset = _origin != null ? e.P - _origin.Value : (GdtVector3?)null;
 			switch (e.Kind)
 			{
 				case Kind.Plane:
-					Orient(e.D);
-					Translate(e.P, new double[][] { e.D });
+					Orient(e.D.Value);
+					Translate(e.P, e.D.Value);
 					break;
 				case Kind.Axis:
 				{
-					bool parallel = _z != null && Length(Across(e.D, _z)) <= Eps;
-					Orient(e.D);
-					double[] u = Perp(e.D);
-					Translate(e.P, new double[][] { u, Cross(e.D, u) });
-					if (parallel && _x == null && _fixed.Count == translationsBefore && offset != null) OrientByOffset(offset);
+					GdtVector3 d = e.D.Value;
+					bool parallel = _z != null && d.Across(_z.Value).Length <= Eps;
+					Orient(d);
+					GdtVector3 u = Perp(d).Value;
+					Translate(e.P, u, d.Cross(u));
+					if (parallel && _x == null && _fixed.Count == translationsBefore && offset != null) OrientByOffset(offset.Value);
 					break;
 				}
 				default:
-					if (e.D != null) Orient(e.D);
-					Translate(e.P, new double[][] { new double[] { 1, 0, 0 }, new double[] { 0, 1, 0 }, new double[] { 0, 0, 1 } });
-					if (_fixed.Count == translationsBefore && offset != null) OrientByOffset(offset);
+					if (e.D != null) Orient(e.D.Value);
+					Translate(e.P, new GdtVector3(1, 0, 0), new GdtVector3(0, 1, 0), new GdtVector3(0, 0, 1));
+					if (_fixed.Count == translationsBefore && offset != null) OrientByOffset(offset.Value);
 					break;
 			}
-			if (e.L != null && _z != null && _x == null) OrientAcross(e.L);
+			if (e.L != null && _z != null && _x == null) OrientAcross(e.L.Value);
 			return Dofs > before;
 		}
 
 		/// <summary>a direction: z when there is none, else x from its part across z</summary>
-		void Orient(double[] d)
+		void Orient(GdtVector3 d)
 		{
 			if (_z == null) _z = d;
 			else if (_x == null) OrientAcross(d);
 		}
 
-		void OrientAcross(double[] d)
+		void OrientAcross(GdtVector3 d)
 		{
-			double[] r = Across(d, _z);
-			if (Length(r) > Eps) _x = Unit(r);
+			GdtVector3 r = d.Across(_z.Value);
+			if (r.Length > Eps) _x = Unit(r);
 		}
 
 		/// <summary>the offset of an element from the origin: z when there is none, else x from its part across z</summary>
-		void OrientByOffset(double[] offset)
+		void OrientByOffset(GdtVector3 offset)
 		{
 			if (_z == null)
 			{
-				if (Length(offset) > Eps) _z = Unit(offset);
+				if (offset.Length > Eps) _z = Unit(offset);
 			}
 			else if (_x == null) OrientAcross(offset);
 		}
 
 		/// <summary>fixes the free translations along the constraint directions n of an element through p</summary>
-		void Translate(double[] p, double[][] directions)
+		void Translate(GdtVector3 p, params GdtVector3[] directions)
 		{
-			if (_origin == null) _origin = (double[])p.Clone();
-			foreach (double[] n in directions)
+			if (_origin == null) _origin = p;
+			foreach (GdtVector3 n in directions)
 			{
-				if (n == null) continue;
-				double[] r = Residual(n);
-				if (Length(r) <= Eps) continue;
-				r = Unit(r);
-				double step = Dot(n, Sub(p, _origin)) / Dot(n, r);
-				for (int kk = 0; kk < 3; kk++) _origin[kk] += step * r[kk];
+				GdtVector3 r = Residual(n);
+				if (r.Length <= Eps) continue;
+				r = Unit(r).Value;
+				double step = n.Dot(p - _origin.Value) / n.Dot(r);
+				_origin = _origin.Value + r * step;
 				_fixed.Add(r);
 			}
 		}
 
-		double[] ZAxis()
+		GdtVector3 ZAxis()
 		{
-			return _z ?? new double[] { 0, 0, 1 };
+			return _z ?? new GdtVector3(0, 0, 1);
 		}
 
-		double[] XAxis()
+		GdtVector3 XAxis()
 		{
-			return _x ?? Perp(ZAxis());
+			return _x ?? Perp(ZAxis()).Value;
 		}
 
 		/// <summary>whether the translation along axis 0 (x), 1 (y) or 2 (z) of the frame is constrained</summary>
 		public bool IsTranslationFixed(int axis)
 		{
 			if (_fixed.Count == 0) return false;
-			double[] z = ZAxis();
-			double[] x = XAxis();
-			double[] a = axis == 0 ? x : axis == 1 ? Cross(z, x) : z;
-			return Length(Residual(a)) <= Eps;
+			GdtVector3 z = ZAxis();
+			GdtVector3 x = XAxis();
+			GdtVector3 a = axis == 0 ? x : axis == 1 ? z.Cross(x) : z;
+			return Residual(a).Length <= Eps;
 		}
 
 		public GeoTransform ToTransform()
 		{
-			double[] z = ZAxis();
-			double[] x = XAxis();
-			double[] y = Cross(z, x);
+			GdtVector3 z = ZAxis();
+			GdtVector3 x = XAxis();
+			GdtVector3 y = z.Cross(x);
+			GdtVector3 origin = _origin.Value;
 			GeoTransform transform = new GeoTransform();
-			transform.Transform(new GeoPoint(_origin[0], _origin[1], _origin[2]), new GeoVector(x[0], x[1], x[2]), new GeoVector(y[0], y[1], y[2]));
+			transform.Transform(new GeoPoint(origin.X, origin.Y, origin.Z), new GeoVector(x.X, x.Y, x.Z), new GeoVector(y.X, y.Y, y.Z));
 			return transform;
 		}
 	}
