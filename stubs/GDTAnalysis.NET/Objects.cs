@@ -100,8 +100,8 @@ namespace MidaVex.GdtAnalysis
 
 	/// <summary>
 	/// Root of the features and annotations. Its state, and that of every derived class, is persisted by
-	/// GdtPersist from the instance fields. References to features go through SetFeature and the lists of
-	/// LinkFeatures, so that each referenced feature lists this object among its applied annotations (for an
+	/// GdtPersist from the instance fields. References to features go through SetFeature and SetFeatures, so that
+	/// each referenced feature lists this object among its applied annotations (for an
 	/// annotation) or its applied features (for a feature).
 	/// </summary>
 	public abstract class GdtObject : IGdtPersistance
