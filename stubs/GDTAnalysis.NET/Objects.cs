@@ -198,12 +198,8 @@ namespace MidaVex.GdtAnalysis
 		/// <summary>the features that this object refers to directly</summary>
 		protected List<GdtFeature> LinkedFeatures()
 		{
-			List<GdtFeature> list = new List<GdtFeature>();
-			foreach (GdtPersistancePair pair in GdtPersistBag.Of(this).Features)
-			{
-				GdtFeature feature = pair.NamedObject as GdtFeature;
-				if (feature != null && feature != this) list.Add(feature);
-			}
+			List<GdtFeature> list = GdtPersist.Features(this);
+			list.Remove(this as GdtFeature);
 			return list;
 		}
 

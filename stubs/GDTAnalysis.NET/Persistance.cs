@@ -300,6 +300,27 @@ namespace MidaVex.GdtAnalysis
 			}
 		}
 
+		/// <summary>the features that the fields of obj refer to, each once, in field order</summary>
+		public static List<GdtFeature> Features(object obj)
+		{
+			List<GdtFeature> features = new List<GdtFeature>();
+			FieldInfo[] fields;
+			string[] names;
+			Fields(obj.GetType(), out fields, out names);
+			foreach (FieldInfo field in fields)
+			{
+				Type item = ListItem(field.FieldType);
+				object value = field.GetValue(obj);
+				IEnumerable values = typeof(GdtFeature).IsAssignableFrom(field.FieldType) ? new object[] { value }
+					: item != null && typeof(GdtFeature).IsAssignableFrom(item) && value != null ? (IEnumerable)value : new object[0];
+				foreach (GdtFeature feature in values)
+				{
+					if (feature != null && !features.Contains(feature)) features.Add(feature);
+				}
+			}
+			return features;
+		}
+
 		/// <summary>sets the feature references of obj to null and empties its lists of features</summary>
 		public static void ClearFeatures(object obj)
 		{
