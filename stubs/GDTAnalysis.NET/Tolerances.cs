@@ -272,23 +272,20 @@ namespace MidaVex.GdtAnalysis
 		}
 
 		/// <summary>
-		/// Clears the flags of the degrees of freedom (translations along and rotations about the x, y, z axes of the
-		/// nominal datum frame) that the datums constrain; the others are left as the caller set them (callers set them
-		/// true first). E.g. a primary plane clears tz, rx, ry; a primary axis tx, ty, rx, ry; a point tx, ty, tz. With
-		/// no datums nothing is cleared; with a frame that fails part way, what the datums before the failure constrain.
+		/// Sets each flag of the degrees of freedom (translations along and rotations about the x, y, z axes of the
+		/// nominal datum frame): false where the datums fix it, true where it is left free. E.g. a primary plane fixes
+		/// tz, rx, ry; a primary axis tx, ty, rx, ry; a point tx, ty, tz. With no datums all six are true; with a frame
+		/// that fails part way, what the datums before the failure fix.
 		/// </summary>
 		public void NominalDOFs(ref bool tx, ref bool ty, ref bool tz, ref bool rx, ref bool ry, ref bool rz)
 		{
 			GdtDatumFrame frame = GdtDatumFrame.Build(this);
-			if (frame.IsTranslationFixed(0)) tx = false;
-			if (frame.IsTranslationFixed(1)) ty = false;
-			if (frame.IsTranslationFixed(2)) tz = false;
-			if (frame.HasZ)
-			{
-				rx = false;
-				ry = false;
-			}
-			if (frame.HasX) rz = false;
+			tx = !frame.IsTranslationFixed(0);
+			ty = !frame.IsTranslationFixed(1);
+			tz = !frame.IsTranslationFixed(2);
+			rx = !frame.HasZ;
+			ry = !frame.HasZ;
+			rz = !frame.HasX;
 		}
 
 		/// <summary>

@@ -55,18 +55,21 @@ namespace MidaVex.GdtAnalysisSupport.Tests
 			GdtCylinder hole = PartBuilder.Hole(part, "Hole", 20, 15, 0, 0, 0, 1, 5);
 			GdtPlane side = PartBuilder.Plane(part, "Side", 0, 0, 0, 1, 0, 0);
 			GdtPlane top = PartBuilder.Plane(part, "Top", 0, 0, 0, 0, 0, 1);
+			GdtPlane front = PartBuilder.Plane(part, "Front", 0, 0, 0, 0, 1, 0);
 			GdtDatum a = PartBuilder.Datum(part, top, "A");
 			GdtDatum b = PartBuilder.Datum(part, side, "B");
+			GdtDatum c = PartBuilder.Datum(part, front, "C");
 			Tolerance<GdtPerpendicularity>(part, side, "Perpendicularity1", 0.05).SetPrimaryDatums(PartBuilder.Datums(a));
+			Tolerance<GdtPerpendicularity>(part, front, "Perpendicularity2", 0.05).SetPrimaryDatums(PartBuilder.Datums(a));
 			PartBuilder.Dimension<GdtDiameter>(part, hole, "Diameter1", 10, 0.2, -0.1);
-			GdtPosition position = PartBuilder.Position(part, hole, "Position1", 0.25, a, b);
+			GdtPosition position = PartBuilder.Position(part, hole, "Position1", 0.25, a, b, c);
 
 			GdtSinglePartToleranceVerification verification = new GdtSinglePartToleranceVerification(part);
 			Assert.True(verification.Verify());
 
 			Assert.Empty(verification.Messages);
 			GdtVerifiedFeatureCollection sorted = verification.SortedFeatures;
-			Assert.Equal(3, sorted.Count);
+			Assert.Equal(4, sorted.Count);
 			Assert.True(sorted.IndexOf(top) < sorted.IndexOf(hole));
 			GdtVerifiedFeature verified = sorted[hole];
 			Assert.True(verified.XControlled && verified.YControlled && verified.ZControlled);
@@ -74,6 +77,22 @@ namespace MidaVex.GdtAnalysisSupport.Tests
 			Assert.True(verified.SizeControlled);
 			Assert.False(verified.OverConstrained);
 			Assert.True(verified.XControls.Contains(position) && verified.RxControls.Contains(position));
+		}
+
+		[Fact]
+		public void PositionToOnePlane_LeavesTheHoleFreeInXAndY()
+		{
+			GdtPart part = NewPart();
+			GdtCylinder hole = PartBuilder.Hole(part, "Hole", 20, 15, 0, 0, 0, 1, 5);
+			GdtPlane top = PartBuilder.Plane(part, "Top", 0, 0, 0, 0, 0, 1);
+			PartBuilder.Dimension<GdtDiameter>(part, hole, "Diameter1", 10, 0.2, -0.1);
+			GdtPosition position = PartBuilder.Position(part, hole, "Position1", 0.25, PartBuilder.Datum(part, top, "A"));
+			GdtSinglePartToleranceVerification verification = new GdtSinglePartToleranceVerification(part);
+			Assert.True(verification.Verify());
+
+			GdtVerifiedFeature verified = verification.SortedFeatures[hole];
+			Assert.False(verified.XControlled || verified.YControlled);
+			Assert.True(verified.ZControls.Contains(position) && verified.RxControls.Contains(position) && verified.RyControls.Contains(position));
 		}
 
 		[Fact]
@@ -223,7 +242,7 @@ namespace MidaVex.GdtAnalysisSupport.Tests
 
 			Assert.True(sorted[pattern].FormControlled);
 			Assert.False(sorted[pattern].SizeControlled);
-			Assert.True(sorted[pattern].XControlled && sorted[pattern].RxControlled);
+			Assert.True(sorted[pattern].ZControlled && sorted[pattern].RxControlled);
 		}
 	}
 }
