@@ -179,8 +179,8 @@ namespace MidaVex.GdtAnalysis
 			return typeof(GdtFeature).IsAssignableFrom(type) ? bag.Features : bag.Annotations;
 		}
 
-		/// <summary>writes the fields of obj into bag, each name preceded by prefix</summary>
-		public static void Save(object obj, string prefix, GdtPersistBag bag)
+		/// <summary>writes the fields of obj into bag, each name preceded by prefix; related objects as copies unless copyRelated is false</summary>
+		public static void Save(object obj, string prefix, GdtPersistBag bag, bool copyRelated = true)
 		{
 			FieldInfo[] fields;
 			string[] names;
@@ -216,7 +216,7 @@ namespace MidaVex.GdtAnalysis
 					Save(value, name + "_", bag);
 				}
 				else if (typeof(IGdtPersistance).IsAssignableFrom(type))
-					bag.Related.Add(new GdtPersistancePair(name, Copy((IGdtPersistance)value)));
+					bag.Related.Add(new GdtPersistancePair(name, copyRelated ? Copy((IGdtPersistance)value) : value));
 			}
 		}
 
@@ -359,7 +359,8 @@ namespace MidaVex.GdtAnalysis
 		/// <summary>the features and annotations that obj refers to directly, its related objects included</summary>
 		public static GdtPersistBag References(object obj)
 		{
-			GdtPersistBag bag = GdtPersistBag.Of(obj);
+			GdtPersistBag bag = new GdtPersistBag();
+			Save(obj, "", bag, false);
 			foreach (GdtPersistancePair pair in bag.Related)
 			{
 				IGdtPersistance related = pair.NamedObject as IGdtPersistance;
