@@ -373,7 +373,8 @@ namespace MidaVex.GdtAnalysisSupport
 
 		/// <summary>
 		/// Dividing the sum of the diameter limits by 4 gives the mean radius. Example: 20.4 and
-		/// 19.6 give 10.0.
+		/// 19.6 give 10.0. The annotation is a diameter, so it is rewritten around twice that
+		/// radius, the mean diameter.
 		/// </summary>
 		private void FixSizeCounterSinkDiameter(GdtVerifiedFeature vf, GdtCounterSinkDiameter tol)
 		{
@@ -399,7 +400,7 @@ namespace MidaVex.GdtAnalysisSupport
 					gdtCone.SetNomCone(nomCone);
 				}
 			}
-			FixDimensionValues(tol, num, upperLimit, lowerLimit);
+			FixDimensionValues(tol, num * 2.0, upperLimit, lowerLimit);
 		}
 
 		/// <summary>
@@ -813,6 +814,10 @@ namespace MidaVex.GdtAnalysisSupport
 			else if (vf.Feature is GdtClosedSlot3D)
 			{
 				FixTranslateLocationClosedSlot3D(vf.Feature as GdtClosedSlot3D, dir, diff);
+			}
+			else if (vf.Feature is GdtNotch)
+			{
+				FixTranslateLocationNotch(vf.Feature as GdtNotch, dir, diff);
 			}
 			else if (vf.Feature is GdtOpenSlot)
 			{

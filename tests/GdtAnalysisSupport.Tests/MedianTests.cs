@@ -19,6 +19,18 @@ namespace MidaVex.GdtAnalysisSupport.Tests
 			return Array.ConvertAll(values, value => Math.Round(value, 9));
 		}
 
+		/// <summary>a cone named Cone with its apex at (0, y, 0), opening along Z</summary>
+		static GdtCone Cone(GdtPart part, double y, double fullAngle)
+		{
+			GdtCone cone = new GdtCone();
+			GeoCone geometry = new GeoCone();
+			geometry.XYZIJKA(0, y, 0, 0, 0, 1, fullAngle);
+			cone.SetNomCone(geometry);
+			cone.Name = "Cone";
+			part.Features.Add(cone);
+			return cone;
+		}
+
 		[Fact]
 		public void J6_HoleDiameter_MovesToMiddleOfBand_AndLeavesTheOriginalAlone()
 		{
@@ -89,12 +101,7 @@ namespace MidaVex.GdtAnalysisSupport.Tests
 			GdtWidth width = PartBuilder.Dimension<GdtWidth>(part, slot, "Width1", 10, 0, -0.4);
 			width.Type = GdtDimensionTolerance.GdtDimensionType.Unilateral;
 
-			GdtCone cone = new GdtCone();
-			GeoCone coneGeometry = new GeoCone();
-			coneGeometry.XYZIJKA(0, -40, 0, 0, 0, 1, Math.PI / 3);
-			cone.SetNomCone(coneGeometry);
-			cone.Name = "Cone";
-			part.Features.Add(cone);
+			GdtCone cone = Cone(part, -40, Math.PI / 3);
 			PartBuilder.Dimension<GdtConeAngle>(part, cone, "ConeAngle1", 60, 1, -0.5);
 
 			GdtPart median = Median(part);
@@ -113,6 +120,46 @@ namespace MidaVex.GdtAnalysisSupport.Tests
 			Assert.Equal(60.25 * Math.PI / 180.0, ((GdtCone)median.Features["Cone"]).GetNomCone().FullAngle, 9);
 			GdtConeAngle angle = (GdtConeAngle)median.Annotations["ConeAngle1"];
 			Assert.Equal(new[] { 60.25, 0.75, -0.75, 60.25 }, Rounded(angle.Nominal, angle.PlusTolerance, angle.MinusTolerance, angle.ComputeNominal()));
+		}
+
+		[Fact]
+		public void J6_CounterSinkDiameter_MovesTheConeApex_AndKeepsTheAnnotationADiameter()
+		{
+			GdtPart part = NewPart();
+			GdtCone cone = Cone(part, 0, Math.PI / 2);
+			PartBuilder.Dimension<GdtConeAngle>(part, cone, "ConeAngle1", 90, 1, -1);
+			PartBuilder.Dimension<GdtCounterSinkDiameter>(part, cone, "Sink1", 20, 0.3, -0.1);
+
+			GdtPart median = Median(part);
+
+			// a 90 degree cone: the mean radius 10.05 is reached 0.05 further from the apex
+			GeoCone moved = ((GdtCone)median.Features["Cone"]).GetNomCone();
+			Assert.Equal(Rounded(0, 0, -0.05, Math.PI / 2), Rounded(moved.X, moved.Y, moved.Z, moved.FullAngle));
+			GdtCounterSinkDiameter sink = (GdtCounterSinkDiameter)median.Annotations["Sink1"];
+			Assert.Equal(new[] { 20.1, 0.2, -0.2 }, Rounded(sink.Nominal, sink.PlusTolerance, sink.MinusTolerance));
+		}
+
+		[Fact]
+		public void J6_CoordinateTolerance_MovesANotchWithItsAnnotation()
+		{
+			GdtPart part = NewPart();
+			PartBuilder.Datum(part, PartBuilder.Plane(part, "Top", 0, 0, 0, 0, 0, 1), "A");
+			PartBuilder.Datum(part, PartBuilder.Plane(part, "Side", 0, 0, 0, 1, 0, 0), "B");
+			PartBuilder.Datum(part, PartBuilder.Plane(part, "Front", 0, 0, 0, 0, 1, 0), "C");
+			GdtNotch notch = new GdtNotch();
+			GeoNotch notchGeometry = new GeoNotch();
+			notchGeometry.XYZIJK(0, 0, 40, 0, 0, 0, 1, 1, 0, 0, 30, 10);
+			notch.SetNomNotch(notchGeometry);
+			notch.Name = "Notch";
+			part.Features.Add(notch);
+			PartBuilder.Dimension<GdtCorTol>(part, notch, "Coordinate1", 40, 0.3, -0.1).Direction = GdtCorTol.GdtCorTolDirection.gdt_sY;
+
+			GdtPart median = Median(part);
+
+			GeoNotch moved = ((GdtNotch)median.Features["Notch"]).GetNomNotch();
+			Assert.Equal(new[] { 0.0, 40.1, 0 }, Rounded(moved.X, moved.Y, moved.Z));
+			GdtCorTol coordinate = (GdtCorTol)median.Annotations["Coordinate1"];
+			Assert.Equal(new[] { 40.1, 0.2, -0.2, 40.1 }, Rounded(coordinate.Nominal, coordinate.PlusTolerance, coordinate.MinusTolerance, coordinate.ComputeNominal()));
 		}
 
 		[Fact]
