@@ -26,8 +26,7 @@ namespace MidaVex.GdtAnalysisSupport
 		private const double cos5 = 0.99619469809174553230103500552708;
 
 		/// <summary>
-		/// Holds every difference recorded since this comparer was created; Compare adds to it on
-		/// each call.
+		/// Holds the differences of the last Compare call; each call clears it first.
 		/// </summary>
 		private GdtAnnotationAttributesCollection _diffs;
 		private GdtAnnotation _annotation1;
@@ -43,7 +42,7 @@ namespace MidaVex.GdtAnalysisSupport
 		public GdtAnnotationComparer()
 		{
 			// The differences collection is created once here and kept for the comparer's whole
-			// lifetime.
+			// lifetime; each Compare call empties it.
 			_diffs = new GdtAnnotationAttributesCollection();
 		}
 
@@ -150,6 +149,7 @@ namespace MidaVex.GdtAnalysisSupport
 		{
 			Annotation1 = first;
 			Annotation2 = second;
+			_diffs.Clear();
 			bool means = true;
 			if (_compareNames && first.Name != second.Name)
 			{
@@ -1040,11 +1040,11 @@ namespace MidaVex.GdtAnalysisSupport
 					_diffs.Add(new GdtAnnotationAttribute(GdtAnnotationAttributes.ToleranceOriginFeatureSwap, "", ""));
 
 			}
-			else if (_compareUserAttributeIDs && ((first is GdtAngleBetween) && (second is GdtAngleBetween)))
+			else if ((first is GdtAngleBetween) && (second is GdtAngleBetween))
 			{
 				GdtAngleBetween angle1 = first as GdtAngleBetween;
 				GdtAngleBetween angle2 = second as GdtAngleBetween;
-				if ((angle1.OriginFeature != null) && (angle2.OriginFeature != null) && angle1.OriginFeature.UserAttribute != angle2.OriginFeature.UserAttribute)
+				if (_compareUserAttributeIDs && (angle1.OriginFeature != null) && (angle2.OriginFeature != null) && angle1.OriginFeature.UserAttribute != angle2.OriginFeature.UserAttribute)
 				{
 					_diffs.Add(new GdtAnnotationAttribute(GdtAnnotationAttributes.DimensionsOriginFeatureUserAttribute, "", ""));
 					_diffs[_diffs.Count - 1].IsAngle = true;
@@ -1334,10 +1334,9 @@ namespace MidaVex.GdtAnalysisSupport
 							dc1.GetOverrideDOCs(ref hasAnyUnitOverride1, ref hasUnitOverride1X, ref hasUnitOverride1Y, ref hasUnitOverride1Z, ref hasAnyRotOverride1, ref hasRotOverride1X, ref hasRotOverride1Y, ref hasRotOverride1Z);
 							dc2.GetOverrideDOCs(ref hasAnyUnitOverride2, ref hasUnitOverride2X, ref hasUnitOverride2Y, ref hasUnitOverride2Z, ref hasAnyRotOverride2, ref hasRotOverride2X, ref hasRotOverride2Y, ref hasRotOverride2Z);
 							// The individual X/Y/Z unit and rotation overrides count only when
-							// some unit override exists. When neither side has one, differing
-							// rotation overrides are not looked at.
-							means = hasAnyUnitOverride1 == hasAnyUnitOverride2;
-							if (means && hasAnyUnitOverride1)
+							// some unit or rotation override exists.
+							means = hasAnyUnitOverride1 == hasAnyUnitOverride2 && hasAnyRotOverride1 == hasAnyRotOverride2;
+							if (means && (hasAnyUnitOverride1 || hasAnyRotOverride1))
 							{
 								means = hasUnitOverride1X == hasUnitOverride2X && hasUnitOverride1Y == hasUnitOverride2Y && hasUnitOverride1Z == hasUnitOverride2Z && hasAnyRotOverride1 == hasAnyRotOverride2 && hasRotOverride1X == hasRotOverride2X && hasRotOverride1Y == hasRotOverride2Y && hasRotOverride1Z == hasRotOverride2Z;
 							}

@@ -49,13 +49,14 @@ namespace MidaVex.GdtAnalysisSupport
 
         /// <summary>
         /// Records each differing attribute in Differences and returns true only when none is held.
-        /// The list is not cleared here, so a second call on the same instance keeps earlier
-        /// entries and returns false. A null argument throws on the first property read.
+        /// The list is cleared first, so it holds the differences of this call only. A null
+        /// argument throws on the first property read.
         /// </summary>
         public bool Compare(GdtDatumTarget first, GdtDatumTarget second)
         {
             Target1 = first;
             Target2 = second;
+            _diffs.Clear();
             bool result;
 
             result = true;

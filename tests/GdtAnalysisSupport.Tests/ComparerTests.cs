@@ -38,6 +38,17 @@ namespace MidaVex.GdtAnalysisSupport.Tests
 			return differences.Cast<GdtAnnotationAttribute>().Select(d => (d.DifferenceType, d.Annotation1Value, d.Annotation2Value)).ToArray();
 		}
 
+		/// <summary>gives the tier a rotation override about Z (and no unit override), loaded the way a stored model loads it</summary>
+		static void OverrideRotationZ(GdtAppliedDatumCollection tier)
+		{
+			GdtPersistancePairCollection integers = tier.GetIntegers();
+			foreach (GdtPersistancePair pair in integers)
+			{
+				if (pair.Name == "hasRotOverride" || pair.Name == "rotZ") pair.NamedObject = 1;
+			}
+			tier.LoadObject(tier.GetVersion(), integers, tier.GetDoubles(), tier.GetStrings(), tier.GetFeatures(), tier.GetAnnotations(), tier.GetRelatedObjects());
+		}
+
 		[Fact]
 		public void J8_EqualAnnotationsOfTwoParts_CompareEqual()
 		{
@@ -122,6 +133,16 @@ namespace MidaVex.GdtAnalysisSupport.Tests
 		}
 
 		[Fact]
+		public void J8_DatumTierRotationOverride_DiffersWithoutUnitOverrides()
+		{
+			GdtPosition first = (GdtPosition)Bracket().Annotations["Position1"], second = (GdtPosition)Bracket().Annotations["Position1"];
+			OverrideRotationZ(second.GetPrimaryDatums());
+			GdtAnnotationComparer comparer = new GdtAnnotationComparer();
+			Assert.False(comparer.Compare(first, second));
+			Assert.Equal(new[] { (GdtAnnotationAttributes.PrimaryDatums, "", "") }, Entries(comparer.Differences));
+		}
+
+		[Fact]
 		public void J8_DimensionTypeAndLimits_GiveTheirAttributes()
 		{
 			GdtDistanceBetween first = (GdtDistanceBetween)Bracket().Annotations["Distance1"], second = (GdtDistanceBetween)Bracket().Annotations["Distance1"];
@@ -159,6 +180,34 @@ namespace MidaVex.GdtAnalysisSupport.Tests
 			comparer = new GdtAnnotationComparer();
 			Assert.False(comparer.Compare(first, reversed));
 			Assert.Equal(new[] { (GdtAnnotationAttributes.ToleranceOriginFeatureSwap, "", "") }, Entries(comparer.Differences));
+		}
+
+		[Fact]
+		public void J8_AngleToAnotherFeature_GivesASwap_WithUserAttributesOff()
+		{
+			GdtPart firstPart = Bracket(), secondPart = Bracket();
+			secondPart.Features["Side"].Name = "Wall";
+			GdtAnnotationComparer comparer = new GdtAnnotationComparer();
+			Assert.False(comparer.Compare(firstPart.Annotations["Angle1"], secondPart.Annotations["Angle1"]));
+			Assert.Equal(new[] { (GdtAnnotationAttributes.ToleranceOriginFeatureSwap, "", "") }, Entries(comparer.Differences));
+		}
+
+		[Fact]
+		public void J8_J9_AComparerUsedAgain_HoldsOnlyTheLastComparison()
+		{
+			GdtPart firstPart = Bracket(), secondPart = Bracket(21);
+			GdtAnnotationComparer comparer = new GdtAnnotationComparer();
+			Assert.False(comparer.Compare(firstPart.Annotations["Distance1"], secondPart.Annotations["Distance1"]));
+			Assert.True(comparer.Compare(firstPart.Annotations["Position1"], secondPart.Annotations["Position1"]));
+			Assert.Empty(comparer.Differences);
+
+			GdtDatumTarget first = (GdtDatumTarget)firstPart.Annotations["TargetA1"], second = (GdtDatumTarget)secondPart.Annotations["TargetA1"];
+			second.IsMovable = true;
+			GdtDatumTargetComparer targets = new GdtDatumTargetComparer();
+			Assert.False(targets.Compare(first, second));
+			second.IsMovable = false;
+			Assert.True(targets.Compare(first, second));
+			Assert.Empty(targets.Differences);
 		}
 
 		[Fact]
