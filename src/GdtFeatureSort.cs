@@ -350,7 +350,7 @@ namespace MidaVex.GdtAnalysisSupport
 					// plane goes first.
 					foreach(GdtPersistancePair pp in features)
 					{
-						if(controlFeatures.Contains(pp.NamedObject as GdtObject))
+						if(pp != null && controlFeatures.Contains(pp.NamedObject as GdtObject))
 						{
 							result = oninx1 ? -1 : 1;
 							break;

@@ -146,9 +146,13 @@ namespace MidaVex.GdtAnalysisSupport
 						extFeat.ReferencedFeatures(refFeats);
 						for (int j = 0; j < refFeats.Count; j++)
 						{
-							// A reference that is not a GdtFeature gives null here and the next
-							// call throws.
+							// A reference that is not a GdtFeature gives null here and is
+							// skipped.
 							GdtFeature refFeat = refFeats[j].NamedObject as GdtFeature;
+							if (refFeat == null)
+							{
+								continue;
+							}
 							GdtObjectCollection extAnnos = refFeat.GetAppliedAnnotations();
 							for (int k = 0; k < extAnnos.Count; k++)
 							{
@@ -352,13 +356,12 @@ namespace MidaVex.GdtAnalysisSupport
 						}
 
 
-						// Best-fit planes are added without a Contains check, so a plane reached
-						// by two origins can appear twice. Its annotations are still walked only
-						// once.
+						// Best-fit planes are added once each, like every other feature in the
+						// chain, even when two origins reach the same plane.
 						GdtObjectCollection appFeats = originFeat.GetAppliedFeatures();
 						foreach (GdtFeature feature in appFeats)
 						{
-							if (feature is GdtBestfitPlane)
+							if ((feature is GdtBestfitPlane) && (features.Contains(feature) == false))
 							{
 								features.Add(feature);
 								feats = feature.GetAppliedAnnotations();
