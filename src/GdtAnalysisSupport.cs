@@ -476,9 +476,8 @@ namespace MidaVex.GdtAnalysisSupport
                 if (oStrings != null && oStrings.Count > 0)
                 {
                     bw.Write("Strings");
-                    // The count includes null pairs, but no entry is written for them, so a null
-                    // pair leaves the reader one entry short and out of step.
-                    bw.Write(oStrings.Count);
+                    // Null pairs are neither counted nor written, so the reader stays in step.
+                    bw.Write(oStrings.Cast<GdtPersistancePair>().Count(p => p != null));
                     for (int i = 0; i < oStrings.Count; i++)
                     {
                         GdtPersistancePair pair = oStrings[i];
@@ -498,7 +497,7 @@ namespace MidaVex.GdtAnalysisSupport
                 if (oIntegers != null && oIntegers.Count > 0)
                 {
                     bw.Write("Integers");
-                    bw.Write(oIntegers.Count);
+                    bw.Write(oIntegers.Cast<GdtPersistancePair>().Count(p => p != null));
                     for (int i = 0; i < oIntegers.Count; i++)
                     {
                         GdtPersistancePair pair = oIntegers[i];
@@ -520,7 +519,7 @@ namespace MidaVex.GdtAnalysisSupport
                 if (oDoubles != null && oDoubles.Count > 0)
                 {
                     bw.Write("Doubles");
-                    bw.Write(oDoubles.Count);
+                    bw.Write(oDoubles.Cast<GdtPersistancePair>().Count(p => p != null));
                     for (int i = 0; i < oDoubles.Count; i++)
                     {
                         GdtPersistancePair pair = oDoubles[i];
@@ -671,11 +670,12 @@ namespace MidaVex.GdtAnalysisSupport
                 if (oRelObs != null && oRelObs.Count > 0)
                 {
                     bw.Write("RelatedObjects");
-                    bw.Write(oRelObs.Count);
+                    // Only persistable objects are counted and named, as only they get a body below.
+                    bw.Write(oRelObs.Cast<GdtPersistancePair>().Count(p => p != null && p.NamedObject is IGdtPersistance));
                     for (int i = 0; i < oRelObs.Count; i++)
                     {
                         GdtPersistancePair pair = oRelObs[i];
-                        if (pair != null)
+                        if (pair != null && pair.NamedObject is IGdtPersistance)
                         {
                             bw.Write(pair.Name.ToString());
                             bw.Write(pair.NamedObject.GetType().ToString());

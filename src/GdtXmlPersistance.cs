@@ -183,7 +183,7 @@ namespace MidaVex.GdtAnalysisSupport
           for (int i = 0; i < objMap.Count; i++)
           {
             GdtAnalysis.GdtPersistancePair keyVal = objMap[i];
-            if (keyVal != null)
+            if (keyVal != null && keyVal.NamedObject is GdtAnalysis.IGdtPersistance)
             {
               xw.WriteAttributeString(keyVal.Name.ToString(), keyVal.NamedObject.GetType().ToString());
             }

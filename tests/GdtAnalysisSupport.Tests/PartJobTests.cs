@@ -234,6 +234,32 @@ namespace MidaVex.GdtAnalysisSupport.Tests
 		}
 
 		[Fact]
+		public void J3_BinaryFormat_SkipsNullPairsAndObjectsThatCannotBeWritten()
+		{
+			PairsWithGaps.PairList strings = new PairsWithGaps.PairList();
+			strings.Add(new GdtPersistancePair("A", "x"));
+			strings.AddGap();
+			strings.Add(new GdtPersistancePair("B", "y"));
+			PairsWithGaps.PairList related = new PairsWithGaps.PairList();
+			related.AddGap();
+			related.Add(new GdtPersistancePair("Note", "not persistable"));
+			related.Add(new GdtPersistancePair("Block", new GdtBlockTolerances()));
+			PairsWithGaps gaps = new PairsWithGaps { Strings = strings, Related = related };
+
+			MemoryStream stream = new MemoryStream();
+			GdtBinaryPersistance persistance = new GdtBinaryPersistance();
+			Assert.True(persistance.GdtBinarySerialize(new BinaryWriter(stream), gaps));
+			stream.Position = 0;
+			PairsWithGaps read = Assert.IsType<PairsWithGaps>(persistance.GdtBinaryDeSerialize(new BinaryReader(stream)));
+
+			Assert.Equal(stream.Length, stream.Position);
+			Assert.Equal(2, read.Strings.Count);
+			Assert.Equal(new object[] { "B", "y" }, new[] { read.Strings[1].Name, read.Strings[1].NamedObject });
+			Assert.Equal("Block", Assert.IsType<GdtPersistancePair>(Assert.Single(ToList(read.Related))).Name);
+			Assert.IsType<GdtBlockTolerances>(read.Related[0].NamedObject);
+		}
+
+		[Fact]
 		public void J4_Clone_IsTheSameAndChangesAreReported()
 		{
 			GdtPlane top;
@@ -296,6 +322,36 @@ namespace MidaVex.GdtAnalysisSupport.Tests
 			List<object> list = new List<object>();
 			foreach (object item in items) list.Add(item);
 			return list;
+		}
+	}
+
+	/// <summary>a persistable object whose pair lists a caller fills, null pairs included</summary>
+	public class PairsWithGaps : IGdtPersistance
+	{
+		public class PairList : GdtPersistancePairCollection
+		{
+			public void AddGap() { InnerList.Add(null); }
+		}
+
+		public GdtPersistancePairCollection Strings;
+		public GdtPersistancePairCollection Related;
+
+		public int GetVersion() { return 1; }
+		public GdtPersistancePairCollection GetStrings() { return Strings; }
+		public GdtPersistancePairCollection GetIntegers() { return null; }
+		public GdtPersistancePairCollection GetDoubles() { return null; }
+		public GdtPersistancePairCollection GetFeatures() { return null; }
+		public GdtPersistancePairCollection GetAnnotations() { return null; }
+		public GdtPersistancePairCollection GetRelatedObjects() { return Related; }
+		public GdtPersistancePairCollection ReferencedFeatures(GdtPersistancePairCollection current) { return current; }
+		public GdtPersistancePairCollection ReferencedAnnotations(GdtPersistancePairCollection current) { return current; }
+
+		public bool LoadObject(int version, GdtPersistancePairCollection integers, GdtPersistancePairCollection doubles, GdtPersistancePairCollection strings,
+			GdtPersistancePairCollection features, GdtPersistancePairCollection annotations, GdtPersistancePairCollection relatedobjects)
+		{
+			Strings = strings;
+			Related = relatedobjects;
+			return true;
 		}
 	}
 
