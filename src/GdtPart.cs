@@ -251,73 +251,83 @@ namespace MidaVex.GdtAnalysisSupport
 		/// Writes the GDT part to the XML file specified
 		/// </summary>
 		/// <param name="file">XML file to write</param>
-		public void WriteXml(string file)
+		/// <returns>true if the part was written</returns>
+		public bool WriteXml(string file)
 		{
+			bool written = false;
 			if (this != null)
 			{
 				try
 				{
-					XmlTextWriter sw = new XmlTextWriter(file, Encoding.Unicode);
-					sw.Formatting = Formatting.Indented;
+					using (XmlTextWriter sw = new XmlTextWriter(file, Encoding.Unicode))
+					{
+						sw.Formatting = Formatting.Indented;
 
-					GdtXmlPersistance persist = new GdtXmlPersistance();
-					IGdtPersistance per = this as IGdtPersistance;
+						GdtXmlPersistance persist = new GdtXmlPersistance();
+						IGdtPersistance per = this as IGdtPersistance;
 
-					sw.WriteStartDocument(true);
-					persist.GdtXmlSerialize(sw, per);
-					sw.Close();
+						sw.WriteStartDocument(true);
+						written = persist.GdtXmlSerialize(sw, per);
+					}
 				}
 				catch
 				{
+					written = false;
 				}
 			}
+			return written;
 		}
 
 		/// <summary>
 		/// Reads in and re-creates a GDT part from the XML file specified
 		/// </summary>
 		/// <param name="file">XML file to read</param>
-		public void ReadXml(string file)
+		/// <returns>true if the part was read</returns>
+		public bool ReadXml(string file)
 		{
+			bool read = false;
 			// Existing contents are cleared before loading. If reading fails, the part is left
-			// empty and the exception is swallowed.
+			// empty and false is returned.
 			ClearAnnotations();
 			Features.Clear();
 			try
 			{
-				XmlTextReader sr = new XmlTextReader(file);
-				sr.WhitespaceHandling = WhitespaceHandling.None;
-				// Setting the resolver to null stops external entities from being fetched while
-				// reading.
-				sr.XmlResolver = null;
-
-				IGdtPersistance per = this as IGdtPersistance;
-
-				if (per != null)
+				using (XmlTextReader sr = new XmlTextReader(file))
 				{
-					GdtXmlPersistance persist = new GdtXmlPersistance();
+					sr.WhitespaceHandling = WhitespaceHandling.None;
+					// Setting the resolver to null stops external entities from being fetched while
+					// reading.
+					sr.XmlResolver = null;
 
-					sr.IsStartElement();
-					GdtPart doc = persist.GdtXmlDeSerialize(sr) as GdtPart;
+					IGdtPersistance per = this as IGdtPersistance;
 
-					// The collections are taken over from the loaded part, so this part's change
-					// handlers are not attached to the new collections. PartTolerance and the
-					// simultaneous set are not loaded.
-					_features = doc.Features;
-					_annotations = doc.Annotations;
-					_comment = doc.Comment;
-					_name = doc.Name;
+					if (per != null)
+					{
+						GdtXmlPersistance persist = new GdtXmlPersistance();
 
-					_blockTolerances = doc.BlockTolerances;
-					// The loaded part's collections now belong to this part: its finalizer must
-					// not close them.
-					GC.SuppressFinalize(doc);
+						sr.IsStartElement();
+						GdtPart doc = persist.GdtXmlDeSerialize(sr) as GdtPart;
+
+						// The collections are taken over from the loaded part, so this part's change
+						// handlers are not attached to the new collections. PartTolerance and the
+						// simultaneous set are not loaded.
+						_features = doc.Features;
+						_annotations = doc.Annotations;
+						_comment = doc.Comment;
+						_name = doc.Name;
+
+						_blockTolerances = doc.BlockTolerances;
+						// The loaded part's collections now belong to this part: its finalizer must
+						// not close them.
+						GC.SuppressFinalize(doc);
+						read = true;
+					}
 				}
-				sr.Close();
 			}
 			catch
 			{
 			}
+			return read;
 		}
 
 		/// <summary>

@@ -107,9 +107,9 @@ namespace MidaVex.GdtAnalysisSupport.Tests
 			string file = Path.GetTempFileName();
 			try
 			{
-				part.WriteXml(file);
+				Assert.True(part.WriteXml(file));
 				GdtPart read = NewPart();
-				read.ReadXml(file);
+				Assert.True(read.ReadXml(file));
 
 				AssertSameAsSmallPart(read);
 				bool same = false;
@@ -123,7 +123,7 @@ namespace MidaVex.GdtAnalysisSupport.Tests
 		}
 
 		[Fact]
-		public void J2_FileThatIsNotAPart_LeavesThePartEmpty()
+		public void J2_FileThatIsNotAPart_IsReportedAndLeavesThePartEmpty()
 		{
 			GdtPlane top;
 			GdtCylinder hole;
@@ -132,7 +132,7 @@ namespace MidaVex.GdtAnalysisSupport.Tests
 			try
 			{
 				File.WriteAllText(file, "<notes><note>not a part</note></notes>");
-				part.ReadXml(file);
+				Assert.False(part.ReadXml(file));
 				Assert.Empty(part.Features);
 				Assert.Empty(part.Annotations);
 			}
@@ -140,6 +140,17 @@ namespace MidaVex.GdtAnalysisSupport.Tests
 			{
 				File.Delete(file);
 			}
+		}
+
+		[Fact]
+		public void J2_WriteIntoAMissingFolder_IsReported()
+		{
+			GdtPlane top;
+			GdtCylinder hole;
+			GdtPart part = SmallPart(out top, out hole);
+			string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"), "part.xml");
+			Assert.False(part.WriteXml(file));
+			Assert.False(File.Exists(file));
 		}
 
 		[Fact]
