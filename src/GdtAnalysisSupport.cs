@@ -278,14 +278,14 @@ namespace MidaVex.GdtAnalysisSupport
         public void CopyTo(GdtAnnotationCollection myCollection, int index)
         {
             Array myAarray;
-            // The target array holds index slots of the target's current items followed by this
-            // collection's items. Example: target has 2 items, this has 3, index 2 gives 5 slots.
-            myAarray = Array.CreateInstance(typeof(GdtAnnotation), Count + index);
-            // Runs to myCollection.Count, so if the target has more items than index allows,
-            // SetValue goes out of range.
+            // The array holds the target's items with this collection's items inserted at index.
+            // Example: target [a,b,c], this [x,y] and index 1 give [a,x,y,b,c].
+            myAarray = Array.CreateInstance(typeof(GdtAnnotation), Count + myCollection.Count);
+            // Target items from index on move up by Count. An index past the target's end makes
+            // List.CopyTo throw before the target is changed.
             for (int i = 0; i < myCollection.Count; i++)
             {
-                myAarray.SetValue(myCollection[i], i);
+                myAarray.SetValue(myCollection[i], i < index ? i : i + Count);
             }
             List.CopyTo(myAarray, index);
             // Clearing and re-adding raises one AnnotationsCleared event and then an

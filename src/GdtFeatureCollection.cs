@@ -57,17 +57,17 @@ namespace MidaVex.GdtAnalysisSupport
 		}
 
 		/// <summary>
-		/// Merges into myCollection. For example, with 3 items here, index 2 and 4 items in
-		/// myCollection, the array holds 5 slots: myCollection's items 0-1 stay, slots 2-4 are
-		/// overwritten by this list, and item 3 of myCollection is lost.
+		/// Merges into myCollection by inserting this list at index. For example, with 3 items
+		/// here, index 2 and 4 items in myCollection, the array holds 7 slots: myCollection's
+		/// items 0-1 stay, slots 2-4 take this list, and items 2-3 of myCollection follow.
 		/// </summary>
 		public void CopyTo(GdtFeatureCollection myCollection, int index)
 		{
-			Array myArray = Array.CreateInstance(typeof(GdtFeature), Count + index);
+			Array myArray = Array.CreateInstance(typeof(GdtFeature), Count + myCollection.Count);
 
 			for (int i = 0; i < myCollection.Count; i++)
 			{
-				myArray.SetValue(myCollection[i], i);
+				myArray.SetValue(myCollection[i], i < index ? i : i + Count);
 			}
 
 			List.CopyTo(myArray, index);

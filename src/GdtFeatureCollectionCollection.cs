@@ -28,16 +28,16 @@ namespace MidaVex.GdtAnalysisSupport
 		}
 
 		/// <summary>
-		/// Same merge rule as GdtFeatureCollection.CopyTo: the first index items of myCollection
-		/// are kept, the rest are replaced by this list.
+		/// Same merge rule as GdtFeatureCollection.CopyTo: this list is inserted into myCollection
+		/// at index.
 		/// </summary>
 		public void CopyTo(GdtFeatureCollectionCollection myCollection, int index)
 		{
-			Array myArray = Array.CreateInstance(typeof(GdtFeatureCollection), Count + index);
+			Array myArray = Array.CreateInstance(typeof(GdtFeatureCollection), Count + myCollection.Count);
 
 			for (int i = 0; i < myCollection.Count; i++)
 			{
-				myArray.SetValue(myCollection[i], i);
+				myArray.SetValue(myCollection[i], i < index ? i : i + Count);
 			}
 
 			List.CopyTo(myArray, index);

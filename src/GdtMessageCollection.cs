@@ -18,17 +18,16 @@ namespace MidaVex.GdtAnalysisSupport
         }
 
         /// <summary>
-        /// Rebuilds the target so it ends with exactly Count + index items: its first index items
-        /// are kept and everything after is replaced by this collection's items. For example, a
-        /// target [a,b,c] with this [x,y] and index 1 becomes [a,x,y].
+        /// Rebuilds the target with this collection's items inserted at index. For example, a
+        /// target [a,b,c] with this [x,y] and index 1 becomes [a,x,y,b,c].
         /// </summary>
         public void CopyTo(GdtMessageCollection myCollection, int index)
         {
-            Array myArray = Array.CreateInstance(typeof(String), Count + index);
+            Array myArray = Array.CreateInstance(typeof(String), Count + myCollection.Count);
             // copies the contents to new Array. 
             for (int i = 0; i < myCollection.Count; i++)
             {
-                myArray.SetValue(myCollection[i], i);
+                myArray.SetValue(myCollection[i], i < index ? i : i + Count);
             }
 
             List.CopyTo(myArray, index);

@@ -99,6 +99,45 @@ namespace MidaVex.GdtAnalysisSupport.Tests
 		}
 
 		[Fact]
+		public void J1_CopyTo_InsertsTheListIntoTheTargetAtTheIndex()
+		{
+			GdtMessageCollection messages = new GdtMessageCollection();
+			messages.Add("x");
+			GdtMessageCollection targetMessages = new GdtMessageCollection();
+			foreach (string message in new[] { "a", "b", "c", "d" }) targetMessages.Add(message);
+			messages.CopyTo(targetMessages, 1);
+			Assert.Equal(new[] { "a", "x", "b", "c", "d" }, ToArray(targetMessages));
+
+			GdtPlane x = new GdtPlane(), a = new GdtPlane(), b = new GdtPlane();
+			GdtFeatureCollection features = new GdtFeatureCollection();
+			features.Add(x);
+			GdtFeatureCollection targetFeatures = new GdtFeatureCollection();
+			targetFeatures.Add(a);
+			targetFeatures.Add(b);
+			features.CopyTo(targetFeatures, 0);
+			Assert.Equal(new object[] { x, a, b }, ToList(targetFeatures));
+			Assert.ThrowsAny<ArgumentException>(() => features.CopyTo(targetFeatures, 4));
+			Assert.Equal(new object[] { x, a, b }, ToList(targetFeatures));
+
+			GdtFeatureCollectionCollection lists = new GdtFeatureCollectionCollection();
+			lists.Add(features);
+			GdtFeatureCollectionCollection targetLists = new GdtFeatureCollectionCollection();
+			targetLists.Add(targetFeatures);
+			targetLists.Add(targetFeatures);
+			lists.CopyTo(targetLists, 1);
+			Assert.Equal(new object[] { targetFeatures, features, targetFeatures }, ToList(targetLists));
+
+			GdtFlatness flatness = new GdtFlatness(), first = new GdtFlatness(), second = new GdtFlatness();
+			GdtAnnotationCollection annotations = new GdtAnnotationCollection();
+			annotations.Add(flatness);
+			GdtAnnotationCollection targetAnnotations = new GdtAnnotationCollection();
+			targetAnnotations.Add(first);
+			targetAnnotations.Add(second);
+			annotations.CopyTo(targetAnnotations, 1);
+			Assert.Equal(new object[] { first, flatness, second }, ToList(targetAnnotations));
+		}
+
+		[Fact]
 		public void J2_XmlFile_ReadsBackTheSamePart()
 		{
 			GdtPlane top;
