@@ -1,5 +1,5 @@
 using System;
-
+using System.Globalization;
 using System.Xml;
 using System.Reflection;
 using System.Runtime.InteropServices;
@@ -73,7 +73,7 @@ namespace MidaVex.GdtAnalysisSupport
             GdtAnalysis.GdtPersistancePair keyVal = dblMap[i];
             if (keyVal != null)
             {
-              xw.WriteAttributeString(keyVal.Name,keyVal.NamedObject.ToString());
+              xw.WriteAttributeString(keyVal.Name,((IFormattable)keyVal.NamedObject).ToString(null, CultureInfo.InvariantCulture));
             }
           }
           xw.WriteEndElement();
@@ -295,7 +295,7 @@ namespace MidaVex.GdtAnalysisSupport
                 {
                   xr.MoveToAttribute(i);
                   string key = xr.Name;
-                  double val = Double.Parse(xr.Value);
+                  double val = Double.Parse(xr.Value, CultureInfo.InvariantCulture);
                   dblMap.Add(new GdtAnalysis.GdtPersistancePair(key, val));
                 }
                 xr.Read();

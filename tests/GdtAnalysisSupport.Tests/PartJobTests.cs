@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using MidaVex.GdtAnalysis;
 using MidaVex.Geometry;
@@ -190,6 +191,30 @@ namespace MidaVex.GdtAnalysisSupport.Tests
 			string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"), "part.xml");
 			Assert.False(part.WriteXml(file));
 			Assert.False(File.Exists(file));
+		}
+
+		[Fact]
+		public void J2_XmlFile_WrittenUnderACommaCulture_ReadsTheSameNumbersUnderADotCulture()
+		{
+			GdtPlane top;
+			GdtCylinder hole;
+			GdtPart part = SmallPart(out top, out hole);
+			string file = Path.GetTempFileName();
+			CultureInfo culture = CultureInfo.CurrentCulture;
+			try
+			{
+				CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+				Assert.True(part.WriteXml(file));
+				CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+				GdtPart read = NewPart();
+				Assert.True(read.ReadXml(file));
+				AssertSameAsSmallPart(read);
+			}
+			finally
+			{
+				CultureInfo.CurrentCulture = culture;
+				File.Delete(file);
+			}
 		}
 
 		[Fact]
