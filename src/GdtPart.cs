@@ -530,7 +530,9 @@ namespace MidaVex.GdtAnalysisSupport
 				if (persist != null) patchList = persist.ReferencedFeatures(patchList);
 				// A feature is keyed by its COM IUnknown pointer value, written as text. The
 				// features it refers to are listed ahead of it.
-				patchList.Add(new GdtPersistancePair(System.Runtime.InteropServices.Marshal.GetIUnknownForObject(_features[ii]).ToString(), _features[ii]));
+				IntPtr unknown = System.Runtime.InteropServices.Marshal.GetIUnknownForObject(_features[ii]);
+				System.Runtime.InteropServices.Marshal.Release(unknown);
+				patchList.Add(new GdtPersistancePair(unknown.ToString(), _features[ii]));
 			}
 			for (int ii = 0; ii < _annotations.Count; ii++)
 			{
@@ -559,7 +561,9 @@ namespace MidaVex.GdtAnalysisSupport
 				IGdtPersistance persist = _annotations[ii] as IGdtPersistance;
 
 				if (persist != null) patchList = persist.ReferencedAnnotations(patchList);
-				patchList.Add(new GdtPersistancePair(System.Runtime.InteropServices.Marshal.GetIUnknownForObject(_annotations[ii]).ToString(), _annotations[ii]));
+				IntPtr unknown = System.Runtime.InteropServices.Marshal.GetIUnknownForObject(_annotations[ii]);
+				System.Runtime.InteropServices.Marshal.Release(unknown);
+				patchList.Add(new GdtPersistancePair(unknown.ToString(), _annotations[ii]));
 			}
 			return patchList;
 		}
@@ -1156,7 +1160,7 @@ namespace MidaVex.GdtAnalysisSupport
 
 				CompareToData(paths, me, them, ret);
 			}
-			else if (PartTolerance != null || otherPart.PartTolerance != null)
+			else if (myPart.PartTolerance != null || otherPart.PartTolerance != null)
 			{
 				string mess = string.Format("Part tolerance is different");
 				ret.Add(mess);
