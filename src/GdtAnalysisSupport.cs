@@ -419,6 +419,7 @@ namespace MidaVex.GdtAnalysisSupport
     {
         GdtPersistancePairCollection _features;
         GdtPersistancePairCollection _annotations;
+        List<Action> _deferredLoads;
 
         public GdtBinaryPersistance()
         {
@@ -706,6 +707,7 @@ namespace MidaVex.GdtAnalysisSupport
             // The following two are used in recursion and so they need to be valid members
             _features = new GdtPersistancePairCollection();
             _annotations = new GdtPersistancePairCollection();
+            _deferredLoads = new List<Action>();
 
             // Used to collect all annotation and features before calling LoadObject on the final object
             object deSerialized = GdtBinaryDeSerialize(br, true, null);  // This one actually collects and loads annotions and features...
@@ -714,6 +716,7 @@ namespace MidaVex.GdtAnalysisSupport
             // read begins empty.
             _features = null;  // Made members to make deserializing annotations and features simpler to implement
             _annotations = null;
+            _deferredLoads = null;
 
             return (deSerialized);
         }
@@ -762,6 +765,7 @@ namespace MidaVex.GdtAnalysisSupport
                 GdtPersistancePairCollection vFeatures = new GdtPersistancePairCollection();
                 GdtPersistancePairCollection vAnnotations = new GdtPersistancePairCollection();
                 GdtPersistancePairCollection vRelObjs = new GdtPersistancePairCollection();
+                bool annotationsUnknown = false;
                 // It all comes down to the fact that we do not know if we have reached strings yet
                 {
                     bool stop = false;
@@ -900,6 +904,7 @@ namespace MidaVex.GdtAnalysisSupport
                                                 pair.NamedObject = cmp.NamedObject;
                                             }
                                         }
+                                        annotationsUnknown |= !match;
                                     }
                                 }
                                 sentinal = br.ReadString(); // EndAnnotations
@@ -930,8 +935,22 @@ namespace MidaVex.GdtAnalysisSupport
                     }
                 }
                 IGdtPersistance persist = deSerialized as IGdtPersistance;
-                if (persist != null)
+                if (persist != null && annotationsUnknown)
                 {
+                    // An annotation referenced ahead of the top-level Annotations section (from a
+                    // feature) is not created yet, so this object is loaded once the top level has
+                    // read them all.
+                    _deferredLoads.Add(delegate
+                    {
+                        foreach (GdtPersistancePair pair in vAnnotations)
+                            foreach (GdtPersistancePair cmp in _annotations)
+                                if (pair.NamedObject is string && pair.Name.CompareTo(cmp.Name) == 0) pair.NamedObject = cmp.NamedObject;
+                        persist.LoadObject(ver, vIntegers, vDoubles, vStrings, vFeatures, vAnnotations, vRelObjs);
+                    });
+                }
+                else if (persist != null)
+                {
+                    if (loadGdtObjects) _deferredLoads.ForEach(load => load());
                     // Pass the "data read" here
                     persist.LoadObject(ver, vIntegers, vDoubles, vStrings, vFeatures, vAnnotations, vRelObjs);
                 }

@@ -215,9 +215,11 @@ namespace MidaVex.GdtAnalysisSupport
     {
       _features = new GdtAnalysis.GdtPersistancePairCollection();
       _annotations = new GdtAnalysis.GdtPersistancePairCollection();
+      _deferredLoads = new System.Collections.Generic.List<Action>();
       Object obj = GdtXmlDeSerialize(xr, true, null);
       _features = null;
       _annotations = null;
+      _deferredLoads = null;
       return obj;
     }
 
@@ -252,6 +254,7 @@ namespace MidaVex.GdtAnalysisSupport
         GdtAnalysis.GdtPersistancePairCollection objMap = new GdtAnalysis.GdtPersistancePairCollection();
 
         bool readNext = (xr.NodeType == XmlNodeType.Element);
+        bool annotationsUnknown = false;
 
         bool breakLoop = false;
         while ((!breakLoop) && (xr.NodeType == XmlNodeType.Element))
@@ -401,6 +404,7 @@ namespace MidaVex.GdtAnalysisSupport
                         annKeyPair.NamedObject = othPair.NamedObject;
                       }
                     }
+                    annotationsUnknown |= !found;
                   }
                 }
                 xr.Read();
@@ -438,8 +442,21 @@ namespace MidaVex.GdtAnalysisSupport
 
         GdtAnalysis.IGdtPersistance prst = obj as GdtAnalysis.IGdtPersistance;
 
-        if (prst != null)
+        if (prst != null && annotationsUnknown)
         {
+          // An annotation referenced ahead of the top-level Annotations element (from a feature) is
+          // not created yet, so this object is loaded once the top level has read them all.
+          _deferredLoads.Add(delegate
+          {
+            foreach (GdtAnalysis.GdtPersistancePair annKeyPair in annMap)
+              foreach (GdtAnalysis.GdtPersistancePair othPair in _annotations)
+                if (annKeyPair.NamedObject is string && annKeyPair.Name.CompareTo(othPair.Name) == 0) annKeyPair.NamedObject = othPair.NamedObject;
+            prst.LoadObject(version, intMap, dblMap, stringMap, featMap, annMap, objMap);
+          });
+        }
+        else if (prst != null)
+        {
+          if (loadGdtObjects) _deferredLoads.ForEach(load => load());
           prst.LoadObject(version, intMap, dblMap, stringMap, featMap, annMap, objMap);
         }
 
@@ -465,6 +482,7 @@ namespace MidaVex.GdtAnalysisSupport
     #region Data Members
     private GdtAnalysis.GdtPersistancePairCollection _features;
     private GdtAnalysis.GdtPersistancePairCollection _annotations;
+    private System.Collections.Generic.List<Action> _deferredLoads;
     #endregion
   }
 

@@ -218,6 +218,37 @@ namespace MidaVex.GdtAnalysisSupport.Tests
 		}
 
 		[Fact]
+		public void J2_J3_FeatureThatRefersToAnAnnotation_ReadsBackWithTheReadAnnotation()
+		{
+			GdtPlane top;
+			GdtCylinder hole;
+			GdtPart part = SmallPart(out top, out hole);
+			PlaneWithDatum side = new PlaneWithDatum();
+			side.Name = "Side";
+			side.Datum = (GdtDatum)part.Annotations["DatumA"];
+			part.Features.Add(side);
+			string file = Path.GetTempFileName();
+			try
+			{
+				Assert.True(part.WriteXml(file));
+				GdtPart read = NewPart();
+				Assert.True(read.ReadXml(file));
+				Assert.Same(read.Annotations["DatumA"], ((PlaneWithDatum)read.Features["Side"]).Datum);
+			}
+			finally
+			{
+				File.Delete(file);
+			}
+
+			MemoryStream stream = new MemoryStream();
+			GdtBinaryPersistance persistance = new GdtBinaryPersistance();
+			Assert.True(persistance.GdtBinarySerialize(new BinaryWriter(stream), part));
+			stream.Position = 0;
+			GdtPart binary = Track(Assert.IsType<GdtPart>(persistance.GdtBinaryDeSerialize(new BinaryReader(stream))));
+			Assert.Same(binary.Annotations["DatumA"], ((PlaneWithDatum)binary.Features["Side"]).Datum);
+		}
+
+		[Fact]
 		public void DimensionLimits_FollowTheTypeAndThePartsBlockTolerances()
 		{
 			GdtPlane top;
@@ -397,6 +428,18 @@ namespace MidaVex.GdtAnalysisSupport.Tests
 			List<object> list = new List<object>();
 			foreach (object item in items) list.Add(item);
 			return list;
+		}
+	}
+
+	/// <summary>a plane that refers to a datum, as a caller's own kind of feature may</summary>
+	public class PlaneWithDatum : GdtPlane
+	{
+		GdtDatum _datum;
+
+		public GdtDatum Datum
+		{
+			get { return _datum; }
+			set { _datum = value; }
 		}
 	}
 
