@@ -257,22 +257,26 @@ namespace MidaVex.GdtAnalysisSupport
 			bool written = false;
 			if (this != null)
 			{
+				XmlTextWriter sw = null;
 				try
 				{
-					using (XmlTextWriter sw = new XmlTextWriter(file, Encoding.Unicode))
-					{
-						sw.Formatting = Formatting.Indented;
+					sw = new XmlTextWriter(file, Encoding.Unicode);
+					sw.Formatting = Formatting.Indented;
 
-						GdtXmlPersistance persist = new GdtXmlPersistance();
-						IGdtPersistance per = this as IGdtPersistance;
+					GdtXmlPersistance persist = new GdtXmlPersistance();
+					IGdtPersistance per = this as IGdtPersistance;
 
-						sw.WriteStartDocument(true);
-						written = persist.GdtXmlSerialize(sw, per);
-					}
+					sw.WriteStartDocument(true);
+					written = persist.GdtXmlSerialize(sw, per);
+					sw.Close();
 				}
 				catch
 				{
 					written = false;
+				}
+				finally
+				{
+					if (sw != null) sw.Close();
 				}
 			}
 			return written;
@@ -290,42 +294,46 @@ namespace MidaVex.GdtAnalysisSupport
 			// empty and false is returned.
 			ClearAnnotations();
 			Features.Clear();
+			XmlTextReader sr = null;
 			try
 			{
-				using (XmlTextReader sr = new XmlTextReader(file))
+				sr = new XmlTextReader(file);
+				sr.WhitespaceHandling = WhitespaceHandling.None;
+				// Setting the resolver to null stops external entities from being fetched while
+				// reading.
+				sr.XmlResolver = null;
+
+				IGdtPersistance per = this as IGdtPersistance;
+
+				if (per != null)
 				{
-					sr.WhitespaceHandling = WhitespaceHandling.None;
-					// Setting the resolver to null stops external entities from being fetched while
-					// reading.
-					sr.XmlResolver = null;
+					GdtXmlPersistance persist = new GdtXmlPersistance();
 
-					IGdtPersistance per = this as IGdtPersistance;
+					sr.IsStartElement();
+					GdtPart doc = persist.GdtXmlDeSerialize(sr) as GdtPart;
 
-					if (per != null)
-					{
-						GdtXmlPersistance persist = new GdtXmlPersistance();
+					// The collections are taken over from the loaded part, so this part's change
+					// handlers are not attached to the new collections. PartTolerance and the
+					// simultaneous set are not loaded.
+					_features = doc.Features;
+					_annotations = doc.Annotations;
+					_comment = doc.Comment;
+					_name = doc.Name;
 
-						sr.IsStartElement();
-						GdtPart doc = persist.GdtXmlDeSerialize(sr) as GdtPart;
-
-						// The collections are taken over from the loaded part, so this part's change
-						// handlers are not attached to the new collections. PartTolerance and the
-						// simultaneous set are not loaded.
-						_features = doc.Features;
-						_annotations = doc.Annotations;
-						_comment = doc.Comment;
-						_name = doc.Name;
-
-						_blockTolerances = doc.BlockTolerances;
-						// The loaded part's collections now belong to this part: its finalizer must
-						// not close them.
-						GC.SuppressFinalize(doc);
-						read = true;
-					}
+					_blockTolerances = doc.BlockTolerances;
+					// The loaded part's collections now belong to this part: its finalizer must
+					// not close them.
+					GC.SuppressFinalize(doc);
+					read = true;
 				}
+				sr.Close();
 			}
 			catch
 			{
+			}
+			finally
+			{
+				if (sr != null) sr.Close();
 			}
 			return read;
 		}
