@@ -278,14 +278,14 @@ namespace MidaVex.GdtAnalysisSupport
         public void CopyTo(GdtAnnotationCollection myCollection, int index)
         {
             Array myAarray;
-            // The target array holds index slots of the target's current items followed by this
-            // collection's items. Example: target has 2 items, this has 3, index 2 gives 5 slots.
-            myAarray = Array.CreateInstance(typeof(GdtAnnotation), Count + index);
-            // Runs to myCollection.Count, so if the target has more items than index allows,
-            // SetValue goes out of range.
+            // The array holds the target's items with this collection's items inserted at index.
+            // Example: target [a,b,c], this [x,y] and index 1 give [a,x,y,b,c].
+            myAarray = Array.CreateInstance(typeof(GdtAnnotation), Count + myCollection.Count);
+            // Target items from index on move up by Count. An index past the target's end makes
+            // List.CopyTo throw before the target is changed.
             for (int i = 0; i < myCollection.Count; i++)
             {
-                myAarray.SetValue(myCollection[i], i);
+                myAarray.SetValue(myCollection[i], i < index ? i : i + Count);
             }
             List.CopyTo(myAarray, index);
             // Clearing and re-adding raises one AnnotationsCleared event and then an
@@ -419,6 +419,7 @@ namespace MidaVex.GdtAnalysisSupport
     {
         GdtPersistancePairCollection _features;
         GdtPersistancePairCollection _annotations;
+        List<Action> _deferredLoads;
 
         public GdtBinaryPersistance()
         {
@@ -476,9 +477,8 @@ namespace MidaVex.GdtAnalysisSupport
                 if (oStrings != null && oStrings.Count > 0)
                 {
                     bw.Write("Strings");
-                    // The count includes null pairs, but no entry is written for them, so a null
-                    // pair leaves the reader one entry short and out of step.
-                    bw.Write(oStrings.Count);
+                    // Null pairs are neither counted nor written, so the reader stays in step.
+                    bw.Write(oStrings.Cast<GdtPersistancePair>().Count(p => p != null));
                     for (int i = 0; i < oStrings.Count; i++)
                     {
                         GdtPersistancePair pair = oStrings[i];
@@ -498,7 +498,7 @@ namespace MidaVex.GdtAnalysisSupport
                 if (oIntegers != null && oIntegers.Count > 0)
                 {
                     bw.Write("Integers");
-                    bw.Write(oIntegers.Count);
+                    bw.Write(oIntegers.Cast<GdtPersistancePair>().Count(p => p != null));
                     for (int i = 0; i < oIntegers.Count; i++)
                     {
                         GdtPersistancePair pair = oIntegers[i];
@@ -520,7 +520,7 @@ namespace MidaVex.GdtAnalysisSupport
                 if (oDoubles != null && oDoubles.Count > 0)
                 {
                     bw.Write("Doubles");
-                    bw.Write(oDoubles.Count);
+                    bw.Write(oDoubles.Cast<GdtPersistancePair>().Count(p => p != null));
                     for (int i = 0; i < oDoubles.Count; i++)
                     {
                         GdtPersistancePair pair = oDoubles[i];
@@ -671,11 +671,12 @@ namespace MidaVex.GdtAnalysisSupport
                 if (oRelObs != null && oRelObs.Count > 0)
                 {
                     bw.Write("RelatedObjects");
-                    bw.Write(oRelObs.Count);
+                    // Only persistable objects are counted and named, as only they get a body below.
+                    bw.Write(oRelObs.Cast<GdtPersistancePair>().Count(p => p != null && p.NamedObject is IGdtPersistance));
                     for (int i = 0; i < oRelObs.Count; i++)
                     {
                         GdtPersistancePair pair = oRelObs[i];
-                        if (pair != null)
+                        if (pair != null && pair.NamedObject is IGdtPersistance)
                         {
                             bw.Write(pair.Name.ToString());
                             bw.Write(pair.NamedObject.GetType().ToString());
@@ -706,6 +707,7 @@ namespace MidaVex.GdtAnalysisSupport
             // The following two are used in recursion and so they need to be valid members
             _features = new GdtPersistancePairCollection();
             _annotations = new GdtPersistancePairCollection();
+            _deferredLoads = new List<Action>();
 
             // Used to collect all annotation and features before calling LoadObject on the final object
             object deSerialized = GdtBinaryDeSerialize(br, true, null);  // This one actually collects and loads annotions and features...
@@ -714,6 +716,7 @@ namespace MidaVex.GdtAnalysisSupport
             // read begins empty.
             _features = null;  // Made members to make deserializing annotations and features simpler to implement
             _annotations = null;
+            _deferredLoads = null;
 
             return (deSerialized);
         }
@@ -762,6 +765,7 @@ namespace MidaVex.GdtAnalysisSupport
                 GdtPersistancePairCollection vFeatures = new GdtPersistancePairCollection();
                 GdtPersistancePairCollection vAnnotations = new GdtPersistancePairCollection();
                 GdtPersistancePairCollection vRelObjs = new GdtPersistancePairCollection();
+                bool annotationsUnknown = false;
                 // It all comes down to the fact that we do not know if we have reached strings yet
                 {
                     bool stop = false;
@@ -900,6 +904,7 @@ namespace MidaVex.GdtAnalysisSupport
                                                 pair.NamedObject = cmp.NamedObject;
                                             }
                                         }
+                                        annotationsUnknown |= !match;
                                     }
                                 }
                                 sentinal = br.ReadString(); // EndAnnotations
@@ -930,8 +935,22 @@ namespace MidaVex.GdtAnalysisSupport
                     }
                 }
                 IGdtPersistance persist = deSerialized as IGdtPersistance;
-                if (persist != null)
+                if (persist != null && annotationsUnknown)
                 {
+                    // An annotation referenced ahead of the top-level Annotations section (from a
+                    // feature) is not created yet, so this object is loaded once the top level has
+                    // read them all.
+                    _deferredLoads.Add(delegate
+                    {
+                        foreach (GdtPersistancePair pair in vAnnotations)
+                            foreach (GdtPersistancePair cmp in _annotations)
+                                if (pair.NamedObject is string && pair.Name.CompareTo(cmp.Name) == 0) pair.NamedObject = cmp.NamedObject;
+                        persist.LoadObject(ver, vIntegers, vDoubles, vStrings, vFeatures, vAnnotations, vRelObjs);
+                    });
+                }
+                else if (persist != null)
+                {
+                    if (loadGdtObjects) _deferredLoads.ForEach(load => load());
                     // Pass the "data read" here
                     persist.LoadObject(ver, vIntegers, vDoubles, vStrings, vFeatures, vAnnotations, vRelObjs);
                 }

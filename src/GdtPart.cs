@@ -251,41 +251,53 @@ namespace MidaVex.GdtAnalysisSupport
 		/// Writes the GDT part to the XML file specified
 		/// </summary>
 		/// <param name="file">XML file to write</param>
-		public void WriteXml(string file)
+		/// <returns>true if the part was written</returns>
+		public bool WriteXml(string file)
 		{
+			bool written = false;
 			if (this != null)
 			{
+				XmlTextWriter sw = null;
 				try
 				{
-					XmlTextWriter sw = new XmlTextWriter(file, Encoding.Unicode);
+					sw = new XmlTextWriter(file, Encoding.Unicode);
 					sw.Formatting = Formatting.Indented;
 
 					GdtXmlPersistance persist = new GdtXmlPersistance();
 					IGdtPersistance per = this as IGdtPersistance;
 
 					sw.WriteStartDocument(true);
-					persist.GdtXmlSerialize(sw, per);
+					written = persist.GdtXmlSerialize(sw, per);
 					sw.Close();
 				}
 				catch
 				{
+					written = false;
+				}
+				finally
+				{
+					if (sw != null) sw.Close();
 				}
 			}
+			return written;
 		}
 
 		/// <summary>
 		/// Reads in and re-creates a GDT part from the XML file specified
 		/// </summary>
 		/// <param name="file">XML file to read</param>
-		public void ReadXml(string file)
+		/// <returns>true if the part was read</returns>
+		public bool ReadXml(string file)
 		{
+			bool read = false;
 			// Existing contents are cleared before loading. If reading fails, the part is left
-			// empty and the exception is swallowed.
+			// empty and false is returned.
 			ClearAnnotations();
 			Features.Clear();
+			XmlTextReader sr = null;
 			try
 			{
-				XmlTextReader sr = new XmlTextReader(file);
+				sr = new XmlTextReader(file);
 				sr.WhitespaceHandling = WhitespaceHandling.None;
 				// Setting the resolver to null stops external entities from being fetched while
 				// reading.
@@ -312,12 +324,18 @@ namespace MidaVex.GdtAnalysisSupport
 					// The loaded part's collections now belong to this part: its finalizer must
 					// not close them.
 					GC.SuppressFinalize(doc);
+					read = true;
 				}
 				sr.Close();
 			}
 			catch
 			{
 			}
+			finally
+			{
+				if (sr != null) sr.Close();
+			}
+			return read;
 		}
 
 		/// <summary>
@@ -520,7 +538,9 @@ namespace MidaVex.GdtAnalysisSupport
 				if (persist != null) patchList = persist.ReferencedFeatures(patchList);
 				// A feature is keyed by its COM IUnknown pointer value, written as text. The
 				// features it refers to are listed ahead of it.
-				patchList.Add(new GdtPersistancePair(System.Runtime.InteropServices.Marshal.GetIUnknownForObject(_features[ii]).ToString(), _features[ii]));
+				IntPtr unknown = System.Runtime.InteropServices.Marshal.GetIUnknownForObject(_features[ii]);
+				System.Runtime.InteropServices.Marshal.Release(unknown);
+				patchList.Add(new GdtPersistancePair(unknown.ToString(), _features[ii]));
 			}
 			for (int ii = 0; ii < _annotations.Count; ii++)
 			{
@@ -549,7 +569,9 @@ namespace MidaVex.GdtAnalysisSupport
 				IGdtPersistance persist = _annotations[ii] as IGdtPersistance;
 
 				if (persist != null) patchList = persist.ReferencedAnnotations(patchList);
-				patchList.Add(new GdtPersistancePair(System.Runtime.InteropServices.Marshal.GetIUnknownForObject(_annotations[ii]).ToString(), _annotations[ii]));
+				IntPtr unknown = System.Runtime.InteropServices.Marshal.GetIUnknownForObject(_annotations[ii]);
+				System.Runtime.InteropServices.Marshal.Release(unknown);
+				patchList.Add(new GdtPersistancePair(unknown.ToString(), _annotations[ii]));
 			}
 			return patchList;
 		}
@@ -1146,7 +1168,7 @@ namespace MidaVex.GdtAnalysisSupport
 
 				CompareToData(paths, me, them, ret);
 			}
-			else if (PartTolerance != null || otherPart.PartTolerance != null)
+			else if (myPart.PartTolerance != null || otherPart.PartTolerance != null)
 			{
 				string mess = string.Format("Part tolerance is different");
 				ret.Add(mess);

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using MidaVex.GdtAnalysis;
 using MidaVex.Geometry;
@@ -99,6 +100,45 @@ namespace MidaVex.GdtAnalysisSupport.Tests
 		}
 
 		[Fact]
+		public void J1_CopyTo_InsertsTheListIntoTheTargetAtTheIndex()
+		{
+			GdtMessageCollection messages = new GdtMessageCollection();
+			messages.Add("x");
+			GdtMessageCollection targetMessages = new GdtMessageCollection();
+			foreach (string message in new[] { "a", "b", "c", "d" }) targetMessages.Add(message);
+			messages.CopyTo(targetMessages, 1);
+			Assert.Equal(new[] { "a", "x", "b", "c", "d" }, ToArray(targetMessages));
+
+			GdtPlane x = new GdtPlane(), a = new GdtPlane(), b = new GdtPlane();
+			GdtFeatureCollection features = new GdtFeatureCollection();
+			features.Add(x);
+			GdtFeatureCollection targetFeatures = new GdtFeatureCollection();
+			targetFeatures.Add(a);
+			targetFeatures.Add(b);
+			features.CopyTo(targetFeatures, 0);
+			Assert.Equal(new object[] { x, a, b }, ToList(targetFeatures));
+			Assert.ThrowsAny<ArgumentException>(() => features.CopyTo(targetFeatures, 4));
+			Assert.Equal(new object[] { x, a, b }, ToList(targetFeatures));
+
+			GdtFeatureCollectionCollection lists = new GdtFeatureCollectionCollection();
+			lists.Add(features);
+			GdtFeatureCollectionCollection targetLists = new GdtFeatureCollectionCollection();
+			targetLists.Add(targetFeatures);
+			targetLists.Add(targetFeatures);
+			lists.CopyTo(targetLists, 1);
+			Assert.Equal(new object[] { targetFeatures, features, targetFeatures }, ToList(targetLists));
+
+			GdtFlatness flatness = new GdtFlatness(), first = new GdtFlatness(), second = new GdtFlatness();
+			GdtAnnotationCollection annotations = new GdtAnnotationCollection();
+			annotations.Add(flatness);
+			GdtAnnotationCollection targetAnnotations = new GdtAnnotationCollection();
+			targetAnnotations.Add(first);
+			targetAnnotations.Add(second);
+			annotations.CopyTo(targetAnnotations, 1);
+			Assert.Equal(new object[] { first, flatness, second }, ToList(targetAnnotations));
+		}
+
+		[Fact]
 		public void J2_XmlFile_ReadsBackTheSamePart()
 		{
 			GdtPlane top;
@@ -107,9 +147,9 @@ namespace MidaVex.GdtAnalysisSupport.Tests
 			string file = Path.GetTempFileName();
 			try
 			{
-				part.WriteXml(file);
+				Assert.True(part.WriteXml(file));
 				GdtPart read = NewPart();
-				read.ReadXml(file);
+				Assert.True(read.ReadXml(file));
 
 				AssertSameAsSmallPart(read);
 				bool same = false;
@@ -123,7 +163,7 @@ namespace MidaVex.GdtAnalysisSupport.Tests
 		}
 
 		[Fact]
-		public void J2_FileThatIsNotAPart_LeavesThePartEmpty()
+		public void J2_FileThatIsNotAPart_IsReportedAndLeavesThePartEmpty()
 		{
 			GdtPlane top;
 			GdtCylinder hole;
@@ -132,7 +172,7 @@ namespace MidaVex.GdtAnalysisSupport.Tests
 			try
 			{
 				File.WriteAllText(file, "<notes><note>not a part</note></notes>");
-				part.ReadXml(file);
+				Assert.False(part.ReadXml(file));
 				Assert.Empty(part.Features);
 				Assert.Empty(part.Annotations);
 			}
@@ -140,6 +180,72 @@ namespace MidaVex.GdtAnalysisSupport.Tests
 			{
 				File.Delete(file);
 			}
+		}
+
+		[Fact]
+		public void J2_WriteIntoAMissingFolder_IsReported()
+		{
+			GdtPlane top;
+			GdtCylinder hole;
+			GdtPart part = SmallPart(out top, out hole);
+			string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"), "part.xml");
+			Assert.False(part.WriteXml(file));
+			Assert.False(File.Exists(file));
+		}
+
+		[Fact]
+		public void J2_XmlFile_WrittenUnderACommaCulture_ReadsTheSameNumbersUnderADotCulture()
+		{
+			GdtPlane top;
+			GdtCylinder hole;
+			GdtPart part = SmallPart(out top, out hole);
+			string file = Path.GetTempFileName();
+			CultureInfo culture = CultureInfo.CurrentCulture;
+			try
+			{
+				CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+				Assert.True(part.WriteXml(file));
+				CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+				GdtPart read = NewPart();
+				Assert.True(read.ReadXml(file));
+				AssertSameAsSmallPart(read);
+			}
+			finally
+			{
+				CultureInfo.CurrentCulture = culture;
+				File.Delete(file);
+			}
+		}
+
+		[Fact]
+		public void J2_J3_FeatureThatRefersToAnAnnotation_ReadsBackWithTheReadAnnotation()
+		{
+			GdtPlane top;
+			GdtCylinder hole;
+			GdtPart part = SmallPart(out top, out hole);
+			PlaneWithDatum side = new PlaneWithDatum();
+			side.Name = "Side";
+			side.Datum = (GdtDatum)part.Annotations["DatumA"];
+			part.Features.Add(side);
+			string file = Path.GetTempFileName();
+			try
+			{
+				Assert.True(part.WriteXml(file));
+				GdtPart read = NewPart();
+				Assert.True(read.ReadXml(file));
+				Assert.Same(read.Annotations["DatumA"], ((PlaneWithDatum)read.Features["Side"]).Datum);
+			}
+			finally
+			{
+				File.Delete(file);
+			}
+
+			MemoryStream stream = new MemoryStream();
+			GdtBinaryPersistance persistance = new GdtBinaryPersistance();
+			Assert.True(persistance.GdtBinarySerialize(new BinaryWriter(stream), part));
+			stream.Position = 0;
+			GdtPart binary = Track(Assert.IsType<GdtPart>(persistance.GdtBinaryDeSerialize(new BinaryReader(stream))));
+			Assert.Same(binary.Annotations["DatumA"], ((PlaneWithDatum)binary.Features["Side"]).Datum);
 		}
 
 		[Fact]
@@ -234,6 +340,32 @@ namespace MidaVex.GdtAnalysisSupport.Tests
 		}
 
 		[Fact]
+		public void J3_BinaryFormat_SkipsNullPairsAndObjectsThatCannotBeWritten()
+		{
+			PairsWithGaps.PairList strings = new PairsWithGaps.PairList();
+			strings.Add(new GdtPersistancePair("A", "x"));
+			strings.AddGap();
+			strings.Add(new GdtPersistancePair("B", "y"));
+			PairsWithGaps.PairList related = new PairsWithGaps.PairList();
+			related.AddGap();
+			related.Add(new GdtPersistancePair("Note", "not persistable"));
+			related.Add(new GdtPersistancePair("Block", new GdtBlockTolerances()));
+			PairsWithGaps gaps = new PairsWithGaps { Strings = strings, Related = related };
+
+			MemoryStream stream = new MemoryStream();
+			GdtBinaryPersistance persistance = new GdtBinaryPersistance();
+			Assert.True(persistance.GdtBinarySerialize(new BinaryWriter(stream), gaps));
+			stream.Position = 0;
+			PairsWithGaps read = Assert.IsType<PairsWithGaps>(persistance.GdtBinaryDeSerialize(new BinaryReader(stream)));
+
+			Assert.Equal(stream.Length, stream.Position);
+			Assert.Equal(2, read.Strings.Count);
+			Assert.Equal(new object[] { "B", "y" }, new[] { read.Strings[1].Name, read.Strings[1].NamedObject });
+			Assert.Equal("Block", Assert.IsType<GdtPersistancePair>(Assert.Single(ToList(read.Related))).Name);
+			Assert.IsType<GdtBlockTolerances>(read.Related[0].NamedObject);
+		}
+
+		[Fact]
 		public void J4_Clone_IsTheSameAndChangesAreReported()
 		{
 			GdtPlane top;
@@ -296,6 +428,48 @@ namespace MidaVex.GdtAnalysisSupport.Tests
 			List<object> list = new List<object>();
 			foreach (object item in items) list.Add(item);
 			return list;
+		}
+	}
+
+	/// <summary>a plane that refers to a datum, as a caller's own kind of feature may</summary>
+	public class PlaneWithDatum : GdtPlane
+	{
+		GdtDatum _datum;
+
+		public GdtDatum Datum
+		{
+			get { return _datum; }
+			set { _datum = value; }
+		}
+	}
+
+	/// <summary>a persistable object whose pair lists a caller fills, null pairs included</summary>
+	public class PairsWithGaps : IGdtPersistance
+	{
+		public class PairList : GdtPersistancePairCollection
+		{
+			public void AddGap() { InnerList.Add(null); }
+		}
+
+		public GdtPersistancePairCollection Strings;
+		public GdtPersistancePairCollection Related;
+
+		public int GetVersion() { return 1; }
+		public GdtPersistancePairCollection GetStrings() { return Strings; }
+		public GdtPersistancePairCollection GetIntegers() { return null; }
+		public GdtPersistancePairCollection GetDoubles() { return null; }
+		public GdtPersistancePairCollection GetFeatures() { return null; }
+		public GdtPersistancePairCollection GetAnnotations() { return null; }
+		public GdtPersistancePairCollection GetRelatedObjects() { return Related; }
+		public GdtPersistancePairCollection ReferencedFeatures(GdtPersistancePairCollection current) { return current; }
+		public GdtPersistancePairCollection ReferencedAnnotations(GdtPersistancePairCollection current) { return current; }
+
+		public bool LoadObject(int version, GdtPersistancePairCollection integers, GdtPersistancePairCollection doubles, GdtPersistancePairCollection strings,
+			GdtPersistancePairCollection features, GdtPersistancePairCollection annotations, GdtPersistancePairCollection relatedobjects)
+		{
+			Strings = strings;
+			Related = relatedobjects;
+			return true;
 		}
 	}
 
