@@ -109,9 +109,10 @@ namespace MidaVex.GdtAnalysisSupport
 		/// <summary>
 		/// Spacing direction for a distance-between, chosen by its dimension. For 2-dim it is the
 		/// direction between the origin feature's point and the feature's point. For 1-dim it is
-		/// the explicit direction, falling back to the feature's point-method vector. Otherwise it
-		/// is the explicit direction, falling back to the origin feature's vector and then the
-		/// feature's vector. The result can be invalid.
+		/// the explicit direction, falling back to the feature's point-method vector. Otherwise,
+		/// and for a 2-dim definition with no origin feature, it is the explicit direction,
+		/// falling back to the origin feature's vector and then the feature's vector. The result
+		/// can be invalid.
 		/// </summary>
 		public static GeoUnitVector DistanceBetweenDirectionVector(GdtDistanceBetween distb)
 		{
@@ -119,7 +120,7 @@ namespace MidaVex.GdtAnalysisSupport
 			// the association vector because for a line..line size constraint spacing is not along the
 			// direction of the feature.
 			GeoUnitVector sdv = new GeoUnitVector();
-			if (distb.Dimension == GdtDistanceBetween.GdtDistanceDimension.k2dim) //XY>XY
+			if (distb.Dimension == GdtDistanceBetween.GdtDistanceDimension.k2dim && distb.OriginFeature != null) //XY>XY
 			{
 				// Need to consider pattern of direction can be labeled as origin feature in this case.
 				// For 2 dimensional spacing between we need to re-evaluate the spacing vector because just because

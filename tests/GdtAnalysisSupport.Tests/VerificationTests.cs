@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Resources;
 using MidaVex.GdtAnalysis;
+using MidaVex.Geometry;
 using Xunit;
 
 namespace MidaVex.GdtAnalysisSupport.Tests
@@ -243,6 +244,19 @@ namespace MidaVex.GdtAnalysisSupport.Tests
 			Assert.True(sorted[pattern].FormControlled);
 			Assert.False(sorted[pattern].SizeControlled);
 			Assert.True(sorted[pattern].ZControlled && sorted[pattern].RxControlled);
+		}
+
+		[Fact]
+		public void DistanceBetweenDirectionVector_TwoDimensionalWithoutOrigin_GivesTheExplicitDirection()
+		{
+			GdtPart part = NewPart();
+			GdtPlane top = PartBuilder.Plane(part, "Top", 0, 0, 0, 0, 0, 1);
+			GdtDistanceBetween distance = PartBuilder.Dimension<GdtDistanceBetween>(part, top, "Distance1", 10, 0.1, -0.1);
+			distance.Dimension = GdtDistanceBetween.GdtDistanceDimension.k2dim;
+			distance.SetDirectionVector(new GeoUnitVector(1, 0, 0));
+
+			GeoUnitVector direction = GdtSinglePartToleranceVerification.DistanceBetweenDirectionVector(distance);
+			Assert.Equal(new[] { 1.0, 0, 0 }, new[] { direction.I, direction.J, direction.K });
 		}
 	}
 }
