@@ -565,8 +565,8 @@ namespace MidaVex.GdtAnalysisSupport
 		}
 
 		/// <summary>
-		/// For an end plane, the plane's Z corresponds to the compound's X. The compound's Z is
-		/// written to the sub's X, while the sub's Z takes the compound's Z.
+		/// For an end plane, the plane's Z corresponds to the compound's X. Its Z feeds the
+		/// compound's X, and the compound's X and Z are swapped going back down.
 		/// </summary>
 		private void CompoundConstraintZX(GdtVerifiedFeature compound, GdtVerifiedFeature sub)
 		{
@@ -588,7 +588,7 @@ namespace MidaVex.GdtAnalysisSupport
 			sub.XControls.Clear();
 			sub.YControlled = compound.YControlled;
 			sub.YControls.Clear();
-			sub.ZControlled = compound.ZControlled;
+			sub.ZControlled = compound.XControlled;
 			sub.ZControls.Clear();
 			sub.OverConstrained = compound.OverConstrained;
 		}

@@ -258,5 +258,28 @@ namespace MidaVex.GdtAnalysisSupport.Tests
 			GeoUnitVector direction = GdtSinglePartToleranceVerification.DistanceBetweenDirectionVector(distance);
 			Assert.Equal(new[] { 1.0, 0, 0 }, new[] { direction.I, direction.J, direction.K });
 		}
+
+		[Fact]
+		public void CompoundSlot_EndPlaneNormalAlongTheUnlocatedLength_StaysUnlocated()
+		{
+			GdtPart part = NewPart();
+			GdtDatum a = PartBuilder.Datum(part, PartBuilder.Plane(part, "Top", 0, 0, 0, 0, 0, 1), "A");
+			PartBuilder.Datum(part, PartBuilder.Plane(part, "Left", -50, 0, 0, -1, 0, 0), "B");
+			PartBuilder.Datum(part, PartBuilder.Plane(part, "Front", 0, -50, 0, 0, -1, 0), "C");
+			GdtCompoundClosedSlot3D slot = new GdtCompoundClosedSlot3D();
+			GeoClosedSlot geometry = new GeoClosedSlot();
+			geometry.XYZIJK(0, 0, 0, 0, 0, 0, 1, 1, 0, 0, 40, 10);
+			slot.SetNomClosedSlot(geometry);
+			slot.Name = "Slot";
+			slot.SetPlaneFeatures(PartBuilder.Plane(part, "Side1", 0, -5, 0, 0, -1, 0), PartBuilder.Plane(part, "Side2", 0, 5, 0, 0, 1, 0));
+			GdtPlane end = PartBuilder.Plane(part, "End1", -20, 0, 0, -1, 0, 0);
+			slot.SetEndFeatures(end, PartBuilder.Plane(part, "End2", 20, 0, 0, 1, 0, 0));
+			part.Features.Add(slot);
+			GdtSinglePartToleranceVerification verification = new GdtSinglePartToleranceVerification(part);
+			Assert.True(verification.Verify());
+
+			Assert.False(verification.SortedFeatures[slot].XControlled);
+			Assert.False(verification.SortedFeatures[end].ZControlled);
+		}
 	}
 }
