@@ -390,8 +390,8 @@ namespace MidaVex.GdtAnalysisSupport
         {
             // Initialize variables this is the new way automatically.
             GdtAnnotationCollection distances = new GdtAnnotationCollection();
-            // A distance tolerance lands in steadys through DetermineSwap. Once the outer loop
-            // reaches such an entry, it stops scanning the remaining distances.
+            // A distance tolerance lands in steadys through DetermineSwap. The outer loop skips
+            // such an entry and goes on with the remaining distances.
             GdtAnnotationCollection steadys = new GdtAnnotationCollection();
             GdtAnnotationCollection swaps = new GdtAnnotationCollection();
             GdtAnnotationCollection angles = new GdtAnnotationCollection();
@@ -452,12 +452,12 @@ namespace MidaVex.GdtAnalysisSupport
             // the one that is attached to the most distance between
             // tolerances to set it in the first position. If so swap
             // method is executed.
-            for (int i = 0; i < distances.Count &&
-                !steadys.Contains(distances[i]); i++)
+            for (int i = 0; i < distances.Count; i++)
             {
                 // Calls the DetermineSwap recursive method to know
                 // if there are any distance between tolerances to be swaped.
-                DetermineSwap(distances[i] as GdtDistanceBetween, distances, swaps, steadys);
+                if (!steadys.Contains(distances[i]))
+                    DetermineSwap(distances[i] as GdtDistanceBetween, distances, swaps, steadys);
             }
 
             // From the non feature of size tolerances this search acts
