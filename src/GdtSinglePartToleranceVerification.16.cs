@@ -918,14 +918,15 @@ namespace MidaVex.GdtAnalysisSupport {
                                 lastCylinder as GdtCylinder;
                             // A threaded main bore clears the diameter requirement. Form and size
                             // are marked controlled only when the scan finds no subfeature other
-                            // than a GdtPlane.
+                            // than the main bore and GdtPlanes.
                             if (nomCylinderFeature.IsThreaded) {
                                 isNotThreaded = true;
                                 bool hasfemalefeature = false;
                                 for (int i=0; 
                                      (!hasfemalefeature && i<subfeatures.Count); 
                                      i++) {
-                                    if (!(subfeatures[i].Feature is GdtPlane)) {
+                                    if (!(subfeatures[i].Feature is GdtPlane) &&
+                                        !lastCylinder.Equals(subfeatures[i].Feature)) {
                                         hasfemalefeature = true;
                                     }
                                 }
