@@ -633,18 +633,15 @@ namespace MidaVex.GdtAnalysisSupport
 			}
 		}
 		/// <summary>
-		/// Builds an array of length Count + index. myCollection's current items are placed first,
-		/// then this collection's items from position index onward, and the result replaces
-		/// myCollection's contents. For example, if myCollection holds [m0,m1,m2], this holds
-		/// [t0,t1] and index is 1, the result is [m0,t0,t1], so m1 and m2 are overwritten. With
-		/// index 3 the result is [m0,m1,m2,t0,t1]. myCollection.Count must not exceed Count +
-		/// index, or SetValue goes out of range.
+		/// Inserts this collection's items into myCollection at index. For example, if myCollection
+		/// holds [m0,m1,m2], this holds [t0,t1] and index is 1, the result is [m0,t0,t1,m1,m2].
+		/// With index 3 the result is [m0,m1,m2,t0,t1].
 		/// </summary>
 		public void CopyTo(GdtVerifiedFeatureCollection myCollection, int index)
 		{
-			Array mArray = Array.CreateInstance(typeof(GdtVerifiedFeature), Count + index);
+			Array mArray = Array.CreateInstance(typeof(GdtVerifiedFeature), Count + myCollection.Count);
 			for (int i = 0; i < myCollection.Count; i++)
-				mArray.SetValue(myCollection[i], i);
+				mArray.SetValue(myCollection[i], i < index ? i : i + Count);
 
 			List.CopyTo(mArray, index);
 			// Clearing only after the copy keeps myCollection's items available while the array is

@@ -136,6 +136,15 @@ namespace MidaVex.GdtAnalysisSupport.Tests
 			targetAnnotations.Add(second);
 			annotations.CopyTo(targetAnnotations, 1);
 			Assert.Equal(new object[] { first, flatness, second }, ToList(targetAnnotations));
+
+			GdtVerifiedFeature verified = new GdtVerifiedFeature(), one = new GdtVerifiedFeature(), two = new GdtVerifiedFeature();
+			GdtVerifiedFeatureCollection verifiedFeatures = new GdtVerifiedFeatureCollection();
+			verifiedFeatures.Add(verified);
+			GdtVerifiedFeatureCollection targetVerified = new GdtVerifiedFeatureCollection();
+			targetVerified.Add(one);
+			targetVerified.Add(two);
+			verifiedFeatures.CopyTo(targetVerified, 1);
+			Assert.Equal(new object[] { one, verified, two }, ToList(targetVerified));
 		}
 
 		[Fact]
