@@ -93,13 +93,12 @@ namespace MidaVex.GdtAnalysisSupport
                                         // x-tangency
                                         for (int j = 0; j < vfeat2.XControls.Count; j++)
                                         {
-                                            // The tangency is added once for every non-tangency x
-                                            // control, so it can appear more than once in
-                                            // tangenciesToRemoveX and push the count above 1 even
-                                            // when only one tangency exists.
+                                            // The tangency is added once, at the first
+                                            // non-tangency x control of the partner.
                                             if (!(vfeat2.XControls[j] is GdtTangency))
                                             {
                                                 tangenciesToRemoveX.Add(tangency);
+                                                break;
                                             }
                                         }
                                     }
@@ -111,6 +110,7 @@ namespace MidaVex.GdtAnalysisSupport
                                             if (!(vfeat2.YControls[j] is GdtTangency))
                                             {
                                                 tangenciesToRemoveX.Add(tangency);
+                                                break;
                                             }
                                         }
                                     }
@@ -301,17 +301,15 @@ namespace MidaVex.GdtAnalysisSupport
                                 // If one partner's offset is fixed by a distance-between
                                 // annotation whose other end is the second partner, the two
                                 // partners are a known distance apart and the cylinder fitting
-                                // between them has a fixed size.
-                                if (vfeatSub1 != null && vfeatSub1.ZControlled && vfeatSub1.ZControls.Count > 0)
+                                // between them has a fixed size. A pair with a partner that is
+                                // not among the sorted features is skipped.
+                                if (vfeatSub1 != null && vfeatSub2 != null && vfeatSub1.ZControlled && vfeatSub1.ZControls.Count > 0)
                                 {
                                     for (int k = 0; k < vfeatSub1.ZControls.Count; k++)
                                     {
                                         if (vfeatSub1.ZControls[k] is GdtDistanceBetween)
                                         {
                                             GdtDistanceBetween distance = vfeatSub1.ZControls[k] as GdtDistanceBetween;
-                                            // vfeatSub2 is used here without a null check, so a
-                                            // pair whose second partner lookup returns null cannot
-                                            // be assumed to be handled.
                                             if (vfeatSub2.Feature.Equals(distance.OriginFeature) || vfeatSub2.Feature.Equals(distance.Feature))
                                             {
                                                 sizeDof = true;
@@ -322,15 +320,13 @@ namespace MidaVex.GdtAnalysisSupport
 
                                 // Same test with the two partners swapped, since the distance
                                 // annotation may be recorded on either side.
-                                if (vfeatSub2 != null && vfeatSub2.ZControlled && vfeatSub2.ZControls.Count > 0)
+                                if (vfeatSub1 != null && vfeatSub2 != null && vfeatSub2.ZControlled && vfeatSub2.ZControls.Count > 0)
                                 {
                                     for (int k = 0; k < vfeatSub2.ZControls.Count; k++)
                                     {
                                         if (vfeatSub2.ZControls[k] is GdtDistanceBetween)
                                         {
                                             GdtDistanceBetween distance = vfeatSub2.ZControls[k] as GdtDistanceBetween;
-                                            // vfeatSub1 is used without a null check here,
-                                            // matching the case above.
                                             if (vfeatSub1.Feature.Equals(distance.OriginFeature) || vfeatSub1.Feature.Equals(distance.Feature))
                                             {
                                                 sizeDof = true;

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Resources;
 using MidaVex.GdtAnalysis;
+using MidaVex.Geometry;
 using Xunit;
 
 namespace MidaVex.GdtAnalysisSupport.Tests
@@ -243,6 +244,64 @@ namespace MidaVex.GdtAnalysisSupport.Tests
 			Assert.True(sorted[pattern].FormControlled);
 			Assert.False(sorted[pattern].SizeControlled);
 			Assert.True(sorted[pattern].ZControlled && sorted[pattern].RxControlled);
+		}
+
+		static GdtTangency Tangency(GdtPart part, GdtFeature feature, GdtFeature origin, string name)
+		{
+			GdtTangency tangency = new GdtTangency();
+			tangency.Feature = feature;
+			tangency.OriginFeature = origin;
+			tangency.Name = name;
+			part.Annotations.Add(tangency);
+			return tangency;
+		}
+
+		[Theory]
+		[InlineData(true)]
+		[InlineData(false)]
+		public void Tangency_CylinderBetweenALocatedPlaneAndASuppressedOne_VerifiesWithoutFixingItsSize(bool locatedPlaneFirst)
+		{
+			GdtPart part = NewPart();
+			GdtPlane bottom = PartBuilder.Plane(part, "Bottom", 0, 0, 0, 0, 0, 1);
+			GdtPlane top = PartBuilder.Plane(part, "Top", 0, 0, 10, 0, 0, 1);
+			GdtPlane cover = PartBuilder.Plane(part, "Cover", 0, 0, 20, 0, 0, 1);
+			GdtCylinder pin = PartBuilder.Hole(part, "Pin", 0, 15, 15, 1, 0, 0, 5);
+			PartBuilder.Datum(part, bottom, "A");
+			Distance(part, top, bottom, "Distance1");
+			Tangency(part, pin, locatedPlaneFirst ? top : cover, "Tangency1");
+			Tangency(part, pin, locatedPlaneFirst ? cover : top, "Tangency2");
+			cover.IsSuppressed = true;
+
+			GdtSinglePartToleranceVerification verification = new GdtSinglePartToleranceVerification(part);
+			Assert.True(verification.Verify());
+			Assert.False(verification.SortedFeatures[pin].SizeControlled);
+		}
+
+		[Fact]
+		public void Tangency_PlaneOnAHoleLocatedInXByTwoControls_FixesOneTiltOfThePlane()
+		{
+			GdtPart part = NewPart();
+			GdtPlane top = PartBuilder.Plane(part, "Top", 0, 0, 0, 0, 0, 1);
+			GdtPlane side = PartBuilder.Plane(part, "Side", 0, 0, 0, 1, 0, 0);
+			GdtCylinder hole = PartBuilder.Hole(part, "Hole", 20, 15, 0, 0, 0, 1, 5);
+			GdtPlane flat = PartBuilder.Plane(part, "Flat", 25, 0, 0, 1, 0, 0);
+			GdtDatum a = PartBuilder.Datum(part, top, "A");
+			PartBuilder.Datum(part, side, "B");
+			Tolerance<GdtPerpendicularity>(part, side, "Perpendicularity1", 0.05).SetPrimaryDatums(PartBuilder.Datums(a));
+			PartBuilder.Dimension<GdtDiameter>(part, hole, "Diameter1", 10, 0.2, -0.1);
+			GdtSymmetry symmetry = Tolerance<GdtSymmetry>(part, hole, "Symmetry1", 0.1);
+			symmetry.SetPrimaryDatums(PartBuilder.Datums(a));
+			symmetry.SetZoneDirection(new GeoUnitVector(1, 0, 0));
+			Distance(part, hole, side, "Distance1");
+			GdtTangency tangency = Tangency(part, flat, hole, "Tangency1");
+			GdtSinglePartToleranceVerification verification = new GdtSinglePartToleranceVerification(part);
+			Assert.True(verification.Verify());
+			GdtVerifiedFeature verifiedHole = verification.SortedFeatures[hole];
+			Assert.True(verifiedHole.XControls.Count == 2 && !verifiedHole.YControlled);
+
+			GdtVerifiedFeature verified = verification.SortedFeatures[flat];
+			Assert.True(verified.ZControls.Contains(tangency) && verified.RyControls.Contains(tangency));
+			Assert.False(verified.RxControlled);
 		}
 	}
 }
