@@ -723,10 +723,9 @@ namespace MidaVex.GdtAnalysisSupport
                 }
                 else if (af is GdtIntersectLine)
                 {
-                    // Unlike the best-fit case, the result is not checked for null before use.
                     GdtVerifiedFeature subfeatureIl = _sortedFeatures[af as GdtFeature];
                     // Appliedfeatures is rep of a plane, and planes all XYRZ controlled with angular Rx, Ry controls and there is an intersect line applied the resulting intersect line is XY control
-                    if (subfeatureIl.XControlled && subfeatureIl.YControlled && subfeatureIl.RxControlled && subfeatureIl.RyControlled)
+                    if (subfeatureIl != null && subfeatureIl.XControlled && subfeatureIl.YControlled && subfeatureIl.RxControlled && subfeatureIl.RyControlled)
                     {
                         foreach (GdtAnnotation gan in pln.RxControls)
                         {
@@ -743,7 +742,7 @@ namespace MidaVex.GdtAnalysisSupport
                     GdtVerifiedFeature cw = _sortedFeatures[af as GdtFeature];
                     // Compound width and wedge add their Z and size controls only when both flags
                     // are already set.
-                    if (cw.ZControlled && cw.SizeControlled)
+                    if (cw != null && cw.ZControlled && cw.SizeControlled)
                     {
                         foreach (GdtAnnotation gan in cw.ZControls)
                             ann.Add(gan);
@@ -755,7 +754,7 @@ namespace MidaVex.GdtAnalysisSupport
                 else if (af is GdtCompoundWedge)
                 {
                     GdtVerifiedFeature cw = _sortedFeatures[af as GdtFeature];
-                    if (cw.ZControlled && cw.SizeControlled)
+                    if (cw != null && cw.ZControlled && cw.SizeControlled)
                     {
                         foreach (GdtAnnotation gan in cw.ZControls)
                             ann.Add(gan);

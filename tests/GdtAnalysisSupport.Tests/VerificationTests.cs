@@ -303,5 +303,49 @@ namespace MidaVex.GdtAnalysisSupport.Tests
 			Assert.True(verified.ZControls.Contains(tangency) && verified.RyControls.Contains(tangency));
 			Assert.False(verified.RxControlled);
 		}
+
+		[Theory]
+		[InlineData("IntersectLine")]
+		[InlineData("CompoundWidth")]
+		[InlineData("CompoundWedge")]
+		public void IntersectLine_PlaneWithASuppressedFeatureAppliedToIt_Verifies(string suppressed)
+		{
+			GdtPart part = NewPart();
+			GdtPlane top = PartBuilder.Plane(part, "Top", 0, 0, 0, 0, 0, 1);
+			GdtPlane side = PartBuilder.Plane(part, "Side", 0, 0, 0, 1, 0, 0);
+			GdtPlane other = PartBuilder.Plane(part, "Other", 0, 0, -10, 0, 1, 0);
+			GdtDatum a = PartBuilder.Datum(part, top, "A");
+			Tolerance<GdtPerpendicularity>(part, side, "Perpendicularity1", 0.05).SetPrimaryDatums(PartBuilder.Datums(a));
+			GdtIntersectLine edge = new GdtIntersectLine();
+			edge.Name = "Edge";
+			edge.SetIntersectFeatures(top, side);
+			part.Features.Add(edge);
+			GdtFeature feature;
+			if (suppressed == "IntersectLine")
+			{
+				GdtIntersectLine line = new GdtIntersectLine();
+				line.SetIntersectFeatures(top, other);
+				feature = line;
+			}
+			else if (suppressed == "CompoundWidth")
+			{
+				GdtCompoundWidth width = new GdtCompoundWidth();
+				width.SetPlaneFeatures(top, other);
+				feature = width;
+			}
+			else
+			{
+				GdtCompoundWedge wedge = new GdtCompoundWedge();
+				wedge.SetPlaneFeatures(top, other);
+				feature = wedge;
+			}
+			feature.Name = suppressed;
+			feature.IsSuppressed = true;
+			part.Features.Add(feature);
+
+			GdtSinglePartToleranceVerification verification = new GdtSinglePartToleranceVerification(part);
+			Assert.True(verification.Verify());
+			Assert.True(verification.SortedFeatures[edge].XControlled && verification.SortedFeatures[edge].YControlled);
+		}
 	}
 }
