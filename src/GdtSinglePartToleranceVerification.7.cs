@@ -424,9 +424,9 @@ namespace MidaVex.GdtAnalysisSupport
                                     GdtAppliedFeature iolpln = iol.GetPlaneFeature1();
                                     // The other plane is whichever of the other line's two planes
                                     // is not pln1; if both differ, the second one wins.
-                                    if (iolpln != null && iolpln.Feature != null && iolpln.Feature is GdtPlane && (!iolpln.Feature.Equals(pln1))) otherplane = _sortedFeatures[iolpln.Feature];
+                                    if (iolpln != null && iolpln.Feature != null && iolpln.Feature is GdtPlane && (!iolpln.Feature.Equals(pln1.Feature))) otherplane = _sortedFeatures[iolpln.Feature];
                                     iolpln = iol.GetPlaneFeature2();
-                                    if (iolpln != null && iolpln.Feature != null && iolpln.Feature is GdtPlane && (!iolpln.Feature.Equals(pln1))) otherplane = _sortedFeatures[iolpln.Feature];
+                                    if (iolpln != null && iolpln.Feature != null && iolpln.Feature is GdtPlane && (!iolpln.Feature.Equals(pln1.Feature))) otherplane = _sortedFeatures[iolpln.Feature];
                                     // && binds tighter than ||, so this reads as: the other line
                                     // has both X and Y controls, or else it has at least one of
                                     // X/Y, its other plane has Z controls, and this intersect line
@@ -588,9 +588,9 @@ namespace MidaVex.GdtAnalysisSupport
                                         GdtVerifiedFeature otherplane = null;
                                         GdtIntersectLine iol = otherline.Feature as GdtIntersectLine;
                                         GdtAppliedFeature iolpln = iol.GetPlaneFeature1();
-                                        if (iolpln != null && iolpln.Feature != null && iolpln.Feature is GdtPlane && (!iolpln.Feature.Equals(pln2))) otherplane = _sortedFeatures[iolpln.Feature];
+                                        if (iolpln != null && iolpln.Feature != null && iolpln.Feature is GdtPlane && (!iolpln.Feature.Equals(pln2.Feature))) otherplane = _sortedFeatures[iolpln.Feature];
                                         iolpln = iol.GetPlaneFeature2();
-                                        if (iolpln != null && iolpln.Feature != null && iolpln.Feature is GdtPlane && (!iolpln.Feature.Equals(pln2))) otherplane = _sortedFeatures[iolpln.Feature];
+                                        if (iolpln != null && iolpln.Feature != null && iolpln.Feature is GdtPlane && (!iolpln.Feature.Equals(pln2.Feature))) otherplane = _sortedFeatures[iolpln.Feature];
 
                                         // Same grouping as the pln1 branch: && binds before ||, so
                                         // an other line with both X and Y controls passes on its
