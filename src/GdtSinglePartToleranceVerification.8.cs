@@ -562,10 +562,10 @@ namespace MidaVex.GdtAnalysisSupport
                 if (!(intfeat.XControlled && intfeat.YControlled)) { // Feature Coordinate System Derived from Applied Features
                     GdtObjectCollection afeats = intfeat.Feature.GetAppliedFeatures();
                     for (int n = 0; n < afeats.Count; n++) { // Calculate from intersection points
-                        if (afeats[n] is GdtIntersectPoint && !afeats[n].Equals(intfeat.Feature)) {
+                        if (afeats[n] is GdtIntersectPoint && !afeats[n].Equals(intersect.Feature)) {
                             // IndexOf is used rather than the indexer, so applied points missing
                             // from _sortedFeatures are skipped. Any fully located point other than
-                            // the feature itself locates it in X and Y.
+                            // this intersect point locates the feature in X and Y.
                             int ip = _sortedFeatures.IndexOf(afeats[n] as GdtFeature);
                             if (ip >= 0) {
                                 GdtVerifiedFeature sortPoint = _sortedFeatures[ip];

@@ -347,5 +347,33 @@ namespace MidaVex.GdtAnalysisSupport.Tests
 			Assert.True(verification.Verify());
 			Assert.True(verification.SortedFeatures[edge].XControlled && verification.SortedFeatures[edge].YControlled);
 		}
+
+		[Fact]
+		public void IntersectPoint_LocatedPointOnAnUntiltedHole_DoesNotLocateTheHoleThroughItself()
+		{
+			GdtPart part = NewPart();
+			GdtPlane top = PartBuilder.Plane(part, "Top", 0, 0, 0, 0, 0, 1);
+			GdtPlane side = PartBuilder.Plane(part, "Side", 0, 0, 0, 1, 0, 0);
+			GdtPlane front = PartBuilder.Plane(part, "Front", 0, 0, 0, 0, 1, 0);
+			GdtCylinder hole = PartBuilder.Hole(part, "Hole", 20, 15, 0, 0, 0, 1, 5);
+			GdtDatum a = PartBuilder.Datum(part, top, "A");
+			PartBuilder.Datum(part, side, "B");
+			PartBuilder.Datum(part, front, "C");
+			Tolerance<GdtPerpendicularity>(part, side, "Perpendicularity1", 0.05).SetPrimaryDatums(PartBuilder.Datums(a));
+			Tolerance<GdtPerpendicularity>(part, front, "Perpendicularity2", 0.05).SetPrimaryDatums(PartBuilder.Datums(a));
+			PartBuilder.Dimension<GdtDiameter>(part, hole, "Diameter1", 10, 0.2, -0.1);
+			GdtIntersectPoint point = new GdtIntersectPoint();
+			point.Name = "Point";
+			point.SetIntersectFeatures(top, hole);
+			part.Features.Add(point);
+			Distance(part, point, side, "Distance1");
+			Distance(part, point, front, "Distance2");
+
+			GdtSinglePartToleranceVerification verification = new GdtSinglePartToleranceVerification(part);
+			Assert.True(verification.Verify());
+			GdtVerifiedFeature verifiedPoint = verification.SortedFeatures[point];
+			Assert.True(verifiedPoint.XControlled && verifiedPoint.YControlled && verifiedPoint.ZControlled);
+			Assert.False(verification.SortedFeatures[hole].XControlled);
+		}
 	}
 }
