@@ -281,9 +281,9 @@ namespace MidaVex.GdtAnalysisSupport
             if (!bControlled) { // Feature coordinate system derived from applied features
                 GdtObjectCollection afeats = cone.Feature.GetAppliedFeatures();
                 GeoUnitVector U = (new GeoUnitVector(1, 0, 0)).Transform(cone.FeatureReferenceFrame);
-                // Otherwise, the first applied intersect point that is fully justified in any
-                // direction and whose U axis lies within 45 degrees of the cone's U axis locates
-                // the cone in X. The search stops at the first such point.
+                // Otherwise, the first applied intersect point that is justified in a direction
+                // whose axis lies within 45 degrees of the cone's U axis locates the cone in X.
+                // The search stops at the first such point.
                 for (int n = 0; n < afeats.Count; n++) { // Calculate from intersection points
                     if (afeats[n] is GdtIntersectPoint) {
                         // Every applied intersect point is expected to be present in
@@ -303,7 +303,7 @@ namespace MidaVex.GdtAnalysisSupport
                         }
                         if (intPoint.YControlled) {
                             if (intPoint.YControls.Count > 0 || intPoint.YOriginConstraint) {
-                                if (Math.Abs(U.Dot(intU)) > cos45) {
+                                if (Math.Abs(U.Dot(intV)) > cos45) {
                                     bControlled = true;
                                     break;
                                 }
@@ -311,7 +311,7 @@ namespace MidaVex.GdtAnalysisSupport
                         }
                         if (intPoint.ZControlled) {
                             if (intPoint.ZControls.Count > 0 || intPoint.ZOriginConstraint) {
-                                if (Math.Abs(U.Dot(intU)) > cos45) {
+                                if (Math.Abs(U.Dot(intW)) > cos45) {
                                     bControlled = true;
                                     break;
                                 }
@@ -329,8 +329,8 @@ namespace MidaVex.GdtAnalysisSupport
         /// before evaluating the size relationship between the cone and intersect circle.
         /// </summary>
         private bool ConeYControlled(GdtVerifiedFeature cone) { // Look for duplicate size controls, and across intersect lines
-            // This mirrors ConeXControlled, with the cone's V axis tested against each point's U
-            // axis.
+            // This mirrors ConeXControlled, with the cone's V axis tested against each point's
+            // justified axes.
             bool bControlled = cone.YControlled && (cone.YControls.Count > 0 || cone.YOriginConstraint);
             if (!bControlled) { // Feature coordinate system derived from applied features
                 GdtObjectCollection afeats = cone.Feature.GetAppliedFeatures();
@@ -352,7 +352,7 @@ namespace MidaVex.GdtAnalysisSupport
                         }
                         if (intPoint.YControlled) {
                             if (intPoint.YControls.Count > 0 || intPoint.YOriginConstraint) {
-                                if (Math.Abs(V.Dot(intU)) > cos45) {
+                                if (Math.Abs(V.Dot(intV)) > cos45) {
                                     bControlled = true;
                                     break;
                                 }
@@ -360,7 +360,7 @@ namespace MidaVex.GdtAnalysisSupport
                         }
                         if (intPoint.ZControlled) {
                             if (intPoint.ZControls.Count > 0 || intPoint.ZOriginConstraint) {
-                                if (Math.Abs(V.Dot(intU)) > cos45) {
+                                if (Math.Abs(V.Dot(intW)) > cos45) {
                                     bControlled = true;
                                     break;
                                 }
