@@ -281,5 +281,135 @@ namespace MidaVex.GdtAnalysisSupport.Tests
 			Assert.False(verification.SortedFeatures[slot].XControlled);
 			Assert.False(verification.SortedFeatures[end].ZControlled);
 		}
+
+		static GdtTangency Tangency(GdtPart part, GdtFeature feature, GdtFeature origin, string name)
+		{
+			GdtTangency tangency = new GdtTangency();
+			tangency.Feature = feature;
+			tangency.OriginFeature = origin;
+			tangency.Name = name;
+			part.Annotations.Add(tangency);
+			return tangency;
+		}
+
+		[Theory]
+		[InlineData(true)]
+		[InlineData(false)]
+		public void Tangency_CylinderBetweenALocatedPlaneAndASuppressedOne_VerifiesWithoutFixingItsSize(bool locatedPlaneFirst)
+		{
+			GdtPart part = NewPart();
+			GdtPlane bottom = PartBuilder.Plane(part, "Bottom", 0, 0, 0, 0, 0, 1);
+			GdtPlane top = PartBuilder.Plane(part, "Top", 0, 0, 10, 0, 0, 1);
+			GdtPlane cover = PartBuilder.Plane(part, "Cover", 0, 0, 20, 0, 0, 1);
+			GdtCylinder pin = PartBuilder.Hole(part, "Pin", 0, 15, 15, 1, 0, 0, 5);
+			PartBuilder.Datum(part, bottom, "A");
+			Distance(part, top, bottom, "Distance1");
+			Tangency(part, pin, locatedPlaneFirst ? top : cover, "Tangency1");
+			Tangency(part, pin, locatedPlaneFirst ? cover : top, "Tangency2");
+			cover.IsSuppressed = true;
+
+			GdtSinglePartToleranceVerification verification = new GdtSinglePartToleranceVerification(part);
+			Assert.True(verification.Verify());
+			Assert.False(verification.SortedFeatures[pin].SizeControlled);
+		}
+
+		[Fact]
+		public void Tangency_PlaneOnAHoleLocatedInXByTwoControls_FixesOneTiltOfThePlane()
+		{
+			GdtPart part = NewPart();
+			GdtPlane top = PartBuilder.Plane(part, "Top", 0, 0, 0, 0, 0, 1);
+			GdtPlane side = PartBuilder.Plane(part, "Side", 0, 0, 0, 1, 0, 0);
+			GdtCylinder hole = PartBuilder.Hole(part, "Hole", 20, 15, 0, 0, 0, 1, 5);
+			GdtPlane flat = PartBuilder.Plane(part, "Flat", 25, 0, 0, 1, 0, 0);
+			GdtDatum a = PartBuilder.Datum(part, top, "A");
+			PartBuilder.Datum(part, side, "B");
+			Tolerance<GdtPerpendicularity>(part, side, "Perpendicularity1", 0.05).SetPrimaryDatums(PartBuilder.Datums(a));
+			PartBuilder.Dimension<GdtDiameter>(part, hole, "Diameter1", 10, 0.2, -0.1);
+			GdtSymmetry symmetry = Tolerance<GdtSymmetry>(part, hole, "Symmetry1", 0.1);
+			symmetry.SetPrimaryDatums(PartBuilder.Datums(a));
+			symmetry.SetZoneDirection(new GeoUnitVector(1, 0, 0));
+			Distance(part, hole, side, "Distance1");
+			GdtTangency tangency = Tangency(part, flat, hole, "Tangency1");
+			GdtSinglePartToleranceVerification verification = new GdtSinglePartToleranceVerification(part);
+			Assert.True(verification.Verify());
+			GdtVerifiedFeature verifiedHole = verification.SortedFeatures[hole];
+			Assert.True(verifiedHole.XControls.Count == 2 && !verifiedHole.YControlled);
+
+			GdtVerifiedFeature verified = verification.SortedFeatures[flat];
+			Assert.True(verified.ZControls.Contains(tangency) && verified.RyControls.Contains(tangency));
+			Assert.False(verified.RxControlled);
+		}
+
+		[Theory]
+		[InlineData("IntersectLine")]
+		[InlineData("CompoundWidth")]
+		[InlineData("CompoundWedge")]
+		public void IntersectLine_PlaneWithASuppressedFeatureAppliedToIt_Verifies(string suppressed)
+		{
+			GdtPart part = NewPart();
+			GdtPlane top = PartBuilder.Plane(part, "Top", 0, 0, 0, 0, 0, 1);
+			GdtPlane side = PartBuilder.Plane(part, "Side", 0, 0, 0, 1, 0, 0);
+			GdtPlane other = PartBuilder.Plane(part, "Other", 0, 0, -10, 0, 1, 0);
+			GdtDatum a = PartBuilder.Datum(part, top, "A");
+			Tolerance<GdtPerpendicularity>(part, side, "Perpendicularity1", 0.05).SetPrimaryDatums(PartBuilder.Datums(a));
+			GdtIntersectLine edge = new GdtIntersectLine();
+			edge.Name = "Edge";
+			edge.SetIntersectFeatures(top, side);
+			part.Features.Add(edge);
+			GdtFeature feature;
+			if (suppressed == "IntersectLine")
+			{
+				GdtIntersectLine line = new GdtIntersectLine();
+				line.SetIntersectFeatures(top, other);
+				feature = line;
+			}
+			else if (suppressed == "CompoundWidth")
+			{
+				GdtCompoundWidth width = new GdtCompoundWidth();
+				width.SetPlaneFeatures(top, other);
+				feature = width;
+			}
+			else
+			{
+				GdtCompoundWedge wedge = new GdtCompoundWedge();
+				wedge.SetPlaneFeatures(top, other);
+				feature = wedge;
+			}
+			feature.Name = suppressed;
+			feature.IsSuppressed = true;
+			part.Features.Add(feature);
+
+			GdtSinglePartToleranceVerification verification = new GdtSinglePartToleranceVerification(part);
+			Assert.True(verification.Verify());
+			Assert.True(verification.SortedFeatures[edge].XControlled && verification.SortedFeatures[edge].YControlled);
+		}
+
+		[Fact]
+		public void IntersectPoint_LocatedPointOnAnUntiltedHole_DoesNotLocateTheHoleThroughItself()
+		{
+			GdtPart part = NewPart();
+			GdtPlane top = PartBuilder.Plane(part, "Top", 0, 0, 0, 0, 0, 1);
+			GdtPlane side = PartBuilder.Plane(part, "Side", 0, 0, 0, 1, 0, 0);
+			GdtPlane front = PartBuilder.Plane(part, "Front", 0, 0, 0, 0, 1, 0);
+			GdtCylinder hole = PartBuilder.Hole(part, "Hole", 20, 15, 0, 0, 0, 1, 5);
+			GdtDatum a = PartBuilder.Datum(part, top, "A");
+			PartBuilder.Datum(part, side, "B");
+			PartBuilder.Datum(part, front, "C");
+			Tolerance<GdtPerpendicularity>(part, side, "Perpendicularity1", 0.05).SetPrimaryDatums(PartBuilder.Datums(a));
+			Tolerance<GdtPerpendicularity>(part, front, "Perpendicularity2", 0.05).SetPrimaryDatums(PartBuilder.Datums(a));
+			PartBuilder.Dimension<GdtDiameter>(part, hole, "Diameter1", 10, 0.2, -0.1);
+			GdtIntersectPoint point = new GdtIntersectPoint();
+			point.Name = "Point";
+			point.SetIntersectFeatures(top, hole);
+			part.Features.Add(point);
+			Distance(part, point, side, "Distance1");
+			Distance(part, point, front, "Distance2");
+
+			GdtSinglePartToleranceVerification verification = new GdtSinglePartToleranceVerification(part);
+			Assert.True(verification.Verify());
+			GdtVerifiedFeature verifiedPoint = verification.SortedFeatures[point];
+			Assert.True(verifiedPoint.XControlled && verifiedPoint.YControlled && verifiedPoint.ZControlled);
+			Assert.False(verification.SortedFeatures[hole].XControlled);
+		}
 	}
 }
