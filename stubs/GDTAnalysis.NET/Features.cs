@@ -3,10 +3,10 @@
 // slots, notches, fillets and chamfers) and their simple bases.
 //
 // Each Simple* class holds the nominal shape and answers the origin queries; the measured kind derives from it
-// (GdtPoint and GdtEdgePoint from GdtSimplePoint, GdtLine from GdtSimpleLine, ...), because InitializeFeature
-// (V.16) reaches every measured kind only through its Simple* branch and tests the measured kind inside it
+// (GdtPoint and GdtEdgePoint from GdtSimplePoint, GdtLine from GdtSimpleLine, ...), because the verification's InitializeFeature
+// reaches every measured kind only through its Simple* branch and tests the measured kind inside it
 // (e.g. `!(Feature is GdtLine)` inside the GdtSimpleLine branch, GdtCone before GdtSimpleCone in a compound hole).
-// The measured kinds carry IMeasurePoints; the Simple* bases and GdtConeCircle do not (V.5 tests GdtConeCircle
+// The measured kinds carry IMeasurePoints; the Simple* bases and GdtConeCircle do not (FeatureConstraints tests GdtConeCircle
 // in the else branch of `is IMeasurePoints`).
 using System;
 using System.Collections.Generic;
@@ -220,7 +220,7 @@ namespace MidaVex.GdtAnalysis
 	}
 
 	/// <summary>
-	/// a cone; its origin is its apex, directed by its axis (V.16 leaves a cone's axial position uncontrolled,
+	/// a cone; its origin is its apex, directed by its axis (InitializeFeature leaves a cone's axial position uncontrolled,
 	/// and GdtMedianPart locates a countersink by moving the apex along the axis)
 	/// </summary>
 	public class GdtSimpleCone : GdtFeature
@@ -331,7 +331,7 @@ namespace MidaVex.GdtAnalysis
 	}
 
 	/// <summary>
-	/// a closed slot; its origin is its centre, directed by its normal (GdtClosedSlot3D: its centre axis). V.3 reads
+	/// a closed slot; its origin is its centre, directed by its normal (GdtClosedSlot3D: its centre axis). OverConstrained reads
 	/// GetNomClosedSlot of a GdtClosedSlot3D or GdtCompoundClosedSlot3D through `as GdtSimpleClosedSlot`.
 	/// </summary>
 	public class GdtSimpleClosedSlot : GdtFeature
@@ -410,7 +410,7 @@ namespace MidaVex.GdtAnalysis
 
 	/// <summary>
 	/// a notch; its origin is its mid plane: the position, with the normal across its width (normal × longitude).
-	/// V.16 marks a notch free along its normal and its longitude and about that width direction, as a plane is.
+	/// InitializeFeature marks a notch free along its normal and its longitude and about that width direction, as a plane is.
 	/// </summary>
 	public class GdtSimpleNotch : GdtFeature
 	{

@@ -9,10 +9,10 @@
 // follows the changes that GdtMedianPart makes to them.
 //
 // Bases: GdtCompoundClosedSlot3D derives from GdtSimpleClosedSlot and GdtCompoundNotch from GdtSimpleNotch, because
-// V.16 (InitializeFeature) tests `is GdtCompoundClosedSlot3D` / `is GdtCompoundNotch` only inside its GdtSimpleClosedSlot /
-// GdtSimpleNotch branches, and V.3 reads GetNomClosedSlot of a GdtCompoundClosedSlot3D through `as GdtSimpleClosedSlot`.
-// GdtCompoundWidth is not a GdtOpenSlot (V.16 tests GdtOpenSlot before GdtCompoundWidth). None of them is IMeasurePoints
-// (V.2 IsConstructSubFeature counts the compounds as construct features).
+// the verification's InitializeFeature tests `is GdtCompoundClosedSlot3D` / `is GdtCompoundNotch` only inside its GdtSimpleClosedSlot /
+// GdtSimpleNotch branches, and OverConstrained reads GetNomClosedSlot of a GdtCompoundClosedSlot3D through `as GdtSimpleClosedSlot`.
+// GdtCompoundWidth is not a GdtOpenSlot (InitializeFeature tests GdtOpenSlot before GdtCompoundWidth). None of them is IMeasurePoints
+// (IsConstructSubFeature counts the compounds as construct features).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -277,7 +277,7 @@ namespace MidaVex.GdtAnalysis
 	}
 
 	/// <summary>
-	/// A plane fitted through its sub-features (usually coplanar faces). Its origin is that plane; V.7 hands its
+	/// A plane fitted through its sub-features (usually coplanar faces). Its origin is that plane; BestfitPlane hands its
 	/// controls down to its GdtPlane sub-features.
 	/// </summary>
 	public class GdtBestfitPlane : GdtFeature, IGdtSubFeatures
@@ -367,7 +367,7 @@ namespace MidaVex.GdtAnalysis
 			_nomNormal = GdtPersist.CopyGeometry(normal);
 		}
 
-		/// <summary>the reference and bottom features: they bound the extrude and are not part of it (V.2 IsExtrudeSub, V.17)</summary>
+		/// <summary>the reference and bottom features: they bound the extrude and are not part of it (IsExtrudeSub, AppliedTolerances)</summary>
 		public override GdtObjectCollection GetNotRequiredReferenceFeatures()
 		{
 			GdtObjectCollection list = new GdtObjectCollection();
@@ -406,7 +406,7 @@ namespace MidaVex.GdtAnalysis
 	/// <summary>
 	/// A pattern of features (sub-features, in their order; members may be patterns or compound holes). Its origin is
 	/// the centroid of the members' origins: a plane or an axis when all members are parallel planes or parallel axes,
-	/// otherwise a point without direction, so that V.19 (GetPlanarZoneVector) falls back to the first member of a
+	/// otherwise a point without direction, so that GetPlanarZoneVector falls back to the first member of a
 	/// pattern that is not a row.
 	/// </summary>
 	public class GdtPattern : GdtFeature, IGdtSubFeatures
@@ -472,7 +472,7 @@ namespace MidaVex.GdtAnalysis
 	/// <summary>
 	/// A hole made of several features along one axis (bores, countersink cones, planes), with the feature at its
 	/// bottom when blind (usually one of the sub-features too). Its origin is the axis of its smallest cylinder (the main
-	/// bore, as V.5 and V.16 take it), else of its first cone.
+	/// bore, as FeatureConstraints and InitializeFeature take it), else of its first cone.
 	/// </summary>
 	public class GdtCompoundHole : GdtFeature, IGdtSubFeatures
 	{
@@ -686,8 +686,8 @@ namespace MidaVex.GdtAnalysis
 		}
 
 		/// <summary>
-		/// the open-side reference feature: it is not part of the notch, so it is no compound sub-feature (V.2
-		/// IsCompoundSubFeature) and the sort wrapper orders it through the notch's GdtLength instead
+		/// the open-side reference feature: it is not part of the notch, so it is no compound sub-feature
+		/// (IsCompoundSubFeature) and the sort wrapper orders it through the notch's GdtLength instead
 		/// </summary>
 		public override GdtObjectCollection GetNotRequiredReferenceFeatures()
 		{
@@ -747,7 +747,7 @@ namespace MidaVex.GdtAnalysis
 
 	/// <summary>
 	/// A wedge between two planes at an angle; its nominal is a GeoWedge (position, normal of its mid plane, direction,
-	/// angle) whose mid plane is its origin, as V.16 frames it like an open slot.
+	/// angle) whose mid plane is its origin, as InitializeFeature frames it like an open slot.
 	/// </summary>
 	public class GdtCompoundWedge : GdtFeature
 	{
@@ -845,7 +845,7 @@ namespace MidaVex.GdtAnalysis
 	}
 
 	/// <summary>
-	/// the plane of the circle where a cone meets a cylinder (V.7 handles a cone and a cylinder only); its origin is
+	/// the plane of the circle where a cone meets a cylinder (IntersectPlane handles a cone and a cylinder only); its origin is
 	/// that plane, computed from their nominal geometry
 	/// </summary>
 	public class GdtIntersectPlane : GdtFeature
@@ -927,7 +927,7 @@ namespace MidaVex.GdtAnalysis
 	}
 
 	/// <summary>
-	/// the circle where a plane cuts a feature (V.7 handles a cone); its origin is the centre, where the feature's axis
+	/// the circle where a plane cuts a feature (IntersectCircle handles a cone); its origin is the centre, where the feature's axis
 	/// pierces the plane, directed by that axis
 	/// </summary>
 	public class GdtIntersectCircle : GdtFeature

@@ -215,7 +215,7 @@ namespace MidaVex.Geometry
 		}
 	}
 
-	// Transform maps the frame's local coordinates to global ones and InverseTransform global to local (V.16 recovers a frame's origin/axes as new GeoPoint().Transform(f), unit x/y .Transform(f)).
+	// Transform maps the frame's local coordinates to global ones and InverseTransform global to local (InitializeFeature recovers a frame's origin/axes as new GeoPoint().Transform(f), unit x/y .Transform(f)).
 	/// <summary>
 	/// A right-handed orthonormal frame (origin and x, y, z axes in global coordinates); the
 	/// parameterless constructor gives the global frame.
@@ -361,7 +361,7 @@ namespace MidaVex.Geometry
 		}
 
 		/// <summary>
-		/// The unsigned distance from p to the plane (V.6 compares it with a diameter without
+		/// The unsigned distance from p to the plane (TangencyConstraints compares it with a diameter without
 		/// taking the absolute value); with no normal, the distance to the plane's point.
 		/// </summary>
 		public double Distance(GeoPoint p)

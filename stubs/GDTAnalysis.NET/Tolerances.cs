@@ -758,8 +758,8 @@ namespace MidaVex.GdtAnalysis
 		}
 
 		// two tiers: case by (primary kind, secondary kind); three tiers: by (secondary kind, tertiary kind); kinds in
-		// the order plane, axis, point, pattern. The case numbers follow the _datumCase exceptions of V.14 (points
-		// among the datums 22-26, 29, 215 / 32-35, 310, 316; patterns 214, 220 / 312, 317) and V.3 (28 and 311: a
+		// the order plane, axis, point, pattern. The case numbers follow the _datumCase exceptions of OverControlCompare (points
+		// among the datums 22-26, 29, 215 / 32-35, 310, 316; patterns 214, 220 / 312, 317) and OverConstrained (28 and 311: a
 		// plane after an axis, re-initialised along the frame's x).
 		static readonly int[,] TwoTiers = { { 1, 7, 2, 14 }, { 8, 10, 3, 20 }, { 4, 5, 6, 15 }, { 11, 12, 9, 13 } };
 		static readonly int[,] ThreeTiers = { { 1, 6, 2, 12 }, { 11, 7, 3, 17 }, { 4, 5, 10, 15 }, { 8, 9, 16, 13 } };
