@@ -150,7 +150,7 @@ namespace MidaVex.GdtAnalysisSupport
 			Annotation1 = first;
 			Annotation2 = second;
 			_diffs.Clear();
-			bool means = true;
+			bool match = true;
 			if (_compareNames && first.Name != second.Name)
 			{
 				_diffs.Add(new GdtAnnotationAttribute(GdtAnnotationAttributes.Name, first.Name, second.Name));
@@ -461,9 +461,9 @@ namespace MidaVex.GdtAnalysisSupport
 			// Any entry counts, including those added by the optional name and user-attribute
 			// checks.
 			if (_diffs.Count > 0)
-				means = false;
+				match = false;
 
-			return means;
+			return match;
 		}
 
 
@@ -1272,17 +1272,17 @@ namespace MidaVex.GdtAnalysisSupport
 		private bool CompareIsoCharacteristics(GdtSizeCharacteristicCollection coll1, GdtSizeCharacteristicCollection coll2)
 		{
 			// The count check stops the loop before any index that only one side has.
-			bool means = coll1.Count == coll2.Count;
-			for (int i = 0; means && (i<coll1.Count); ++i)
+			bool match = coll1.Count == coll2.Count;
+			for (int i = 0; match && (i<coll1.Count); ++i)
 			{
 				if ((coll1[i].Characteristic != coll2[i].Characteristic) ||
 					(coll1[i].HasRestrictedPortion != coll2[i].HasRestrictedPortion) ||
 					(Math.Abs(coll1[i].RestrictedPortion - coll2[i].RestrictedPortion) > _tol))
 				{
-					means = false;
+					match = false;
 				}
 			}
-			return means;
+			return match;
 		}
 
 
@@ -1298,7 +1298,7 @@ namespace MidaVex.GdtAnalysisSupport
 		/// </summary>
 		private bool CompareDatumCollection(GdtAppliedDatumCollection dc1, GdtAppliedDatumCollection dc2, bool anycrosssection1, bool anycrosssection2, bool anylongitudinalsection1, bool anylongitudinalsection2, bool contactingfeature1, bool contactingfeature2, bool isfreestate1, bool isfreestate2)
 		{
-			bool means = false;
+			bool match = false;
 
 			int c1 = dc1.Count;
 			int c2 = dc2.Count;
@@ -1335,32 +1335,32 @@ namespace MidaVex.GdtAnalysisSupport
 							dc2.GetOverrideDOCs(ref hasAnyUnitOverride2, ref hasUnitOverride2X, ref hasUnitOverride2Y, ref hasUnitOverride2Z, ref hasAnyRotOverride2, ref hasRotOverride2X, ref hasRotOverride2Y, ref hasRotOverride2Z);
 							// The individual X/Y/Z unit and rotation overrides count only when
 							// some unit or rotation override exists.
-							means = hasAnyUnitOverride1 == hasAnyUnitOverride2 && hasAnyRotOverride1 == hasAnyRotOverride2;
-							if (means && (hasAnyUnitOverride1 || hasAnyRotOverride1))
+							match = hasAnyUnitOverride1 == hasAnyUnitOverride2 && hasAnyRotOverride1 == hasAnyRotOverride2;
+							if (match && (hasAnyUnitOverride1 || hasAnyRotOverride1))
 							{
-								means = hasUnitOverride1X == hasUnitOverride2X && hasUnitOverride1Y == hasUnitOverride2Y && hasUnitOverride1Z == hasUnitOverride2Z && hasAnyRotOverride1 == hasAnyRotOverride2 && hasRotOverride1X == hasRotOverride2X && hasRotOverride1Y == hasRotOverride2Y && hasRotOverride1Z == hasRotOverride2Z;
+								match = hasUnitOverride1X == hasUnitOverride2X && hasUnitOverride1Y == hasUnitOverride2Y && hasUnitOverride1Z == hasUnitOverride2Z && hasAnyRotOverride1 == hasAnyRotOverride2 && hasRotOverride1X == hasRotOverride2X && hasRotOverride1Y == hasRotOverride2Y && hasRotOverride1Z == hasRotOverride2Z;
 							}
-							means = means && dc1.IsUsingCommonDatumGroup == dc2.IsUsingCommonDatumGroup;
+							match = match && dc1.IsUsingCommonDatumGroup == dc2.IsUsingCommonDatumGroup;
 							// With a common datum group, the group replaces the per-datum
 							// comparison. The groups and their members are matched by index, and
 							// every member must agree in identifier, modifier, usage, free state
 							// and projected zone.
-							if (means && dc1.IsUsingCommonDatumGroup)
+							if (match && dc1.IsUsingCommonDatumGroup)
 							{
-								means = means && dc1.CommonDatumGroup.Usage == dc2.CommonDatumGroup.Usage;
+								match = match && dc1.CommonDatumGroup.Usage == dc2.CommonDatumGroup.Usage;
 								// c1 and c2 are reused here for the group counts. The earlier
 								// datum-count check has already passed by this point.
 								c1 = dc1.CommonDatumGroup.Count;
 								c2 = dc2.CommonDatumGroup.Count;
-								means = means && c1 == c2;
-								for (int i = 0; means && i < c1; ++i)
+								match = match && c1 == c2;
+								for (int i = 0; match && i < c1; ++i)
 								{
 									GdtCommonDatumGroup cdg1 = dc1.CommonDatumGroup[i];
 									GdtCommonDatumGroup cdg2 = dc2.CommonDatumGroup[i];
 
-									means = means && cdg1.Usage == cdg2.Usage && cdg1.Count == cdg2.Count;
+									match = match && cdg1.Usage == cdg2.Usage && cdg1.Count == cdg2.Count;
 
-									for (int j = 0; means && j < cdg1.Count; ++j)
+									for (int j = 0; match && j < cdg1.Count; ++j)
 									{
 										if ((cdg1[j].Datum.DatumIdentifier != cdg2[j].Datum.DatumIdentifier) ||
 											(cdg1[j].Modifier != cdg2[j].Modifier) ||
@@ -1368,7 +1368,7 @@ namespace MidaVex.GdtAnalysisSupport
 											(cdg1[j].IsFreeState != cdg2[j].IsFreeState) ||
 											(!CompareProjectedZoneIndividualDatum(cdg1[j], cdg2[j])))
 										{
-											means = false;
+											match = false;
 											break;
 										}
 									}
@@ -1377,7 +1377,7 @@ namespace MidaVex.GdtAnalysisSupport
 							else
 							{
 								// only compare the individual datums if not using common datum group
-								for (int i = 0; means && i < c1; ++i)
+								for (int i = 0; match && i < c1; ++i)
 								{
 									if (dc1 != null && dc2 != null)
 									{
@@ -1387,7 +1387,7 @@ namespace MidaVex.GdtAnalysisSupport
 											(dc1[i].IsFreeState != dc2[i].IsFreeState) ||
 											(!CompareProjectedZoneIndividualDatum(dc1[i], dc2[i])))
 										{
-											means = false;
+											match = false;
 											break;
 										}
 									}
@@ -1397,7 +1397,7 @@ namespace MidaVex.GdtAnalysisSupport
 					}
 				}
 			}
-			return means;
+			return match;
 		}
 		/// <summary>
 		/// Two per-datum projected zones match when both are off, or when both are on and agree in
@@ -1405,12 +1405,12 @@ namespace MidaVex.GdtAnalysisSupport
 		/// </summary>
 		private bool CompareProjectedZoneIndividualDatum(GdtAppliedDatum dc1, GdtAppliedDatum dc2)
 		{
-			bool means = dc1.IsProjectedZone == dc2.IsProjectedZone;
-			if (means && dc1.IsProjectedZone)
+			bool match = dc1.IsProjectedZone == dc2.IsProjectedZone;
+			if (match && dc1.IsProjectedZone)
 			{
-				means = dc1.IsProjectedZoneFromTop == dc2.IsProjectedZoneFromTop && Math.Abs(dc1.ProjectedZoneValue - dc2.ProjectedZoneValue) < _tol && Math.Abs(dc1.ProjectedZoneNearSide - dc2.ProjectedZoneNearSide) < _tol;
+				match = dc1.IsProjectedZoneFromTop == dc2.IsProjectedZoneFromTop && Math.Abs(dc1.ProjectedZoneValue - dc2.ProjectedZoneValue) < _tol && Math.Abs(dc1.ProjectedZoneNearSide - dc2.ProjectedZoneNearSide) < _tol;
 			}
-			return means;
+			return match;
 		}
 	}
 }
