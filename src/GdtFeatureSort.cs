@@ -51,18 +51,18 @@ namespace MidaVex.GdtAnalysisSupport
 		/// </summary>
 		private int CompareToleranceFeatures( GdtFeatureSortWrapper x, GdtFeatureSortWrapper y )
 		{
-			bool inxlist = false;
-			bool inylist = false;
+			bool xinylist = false;
+			bool yinxlist = false;
 			// If x lists y as a controlling feature, y must be solved first, so the result is 1.
 			// If each lists the other, or neither does, this rule gives no order.
-			inylist = x.GetControllingFeatures().Contains(y.Feature);
-			inxlist= y.GetControllingFeatures().Contains(x.Feature);
+			yinxlist = x.GetControllingFeatures().Contains(y.Feature);
+			xinylist= y.GetControllingFeatures().Contains(x.Feature);
 			
-			if( !inxlist && !inylist )
+			if( !xinylist && !yinxlist )
 				return 0;
-			else if( inxlist && inylist )
+			else if( xinylist && yinxlist )
 				return 0;
-			else if( inylist )
+			else if( yinxlist )
 				return 1;
 			else
 				return -1;
@@ -84,7 +84,7 @@ namespace MidaVex.GdtAnalysisSupport
 			// are skipped.
 			for(int i=0; !yinxlist && i<refFeatures.Count; i++)
 			{
-				GdtPersistancePair pp = (GdtPersistancePair)refFeatures[i];
+				GdtPersistancePair pp = refFeatures[i];
 				if(pp != null)
 				{
 					if(!notRequiredRefFeatures.Contains(pp.NamedObject as GdtObject) && pp.NamedObject.Equals(y.Feature))
@@ -96,7 +96,7 @@ namespace MidaVex.GdtAnalysisSupport
 			GdtObjectCollection notRequiredRefFeaturesy = y.GetNotRequiredReferenceFeatures();
 			for(int j=0; !xinylist && j<refFeaturesy.Count; j++)
 			{
-				GdtPersistancePair pp = (GdtPersistancePair)refFeaturesy[j];
+				GdtPersistancePair pp = refFeaturesy[j];
 				if(pp != null)
 				{
 					if(!notRequiredRefFeaturesy.Contains(pp.NamedObject as GdtObject) && pp.NamedObject.Equals(x.Feature))
@@ -122,59 +122,59 @@ namespace MidaVex.GdtAnalysisSupport
 		private int CompareIfDatums( GdtFeatureSortWrapper x, GdtFeatureSortWrapper y )
 		{
 			GdtObjectCollection xfeatureAnns = x.AppliedAnnotations();
-			bool xOrigin = false;
+			bool xDatum = false;
 			// The empty string means no datum has been seen yet. Each feature keeps its lowest
 			// label, shortest first, then by string.Compare. For example, of "AB" and "C" it keeps
 			// "C".
-			string xl = "";
+			string xLabel = "";
 			for(int index=0; index<xfeatureAnns.Count; index++)
 			{
 				if(xfeatureAnns[index] is GdtDatum)
 				{
-					xOrigin = true;
-					if( xl == "" )
-						xl = (xfeatureAnns[index] as GdtDatum).DatumIdentifier;
-					else if( (xfeatureAnns[index] as GdtDatum).DatumIdentifier.Length < xl.Length )
-						xl = (xfeatureAnns[index] as GdtDatum).DatumIdentifier;
-					else if( (xfeatureAnns[index] as GdtDatum).DatumIdentifier.Length == xl.Length && string.Compare((xfeatureAnns[index] as GdtDatum).DatumIdentifier, xl) < 0 )
-						xl = (xfeatureAnns[index] as GdtDatum).DatumIdentifier;
+					xDatum = true;
+					if( xLabel == "" )
+						xLabel = (xfeatureAnns[index] as GdtDatum).DatumIdentifier;
+					else if( (xfeatureAnns[index] as GdtDatum).DatumIdentifier.Length < xLabel.Length )
+						xLabel = (xfeatureAnns[index] as GdtDatum).DatumIdentifier;
+					else if( (xfeatureAnns[index] as GdtDatum).DatumIdentifier.Length == xLabel.Length && string.Compare((xfeatureAnns[index] as GdtDatum).DatumIdentifier, xLabel) < 0 )
+						xLabel = (xfeatureAnns[index] as GdtDatum).DatumIdentifier;
 				}
 			}
 			
 			GdtObjectCollection yfeatureAnns = y.AppliedAnnotations();
-			bool yOrigin = false;
-			String yl = "";
+			bool yDatum = false;
+			String yLabel = "";
 			for(int index=0; index<yfeatureAnns.Count; index++)
 			{
 				if(yfeatureAnns[index] is GdtDatum)
 				{
-					yOrigin = true;
-					if( yl == "" )
-						yl = (yfeatureAnns[index] as GdtDatum).DatumIdentifier;
-					else if( (yfeatureAnns[index] as GdtDatum).DatumIdentifier.Length < yl.Length )
-						yl = (yfeatureAnns[index] as GdtDatum).DatumIdentifier;
-					else if( (yfeatureAnns[index] as GdtDatum).DatumIdentifier.Length == yl.Length && string.Compare((yfeatureAnns[index] as GdtDatum).DatumIdentifier, yl) < 0 )
-						yl = (yfeatureAnns[index] as GdtDatum).DatumIdentifier;
+					yDatum = true;
+					if( yLabel == "" )
+						yLabel = (yfeatureAnns[index] as GdtDatum).DatumIdentifier;
+					else if( (yfeatureAnns[index] as GdtDatum).DatumIdentifier.Length < yLabel.Length )
+						yLabel = (yfeatureAnns[index] as GdtDatum).DatumIdentifier;
+					else if( (yfeatureAnns[index] as GdtDatum).DatumIdentifier.Length == yLabel.Length && string.Compare((yfeatureAnns[index] as GdtDatum).DatumIdentifier, yLabel) < 0 )
+						yLabel = (yfeatureAnns[index] as GdtDatum).DatumIdentifier;
 				}
 			}
 			
 			// A feature with a datum label goes before one without. Between two datum features,
 			// the shorter label goes first, so "C" comes before "AA", and equal lengths fall back
 			// to string.Compare.
-			if( !xOrigin && !yOrigin )
+			if( !xDatum && !yDatum )
 				return 0;
-			else if( !xOrigin && yOrigin )
+			else if( !xDatum && yDatum )
 				return 1;
-			else if( xOrigin && !yOrigin )
+			else if( xDatum && !yDatum )
 				return -1;
 			else
 			{
-				if( xl.Length < yl.Length )
+				if( xLabel.Length < yLabel.Length )
 					return -1;
-				else if ( xl.Length > yl.Length )
+				else if ( xLabel.Length > yLabel.Length )
 					return 1;
 				else
-					return String.Compare(xl, yl);
+					return String.Compare(xLabel, yLabel);
 			}
 		}
 		
@@ -323,7 +323,7 @@ namespace MidaVex.GdtAnalysisSupport
 			
 			GdtFeatureSortWrapper bestfit = null;
 			GdtFeatureSortWrapper sub = null;
-			bool oninx1 = true;
+			bool bestfitIsX = true;
 			// This rule applies only when exactly one of the two is a best-fit plane. Two planes,
 			// or none, give zero.
 			if( !(xfeat.Feature is GdtBestfitPlane) || !(yfeat.Feature is GdtBestfitPlane) )
@@ -339,7 +339,7 @@ namespace MidaVex.GdtAnalysisSupport
 					sub = xfeat;
 					// This flag records which argument is the plane, so the sign of the result can
 					// be flipped to match.
-					oninx1 = false;
+					bestfitIsX = false;
 				}
 				
 				if(bestfit != null && sub != null)
@@ -352,7 +352,7 @@ namespace MidaVex.GdtAnalysisSupport
 					{
 						if(pp != null && controlFeatures.Contains(pp.NamedObject as GdtObject))
 						{
-							result = oninx1 ? -1 : 1;
+							result = bestfitIsX ? -1 : 1;
 							break;
 						}
 					}
