@@ -12,9 +12,9 @@ namespace MidaVex.GdtAnalysisSupport
 	internal class GdtFeatureSortWrapper
 	{
 		internal GdtFeature Feature;
-		GdtObjectCollection appliedAnnos;
+		GdtObjectCollection appliedTolerances;
 		GdtPersistancePairCollection referencedFeatures;
-		GdtObjectCollection notNeededx;
+		GdtObjectCollection notRequiredReferenceFeatures;
 		GdtObjectCollection appliedAnnotations;
 		GdtObjectCollection appliedFeatures;
 		GdtObjectCollection controllingFeatures;
@@ -35,12 +35,12 @@ namespace MidaVex.GdtAnalysisSupport
 		/// </summary>
 		internal GdtObjectCollection AppliedAnnotations()
 		{
-			if (appliedAnnos == null)
+			if (appliedTolerances == null)
 			{
-				appliedAnnos = new GdtObjectCollection();
-				GdtSinglePartToleranceVerification.AppliedTolerances(this.Feature, appliedAnnos);
+				appliedTolerances = new GdtObjectCollection();
+				GdtSinglePartToleranceVerification.AppliedTolerances(this.Feature, appliedTolerances);
 			}
-			return appliedAnnos;
+			return appliedTolerances;
 		}
 
 		internal GdtPersistancePairCollection ReferencedFeatures()
@@ -54,11 +54,11 @@ namespace MidaVex.GdtAnalysisSupport
 		}
 		internal GdtObjectCollection GetNotRequiredReferenceFeatures()
 		{
-			if (notNeededx == null)
+			if (notRequiredReferenceFeatures == null)
 			{
-				notNeededx = this.Feature.GetNotRequiredReferenceFeatures();
+				notRequiredReferenceFeatures = this.Feature.GetNotRequiredReferenceFeatures();
 			}
-			return notNeededx;
+			return notRequiredReferenceFeatures;
 		}
 
 		internal GdtObjectCollection GetAppliedAnnotations()
@@ -195,10 +195,10 @@ namespace MidaVex.GdtAnalysisSupport
 								controllingFeatures.Add(openSideFeat);
 							}
 
-							GdtObjectCollection xanno = openSideFeat.GetAppliedAnnotations();
-							for (int j = 0; j < xanno.Count; j++)
+							GdtObjectCollection openSideAnnos = openSideFeat.GetAppliedAnnotations();
+							for (int j = 0; j < openSideAnnos.Count; j++)
 							{
-								GdtAnnotation anno = xanno[j] as GdtAnnotation;
+								GdtAnnotation anno = openSideAnnos[j] as GdtAnnotation;
 								if (anno != null)
 								{
 									GdtObjectCollection subList = anno.GetControllingFeatures();
@@ -212,12 +212,12 @@ namespace MidaVex.GdtAnalysisSupport
 								}
 							}
 
-							GdtObjectCollection xfeats = openSideFeat.GetAppliedFeatures();
-							for (int j = 0; j < xfeats.Count; j++)
+							GdtObjectCollection openSideFeats = openSideFeat.GetAppliedFeatures();
+							for (int j = 0; j < openSideFeats.Count; j++)
 							{
-								if (xfeats[j] is GdtBestfitPlane)
+								if (openSideFeats[j] is GdtBestfitPlane)
 								{
-									GdtBestfitPlane bfPlane = xfeats[j] as GdtBestfitPlane;
+									GdtBestfitPlane bfPlane = openSideFeats[j] as GdtBestfitPlane;
 									GdtObjectCollection bfAnnos = bfPlane.GetAppliedAnnotations();
 									for (int k = 0; k < bfAnnos.Count; k++)
 									{
@@ -307,8 +307,8 @@ namespace MidaVex.GdtAnalysisSupport
 					{
 						features.Add(originFeat);
 
-						GdtObjectCollection feats = originFeat.GetAppliedAnnotations();
-						OriginChain(checkedAnnos, feats, features);
+						GdtObjectCollection featAnnos = originFeat.GetAppliedAnnotations();
+						OriginChain(checkedAnnos, featAnnos, features);
 
 						// For an intersection line, both defining planes are followed. Any
 						// intersection lines applied to those planes are added and walked as well.
@@ -318,8 +318,8 @@ namespace MidaVex.GdtAnalysisSupport
 							GdtAppliedFeature appFeat1 = isect.GetPlaneFeature1();
 							if ((appFeat1 != null) && (appFeat1.Feature != null))
 							{
-								feats = appFeat1.Feature.GetAppliedAnnotations();
-								OriginChain(checkedAnnos, feats, features);
+								featAnnos = appFeat1.Feature.GetAppliedAnnotations();
+								OriginChain(checkedAnnos, featAnnos, features);
 
 								//need to check this applied features planes
 								GdtObjectCollection featCol = appFeat1.Feature.GetAppliedFeatures();
@@ -329,16 +329,16 @@ namespace MidaVex.GdtAnalysisSupport
 									{
 										features.Add(feature);
 
-										feats = feature.GetAppliedAnnotations();
-										OriginChain(checkedAnnos, feats, features);
+										featAnnos = feature.GetAppliedAnnotations();
+										OriginChain(checkedAnnos, featAnnos, features);
 									}
 								}
 							}
 							GdtAppliedFeature appFeat2 = isect.GetPlaneFeature2();
 							if ((appFeat2 != null) && (appFeat2.Feature != null))
 							{
-								feats = appFeat2.Feature.GetAppliedAnnotations();
-								OriginChain(checkedAnnos, feats, features);
+								featAnnos = appFeat2.Feature.GetAppliedAnnotations();
+								OriginChain(checkedAnnos, featAnnos, features);
 
 								//need to check this applied features planes
 								GdtObjectCollection featCol = appFeat2.Feature.GetAppliedFeatures();
@@ -348,8 +348,8 @@ namespace MidaVex.GdtAnalysisSupport
 									{
 										features.Add(feature);
 
-										feats = feature.GetAppliedAnnotations();
-										OriginChain(checkedAnnos,feats, features);
+										featAnnos = feature.GetAppliedAnnotations();
+										OriginChain(checkedAnnos,featAnnos, features);
 									}
 								}
 							}
@@ -364,8 +364,8 @@ namespace MidaVex.GdtAnalysisSupport
 							if ((feature is GdtBestfitPlane) && (features.Contains(feature) == false))
 							{
 								features.Add(feature);
-								feats = feature.GetAppliedAnnotations();
-								OriginChain(checkedAnnos, feats, features);
+								featAnnos = feature.GetAppliedAnnotations();
+								OriginChain(checkedAnnos, featAnnos, features);
 							}
 						}
 					}
