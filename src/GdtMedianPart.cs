@@ -37,20 +37,20 @@ namespace MidaVex.GdtAnalysisSupport
 		/// </summary>
 		public GdtPart CreateMedianModel()
 		{
-			GdtPart gdtPart = null;
+			GdtPart medianPart = null;
 			if (_part != null)
 			{
 				// Cloning first keeps the caller's model untouched; every later change goes to the
 				// copy.
-				gdtPart = (_part.Clone() as GdtPart);
+				medianPart = (_part.Clone() as GdtPart);
 				// This pass must run before any geometry moves. It stores the computed limits as
 				// fixed values, so the band each Fix method reads through UpperLimit and
 				// LowerLimit stays the same while nominals and features shift under it.
-				for (int i = 0; i < gdtPart.Annotations.Count; i++)
+				for (int i = 0; i < medianPart.Annotations.Count; i++)
 				{
-					if (gdtPart.Annotations[i] is GdtDimensionTolerance)
+					if (medianPart.Annotations[i] is GdtDimensionTolerance)
 					{
-						GdtDimensionTolerance gdtDimensionTolerance = gdtPart.Annotations[i] as GdtDimensionTolerance;
+						GdtDimensionTolerance gdtDimensionTolerance = medianPart.Annotations[i] as GdtDimensionTolerance;
 						gdtDimensionTolerance.UpperLimit = gdtDimensionTolerance.GetUpperLimit();
 						gdtDimensionTolerance.LowerLimit = gdtDimensionTolerance.GetLowerLimit();
 					}
@@ -59,17 +59,17 @@ namespace MidaVex.GdtAnalysisSupport
 				// location controls. Features are processed in its sorted order, so a feature that
 				// another is measured from may already have moved by the time the later one is
 				// handled.
-				GdtSinglePartToleranceVerification gdtSinglePartToleranceVerification = new GdtSinglePartToleranceVerification(gdtPart);
-				if (gdtSinglePartToleranceVerification.Verify() && gdtSinglePartToleranceVerification.SortedFeatures != null)
+				GdtSinglePartToleranceVerification verification = new GdtSinglePartToleranceVerification(medianPart);
+				if (verification.Verify() && verification.SortedFeatures != null)
 				{
-					GdtVerifiedFeatureCollection sortedFeatures = gdtSinglePartToleranceVerification.SortedFeatures;
+					GdtVerifiedFeatureCollection sortedFeatures = verification.SortedFeatures;
 					for (int j = 0; j < sortedFeatures.Count; j++)
 					{
 						MedianFeature(sortedFeatures[j]);
 					}
 				}
 			}
-			return gdtPart;
+			return medianPart;
 		}
 
 		/// <summary>
@@ -156,30 +156,30 @@ namespace MidaVex.GdtAnalysisSupport
 		{
 			double upperLimit = tol.UpperLimit;
 			double lowerLimit = tol.LowerLimit;
-			double num = (upperLimit + lowerLimit) / 2.0;
+			double mean = (upperLimit + lowerLimit) / 2.0;
 			if (vf.Feature is GdtCircle)
 			{
-				FixSizeCircle(vf.Feature as GdtCircle, num);
+				FixSizeCircle(vf.Feature as GdtCircle, mean);
 			}
 			else if (vf.Feature is GdtCylinder)
 			{
-				FixSizeCylinder(vf.Feature as GdtCylinder, num);
+				FixSizeCylinder(vf.Feature as GdtCylinder, mean);
 			}
 			else if (vf.Feature is GdtArc)
 			{
-				FixSizeArc(vf.Feature as GdtArc, num);
+				FixSizeArc(vf.Feature as GdtArc, mean);
 			}
 			else if (vf.Feature is GdtSphere)
 			{
-				FixSizeSphere(vf.Feature as GdtSphere, num);
+				FixSizeSphere(vf.Feature as GdtSphere, mean);
 			}
 			else if (vf.Feature is GdtCompoundHole)
 			{
-				FixSizeCompoundHoleDia(vf.Feature as GdtCompoundHole, num);
+				FixSizeCompoundHoleDia(vf.Feature as GdtCompoundHole, mean);
 			}
 			// The annotation is rewritten even when the feature type matched no branch above, so
 			// the annotation can be centred while the geometry stays put.
-			FixDimensionValues(tol, num, upperLimit, lowerLimit);
+			FixDimensionValues(tol, mean, upperLimit, lowerLimit);
 		}
 
 		/// <summary>
@@ -191,34 +191,34 @@ namespace MidaVex.GdtAnalysisSupport
 		{
 			double upperLimit = tol.UpperLimit;
 			double lowerLimit = tol.LowerLimit;
-			double num = upperLimit + lowerLimit;
+			double meanDiameter = upperLimit + lowerLimit;
 			if (vf.Feature is GdtCircle)
 			{
-				FixSizeCircle(vf.Feature as GdtCircle, num);
+				FixSizeCircle(vf.Feature as GdtCircle, meanDiameter);
 			}
 			else if (vf.Feature is GdtCylinder)
 			{
-				FixSizeCylinder(vf.Feature as GdtCylinder, num);
+				FixSizeCylinder(vf.Feature as GdtCylinder, meanDiameter);
 			}
 			else if (vf.Feature is GdtArc)
 			{
-				FixSizeArc(vf.Feature as GdtArc, num);
+				FixSizeArc(vf.Feature as GdtArc, meanDiameter);
 			}
 			else if (vf.Feature is GdtSphere)
 			{
-				FixSizeSphere(vf.Feature as GdtSphere, num);
+				FixSizeSphere(vf.Feature as GdtSphere, meanDiameter);
 			}
 			else if (vf.Feature is GdtCompoundHole)
 			{
-				FixSizeCompoundHoleDia(vf.Feature as GdtCompoundHole, num);
+				FixSizeCompoundHoleDia(vf.Feature as GdtCompoundHole, meanDiameter);
 			}
 			else if (vf.Feature is GdtFillet)
 			{
-				FixSizeFillet(vf.Feature as GdtFillet, num);
+				FixSizeFillet(vf.Feature as GdtFillet, meanDiameter);
 			}
-			// The annotation is a radius, so it gets the mean radius back: num / 2.0, for example
-			// 5.0.
-			FixDimensionValues(tol, num / 2.0, upperLimit, lowerLimit);
+			// The annotation is a radius, so it gets the mean radius back: meanDiameter / 2.0,
+			// for example 5.0.
+			FixDimensionValues(tol, meanDiameter / 2.0, upperLimit, lowerLimit);
 		}
 
 		/// <summary>
@@ -229,12 +229,12 @@ namespace MidaVex.GdtAnalysisSupport
 		{
 			double upperLimit = tol.UpperLimit;
 			double lowerLimit = tol.LowerLimit;
-			double num = (upperLimit + lowerLimit) / 2.0;
+			double mean = (upperLimit + lowerLimit) / 2.0;
 			if (vf.Feature is GdtChamfer)
 			{
-				FixSizeChamfer(vf.Feature as GdtChamfer, tol.ChamferType, num);
+				FixSizeChamfer(vf.Feature as GdtChamfer, tol.ChamferType, mean);
 			}
-			FixDimensionValues(tol, num, upperLimit, lowerLimit);
+			FixDimensionValues(tol, mean, upperLimit, lowerLimit);
 		}
 
 		/// <summary>
@@ -245,52 +245,52 @@ namespace MidaVex.GdtAnalysisSupport
 		{
 			double upperLimit = tol.UpperLimit;
 			double lowerLimit = tol.LowerLimit;
-			double num = (upperLimit + lowerLimit) / 2.0;
+			double mean = (upperLimit + lowerLimit) / 2.0;
 			if (vf.Feature is GdtEllipse)
 			{
-				FixSizeEllipse(vf.Feature as GdtEllipse, num, length: true);
+				FixSizeEllipse(vf.Feature as GdtEllipse, mean, length: true);
 			}
 			else if (vf.Feature is GdtClosedSlot)
 			{
-				FixSizeClosedSlot(vf.Feature as GdtClosedSlot, num, length: true);
+				FixSizeClosedSlot(vf.Feature as GdtClosedSlot, mean, length: true);
 			}
 			else if (vf.Feature is GdtClosedSlot3D)
 			{
-				FixSizeClosedSlot3D(vf.Feature as GdtClosedSlot3D, num, length: true);
+				FixSizeClosedSlot3D(vf.Feature as GdtClosedSlot3D, mean, length: true);
 			}
 			else if (vf.Feature is GdtNotch)
 			{
-				FixSizeNotch(vf.Feature as GdtNotch, num, length: true);
+				FixSizeNotch(vf.Feature as GdtNotch, mean, length: true);
 			}
-			FixDimensionValues(tol, num, upperLimit, lowerLimit);
+			FixDimensionValues(tol, mean, upperLimit, lowerLimit);
 		}
 
 		private void FixSizeWidth(GdtVerifiedFeature vf, GdtWidth tol)
 		{
 			double upperLimit = tol.UpperLimit;
 			double lowerLimit = tol.LowerLimit;
-			double num = (upperLimit + lowerLimit) / 2.0;
+			double mean = (upperLimit + lowerLimit) / 2.0;
 			if (vf.Feature is GdtEllipse)
 			{
-				FixSizeEllipse(vf.Feature as GdtEllipse, num, length: false);
+				FixSizeEllipse(vf.Feature as GdtEllipse, mean, length: false);
 			}
 			else if (vf.Feature is GdtOpenSlot)
 			{
-				FixSizeOpenSlot(vf.Feature as GdtOpenSlot, num);
+				FixSizeOpenSlot(vf.Feature as GdtOpenSlot, mean);
 			}
 			else if (vf.Feature is GdtClosedSlot)
 			{
-				FixSizeClosedSlot(vf.Feature as GdtClosedSlot, num, length: false);
+				FixSizeClosedSlot(vf.Feature as GdtClosedSlot, mean, length: false);
 			}
 			else if (vf.Feature is GdtClosedSlot3D)
 			{
-				FixSizeClosedSlot3D(vf.Feature as GdtClosedSlot3D, num, length: false);
+				FixSizeClosedSlot3D(vf.Feature as GdtClosedSlot3D, mean, length: false);
 			}
 			else if (vf.Feature is GdtNotch)
 			{
-				FixSizeNotch(vf.Feature as GdtNotch, num, length: false);
+				FixSizeNotch(vf.Feature as GdtNotch, mean, length: false);
 			}
-			FixDimensionValues(tol, num, upperLimit, lowerLimit);
+			FixDimensionValues(tol, mean, upperLimit, lowerLimit);
 		}
 
 		/// <summary>
@@ -301,52 +301,52 @@ namespace MidaVex.GdtAnalysisSupport
 		{
 			double upperLimit = tol.UpperLimit;
 			double lowerLimit = tol.LowerLimit;
-			double num = (upperLimit + lowerLimit) / 2.0;
+			double mean = (upperLimit + lowerLimit) / 2.0;
 			if (vf.Feature is GdtCone)
 			{
-				FixSizeCone(vf.Feature as GdtCone, num);
+				FixSizeCone(vf.Feature as GdtCone, mean);
 			}
-			FixDimensionValues(tol, num, upperLimit, lowerLimit);
+			FixDimensionValues(tol, mean, upperLimit, lowerLimit);
 		}
 
 		private void FixSizeAngleSize(GdtVerifiedFeature vf, GdtAngleSize tol)
 		{
 			double upperLimit = tol.UpperLimit;
 			double lowerLimit = tol.LowerLimit;
-			double num = (upperLimit + lowerLimit) / 2.0;
+			double mean = (upperLimit + lowerLimit) / 2.0;
 			if (vf.Feature is GdtCone)
 			{
-				FixSizeCone(vf.Feature as GdtCone, num);
+				FixSizeCone(vf.Feature as GdtCone, mean);
 			}
 			else if (vf.Feature is GdtCompoundWedge)
 			{
-				FixAngleCompoundWedge(vf.Feature as GdtCompoundWedge, num);
+				FixAngleCompoundWedge(vf.Feature as GdtCompoundWedge, mean);
 			}
-			FixDimensionValues(tol, num, upperLimit, lowerLimit);
+			FixDimensionValues(tol, mean, upperLimit, lowerLimit);
 		}
 
 		private void FixSizeCounterSinkAngle(GdtVerifiedFeature vf, GdtCounterSinkAngle tol)
 		{
 			double upperLimit = tol.UpperLimit;
 			double lowerLimit = tol.LowerLimit;
-			double num = (upperLimit + lowerLimit) / 2.0;
+			double mean = (upperLimit + lowerLimit) / 2.0;
 			if (vf.Feature is GdtCone)
 			{
-				FixSizeCone(vf.Feature as GdtCone, num);
+				FixSizeCone(vf.Feature as GdtCone, mean);
 			}
-			FixDimensionValues(tol, num, upperLimit, lowerLimit);
+			FixDimensionValues(tol, mean, upperLimit, lowerLimit);
 		}
 
 		private void FixSizeCounterBore(GdtVerifiedFeature vf, GdtCounterBore tol)
 		{
 			double upperLimit = tol.UpperLimit;
 			double lowerLimit = tol.LowerLimit;
-			double num = (upperLimit + lowerLimit) / 2.0;
+			double mean = (upperLimit + lowerLimit) / 2.0;
 			if (vf.Feature is GdtCylinder)
 			{
-				FixSizeCylinder(vf.Feature as GdtCylinder, num);
+				FixSizeCylinder(vf.Feature as GdtCylinder, mean);
 			}
-			FixDimensionValues(tol, num, upperLimit, lowerLimit);
+			FixDimensionValues(tol, mean, upperLimit, lowerLimit);
 		}
 
 		/// <summary>
@@ -358,17 +358,17 @@ namespace MidaVex.GdtAnalysisSupport
 		{
 			double upperLimit = tol.UpperLimit;
 			double lowerLimit = tol.LowerLimit;
-			double num = (upperLimit + lowerLimit) / 2.0;
-			double num2 = tol.ComputeNominal();
-			double num3 = num2 - num;
+			double mean = (upperLimit + lowerLimit) / 2.0;
+			double nominal = tol.ComputeNominal();
+			double shift = nominal - mean;
 			if (vf.Feature is GdtPlane)
 			{
 				GdtPlane gdtPlane = vf.Feature as GdtPlane;
 				GeoPlane nomPlane = gdtPlane.GetNomPlane();
-				nomPlane.XYZIJK(nomPlane.X + nomPlane.I * num3, nomPlane.Y + nomPlane.J * num3, nomPlane.Z + nomPlane.K * num3, nomPlane.I, nomPlane.J, nomPlane.K);
+				nomPlane.XYZIJK(nomPlane.X + nomPlane.I * shift, nomPlane.Y + nomPlane.J * shift, nomPlane.Z + nomPlane.K * shift, nomPlane.I, nomPlane.J, nomPlane.K);
 				gdtPlane.SetNomPlane(nomPlane);
 			}
-			FixDimensionValues(tol, num, upperLimit, lowerLimit);
+			FixDimensionValues(tol, mean, upperLimit, lowerLimit);
 		}
 
 		/// <summary>
@@ -380,9 +380,9 @@ namespace MidaVex.GdtAnalysisSupport
 		{
 			double upperLimit = tol.UpperLimit;
 			double lowerLimit = tol.LowerLimit;
-			double num = (upperLimit + lowerLimit) / 4.0;
+			double meanRadius = (upperLimit + lowerLimit) / 4.0;
 			// Nominal radius, so it can be compared with the mean radius above.
-			double num2 = tol.ComputeNominal() / 2.0;
+			double nomRadius = tol.ComputeNominal() / 2.0;
 			if (vf.Feature is GdtCone)
 			{
 				GdtCone gdtCone = vf.Feature as GdtCone;
@@ -395,12 +395,12 @@ namespace MidaVex.GdtAnalysisSupport
 					// So moving the apex by (nominal radius - mean radius) / tan(half angle) makes
 					// the cone pass through the mean diameter at the same axial station. Example:
 					// a 90° cone with radii 10.1 and 10.0 moves the apex 0.1 along its axis.
-					double num3 = num2 / Math.Tan(nomCone.FullAngle / 2.0) - num / Math.Tan(nomCone.FullAngle / 2.0);
-					nomCone.XYZIJKA(nomCone.X + nomCone.I * num3, nomCone.Y + nomCone.J * num3, nomCone.Z + nomCone.K * num3, nomCone.I, nomCone.J, nomCone.K, nomCone.FullAngle);
+					double shift = nomRadius / Math.Tan(nomCone.FullAngle / 2.0) - meanRadius / Math.Tan(nomCone.FullAngle / 2.0);
+					nomCone.XYZIJKA(nomCone.X + nomCone.I * shift, nomCone.Y + nomCone.J * shift, nomCone.Z + nomCone.K * shift, nomCone.I, nomCone.J, nomCone.K, nomCone.FullAngle);
 					gdtCone.SetNomCone(nomCone);
 				}
 			}
-			FixDimensionValues(tol, num * 2.0, upperLimit, lowerLimit);
+			FixDimensionValues(tol, meanRadius * 2.0, upperLimit, lowerLimit);
 		}
 
 		/// <summary>
@@ -473,29 +473,29 @@ namespace MidaVex.GdtAnalysisSupport
 			GdtAppliedFeatureCollection subFeatures = feat.GetSubFeatures();
 			if (subFeatures != null)
 			{
-				GdtSimpleCylinder gdtSimpleCylinder = null;
+				GdtSimpleCylinder smallestCylinder = null;
 				// Starting value larger than any real radius, so the first cylinder always
 				// replaces it.
-				double num = 9.99999E+100;
+				double minRadius = 9.99999E+100;
 				for (int i = 0; i < subFeatures.Count; i++)
 				{
 					if (subFeatures[i].Feature is GdtSimpleCylinder)
 					{
-						GdtSimpleCylinder gdtSimpleCylinder2 = subFeatures[i].Feature as GdtSimpleCylinder;
-						GeoCylinder nomCylinder = gdtSimpleCylinder2.GetNomCylinder();
-						if (nomCylinder.R < num)
+						GdtSimpleCylinder cylinder = subFeatures[i].Feature as GdtSimpleCylinder;
+						GeoCylinder nomCylinder = cylinder.GetNomCylinder();
+						if (nomCylinder.R < minRadius)
 						{
-							num = nomCylinder.R;
-							gdtSimpleCylinder = gdtSimpleCylinder2;
+							minRadius = nomCylinder.R;
+							smallestCylinder = cylinder;
 						}
 					}
 				}
 				// When radii are equal, the first cylinder found is the one kept.
-				if (gdtSimpleCylinder != null)
+				if (smallestCylinder != null)
 				{
-					GeoCylinder nomCylinder2 = gdtSimpleCylinder.GetNomCylinder();
-					nomCylinder2.XYZIJKR(nomCylinder2.X, nomCylinder2.Y, nomCylinder2.Z, nomCylinder2.I, nomCylinder2.J, nomCylinder2.K, nom / 2.0);
-					gdtSimpleCylinder.SetNomCylinder(nomCylinder2);
+					GeoCylinder nomCylinder = smallestCylinder.GetNomCylinder();
+					nomCylinder.XYZIJKR(nomCylinder.X, nomCylinder.Y, nomCylinder.Z, nomCylinder.I, nomCylinder.J, nomCylinder.K, nom / 2.0);
+					smallestCylinder.SetNomCylinder(nomCylinder);
 				}
 			}
 		}
@@ -622,60 +622,60 @@ namespace MidaVex.GdtAnalysisSupport
 		/// </summary>
 		private GeoUnitVector DistanceBetweenDirectionVector(GdtDistanceBetween distb)
 		{
-			GeoUnitVector geoUnitVector = new GeoUnitVector();
+			GeoUnitVector dir = new GeoUnitVector();
 			if (distb.Dimension == GdtDistanceBetween.GdtDistanceDimension.ThreeDim)
 			{
-				GeoPoint geoPoint = new GeoPoint();
+				GeoPoint featPoint = new GeoPoint();
 				GeoUnitVector uv = new GeoUnitVector();
 				// Only the point matters in the 3D case. The direction written into uv is
 				// overwritten by the call on the next line and never used.
-				distb.Feature.DistanceBetweenOriginData(GdtActualNominal.Actual, geoPoint, uv);
-				GeoPoint geoPoint2 = new GeoPoint();
-				distb.OriginFeature.DistanceBetweenOriginData(GdtActualNominal.Actual, geoPoint2, uv);
-				geoUnitVector = new GeoUnitVector(geoPoint2, geoPoint);
+				distb.Feature.DistanceBetweenOriginData(GdtActualNominal.Actual, featPoint, uv);
+				GeoPoint originPoint = new GeoPoint();
+				distb.OriginFeature.DistanceBetweenOriginData(GdtActualNominal.Actual, originPoint, uv);
+				dir = new GeoUnitVector(originPoint, featPoint);
 			}
 			else if (distb.Dimension == GdtDistanceBetween.GdtDistanceDimension.TwoDim)
 			{
-				geoUnitVector = distb.GetDirectionVector();
-				GeoPoint geoPoint3 = new GeoPoint();
-				GeoPoint geoPoint4 = new GeoPoint();
-				GeoUnitVector geoUnitVector2 = new GeoUnitVector();
-				GeoUnitVector geoUnitVector3 = new GeoUnitVector();
-				GdtFeature.GdtDistanceBetweenOriginType gdtDistanceBetweenOriginType = distb.Feature.DistanceBetweenOriginData(GdtActualNominal.Actual, geoPoint3, geoUnitVector2);
-				GdtFeature.GdtDistanceBetweenOriginType gdtDistanceBetweenOriginType2 = distb.OriginFeature.DistanceBetweenOriginData(GdtActualNominal.Actual, geoPoint4, geoUnitVector3);
+				dir = distb.GetDirectionVector();
+				GeoPoint featPoint = new GeoPoint();
+				GeoPoint originPoint = new GeoPoint();
+				GeoUnitVector featDir = new GeoUnitVector();
+				GeoUnitVector originDir = new GeoUnitVector();
+				GdtFeature.GdtDistanceBetweenOriginType featOriginType = distb.Feature.DistanceBetweenOriginData(GdtActualNominal.Actual, featPoint, featDir);
+				GdtFeature.GdtDistanceBetweenOriginType originOriginType = distb.OriginFeature.DistanceBetweenOriginData(GdtActualNominal.Actual, originPoint, originDir);
 				// When the annotation has no valid direction, a direction is borrowed. A nonzero
 				// origin type on the origin feature selects the feature's own direction; otherwise
 				// the origin feature's direction is used.
-				if (!geoUnitVector.IsValid)
+				if (!dir.IsValid)
 				{
-					geoUnitVector = ((gdtDistanceBetweenOriginType2 != 0) ? geoUnitVector2 : geoUnitVector3);
+					dir = ((originOriginType != 0) ? featDir : originDir);
 				}
 				// Orients the direction from the origin feature toward the feature, so that a
 				// positive diff always increases the measured distance.
-				if (geoUnitVector.Dot(new GeoUnitVector(geoPoint4, geoPoint3)) < 0.0)
+				if (dir.Dot(new GeoUnitVector(originPoint, featPoint)) < 0.0)
 				{
-					geoUnitVector.IJK(0.0 - geoUnitVector.I, 0.0 - geoUnitVector.J, 0.0 - geoUnitVector.K);
+					dir.IJK(0.0 - dir.I, 0.0 - dir.J, 0.0 - dir.K);
 				}
 			}
 			else
 			{
-				geoUnitVector = distb.GetDirectionVector();
-				GeoPoint geoPoint5 = new GeoPoint();
-				GeoPoint geoPoint6 = new GeoPoint();
-				GeoUnitVector geoUnitVector4 = new GeoUnitVector();
-				GeoUnitVector geoUnitVector5 = new GeoUnitVector();
-				GdtFeature.GdtDistanceBetweenOriginType gdtDistanceBetweenOriginType3 = distb.Feature.DistanceBetweenOriginData(GdtActualNominal.Actual, geoPoint5, geoUnitVector4);
-				GdtFeature.GdtDistanceBetweenOriginType gdtDistanceBetweenOriginType4 = distb.OriginFeature.DistanceBetweenOriginData(GdtActualNominal.Actual, geoPoint6, geoUnitVector5);
-				if (!geoUnitVector.IsValid)
+				dir = distb.GetDirectionVector();
+				GeoPoint featPoint = new GeoPoint();
+				GeoPoint originPoint = new GeoPoint();
+				GeoUnitVector featDir = new GeoUnitVector();
+				GeoUnitVector originDir = new GeoUnitVector();
+				GdtFeature.GdtDistanceBetweenOriginType featOriginType = distb.Feature.DistanceBetweenOriginData(GdtActualNominal.Actual, featPoint, featDir);
+				GdtFeature.GdtDistanceBetweenOriginType originOriginType = distb.OriginFeature.DistanceBetweenOriginData(GdtActualNominal.Actual, originPoint, originDir);
+				if (!dir.IsValid)
 				{
-					geoUnitVector = ((gdtDistanceBetweenOriginType4 != 0) ? geoUnitVector4 : geoUnitVector5);
+					dir = ((originOriginType != 0) ? featDir : originDir);
 				}
-				if (geoUnitVector.Dot(new GeoUnitVector(geoPoint6, geoPoint5)) < 0.0)
+				if (dir.Dot(new GeoUnitVector(originPoint, featPoint)) < 0.0)
 				{
-					geoUnitVector.IJK(0.0 - geoUnitVector.I, 0.0 - geoUnitVector.J, 0.0 - geoUnitVector.K);
+					dir.IJK(0.0 - dir.I, 0.0 - dir.J, 0.0 - dir.K);
 				}
 			}
-			return geoUnitVector;
+			return dir;
 		}
 
 		/// <summary>
@@ -687,9 +687,9 @@ namespace MidaVex.GdtAnalysisSupport
 		{
 			double upperLimit = tol.UpperLimit;
 			double lowerLimit = tol.LowerLimit;
-			double num = (upperLimit + lowerLimit) / 2.0;
-			double num2 = tol.ComputeNominal();
-			double diff = num - num2;
+			double mean = (upperLimit + lowerLimit) / 2.0;
+			double nominal = tol.ComputeNominal();
+			double diff = mean - nominal;
 			GeoUnitVector dir = DistanceBetweenDirectionVector(tol);
 			if (vf.Feature is GdtCylinder)
 			{
@@ -751,7 +751,7 @@ namespace MidaVex.GdtAnalysisSupport
 			{
 				FixTranslateLocationCompoundHole(vf.Feature as GdtCompoundHole, dir, diff);
 			}
-			FixDimensionValues(tol, num, upperLimit, lowerLimit);
+			FixDimensionValues(tol, mean, upperLimit, lowerLimit);
 		}
 
 		/// <summary>
@@ -762,9 +762,9 @@ namespace MidaVex.GdtAnalysisSupport
 		{
 			double upperLimit = tol.UpperLimit;
 			double lowerLimit = tol.LowerLimit;
-			double num = (upperLimit + lowerLimit) / 2.0;
-			double num2 = tol.ComputeNominal();
-			double diff = num - num2;
+			double mean = (upperLimit + lowerLimit) / 2.0;
+			double nominal = tol.ComputeNominal();
+			double diff = mean - nominal;
 			GeoVector geoVector = tol.ComputeDirectionVector();
 			GeoUnitVector dir = new GeoUnitVector(geoVector.I, geoVector.J, geoVector.K);
 			if (vf.Feature is GdtCylinder)
@@ -827,7 +827,7 @@ namespace MidaVex.GdtAnalysisSupport
 			{
 				FixTranslateLocationCompoundHole(vf.Feature as GdtCompoundHole, dir, diff);
 			}
-			FixDimensionValues(tol, num, upperLimit, lowerLimit);
+			FixDimensionValues(tol, mean, upperLimit, lowerLimit);
 		}
 
 		/// <summary>
@@ -988,14 +988,13 @@ namespace MidaVex.GdtAnalysisSupport
 		/// </summary>
 		private GeoUnitVector AngleBetweenDirectionVector(GdtAngleBetween angb)
 		{
-			GeoUnitVector geoUnitVector = new GeoUnitVector();
 			if (angb.Dimension == GdtAngleBetween.GdtAngleDimension.TwoDim)
 			{
-				GeoUnitVector primaryDir = new GeoUnitVector();
-				angb.Feature.AngleBetweenOriginData(GdtActualNominal.Actual, primaryDir);
-				GeoUnitVector secondaryDir = new GeoUnitVector();
-				angb.OriginFeature.AngleBetweenOriginData(GdtActualNominal.Actual, secondaryDir);
-				return secondaryDir.Cross(primaryDir);
+				GeoUnitVector featDir = new GeoUnitVector();
+				angb.Feature.AngleBetweenOriginData(GdtActualNominal.Actual, featDir);
+				GeoUnitVector originDir = new GeoUnitVector();
+				angb.OriginFeature.AngleBetweenOriginData(GdtActualNominal.Actual, originDir);
+				return originDir.Cross(featDir);
 			}
 			return angb.GetDirectionVector();
 		}
@@ -1009,9 +1008,9 @@ namespace MidaVex.GdtAnalysisSupport
 		{
 			double upperLimit = tol.UpperLimit;
 			double lowerLimit = tol.LowerLimit;
-			double num = (upperLimit + lowerLimit) / 2.0;
-			double num2 = tol.ComputeNominal();
-			double diff = num - num2;
+			double mean = (upperLimit + lowerLimit) / 2.0;
+			double nominal = tol.ComputeNominal();
+			double diff = mean - nominal;
 			GeoUnitVector dir = AngleBetweenDirectionVector(tol);
 			if (vf.Feature is GdtCylinder)
 			{
@@ -1061,7 +1060,7 @@ namespace MidaVex.GdtAnalysisSupport
 			{
 				FixRotationCompoundHole(vf.Feature as GdtCompoundHole, dir, diff);
 			}
-			FixDimensionValues(tol, num, upperLimit, lowerLimit);
+			FixDimensionValues(tol, mean, upperLimit, lowerLimit);
 		}
 
 		/// <summary>
@@ -1071,100 +1070,90 @@ namespace MidaVex.GdtAnalysisSupport
 		private void FixRotationCylinder(GdtCylinder feat, GeoUnitVector dir, double diff)
 		{
 			GeoCylinder nomCylinder = feat.GetNomCylinder();
-			GeoUnitVector geoUnitVector = new GeoUnitVector(nomCylinder.I, nomCylinder.J, nomCylinder.K);
-			GeoUnitVector geoUnitVector2 = geoUnitVector.RotateAbout(dir, diff);
-			nomCylinder.XYZIJKR(nomCylinder.X, nomCylinder.Y, nomCylinder.Z, geoUnitVector2.I, geoUnitVector2.J, geoUnitVector2.K, nomCylinder.R);
+			GeoUnitVector rotated = new GeoUnitVector(nomCylinder.I, nomCylinder.J, nomCylinder.K).RotateAbout(dir, diff);
+			nomCylinder.XYZIJKR(nomCylinder.X, nomCylinder.Y, nomCylinder.Z, rotated.I, rotated.J, rotated.K, nomCylinder.R);
 			feat.SetNomCylinder(nomCylinder);
 		}
 
 		private void FixRotationLine(GdtLine feat, GeoUnitVector dir, double diff)
 		{
 			GeoLine nomLine = feat.GetNomLine();
-			GeoUnitVector geoUnitVector = new GeoUnitVector(nomLine.I, nomLine.J, nomLine.K);
-			GeoUnitVector geoUnitVector2 = geoUnitVector.RotateAbout(dir, diff);
-			nomLine.XYZIJK(nomLine.X, nomLine.Y, nomLine.Z, geoUnitVector2.I, geoUnitVector2.J, geoUnitVector2.K);
+			GeoUnitVector rotated = new GeoUnitVector(nomLine.I, nomLine.J, nomLine.K).RotateAbout(dir, diff);
+			nomLine.XYZIJK(nomLine.X, nomLine.Y, nomLine.Z, rotated.I, rotated.J, rotated.K);
 			feat.SetNomLine(nomLine);
 		}
 
 		private void FixRotationPlane(GdtPlane feat, GeoUnitVector dir, double diff)
 		{
 			GeoPlane nomPlane = feat.GetNomPlane();
-			GeoUnitVector geoUnitVector = new GeoUnitVector(nomPlane.I, nomPlane.J, nomPlane.K);
-			GeoUnitVector geoUnitVector2 = geoUnitVector.RotateAbout(dir, diff);
-			nomPlane.XYZIJK(nomPlane.X, nomPlane.Y, nomPlane.Z, geoUnitVector2.I, geoUnitVector2.J, geoUnitVector2.K);
+			GeoUnitVector rotated = new GeoUnitVector(nomPlane.I, nomPlane.J, nomPlane.K).RotateAbout(dir, diff);
+			nomPlane.XYZIJK(nomPlane.X, nomPlane.Y, nomPlane.Z, rotated.I, rotated.J, rotated.K);
 			feat.SetNomPlane(nomPlane);
 		}
 
 		private void FixRotationCircle(GdtCircle feat, GeoUnitVector dir, double diff)
 		{
 			GeoCircle nomCircle = feat.GetNomCircle();
-			GeoUnitVector geoUnitVector = new GeoUnitVector(nomCircle.I, nomCircle.J, nomCircle.K);
-			GeoUnitVector geoUnitVector2 = geoUnitVector.RotateAbout(dir, diff);
-			nomCircle.XYZIJKR(nomCircle.X, nomCircle.Y, nomCircle.Z, geoUnitVector2.I, geoUnitVector2.J, geoUnitVector2.K, nomCircle.R);
+			GeoUnitVector rotated = new GeoUnitVector(nomCircle.I, nomCircle.J, nomCircle.K).RotateAbout(dir, diff);
+			nomCircle.XYZIJKR(nomCircle.X, nomCircle.Y, nomCircle.Z, rotated.I, rotated.J, rotated.K, nomCircle.R);
 			feat.SetNomCircle(nomCircle);
 		}
 
 		private void FixRotationArc(GdtArc feat, GeoUnitVector dir, double diff)
 		{
 			GeoCircle nomCircle = feat.GetNomCircle();
-			GeoUnitVector geoUnitVector = new GeoUnitVector(nomCircle.I, nomCircle.J, nomCircle.K);
-			GeoUnitVector geoUnitVector2 = geoUnitVector.RotateAbout(dir, diff);
-			nomCircle.XYZIJKR(nomCircle.X, nomCircle.Y, nomCircle.Z, geoUnitVector2.I, geoUnitVector2.J, geoUnitVector2.K, nomCircle.R);
+			GeoUnitVector rotated = new GeoUnitVector(nomCircle.I, nomCircle.J, nomCircle.K).RotateAbout(dir, diff);
+			nomCircle.XYZIJKR(nomCircle.X, nomCircle.Y, nomCircle.Z, rotated.I, rotated.J, rotated.K, nomCircle.R);
 			feat.SetNomCircle(nomCircle);
 		}
 
 		private void FixRotationCone(GdtCone feat, GeoUnitVector dir, double diff)
 		{
 			GeoCone nomCone = feat.GetNomCone();
-			GeoUnitVector geoUnitVector = new GeoUnitVector(nomCone.I, nomCone.J, nomCone.K);
-			GeoUnitVector geoUnitVector2 = geoUnitVector.RotateAbout(dir, diff);
-			nomCone.XYZIJKA(nomCone.X, nomCone.Y, nomCone.Z, geoUnitVector2.I, geoUnitVector2.J, geoUnitVector2.K, nomCone.FullAngle);
+			GeoUnitVector rotated = new GeoUnitVector(nomCone.I, nomCone.J, nomCone.K).RotateAbout(dir, diff);
+			nomCone.XYZIJKA(nomCone.X, nomCone.Y, nomCone.Z, rotated.I, rotated.J, rotated.K, nomCone.FullAngle);
 			feat.SetNomCone(nomCone);
 		}
 
 		private void FixRotationEllipse(GdtEllipse feat, GeoUnitVector dir, double diff)
 		{
 			GeoEllipse nomEllipse = feat.GetNomEllipse();
-			GeoUnitVector geoUnitVector = new GeoUnitVector(nomEllipse.I, nomEllipse.J, nomEllipse.K);
-			GeoUnitVector geoUnitVector2 = geoUnitVector.RotateAbout(dir, diff);
+			GeoUnitVector rotated = new GeoUnitVector(nomEllipse.I, nomEllipse.J, nomEllipse.K).RotateAbout(dir, diff);
 			GeoUnitVector uv = new GeoUnitVector(nomEllipse.LongitudeI, nomEllipse.LongitudeJ, nomEllipse.LongitudeK);
 			// Rotating the normal alone would leave the old longitude off the new plane. (n × u) ×
 			// n projects it back so it is perpendicular to the rotated normal.
-			GeoUnitVector geoUnitVector3 = geoUnitVector2.Cross(uv).Cross(geoUnitVector2);
-			nomEllipse.XYZIJK(nomEllipse.X, nomEllipse.Y, nomEllipse.Z, geoUnitVector2.I, geoUnitVector2.J, geoUnitVector2.K, geoUnitVector3.I, geoUnitVector3.J, geoUnitVector3.K, nomEllipse.Length, nomEllipse.Width);
+			GeoUnitVector longitude = rotated.Cross(uv).Cross(rotated);
+			nomEllipse.XYZIJK(nomEllipse.X, nomEllipse.Y, nomEllipse.Z, rotated.I, rotated.J, rotated.K, longitude.I, longitude.J, longitude.K, nomEllipse.Length, nomEllipse.Width);
 			feat.SetNomEllipse(nomEllipse);
 		}
 
 		private void FixRotationClosedSlot(GdtClosedSlot feat, GeoUnitVector dir, double diff)
 		{
 			GeoClosedSlot nomClosedSlot = feat.GetNomClosedSlot();
-			GeoUnitVector geoUnitVector = new GeoUnitVector(nomClosedSlot.I, nomClosedSlot.J, nomClosedSlot.K);
-			GeoUnitVector geoUnitVector2 = geoUnitVector.RotateAbout(dir, diff);
+			GeoUnitVector rotated = new GeoUnitVector(nomClosedSlot.I, nomClosedSlot.J, nomClosedSlot.K).RotateAbout(dir, diff);
 			GeoUnitVector uv = new GeoUnitVector(nomClosedSlot.LongitudeI, nomClosedSlot.LongitudeJ, nomClosedSlot.LongitudeK);
-			GeoUnitVector geoUnitVector3 = geoUnitVector2.Cross(uv).Cross(geoUnitVector2);
-			nomClosedSlot.XYZIJK(nomClosedSlot.Type, nomClosedSlot.X, nomClosedSlot.Y, nomClosedSlot.Z, geoUnitVector2.I, geoUnitVector2.J, geoUnitVector2.K, geoUnitVector3.I, geoUnitVector3.J, geoUnitVector3.K, nomClosedSlot.Length, nomClosedSlot.Width);
+			GeoUnitVector longitude = rotated.Cross(uv).Cross(rotated);
+			nomClosedSlot.XYZIJK(nomClosedSlot.Type, nomClosedSlot.X, nomClosedSlot.Y, nomClosedSlot.Z, rotated.I, rotated.J, rotated.K, longitude.I, longitude.J, longitude.K, nomClosedSlot.Length, nomClosedSlot.Width);
 			feat.SetNomClosedSlot(nomClosedSlot);
 		}
 
 		private void FixRotationClosedSlot3D(GdtClosedSlot3D feat, GeoUnitVector dir, double diff)
 		{
 			GeoClosedSlot nomClosedSlot = feat.GetNomClosedSlot();
-			GeoUnitVector geoUnitVector = new GeoUnitVector(nomClosedSlot.I, nomClosedSlot.J, nomClosedSlot.K);
-			GeoUnitVector geoUnitVector2 = geoUnitVector.RotateAbout(dir, diff);
+			GeoUnitVector rotated = new GeoUnitVector(nomClosedSlot.I, nomClosedSlot.J, nomClosedSlot.K).RotateAbout(dir, diff);
 			GeoUnitVector uv = new GeoUnitVector(nomClosedSlot.LongitudeI, nomClosedSlot.LongitudeJ, nomClosedSlot.LongitudeK);
-			GeoUnitVector geoUnitVector3 = geoUnitVector2.Cross(uv).Cross(geoUnitVector2);
-			nomClosedSlot.XYZIJK(nomClosedSlot.Type, nomClosedSlot.X, nomClosedSlot.Y, nomClosedSlot.Z, geoUnitVector2.I, geoUnitVector2.J, geoUnitVector2.K, geoUnitVector3.I, geoUnitVector3.J, geoUnitVector3.K, nomClosedSlot.Length, nomClosedSlot.Width);
+			GeoUnitVector longitude = rotated.Cross(uv).Cross(rotated);
+			nomClosedSlot.XYZIJK(nomClosedSlot.Type, nomClosedSlot.X, nomClosedSlot.Y, nomClosedSlot.Z, rotated.I, rotated.J, rotated.K, longitude.I, longitude.J, longitude.K, nomClosedSlot.Length, nomClosedSlot.Width);
 			feat.SetNomClosedSlot(nomClosedSlot);
 		}
 
 		private void FixRotationNotch(GdtNotch feat, GeoUnitVector dir, double diff)
 		{
 			GeoNotch nomNotch = feat.GetNomNotch();
-			GeoUnitVector geoUnitVector = new GeoUnitVector(nomNotch.I, nomNotch.J, nomNotch.K);
-			GeoUnitVector geoUnitVector2 = geoUnitVector.RotateAbout(dir, diff);
+			GeoUnitVector rotated = new GeoUnitVector(nomNotch.I, nomNotch.J, nomNotch.K).RotateAbout(dir, diff);
 			GeoUnitVector uv = new GeoUnitVector(nomNotch.LongitudeI, nomNotch.LongitudeJ, nomNotch.LongitudeK);
-			GeoUnitVector geoUnitVector3 = geoUnitVector2.Cross(uv).Cross(geoUnitVector2);
-			nomNotch.XYZIJK(nomNotch.Type, nomNotch.X, nomNotch.Y, nomNotch.Z, geoUnitVector2.I, geoUnitVector2.J, geoUnitVector2.K, geoUnitVector3.I, geoUnitVector3.J, geoUnitVector3.K, nomNotch.Length, nomNotch.Width);
+			GeoUnitVector longitude = rotated.Cross(uv).Cross(rotated);
+			nomNotch.XYZIJK(nomNotch.Type, nomNotch.X, nomNotch.Y, nomNotch.Z, rotated.I, rotated.J, rotated.K, longitude.I, longitude.J, longitude.K, nomNotch.Length, nomNotch.Width);
 			feat.SetNomNotch(nomNotch);
 		}
 
@@ -1174,9 +1163,8 @@ namespace MidaVex.GdtAnalysisSupport
 		private void FixRotationOpenSlot(GdtOpenSlot feat, GeoUnitVector dir, double diff)
 		{
 			GeoOpenSlot nomOpenSlot = feat.GetNomOpenSlot();
-			GeoUnitVector geoUnitVector = new GeoUnitVector(nomOpenSlot.I, nomOpenSlot.J, nomOpenSlot.K);
-			GeoUnitVector geoUnitVector2 = geoUnitVector.RotateAbout(dir, diff);
-			nomOpenSlot.XYZIJK(nomOpenSlot.X, nomOpenSlot.Y, nomOpenSlot.Z, geoUnitVector2.I, geoUnitVector2.J, geoUnitVector2.K, nomOpenSlot.Width);
+			GeoUnitVector rotated = new GeoUnitVector(nomOpenSlot.I, nomOpenSlot.J, nomOpenSlot.K).RotateAbout(dir, diff);
+			nomOpenSlot.XYZIJK(nomOpenSlot.X, nomOpenSlot.Y, nomOpenSlot.Z, rotated.I, rotated.J, rotated.K, nomOpenSlot.Width);
 			feat.SetNomOpenSlot(nomOpenSlot);
 		}
 
