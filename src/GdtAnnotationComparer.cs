@@ -1403,12 +1403,12 @@ namespace MidaVex.GdtAnalysisSupport
 		/// Two per-datum projected zones match when both are off, or when both are on and agree in
 		/// direction, height and near-side offset within _tol.
 		/// </summary>
-		private bool CompareProjectedZoneIndividualDatum(GdtAppliedDatum dc1, GdtAppliedDatum dc2)
+		private bool CompareProjectedZoneIndividualDatum(GdtAppliedDatum datum1, GdtAppliedDatum datum2)
 		{
-			bool match = dc1.IsProjectedZone == dc2.IsProjectedZone;
-			if (match && dc1.IsProjectedZone)
+			bool match = datum1.IsProjectedZone == datum2.IsProjectedZone;
+			if (match && datum1.IsProjectedZone)
 			{
-				match = dc1.IsProjectedZoneFromTop == dc2.IsProjectedZoneFromTop && Math.Abs(dc1.ProjectedZoneValue - dc2.ProjectedZoneValue) < _tol && Math.Abs(dc1.ProjectedZoneNearSide - dc2.ProjectedZoneNearSide) < _tol;
+				match = datum1.IsProjectedZoneFromTop == datum2.IsProjectedZoneFromTop && Math.Abs(datum1.ProjectedZoneValue - datum2.ProjectedZoneValue) < _tol && Math.Abs(datum1.ProjectedZoneNearSide - datum2.ProjectedZoneNearSide) < _tol;
 			}
 			return match;
 		}
