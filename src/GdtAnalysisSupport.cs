@@ -77,7 +77,7 @@ namespace MidaVex.GdtAnalysisSupport
 
             // Holds the written byte count from IStream.Write; the count is read back but never
             // checked against the requested count.
-            IntPtr bytesActuallyReadPtr = System.Runtime.InteropServices.Marshal.AllocCoTaskMem(System.Runtime.InteropServices.Marshal.SizeOf(typeof(Int32)));
+            IntPtr bytesActuallyWrittenPtr = System.Runtime.InteropServices.Marshal.AllocCoTaskMem(System.Runtime.InteropServices.Marshal.SizeOf(typeof(Int32)));
             if (offset != 0)
             {
                 int nLeftToCopy = count;
@@ -85,14 +85,14 @@ namespace MidaVex.GdtAnalysisSupport
                 // always starts at index 0 of the array it gets.
                 byte[] tempBuffer = new byte[nLeftToCopy];
                 Array.Copy(buffer, offset, tempBuffer, 0, nLeftToCopy);
-                m_pOrigStream.Write(tempBuffer, nLeftToCopy, bytesActuallyReadPtr);
+                m_pOrigStream.Write(tempBuffer, nLeftToCopy, bytesActuallyWrittenPtr);
             }
             else
             {
-                m_pOrigStream.Write(buffer, count, bytesActuallyReadPtr);
+                m_pOrigStream.Write(buffer, count, bytesActuallyWrittenPtr);
             }
-            int nCountBytesWritten = System.Runtime.InteropServices.Marshal.ReadInt32(bytesActuallyReadPtr);
-            System.Runtime.InteropServices.Marshal.FreeCoTaskMem(bytesActuallyReadPtr);
+            int nCountBytesWritten = System.Runtime.InteropServices.Marshal.ReadInt32(bytesActuallyWrittenPtr);
+            System.Runtime.InteropServices.Marshal.FreeCoTaskMem(bytesActuallyWrittenPtr);
         }
         public override Int64 Seek(Int64 offset, SeekOrigin origin)
         {
@@ -102,12 +102,12 @@ namespace MidaVex.GdtAnalysisSupport
             }
             // IStream.Seek reports the new position as a 64-bit value, so this slot is
             // Int64-sized, unlike the Int32 slot used by Read and Write.
-            IntPtr bytesActuallyReadPtr = System.Runtime.InteropServices.Marshal.AllocCoTaskMem(System.Runtime.InteropServices.Marshal.SizeOf(typeof(Int64)));
+            IntPtr newPositionPtr = System.Runtime.InteropServices.Marshal.AllocCoTaskMem(System.Runtime.InteropServices.Marshal.SizeOf(typeof(Int64)));
             // The SeekOrigin values Begin, Current and End are 0, 1 and 2, matching the
             // STREAM_SEEK constants, so a plain cast is enough.
-            m_pOrigStream.Seek(offset, (Int32)origin, bytesActuallyReadPtr);
-            Int64 newPosition = System.Runtime.InteropServices.Marshal.ReadInt64(bytesActuallyReadPtr);
-            System.Runtime.InteropServices.Marshal.FreeCoTaskMem(bytesActuallyReadPtr);
+            m_pOrigStream.Seek(offset, (Int32)origin, newPositionPtr);
+            Int64 newPosition = System.Runtime.InteropServices.Marshal.ReadInt64(newPositionPtr);
+            System.Runtime.InteropServices.Marshal.FreeCoTaskMem(newPositionPtr);
             return newPosition;
         }
         public override void SetLength(Int64 value)
@@ -438,8 +438,8 @@ namespace MidaVex.GdtAnalysisSupport
         // The following method is the only way to pass IStreams
         public object GdtBinaryDeSerialize(System.Runtime.InteropServices.ComTypes.IStream stm)
         {
-            CComStream hdds = new CComStream(stm);
-            BinaryReader br = new BinaryReader(hdds);
+            CComStream css = new CComStream(stm);
+            BinaryReader br = new BinaryReader(css);
             return (GdtBinaryDeSerialize(br));
         }
 
@@ -743,16 +743,16 @@ namespace MidaVex.GdtAnalysisSupport
             {
                 if (alreadyCreated == null)
                 {
-                    string objName = br.ReadString();
+                    string typeName = br.ReadString();
                     string assemblyName = br.ReadString();
-                    System.Type t = ResolvePersistedType(assemblyName, objName, typeof(IGdtPersistance));
+                    System.Type t = ResolvePersistedType(assemblyName, typeName, typeof(IGdtPersistance));
                     deSerialized = Activator.CreateInstance(t);
                 }
                 else // existing object we are reusing instead of creating a new one
                 {
                     // The stored names are still consumed to keep the reader aligned, but the
                     // existing instance is filled instead of a new one being created.
-                    string objName = br.ReadString();
+                    string typeName = br.ReadString();
                     string assemblyName = br.ReadString();
                     deSerialized = alreadyCreated;
                 }
