@@ -508,8 +508,7 @@ namespace MidaVex.GdtAnalysisSupport
                             bw.Write(pair.Name);
                             // An unboxing cast, so a value that is not exactly an Int32 throws
                             // InvalidCastException.
-                            Int32 nv = (Int32)pair.NamedObject;
-                            bw.Write(nv);
+                            bw.Write((Int32)pair.NamedObject);
                         }
                     }
                     bw.Write("EndIntegers");
@@ -528,8 +527,7 @@ namespace MidaVex.GdtAnalysisSupport
                         {
                             // Persist Values
                             bw.Write(pair.Name);
-                            double nv = (double)pair.NamedObject;
-                            bw.Write(nv);
+                            bw.Write((double)pair.NamedObject);
                         }
                     }
                     bw.Write("EndDoubles");
@@ -565,7 +563,6 @@ namespace MidaVex.GdtAnalysisSupport
                             }
                         }
                     }
-                    // Grep: FEATURE_LIST
                     bw.Write(nUniqueNames);
                     for (int i = 0; i < oFeatures.Count; i++)
                     {
@@ -592,7 +589,7 @@ namespace MidaVex.GdtAnalysisSupport
                     {
                         if (duplMap[i] == false)
                         {
-                            GdtPersistancePair pair = oFeatures[i]; // Grep: FEATURE_DATA
+                            GdtPersistancePair pair = oFeatures[i];
                             if ((pair != null))
                             {
                                 IGdtPersistance feature = pair.NamedObject as IGdtPersistance;
