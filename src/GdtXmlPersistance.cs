@@ -83,25 +83,25 @@ namespace MidaVex.GdtAnalysisSupport
 
         if (featMap != null && featMap.Count > 0)
         {
-          bool[] isKey = new bool[featMap.Count];
+          bool[] duplMap = new bool[featMap.Count];
           xw.WriteStartElement("Features");
           for (int i = 0; i < featMap.Count; i++)
           {
             GdtAnalysis.GdtPersistancePair keyVal = featMap[i];
             if (keyVal != null)
             {
-              isKey[i] = false; //assume this is not a key
+              duplMap[i] = false; //assume this is not a duplicate
               //See if key already exist at previous or current iteration
               for (int j = 0; j < i; j++)
               {
                 GdtAnalysis.GdtPersistancePair othKeyVal = featMap[j];
                 if ((othKeyVal != null) && (keyVal.Name.CompareTo(othKeyVal.Name) == 0))
                 {
-                  isKey[i] = true;
+                  duplMap[i] = true;
                 }
               }
                 
-              if (!isKey[i])
+              if (!duplMap[i])
               {
                 GdtAnalysis.GdtObject gObj = keyVal.NamedObject as GdtAnalysis.GdtObject;
                 xw.WriteAttributeString("F" + keyVal.Name.ToString(), gObj.GetType().FullName + "," + gObj.GetType().Assembly.GetName().Name);
@@ -111,7 +111,7 @@ namespace MidaVex.GdtAnalysisSupport
           }
           for ( int i = 0;expandGdtObjects&& (i < featMap.Count); i++)
           {
-            if (!isKey[i])
+            if (!duplMap[i])
             {
               GdtAnalysis.GdtPersistancePair keyVal = featMap[i];
               if (keyVal != null)
@@ -131,25 +131,25 @@ namespace MidaVex.GdtAnalysisSupport
 
         if (annMap != null && annMap.Count > 0)
         {
-          bool[] isKey = new bool[annMap.Count];
+          bool[] duplMap = new bool[annMap.Count];
           xw.WriteStartElement("Annotations");
           for (int i = 0; i < annMap.Count; i++)
           {
             GdtAnalysis.GdtPersistancePair keyVal = annMap[i];
             if (keyVal != null)
             {
-              isKey[i] = false; //assume this is not a key
+              duplMap[i] = false; //assume this is not a duplicate
               //See if key already exist at previous or current iteration
               for (int j = 0; j < i; j++)
               {
                 GdtAnalysis.GdtPersistancePair othKeyVal = annMap[j];
                 if ((othKeyVal != null) && (keyVal.Name.CompareTo(othKeyVal.Name) == 0))
                 {
-                  isKey[i] = true;
+                  duplMap[i] = true;
                 }
               }
                 
-              if (!isKey[i])
+              if (!duplMap[i])
               {
                 GdtAnalysis.GdtObject gObj = keyVal.NamedObject as GdtAnalysis.GdtObject;
                 xw.WriteAttributeString("A" + keyVal.Name.ToString(), gObj.GetType().FullName + "," + gObj.GetType().Assembly.GetName().Name);
@@ -159,7 +159,7 @@ namespace MidaVex.GdtAnalysisSupport
           }
           for ( int i = 0;expandGdtObjects && (i < annMap.Count); i++)
           {
-            if (!isKey[i])
+            if (!duplMap[i])
             {
               GdtAnalysis.GdtPersistancePair keyVal = annMap[i];
               if (keyVal != null)
@@ -216,16 +216,16 @@ namespace MidaVex.GdtAnalysisSupport
       _features = new GdtAnalysis.GdtPersistancePairCollection();
       _annotations = new GdtAnalysis.GdtPersistancePairCollection();
       _deferredLoads = new System.Collections.Generic.List<Action>();
-      Object obj = GdtXmlDeSerialize(xr, true, null);
+      Object deSerialized = GdtXmlDeSerialize(xr, true, null);
       _features = null;
       _annotations = null;
       _deferredLoads = null;
-      return obj;
+      return deSerialized;
     }
 
     private object GdtXmlDeSerialize(System.Xml.XmlReader xr, bool loadGdtObjects, object alreadyCreated)
     {
-      Object obj = null;
+      Object deSerialized = null;
       if (xr.NodeType == XmlNodeType.Element)
       {
         if (alreadyCreated == null)
@@ -234,11 +234,11 @@ namespace MidaVex.GdtAnalysisSupport
           xr.MoveToAttribute("Assembly");
           string assemblyName = xr.Value;
           Type srcType = ResolvePersistedType(assemblyName, objectClassName, typeof(GdtAnalysis.IGdtPersistance));
-          obj = Activator.CreateInstance(srcType);
+          deSerialized = Activator.CreateInstance(srcType);
         }
         else
         {
-          obj = alreadyCreated;
+          deSerialized = alreadyCreated;
         }
 
 
@@ -425,8 +425,8 @@ namespace MidaVex.GdtAnalysisSupport
                 xr.Read();
                 for (int i = 0; (i < attrCount) && (xr.NodeType == XmlNodeType.Element); i++)
                 {
-                  GdtAnalysis.GdtPersistancePair gdtObject = objMap[i];
-                  gdtObject.NamedObject = GdtXmlDeSerialize(xr, false, null);
+                  GdtAnalysis.GdtPersistancePair keyVal = objMap[i];
+                  keyVal.NamedObject = GdtXmlDeSerialize(xr, false, null);
                 }
                 xr.Read();
               }
@@ -440,9 +440,9 @@ namespace MidaVex.GdtAnalysisSupport
           }
         }
 
-        GdtAnalysis.IGdtPersistance prst = obj as GdtAnalysis.IGdtPersistance;
+        GdtAnalysis.IGdtPersistance persist = deSerialized as GdtAnalysis.IGdtPersistance;
 
-        if (prst != null && annotationsUnknown)
+        if (persist != null && annotationsUnknown)
         {
           // An annotation referenced ahead of the top-level Annotations element (from a feature) is
           // not created yet, so this object is loaded once the top level has read them all.
@@ -451,13 +451,13 @@ namespace MidaVex.GdtAnalysisSupport
             foreach (GdtAnalysis.GdtPersistancePair annKeyPair in annMap)
               foreach (GdtAnalysis.GdtPersistancePair othPair in _annotations)
                 if (annKeyPair.NamedObject is string && annKeyPair.Name.CompareTo(othPair.Name) == 0) annKeyPair.NamedObject = othPair.NamedObject;
-            prst.LoadObject(version, intMap, dblMap, stringMap, featMap, annMap, objMap);
+            persist.LoadObject(version, intMap, dblMap, stringMap, featMap, annMap, objMap);
           });
         }
-        else if (prst != null)
+        else if (persist != null)
         {
           if (loadGdtObjects) _deferredLoads.ForEach(load => load());
-          prst.LoadObject(version, intMap, dblMap, stringMap, featMap, annMap, objMap);
+          persist.LoadObject(version, intMap, dblMap, stringMap, featMap, annMap, objMap);
         }
 
         if (readNext)
@@ -465,7 +465,7 @@ namespace MidaVex.GdtAnalysisSupport
           xr.Read();
         }
       }
-      return obj;
+      return deSerialized;
     }
 
     private static Type ResolvePersistedType(string assemblyName, string typeName, Type requiredType)
