@@ -207,7 +207,7 @@ namespace MidaVex.GdtAnalysisSupport
 				// Each annotation drops its feature links and is taken out of the simultaneous
 				// solve set before its COM reference is released.
 				_annotations[ii].ReleaseFeatureReferences();
-				AnnnotationRemovedFromPart(_annotations[ii]);
+				AnnotationRemovedFromPart(_annotations[ii]);
 				ReleaseGdtObject(_annotations[ii]);
 			}
 
@@ -241,7 +241,7 @@ namespace MidaVex.GdtAnalysisSupport
 			// cleanup again. Running it twice does nothing more, because the cleanup only deletes
 			// entries that are present.
 			anno.ReleaseFeatureReferences();
-			AnnnotationRemovedFromPart(anno);
+			AnnotationRemovedFromPart(anno);
 			if (_annotations.Contains(anno)) _annotations.Remove(anno);
             ReleaseGdtObject(anno);
             return true;
@@ -392,7 +392,7 @@ namespace MidaVex.GdtAnalysisSupport
 
 				// An annotation removed from the part also leaves the simultaneous solve set, so
 				// the solver never holds an annotation the part no longer owns.
-				AnnnotationRemovedFromPart(e.ChangedAnnotation);
+				AnnotationRemovedFromPart(e.ChangedAnnotation);
 
 				if (OnPartChanged != null) OnPartChanged(this, new PartChangedEventArgs(PartChangedAction.AnnotationRemoved, e.ChangedAnnotation));
 			}
@@ -402,7 +402,7 @@ namespace MidaVex.GdtAnalysisSupport
 			}
 		}
 
-		private void AnnnotationRemovedFromPart(GdtAnnotation anno)
+		private void AnnotationRemovedFromPart(GdtAnnotation anno)
 		{
 			GdtAnalysis.GdtObjectCollection solve = _partSimultaneous.GetTolerances();
 			int index = solve.IndexOf(anno);
@@ -429,7 +429,7 @@ namespace MidaVex.GdtAnalysisSupport
 			}
 			else if (e.Action == AnnotationCollectionChangedAction.AnnotationRemoved)
 			{
-				AnnnotationRemovedFromPart(e.ChangedAnnotation);
+				AnnotationRemovedFromPart(e.ChangedAnnotation);
 			}
 			else if (e.Action == AnnotationCollectionChangedAction.AnnotationsCleared)
 			{
