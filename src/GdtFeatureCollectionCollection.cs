@@ -52,9 +52,7 @@ namespace MidaVex.GdtAnalysisSupport
 		{
 			get
 			{
-				GdtFeatureCollection feature = (GdtFeatureCollection)List[index];
-
-				return feature;
+				return (GdtFeatureCollection)List[index];
 			}
 
 		}
