@@ -1,5 +1,5 @@
 /// <summary>
-/// Interop identifiers as fixed strings. Some of them match GuidAttribute values on classes below,
+/// Interop identifiers as fixed strings. Some of them match GuidAttribute values on this library's classes,
 /// so a COM client that registered against one keeps finding it only while the string stays
 /// unchanged.
 /// </summary>
