@@ -30,7 +30,7 @@ namespace MidaVex.GdtAnalysisSupport
                 {
                     // This starts true, so the callout is accepted unless at least one existing
                     // control rejects it.
-                    bool isoverCon = true;
+                    bool accepted = true;
 
                     // The loop does not stop at the first rejection, so every stored form control
                     // is compared with the new one.
@@ -45,11 +45,11 @@ namespace MidaVex.GdtAnalysisSupport
                         // list. Any reporting of that case is left to the comparison methods.
                         if (!compare1 || !compare2)
                         {
-                            isoverCon = false;
+                            accepted = false;
                         }
                     }
 
-                    if (isoverCon)
+                    if (accepted)
                     {
                         vfeat.FormControls.Add(tol);
                     }
@@ -68,7 +68,7 @@ namespace MidaVex.GdtAnalysisSupport
                 // stored directly and later ones are compared.
                 if (vfeat.FormControlled)
                 {
-                    bool isoverCon = true;
+                    bool accepted = true;
 
                     for (int i = 0; i < vfeat.FormControls.Count; i++)
                     {
@@ -77,11 +77,11 @@ namespace MidaVex.GdtAnalysisSupport
 
                         if (!compare1 || !compare2)
                         {
-                            isoverCon = false;
+                            accepted = false;
                         }
                     }
 
-                    if (isoverCon)
+                    if (accepted)
                     {
                         vfeat.FormControls.Add(tol);
                     }
@@ -99,7 +99,7 @@ namespace MidaVex.GdtAnalysisSupport
                 // already stored.
                 if (vfeat.FormControlled)
                 {
-                    bool isoverCon = true;
+                    bool accepted = true;
 
                     for (int i = 0; i < vfeat.FormControls.Count; i++)
                     {
@@ -108,11 +108,11 @@ namespace MidaVex.GdtAnalysisSupport
 
                         if (!compare1 || !compare2)
                         {
-                            isoverCon = false;
+                            accepted = false;
                         }
                     }
 
-                    if (isoverCon)
+                    if (accepted)
                     {
                         vfeat.FormControls.Add(tol);
                     }
@@ -128,7 +128,7 @@ namespace MidaVex.GdtAnalysisSupport
                 // Cylindricity is handled the same way as the other form tolerances above.
                 if (vfeat.FormControlled)
                 {
-                    bool isoverCon = true;
+                    bool accepted = true;
 
                     for (int i = 0; i < vfeat.FormControls.Count; i++)
                     {
@@ -137,11 +137,11 @@ namespace MidaVex.GdtAnalysisSupport
 
                         if (!compare1 || !compare2)
                         {
-                            isoverCon = false;
+                            accepted = false;
                         }
                     }
 
-                    if (isoverCon)
+                    if (accepted)
                     {
                         vfeat.FormControls.Add(tol);
                     }
@@ -162,7 +162,7 @@ namespace MidaVex.GdtAnalysisSupport
                 {
                     if (vfeat.FormControlled)
                     {
-                        bool isoverCon = true;
+                        bool accepted = true;
 
                         for (int i = 0; i < vfeat.FormControls.Count; i++)
                         {
@@ -174,11 +174,11 @@ namespace MidaVex.GdtAnalysisSupport
 
                             if (!compare1)
                             {
-                                isoverCon = false;
+                                accepted = false;
                             }
                         }
 
-                        if (isoverCon)
+                        if (accepted)
                         {
                             vfeat.FormControls.Add(tol);
                         }
@@ -195,9 +195,9 @@ namespace MidaVex.GdtAnalysisSupport
                 if (this.ControlsR(vfeat, tol as GdtOrientation, new GeoUnitVector(1, 0, 0)))
                 {
                     // There is no RxControlled test before the loop. An empty RxControls list
-                    // leaves isoverCon true, so the first callout that controls this axis is
+                    // leaves accepted true, so the first callout that controls this axis is
                     // always stored.
-                    bool isoverCon = true;
+                    bool accepted = true;
 
                     for (int i = 0; i < vfeat.RxControls.Count; i++)
                     {
@@ -206,11 +206,11 @@ namespace MidaVex.GdtAnalysisSupport
 
                         if (!compare1)
                         {
-                            isoverCon = false;
+                            accepted = false;
                         }
                     }
 
-                    if (isoverCon)
+                    if (accepted)
                     {
                         vfeat.RxControls.Add(tol);
                         // The flag is raised only when the callout is actually stored.
@@ -221,7 +221,7 @@ namespace MidaVex.GdtAnalysisSupport
                 // This check runs independently of the X result above.
                 if (this.ControlsR(vfeat, tol as GdtOrientation, new GeoUnitVector(0, 1, 0)))
                 {
-                    bool isoverCon = true;
+                    bool accepted = true;
 
                     for (int i = 0; i < vfeat.RyControls.Count; i++)
                     {
@@ -230,11 +230,11 @@ namespace MidaVex.GdtAnalysisSupport
 
                         if (!compare1)
                         {
-                            isoverCon = false;
+                            accepted = false;
                         }
                     }
 
-                    if (isoverCon)
+                    if (accepted)
                     {
                         vfeat.RyControls.Add(tol);
                         vfeat.RyControlled = true;
@@ -245,7 +245,7 @@ namespace MidaVex.GdtAnalysisSupport
                 // form or the other axes accepted the callout.
                 if (this.ControlsR(vfeat, tol as GdtOrientation, new GeoUnitVector(0, 0, 1)))
                 {
-                    bool isoverCon = true;
+                    bool accepted = true;
 
                     for (int i = 0; i < vfeat.RzControls.Count; i++)
                     {
@@ -254,11 +254,11 @@ namespace MidaVex.GdtAnalysisSupport
 
                         if (!compare1)
                         {
-                            isoverCon = false;
+                            accepted = false;
                         }
                     }
 
-                    if (isoverCon)
+                    if (accepted)
                     {
                         vfeat.RzControls.Add(tol);
                         vfeat.RzControlled = true;
@@ -272,7 +272,7 @@ namespace MidaVex.GdtAnalysisSupport
                 // type.
                 if (vfeat.SizeControlled)
                 {
-                    bool isoverCon = true;
+                    bool accepted = true;
 
                     for (int i = 0; i < vfeat.SizeControls.Count; i++)
                     {
@@ -283,11 +283,11 @@ namespace MidaVex.GdtAnalysisSupport
 
                         if (!compare1 || !compare2)
                         {
-                            isoverCon = false;
+                            accepted = false;
                         }
                     }
 
-                    if (isoverCon)
+                    if (accepted)
                     {
                         vfeat.SizeControls.Add(tol);
                     }
@@ -303,7 +303,7 @@ namespace MidaVex.GdtAnalysisSupport
                 // Radius follows the same size rules as diameter.
                 if (vfeat.SizeControlled)
                 {
-                    bool isoverCon = true;
+                    bool accepted = true;
 
                     for (int i = 0; i < vfeat.SizeControls.Count; i++)
                     {
@@ -312,11 +312,11 @@ namespace MidaVex.GdtAnalysisSupport
 
                         if (!compare1 || !compare2)
                         {
-                            isoverCon = false;
+                            accepted = false;
                         }
                     }
 
-                    if (isoverCon)
+                    if (accepted)
                     {
                         vfeat.SizeControls.Add(tol);
                     }
@@ -332,7 +332,7 @@ namespace MidaVex.GdtAnalysisSupport
                 // Counterbore is treated as a plain size control.
                 if (vfeat.SizeControlled)
                 {
-                    bool isoverCon = true;
+                    bool accepted = true;
 
                     for (int i = 0; i < vfeat.SizeControls.Count; i++)
                     {
@@ -341,11 +341,11 @@ namespace MidaVex.GdtAnalysisSupport
 
                         if (!compare1 || !compare2)
                         {
-                            isoverCon = false;
+                            accepted = false;
                         }
                     }
 
-                    if (isoverCon)
+                    if (accepted)
                     {
                         vfeat.SizeControls.Add(tol);
                     }
@@ -361,7 +361,7 @@ namespace MidaVex.GdtAnalysisSupport
                 // Countersink diameter is treated as a plain size control.
                 if (vfeat.SizeControlled)
                 {
-                    bool isoverCon = true;
+                    bool accepted = true;
 
                     for (int i = 0; i < vfeat.SizeControls.Count; i++)
                     {
@@ -370,11 +370,11 @@ namespace MidaVex.GdtAnalysisSupport
 
                         if (!compare1 || !compare2)
                         {
-                            isoverCon = false;
+                            accepted = false;
                         }
                     }
 
-                    if (isoverCon)
+                    if (accepted)
                     {
                         vfeat.SizeControls.Add(tol);
                     }
@@ -396,7 +396,7 @@ namespace MidaVex.GdtAnalysisSupport
                     {
                         // An empty ZControls list cannot reach this loop, because ZControlled is
                         // set together with the first entry in the else branch below.
-                        bool control = true;
+                        bool accepted = true;
 
                         for (int i = 0; i < vfeat.ZControls.Count; i++)
                         {
@@ -407,11 +407,11 @@ namespace MidaVex.GdtAnalysisSupport
 
                             if (!compare1 || !compare2)
                             {
-                                control = false;
+                                accepted = false;
                             }
                         }
 
-                        if (control)
+                        if (accepted)
                         {
                             vfeat.ZControls.Add(tol);
                         }
@@ -430,7 +430,7 @@ namespace MidaVex.GdtAnalysisSupport
                     // width and the other size types.
                     if (vfeat.SizeControlled)
                     {
-                        bool isoverCon = true;
+                        bool accepted = true;
 
                         for (int i = 0; i < vfeat.SizeControls.Count; i++)
                         {
@@ -439,11 +439,11 @@ namespace MidaVex.GdtAnalysisSupport
 
                             if (!compare1 || !compare2)
                             {
-                                isoverCon = false;
+                                accepted = false;
                             }
                         }
 
-                        if (isoverCon)
+                        if (accepted)
                         {
                             vfeat.SizeControls.Add(tol);
                         }
@@ -460,7 +460,7 @@ namespace MidaVex.GdtAnalysisSupport
                 // Chamfer dimension is treated as a plain size control.
                 if (vfeat.SizeControlled)
                 {
-                    bool isoverCon = true;
+                    bool accepted = true;
 
                     for (int i = 0; i < vfeat.SizeControls.Count; i++)
                     {
@@ -469,11 +469,11 @@ namespace MidaVex.GdtAnalysisSupport
 
                         if (!compare1 || !compare2)
                         {
-                            isoverCon = false;
+                            accepted = false;
                         }
                     }
 
-                    if (isoverCon)
+                    if (accepted)
                     {
                         vfeat.SizeControls.Add(tol);
                     }
@@ -489,7 +489,7 @@ namespace MidaVex.GdtAnalysisSupport
                 // Length is treated as a plain size control.
                 if (vfeat.SizeControlled)
                 {
-                    bool isoverCon = true;
+                    bool accepted = true;
 
                     for (int i = 0; i < vfeat.SizeControls.Count; i++)
                     {
@@ -498,11 +498,11 @@ namespace MidaVex.GdtAnalysisSupport
 
                         if (!compare1 || !compare2)
                         {
-                            isoverCon = false;
+                            accepted = false;
                         }
                     }
 
-                    if (isoverCon)
+                    if (accepted)
                     {
                         vfeat.SizeControls.Add(tol);
                     }
@@ -518,7 +518,7 @@ namespace MidaVex.GdtAnalysisSupport
                 // Width is treated as a plain size control.
                 if (vfeat.SizeControlled)
                 {
-                    bool isoverCon = true;
+                    bool accepted = true;
 
                     for (int i = 0; i < vfeat.SizeControls.Count; i++)
                     {
@@ -527,11 +527,11 @@ namespace MidaVex.GdtAnalysisSupport
 
                         if (!compare1 || !compare2)
                         {
-                            isoverCon = false;
+                            accepted = false;
                         }
                     }
 
-                    if (isoverCon)
+                    if (accepted)
                     {
                         vfeat.SizeControls.Add(tol);
                     }
@@ -547,7 +547,7 @@ namespace MidaVex.GdtAnalysisSupport
                 // Cone angle is stored in SizeControls, not in a rotation list.
                 if (vfeat.SizeControlled)
                 {
-                    bool isoverCon = true;
+                    bool accepted = true;
 
                     for (int i = 0; i < vfeat.SizeControls.Count; i++)
                     {
@@ -556,11 +556,11 @@ namespace MidaVex.GdtAnalysisSupport
 
                         if (!compare1 || !compare2)
                         {
-                            isoverCon = false;
+                            accepted = false;
                         }
                     }
 
-                    if (isoverCon)
+                    if (accepted)
                     {
                         vfeat.SizeControls.Add(tol);
                     }
@@ -576,7 +576,7 @@ namespace MidaVex.GdtAnalysisSupport
                 // Angular size is stored in SizeControls, not in a rotation list.
                 if (vfeat.SizeControlled)
                 {
-                    bool isoverCon = true;
+                    bool accepted = true;
 
                     for (int i = 0; i < vfeat.SizeControls.Count; i++)
                     {
@@ -585,11 +585,11 @@ namespace MidaVex.GdtAnalysisSupport
 
                         if (!compare1 || !compare2)
                         {
-                            isoverCon = false;
+                            accepted = false;
                         }
                     }
 
-                    if (isoverCon)
+                    if (accepted)
                     {
                         vfeat.SizeControls.Add(tol);
                     }
@@ -605,7 +605,7 @@ namespace MidaVex.GdtAnalysisSupport
                 // Countersink angle is stored in SizeControls alongside the linear sizes.
                 if (vfeat.SizeControlled)
                 {
-                    bool isoverCon = true;
+                    bool accepted = true;
 
                     for (int i = 0; i < vfeat.SizeControls.Count; i++)
                     {
@@ -614,11 +614,11 @@ namespace MidaVex.GdtAnalysisSupport
 
                         if (!compare1 || !compare2)
                         {
-                            isoverCon = false;
+                            accepted = false;
                         }
                     }
 
-                    if (isoverCon)
+                    if (accepted)
                     {
                         vfeat.SizeControls.Add(tol);
                     }
@@ -635,7 +635,7 @@ namespace MidaVex.GdtAnalysisSupport
                 // list is checked on its own, so a rejection in one does not stop the others.
                 if (vfeat.FormControlled)
                 {
-                    bool isoverCon = true;
+                    bool accepted = true;
 
                     for (int i = 0; i < vfeat.FormControls.Count; i++)
                     {
@@ -644,11 +644,11 @@ namespace MidaVex.GdtAnalysisSupport
 
                         if (!compare1 || !compare2)
                         {
-                            isoverCon = false;
+                            accepted = false;
                         }
                     }
 
-                    if (isoverCon)
+                    if (accepted)
                     {
                         vfeat.FormControls.Add(tol);
                     }
@@ -662,7 +662,7 @@ namespace MidaVex.GdtAnalysisSupport
                 // Rotation about each axis is decided by ControlsR for that axis alone.
                 if (this.ControlsR(vfeat, tol as GdtCircularRunout, new GeoUnitVector(1, 0, 0)))
                 {
-                    bool isoverCon = true;
+                    bool accepted = true;
 
                     for (int i = 0; i < vfeat.RxControls.Count; i++)
                     {
@@ -671,11 +671,11 @@ namespace MidaVex.GdtAnalysisSupport
 
                         if (!compare1 || !compare2)
                         {
-                            isoverCon = false;
+                            accepted = false;
                         }
                     }
 
-                    if (isoverCon)
+                    if (accepted)
                     {
                         vfeat.RxControls.Add(tol);
                         vfeat.RxControlled = true;
@@ -684,7 +684,7 @@ namespace MidaVex.GdtAnalysisSupport
 
                 if (this.ControlsR(vfeat, tol as GdtCircularRunout, new GeoUnitVector(0, 1, 0)))
                 {
-                    bool isoverCon = true;
+                    bool accepted = true;
 
                     for (int i = 0; i < vfeat.RyControls.Count; i++)
                     {
@@ -693,11 +693,11 @@ namespace MidaVex.GdtAnalysisSupport
 
                         if (!compare1 || !compare2)
                         {
-                            isoverCon = false;
+                            accepted = false;
                         }
                     }
 
-                    if (isoverCon)
+                    if (accepted)
                     {
                         vfeat.RyControls.Add(tol);
                         vfeat.RyControlled = true;
@@ -706,7 +706,7 @@ namespace MidaVex.GdtAnalysisSupport
 
                 if (this.ControlsR(vfeat, tol as GdtCircularRunout, new GeoUnitVector(0, 0, 1)))
                 {
-                    bool isoverCon = true;
+                    bool accepted = true;
 
                     for (int i = 0; i < vfeat.RzControls.Count; i++)
                     {
@@ -715,11 +715,11 @@ namespace MidaVex.GdtAnalysisSupport
 
                         if (!compare1 || !compare2)
                         {
-                            isoverCon = false;
+                            accepted = false;
                         }
                     }
 
-                    if (isoverCon)
+                    if (accepted)
                     {
                         vfeat.RzControls.Add(tol);
                         vfeat.RzControlled = true;
@@ -761,7 +761,7 @@ namespace MidaVex.GdtAnalysisSupport
                         // This is reached when there is no origin conflict, either because the
                         // axis is not an origin constraint, tol belongs to another feature, or
                         // SelfControlled holds.
-                        bool isoverCon = true;
+                        bool accepted = true;
 
                         for (int i = 0; i < vfeat.XControls.Count; i++)
                         {
@@ -770,11 +770,11 @@ namespace MidaVex.GdtAnalysisSupport
 
                             if (!compare1 || !compare2)
                             {
-                                isoverCon = false;
+                                accepted = false;
                             }
                         }
 
-                        if (isoverCon)
+                        if (accepted)
                         {
                             vfeat.XControls.Add(tol);
                             vfeat.XControlled = true;
@@ -804,7 +804,7 @@ namespace MidaVex.GdtAnalysisSupport
                     }
                     else
                     {
-                        bool isoverCon = true;
+                        bool accepted = true;
 
                         for (int i = 0; i < vfeat.YControls.Count; i++)
                         {
@@ -813,11 +813,11 @@ namespace MidaVex.GdtAnalysisSupport
 
                             if (!compare1 || !compare2)
                             {
-                                isoverCon = false;
+                                accepted = false;
                             }
                         }
 
-                        if (isoverCon)
+                        if (accepted)
                         {
                             vfeat.YControls.Add(tol);
                             vfeat.YControlled = true;
@@ -844,7 +844,7 @@ namespace MidaVex.GdtAnalysisSupport
                     }
                     else
                     {
-                        bool isoverCon = true;
+                        bool accepted = true;
 
                         for (int i = 0; i < vfeat.ZControls.Count; i++)
                         {
@@ -853,11 +853,11 @@ namespace MidaVex.GdtAnalysisSupport
 
                             if (!compare1 || !compare2)
                             {
-                                isoverCon = false;
+                                accepted = false;
                             }
                         }
 
-                        if (isoverCon)
+                        if (accepted)
                         {
                             vfeat.ZControls.Add(tol);
                             vfeat.ZControlled = true;
@@ -871,7 +871,7 @@ namespace MidaVex.GdtAnalysisSupport
                 // runout.
                 if (vfeat.FormControlled)
                 {
-                    bool isoverCon = true;
+                    bool accepted = true;
 
                     for (int i = 0; i < vfeat.FormControls.Count; i++)
                     {
@@ -880,11 +880,11 @@ namespace MidaVex.GdtAnalysisSupport
 
                         if (!compare1 || !compare2)
                         {
-                            isoverCon = false;
+                            accepted = false;
                         }
                     }
 
-                    if (isoverCon)
+                    if (accepted)
                     {
                         vfeat.FormControls.Add(tol);
                     }
@@ -898,7 +898,7 @@ namespace MidaVex.GdtAnalysisSupport
                 // Rotation about X is checked even when the form step rejected the callout.
                 if (this.ControlsR(vfeat, tol as GdtTotalRunout, new GeoUnitVector(1, 0, 0)))
                 {
-                    bool isoverCon = true;
+                    bool accepted = true;
 
                     for (int i = 0; i < vfeat.RxControls.Count; i++)
                     {
@@ -907,11 +907,11 @@ namespace MidaVex.GdtAnalysisSupport
 
                         if (!compare1 || !compare2)
                         {
-                            isoverCon = false;
+                            accepted = false;
                         }
                     }
 
-                    if (isoverCon)
+                    if (accepted)
                     {
                         vfeat.RxControls.Add(tol);
                         vfeat.RxControlled = true;
@@ -920,7 +920,7 @@ namespace MidaVex.GdtAnalysisSupport
 
                 if (this.ControlsR(vfeat, tol as GdtTotalRunout, new GeoUnitVector(0, 1, 0)))
                 {
-                    bool isoverCon = true;
+                    bool accepted = true;
 
                     for (int i = 0; i < vfeat.RyControls.Count; i++)
                     {
@@ -929,11 +929,11 @@ namespace MidaVex.GdtAnalysisSupport
 
                         if (!compare1 || !compare2)
                         {
-                            isoverCon = false;
+                            accepted = false;
                         }
                     }
 
-                    if (isoverCon)
+                    if (accepted)
                     {
                         vfeat.RyControls.Add(tol);
                         vfeat.RyControlled = true;
@@ -942,7 +942,7 @@ namespace MidaVex.GdtAnalysisSupport
 
                 if (this.ControlsR(vfeat, tol as GdtTotalRunout, new GeoUnitVector(0, 0, 1)))
                 {
-                    bool isoverCon = true;
+                    bool accepted = true;
 
                     for (int i = 0; i < vfeat.RzControls.Count; i++)
                     {
@@ -951,11 +951,11 @@ namespace MidaVex.GdtAnalysisSupport
 
                         if (!compare1 || !compare2)
                         {
-                            isoverCon = false;
+                            accepted = false;
                         }
                     }
 
-                    if (isoverCon)
+                    if (accepted)
                     {
                         vfeat.RzControls.Add(tol);
                         vfeat.RzControlled = true;
@@ -984,7 +984,7 @@ namespace MidaVex.GdtAnalysisSupport
                     }
                     else
                     {
-                        bool isoverCon = true;
+                        bool accepted = true;
 
                         for (int i = 0; i < vfeat.XControls.Count; i++)
                         {
@@ -993,11 +993,11 @@ namespace MidaVex.GdtAnalysisSupport
 
                             if (!compare1 || !compare2)
                             {
-                                isoverCon = false;
+                                accepted = false;
                             }
                         }
 
-                        if (isoverCon)
+                        if (accepted)
                         {
                             vfeat.XControls.Add(tol);
                             vfeat.XControlled = true;
@@ -1026,7 +1026,7 @@ namespace MidaVex.GdtAnalysisSupport
                     }
                     else
                     {
-                        bool isoverCon = true;
+                        bool accepted = true;
 
                         for (int i = 0; i < vfeat.YControls.Count; i++)
                         {
@@ -1035,11 +1035,11 @@ namespace MidaVex.GdtAnalysisSupport
 
                             if (!compare1 || !compare2)
                             {
-                                isoverCon = false;
+                                accepted = false;
                             }
                         }
 
-                        if (isoverCon)
+                        if (accepted)
                         {
                             vfeat.YControls.Add(tol);
                             vfeat.YControlled = true;
@@ -1047,11 +1047,11 @@ namespace MidaVex.GdtAnalysisSupport
                     }
                 }
 
-                // isoverCon is declared before the origin test here, but it is only read in the
+                // accepted is declared before the origin test here, but it is only read in the
                 // else path.
                 if (this.ControlsT(vfeat, tol as GdtTotalRunout, new GeoUnitVector(0, 0, 1)))
                 {
-                    bool isoverCon = true;
+                    bool accepted = true;
 
                     if (vfeat.ZOriginConstraint && vfeat.Feature.Equals(tol.Feature) && !this.SelfControlled(tol))
                     {
@@ -1075,11 +1075,11 @@ namespace MidaVex.GdtAnalysisSupport
 
                             if (!compare1 || !compare2)
                             {
-                                isoverCon = false;
+                                accepted = false;
                             }
                         }
 
-                        if (isoverCon)
+                        if (accepted)
                         {
                             vfeat.ZControls.Add(tol);
                             vfeat.ZControlled = true;
@@ -1093,7 +1093,7 @@ namespace MidaVex.GdtAnalysisSupport
                 // translation along each axis.
                 if (this.ControlsR(vfeat, tol as GdtPosition, new GeoUnitVector(1, 0, 0)))
                 {
-                    bool isoverCon = true;
+                    bool accepted = true;
 
                     for (int i = 0; i < vfeat.RxControls.Count; i++)
                     {
@@ -1102,11 +1102,11 @@ namespace MidaVex.GdtAnalysisSupport
 
                         if (!compare1 || !compare2)
                         {
-                            isoverCon = false;
+                            accepted = false;
                         }
                     }
 
-                    if (isoverCon)
+                    if (accepted)
                     {
                         vfeat.RxControls.Add(tol);
                         vfeat.RxControlled = true;
@@ -1115,7 +1115,7 @@ namespace MidaVex.GdtAnalysisSupport
 
                 if (this.ControlsR(vfeat, tol as GdtPosition, new GeoUnitVector(0, 1, 0)))
                 {
-                    bool isoverCon = true;
+                    bool accepted = true;
 
                     for (int i = 0; i < vfeat.RyControls.Count; i++)
                     {
@@ -1124,11 +1124,11 @@ namespace MidaVex.GdtAnalysisSupport
 
                         if (!compare1 || !compare2)
                         {
-                            isoverCon = false;
+                            accepted = false;
                         }
                     }
 
-                    if (isoverCon)
+                    if (accepted)
                     {
                         vfeat.RyControls.Add(tol);
                         vfeat.RyControlled = true;
@@ -1137,7 +1137,7 @@ namespace MidaVex.GdtAnalysisSupport
 
                 if (this.ControlsR(vfeat, tol as GdtPosition, new GeoUnitVector(0, 0, 1)))
                 {
-                    bool isoverCon = true;
+                    bool accepted = true;
 
                     for (int i = 0; i < vfeat.RzControls.Count; i++)
                     {
@@ -1146,11 +1146,11 @@ namespace MidaVex.GdtAnalysisSupport
 
                         if (!compare1 || !compare2)
                         {
-                            isoverCon = false;
+                            accepted = false;
                         }
                     }
 
-                    if (isoverCon)
+                    if (accepted)
                     {
                         vfeat.RzControls.Add(tol);
                         vfeat.RzControlled = true;
@@ -1205,7 +1205,7 @@ namespace MidaVex.GdtAnalysisSupport
                     // point and pattern cases.
                     if (!isOriginDuplicate)
                     {
-                        bool isoverCon = true;
+                        bool accepted = true;
 
                         for (int i = 0; i < vfeat.XControls.Count; i++)
                         {
@@ -1214,11 +1214,11 @@ namespace MidaVex.GdtAnalysisSupport
 
                             if (!compare1 || !compare2)
                             {
-                                isoverCon = false;
+                                accepted = false;
                             }
                         }
 
-                        if (isoverCon)
+                        if (accepted)
                         {
                             vfeat.XControls.Add(tol);
                             vfeat.XControlled = true;
@@ -1266,7 +1266,7 @@ namespace MidaVex.GdtAnalysisSupport
 
                     if (!isOriginDuplicate)
                     {
-                        bool isoverCon = true;
+                        bool accepted = true;
 
                         for (int i = 0; i < vfeat.YControls.Count; i++)
                         {
@@ -1275,11 +1275,11 @@ namespace MidaVex.GdtAnalysisSupport
 
                             if (!compare1 || !compare2)
                             {
-                                isoverCon = false;
+                                accepted = false;
                             }
                         }
 
-                        if (isoverCon)
+                        if (accepted)
                         {
                             vfeat.YControls.Add(tol);
                             vfeat.YControlled = true;
@@ -1325,7 +1325,7 @@ namespace MidaVex.GdtAnalysisSupport
 
                     // This is reached when there is no origin conflict on Z or when an exemption
                     // applied. In both cases the callout is compared with ZControls.
-                    bool isoverCon = true;
+                    bool accepted = true;
 
                     for (int i = 0; i < vfeat.ZControls.Count; i++)
                     {
@@ -1334,11 +1334,11 @@ namespace MidaVex.GdtAnalysisSupport
 
                         if (!compare1 || !compare2)
                         {
-                            isoverCon = false;
+                            accepted = false;
                         }
                     }
 
-                    if (isoverCon)
+                    if (accepted)
                     {
                         vfeat.ZControls.Add(tol);
                         vfeat.ZControlled = true;
@@ -1355,7 +1355,7 @@ namespace MidaVex.GdtAnalysisSupport
                 // position callout, but without the point and pattern exemptions.
                 if (this.ControlsR(vfeat, tol as GdtCompositePosition, new GeoUnitVector(1, 0, 0)))
                 {
-                    bool isoverCon = true;
+                    bool accepted = true;
 
                     for (int i = 0; i < vfeat.RxControls.Count; i++)
                     {
@@ -1364,11 +1364,11 @@ namespace MidaVex.GdtAnalysisSupport
 
                         if (!compare1 || !compare2)
                         {
-                            isoverCon = false;
+                            accepted = false;
                         }
                     }
 
-                    if (isoverCon)
+                    if (accepted)
                     {
                         vfeat.RxControls.Add(tol);
                         vfeat.RxControlled = true;
@@ -1377,7 +1377,7 @@ namespace MidaVex.GdtAnalysisSupport
 
                 if (this.ControlsR(vfeat, tol as GdtCompositePosition, new GeoUnitVector(0, 1, 0)))
                 {
-                    bool isoverCon = true;
+                    bool accepted = true;
 
                     for (int i = 0; i < vfeat.RyControls.Count; i++)
                     {
@@ -1386,11 +1386,11 @@ namespace MidaVex.GdtAnalysisSupport
 
                         if (!compare1 || !compare2)
                         {
-                            isoverCon = false;
+                            accepted = false;
                         }
                     }
 
-                    if (isoverCon)
+                    if (accepted)
                     {
                         vfeat.RyControls.Add(tol);
                         vfeat.RyControlled = true;
@@ -1399,7 +1399,7 @@ namespace MidaVex.GdtAnalysisSupport
 
                 if (this.ControlsR(vfeat, tol as GdtCompositePosition, new GeoUnitVector(0, 0, 1)))
                 {
-                    bool isoverCon = true;
+                    bool accepted = true;
 
                     for (int i = 0; i < vfeat.RzControls.Count; i++)
                     {
@@ -1408,11 +1408,11 @@ namespace MidaVex.GdtAnalysisSupport
 
                         if (!compare1 || !compare2)
                         {
-                            isoverCon = false;
+                            accepted = false;
                         }
                     }
 
-                    if (isoverCon)
+                    if (accepted)
                     {
                         vfeat.RzControls.Add(tol);
                         vfeat.RzControlled = true;
@@ -1441,7 +1441,7 @@ namespace MidaVex.GdtAnalysisSupport
                     }
                     else
                     {
-                        bool isoverCon = true;
+                        bool accepted = true;
 
                         for (int i = 0; i < vfeat.XControls.Count; i++)
                         {
@@ -1450,11 +1450,11 @@ namespace MidaVex.GdtAnalysisSupport
 
                             if (!compare1 || !compare2)
                             {
-                                isoverCon = false;
+                                accepted = false;
                             }
                         }
 
-                        if (isoverCon)
+                        if (accepted)
                         {
                             vfeat.XControls.Add(tol);
                             vfeat.XControlled = true;
@@ -1483,7 +1483,7 @@ namespace MidaVex.GdtAnalysisSupport
                     }
                     else
                     {
-                        bool isoverCon = true;
+                        bool accepted = true;
 
                         for (int i = 0; i < vfeat.YControls.Count; i++)
                         {
@@ -1492,11 +1492,11 @@ namespace MidaVex.GdtAnalysisSupport
 
                             if (!compare1 || !compare2)
                             {
-                                isoverCon = false;
+                                accepted = false;
                             }
                         }
 
-                        if (isoverCon)
+                        if (accepted)
                         {
                             vfeat.YControls.Add(tol);
                             vfeat.YControlled = true;
@@ -1521,7 +1521,7 @@ namespace MidaVex.GdtAnalysisSupport
                     }
                     else
                     {
-                        bool isoverCon = true;
+                        bool accepted = true;
 
                         for (int i = 0; i < vfeat.ZControls.Count; i++)
                         {
@@ -1530,11 +1530,11 @@ namespace MidaVex.GdtAnalysisSupport
 
                             if (!compare1 || !compare2)
                             {
-                                isoverCon = false;
+                                accepted = false;
                             }
                         }
 
-                        if (isoverCon)
+                        if (accepted)
                         {
                             vfeat.ZControls.Add(tol);
                             vfeat.ZControlled = true;
@@ -1552,7 +1552,7 @@ namespace MidaVex.GdtAnalysisSupport
                 // FormControls or SizeControls.
                 if (this.ControlsR(vfeat, tol as GdtConcentricity, new GeoUnitVector(1, 0, 0)))
                 {
-                    bool isoverCon = true;
+                    bool accepted = true;
 
                     for (int i = 0; i < vfeat.RxControls.Count; i++)
                     {
@@ -1561,11 +1561,11 @@ namespace MidaVex.GdtAnalysisSupport
 
                         if (!compare1 || !compare2)
                         {
-                            isoverCon = false;
+                            accepted = false;
                         }
                     }
 
-                    if (isoverCon)
+                    if (accepted)
                     {
                         vfeat.RxControls.Add(tol);
                         vfeat.RxControlled = true;
@@ -1574,7 +1574,7 @@ namespace MidaVex.GdtAnalysisSupport
 
                 if (this.ControlsR(vfeat, tol as GdtConcentricity, new GeoUnitVector(0, 1, 0)))
                 {
-                    bool isoverCon = true;
+                    bool accepted = true;
 
                     for (int i = 0; i < vfeat.RyControls.Count; i++)
                     {
@@ -1583,11 +1583,11 @@ namespace MidaVex.GdtAnalysisSupport
 
                         if (!compare1 || !compare2)
                         {
-                            isoverCon = false;
+                            accepted = false;
                         }
                     }
 
-                    if (isoverCon)
+                    if (accepted)
                     {
                         vfeat.RyControls.Add(tol);
                         vfeat.RyControlled = true;
@@ -1596,7 +1596,7 @@ namespace MidaVex.GdtAnalysisSupport
 
                 if (this.ControlsR(vfeat, tol as GdtConcentricity, new GeoUnitVector(0, 0, 1)))
                 {
-                    bool isoverCon = true;
+                    bool accepted = true;
 
                     for (int i = 0; i < vfeat.RzControls.Count; i++)
                     {
@@ -1605,11 +1605,11 @@ namespace MidaVex.GdtAnalysisSupport
 
                         if (!compare1 || !compare2)
                         {
-                            isoverCon = false;
+                            accepted = false;
                         }
                     }
 
-                    if (isoverCon)
+                    if (accepted)
                     {
                         vfeat.RzControls.Add(tol);
                         vfeat.RzControlled = true;
@@ -1634,7 +1634,7 @@ namespace MidaVex.GdtAnalysisSupport
                     }
                     else
                     {
-                        bool isoverCon = true;
+                        bool accepted = true;
 
                         for (int i = 0; i < vfeat.XControls.Count; i++)
                         {
@@ -1643,11 +1643,11 @@ namespace MidaVex.GdtAnalysisSupport
 
                             if (!compare1 || !compare2)
                             {
-                                isoverCon = false;
+                                accepted = false;
                             }
                         }
 
-                        if (isoverCon)
+                        if (accepted)
                         {
                             vfeat.XControls.Add(tol);
                             vfeat.XControlled = true;
@@ -1674,7 +1674,7 @@ namespace MidaVex.GdtAnalysisSupport
                     }
                     else
                     {
-                        bool isoverCon = true;
+                        bool accepted = true;
 
                         for (int i = 0; i < vfeat.YControls.Count; i++)
                         {
@@ -1683,11 +1683,11 @@ namespace MidaVex.GdtAnalysisSupport
 
                             if (!compare1 || !compare2)
                             {
-                                isoverCon = false;
+                                accepted = false;
                             }
                         }
 
-                        if (isoverCon)
+                        if (accepted)
                         {
                             vfeat.YControls.Add(tol);
                             vfeat.YControlled = true;
@@ -1712,7 +1712,7 @@ namespace MidaVex.GdtAnalysisSupport
                     }
                     else
                     {
-                        bool isoverCon = true;
+                        bool accepted = true;
 
                         for (int i = 0; i < vfeat.ZControls.Count; i++)
                         {
@@ -1721,11 +1721,11 @@ namespace MidaVex.GdtAnalysisSupport
 
                             if (!compare1 || !compare2)
                             {
-                                isoverCon = false;
+                                accepted = false;
                             }
                         }
 
-                        if (isoverCon)
+                        if (accepted)
                         {
                             vfeat.ZControls.Add(tol);
                             vfeat.ZControlled = true;
@@ -1740,7 +1740,7 @@ namespace MidaVex.GdtAnalysisSupport
                 // Symmetry follows the same rotation and translation steps as concentricity.
                 if (this.ControlsR(vfeat, tol as GdtSymmetry, new GeoUnitVector(1, 0, 0)))
                 {
-                    bool isoverCon = true;
+                    bool accepted = true;
 
                     for (int i = 0; i < vfeat.RxControls.Count; i++)
                     {
@@ -1749,11 +1749,11 @@ namespace MidaVex.GdtAnalysisSupport
 
                         if (!compare1 || !compare2)
                         {
-                            isoverCon = false;
+                            accepted = false;
                         }
                     }
 
-                    if (isoverCon)
+                    if (accepted)
                     {
                         vfeat.RxControls.Add(tol);
                         vfeat.RxControlled = true;
@@ -1762,7 +1762,7 @@ namespace MidaVex.GdtAnalysisSupport
 
                 if (this.ControlsR(vfeat, tol as GdtSymmetry, new GeoUnitVector(0, 1, 0)))
                 {
-                    bool isoverCon = true;
+                    bool accepted = true;
 
                     for (int i = 0; i < vfeat.RyControls.Count; i++)
                     {
@@ -1771,11 +1771,11 @@ namespace MidaVex.GdtAnalysisSupport
 
                         if (!compare1 || !compare2)
                         {
-                            isoverCon = false;
+                            accepted = false;
                         }
                     }
 
-                    if (isoverCon)
+                    if (accepted)
                     {
                         vfeat.RyControls.Add(tol);
                         vfeat.RyControlled = true;
@@ -1784,7 +1784,7 @@ namespace MidaVex.GdtAnalysisSupport
 
                 if (this.ControlsR(vfeat, tol as GdtSymmetry, new GeoUnitVector(0, 0, 1)))
                 {
-                    bool isoverCon = true;
+                    bool accepted = true;
 
                     for (int i = 0; i < vfeat.RzControls.Count; i++)
                     {
@@ -1793,11 +1793,11 @@ namespace MidaVex.GdtAnalysisSupport
 
                         if (!compare1 || !compare2)
                         {
-                            isoverCon = false;
+                            accepted = false;
                         }
                     }
 
-                    if (isoverCon)
+                    if (accepted)
                     {
                         vfeat.RzControls.Add(tol);
                         vfeat.RzControlled = true;
@@ -1821,7 +1821,7 @@ namespace MidaVex.GdtAnalysisSupport
                     }
                     else
                     {
-                        bool isoverCon = true;
+                        bool accepted = true;
 
                         for (int i = 0; i < vfeat.XControls.Count; i++)
                         {
@@ -1830,11 +1830,11 @@ namespace MidaVex.GdtAnalysisSupport
 
                             if (!compare1 || !compare2)
                             {
-                                isoverCon = false;
+                                accepted = false;
                             }
                         }
 
-                        if (isoverCon)
+                        if (accepted)
                         {
                             vfeat.XControls.Add(tol);
                             vfeat.XControlled = true;
@@ -1863,7 +1863,7 @@ namespace MidaVex.GdtAnalysisSupport
                     }
                     else
                     {
-                        bool isoverCon = true;
+                        bool accepted = true;
 
                         for (int i = 0; i < vfeat.YControls.Count; i++)
                         {
@@ -1872,11 +1872,11 @@ namespace MidaVex.GdtAnalysisSupport
 
                             if (!compare1 || !compare2)
                             {
-                                isoverCon = false;
+                                accepted = false;
                             }
                         }
 
-                        if (isoverCon)
+                        if (accepted)
                         {
                             vfeat.YControls.Add(tol);
                             vfeat.YControlled = true;
@@ -1901,7 +1901,7 @@ namespace MidaVex.GdtAnalysisSupport
                     }
                     else
                     {
-                        bool isoverCon = true;
+                        bool accepted = true;
 
                         for (int i = 0; i < vfeat.ZControls.Count; i++)
                         {
@@ -1910,11 +1910,11 @@ namespace MidaVex.GdtAnalysisSupport
 
                             if (!compare1 || !compare2)
                             {
-                                isoverCon = false;
+                                accepted = false;
                             }
                         }
 
-                        if (isoverCon)
+                        if (accepted)
                         {
                             vfeat.ZControls.Add(tol);
                             vfeat.ZControlled = true;
@@ -1930,7 +1930,7 @@ namespace MidaVex.GdtAnalysisSupport
                 // three translations. One callout can therefore be stored in up to eight places.
                 if (vfeat.FormControlled)
                 {
-                    bool isoverCon = true;
+                    bool accepted = true;
 
                     for (int i = 0; i < vfeat.FormControls.Count; i++)
                     {
@@ -1939,11 +1939,11 @@ namespace MidaVex.GdtAnalysisSupport
 
                         if (!compare1 || !compare2)
                         {
-                            isoverCon = false;
+                            accepted = false;
                         }
                     }
 
-                    if (isoverCon)
+                    if (accepted)
                     {
                         vfeat.FormControls.Add(tol);
                     }
@@ -1959,7 +1959,7 @@ namespace MidaVex.GdtAnalysisSupport
                 // stored there.
                 if (vfeat.SizeControlled)
                 {
-                    bool isoverCon = true;
+                    bool accepted = true;
 
                     for (int i = 0; i < vfeat.SizeControls.Count; i++)
                     {
@@ -1970,11 +1970,11 @@ namespace MidaVex.GdtAnalysisSupport
 
                         if (!compare1 || !compare2)
                         {
-                            isoverCon = false;
+                            accepted = false;
                         }
                     }
 
-                    if (isoverCon)
+                    if (accepted)
                     {
                         vfeat.SizeControls.Add(tol);
                     }
@@ -1989,7 +1989,7 @@ namespace MidaVex.GdtAnalysisSupport
                 // depend on their outcome.
                 if (this.ControlsR(vfeat, tol as GdtProfile, new GeoUnitVector(1, 0, 0)))
                 {
-                    bool isoverCon = true;
+                    bool accepted = true;
 
                     for (int i = 0; i < vfeat.RxControls.Count; i++)
                     {
@@ -1998,11 +1998,11 @@ namespace MidaVex.GdtAnalysisSupport
 
                         if (!compare1 || !compare2)
                         {
-                            isoverCon = false;
+                            accepted = false;
                         }
                     }
 
-                    if (isoverCon)
+                    if (accepted)
                     {
                         vfeat.RxControls.Add(tol);
                         vfeat.RxControlled = true;
@@ -2011,7 +2011,7 @@ namespace MidaVex.GdtAnalysisSupport
 
                 if (this.ControlsR(vfeat, tol as GdtProfile, new GeoUnitVector(0, 1, 0)))
                 {
-                    bool isoverCon = true;
+                    bool accepted = true;
 
                     for (int i = 0; i < vfeat.RyControls.Count; i++)
                     {
@@ -2020,11 +2020,11 @@ namespace MidaVex.GdtAnalysisSupport
 
                         if (!compare1 || !compare2)
                         {
-                            isoverCon = false;
+                            accepted = false;
                         }
                     }
 
-                    if (isoverCon)
+                    if (accepted)
                     {
                         vfeat.RyControls.Add(tol);
                         vfeat.RyControlled = true;
@@ -2033,7 +2033,7 @@ namespace MidaVex.GdtAnalysisSupport
 
                 if (this.ControlsR(vfeat, tol as GdtProfile, new GeoUnitVector(0, 0, 1)))
                 {
-                    bool isoverCon = true;
+                    bool accepted = true;
 
                     for (int i = 0; i < vfeat.RzControls.Count; i++)
                     {
@@ -2042,11 +2042,11 @@ namespace MidaVex.GdtAnalysisSupport
 
                         if (!compare1 || !compare2)
                         {
-                            isoverCon = false;
+                            accepted = false;
                         }
                     }
 
-                    if (isoverCon)
+                    if (accepted)
                     {
                         vfeat.RzControls.Add(tol);
                         vfeat.RzControlled = true;
@@ -2072,7 +2072,7 @@ namespace MidaVex.GdtAnalysisSupport
                     }
                     else
                     {
-                        bool isoverCon = true;
+                        bool accepted = true;
 
                         for (int i = 0; i < vfeat.XControls.Count; i++)
                         {
@@ -2081,11 +2081,11 @@ namespace MidaVex.GdtAnalysisSupport
 
                             if (!compare1 || !compare2)
                             {
-                                isoverCon = false;
+                                accepted = false;
                             }
                         }
 
-                        if (isoverCon)
+                        if (accepted)
                         {
                             vfeat.XControls.Add(tol);
                             vfeat.XControlled = true;
@@ -2112,7 +2112,7 @@ namespace MidaVex.GdtAnalysisSupport
                     }
                     else
                     {
-                        bool isoverCon = true;
+                        bool accepted = true;
 
                         for (int i = 0; i < vfeat.YControls.Count; i++)
                         {
@@ -2121,11 +2121,11 @@ namespace MidaVex.GdtAnalysisSupport
 
                             if (!compare1 || !compare2)
                             {
-                                isoverCon = false;
+                                accepted = false;
                             }
                         }
 
-                        if (isoverCon)
+                        if (accepted)
                         {
                             vfeat.YControls.Add(tol);
                             vfeat.YControlled = true;
@@ -2150,7 +2150,7 @@ namespace MidaVex.GdtAnalysisSupport
                     }
                     else
                     {
-                        bool isoverCon = true;
+                        bool accepted = true;
 
                         for (int i = 0; i < vfeat.ZControls.Count; i++)
                         {
@@ -2159,11 +2159,11 @@ namespace MidaVex.GdtAnalysisSupport
 
                             if (!compare1 || !compare2)
                             {
-                                isoverCon = false;
+                                accepted = false;
                             }
                         }
 
-                        if (isoverCon)
+                        if (accepted)
                         {
                             vfeat.ZControls.Add(tol);
                             vfeat.ZControlled = true;
@@ -2185,7 +2185,7 @@ namespace MidaVex.GdtAnalysisSupport
                 if (this.ControlsSize(vfeat, tol as GdtDistanceBetween, ref isXSizeConstraint,
                     ref isYSizeConstraint, ref isZSizeConstraint))
                 {
-                    bool isoverCon = true;
+                    bool accepted = true;
 
                     for (int i = 0; i < vfeat.SizeControls.Count; i++)
                     {
@@ -2194,11 +2194,11 @@ namespace MidaVex.GdtAnalysisSupport
 
                         if (!compare1 || !compare2)
                         {
-                            isoverCon = false;
+                            accepted = false;
                         }
                     }
 
-                    if (isoverCon)
+                    if (accepted)
                     {
                         vfeat.SizeControls.Add(tol);
                         vfeat.SizeControlled = true;
@@ -2207,7 +2207,7 @@ namespace MidaVex.GdtAnalysisSupport
 
                 if (this.ControlsR(vfeat, tol as GdtDistanceBetween, new GeoUnitVector(1, 0, 0)))
                 {
-                    bool isoverCon = true;
+                    bool accepted = true;
 
                     for (int i = 0; i < vfeat.RxControls.Count; i++)
                     {
@@ -2216,11 +2216,11 @@ namespace MidaVex.GdtAnalysisSupport
 
                         if (!compare1 || !compare2)
                         {
-                            isoverCon = false;
+                            accepted = false;
                         }
                     }
 
-                    if (isoverCon)
+                    if (accepted)
                     {
                         vfeat.RxControls.Add(tol);
                         vfeat.RxControlled = true;
@@ -2229,7 +2229,7 @@ namespace MidaVex.GdtAnalysisSupport
 
                 if (this.ControlsR(vfeat, tol as GdtDistanceBetween, new GeoUnitVector(0, 1, 0)))
                 {
-                    bool isoverCon = true;
+                    bool accepted = true;
 
                     for (int i = 0; i < vfeat.RyControls.Count; i++)
                     {
@@ -2238,11 +2238,11 @@ namespace MidaVex.GdtAnalysisSupport
 
                         if (!compare1 || !compare2)
                         {
-                            isoverCon = false;
+                            accepted = false;
                         }
                     }
 
-                    if (isoverCon)
+                    if (accepted)
                     {
                         vfeat.RyControls.Add(tol);
                         vfeat.RyControlled = true;
@@ -2251,7 +2251,7 @@ namespace MidaVex.GdtAnalysisSupport
 
                 if (this.ControlsR(vfeat, tol as GdtDistanceBetween, new GeoUnitVector(0, 0, 1)))
                 {
-                    bool isoverCon = true;
+                    bool accepted = true;
 
                     for (int i = 0; i < vfeat.RzControls.Count; i++)
                     {
@@ -2260,11 +2260,11 @@ namespace MidaVex.GdtAnalysisSupport
 
                         if (!compare1 || !compare2)
                         {
-                            isoverCon = false;
+                            accepted = false;
                         }
                     }
 
-                    if (isoverCon)
+                    if (accepted)
                     {
                         vfeat.RzControls.Add(tol);
                         vfeat.RzControlled = true;
@@ -2290,7 +2290,7 @@ namespace MidaVex.GdtAnalysisSupport
                     }
                     else
                     {
-                        bool isoverCon = true;
+                        bool accepted = true;
 
                         for (int i = 0; i < vfeat.XControls.Count; i++)
                         {
@@ -2299,11 +2299,11 @@ namespace MidaVex.GdtAnalysisSupport
 
                             if (!compare1 || !compare2)
                             {
-                                isoverCon = false;
+                                accepted = false;
                             }
                         }
 
-                        if (isoverCon)
+                        if (accepted)
                         {
                             vfeat.XControls.Add(tol);
                             vfeat.XControlled = true;
@@ -2332,7 +2332,7 @@ namespace MidaVex.GdtAnalysisSupport
                     }
                     else
                     {
-                        bool isoverCon = true;
+                        bool accepted = true;
 
                         for (int i = 0; i < vfeat.YControls.Count; i++)
                         {
@@ -2341,11 +2341,11 @@ namespace MidaVex.GdtAnalysisSupport
 
                             if (!compare1 || !compare2)
                             {
-                                isoverCon = false;
+                                accepted = false;
                             }
                         }
 
-                        if (isoverCon)
+                        if (accepted)
                         {
                             vfeat.YControls.Add(tol);
                             vfeat.YControlled = true;
@@ -2371,7 +2371,7 @@ namespace MidaVex.GdtAnalysisSupport
                     }
                     else
                     {
-                        bool isoverCon = true;
+                        bool accepted = true;
 
                         for (int i = 0; i < vfeat.ZControls.Count; i++)
                         {
@@ -2380,11 +2380,11 @@ namespace MidaVex.GdtAnalysisSupport
 
                             if (!compare1 || !compare2)
                             {
-                                isoverCon = false;
+                                accepted = false;
                             }
                         }
 
-                        if (isoverCon)
+                        if (accepted)
                         {
                             vfeat.ZControls.Add(tol);
                             vfeat.ZControlled = true;
@@ -2400,7 +2400,7 @@ namespace MidaVex.GdtAnalysisSupport
                 // has. It covers rotation and translation only.
                 if (this.ControlsR(vfeat, tol as GdtCompositeDistanceBetween, new GeoUnitVector(1, 0, 0)))
                 {
-                    bool isoverCon = true;
+                    bool accepted = true;
 
                     for (int i = 0; i < vfeat.RxControls.Count; i++)
                     {
@@ -2409,11 +2409,11 @@ namespace MidaVex.GdtAnalysisSupport
 
                         if (!compare1 || !compare2)
                         {
-                            isoverCon = false;
+                            accepted = false;
                         }
                     }
 
-                    if (isoverCon)
+                    if (accepted)
                     {
                         vfeat.RxControls.Add(tol);
                         vfeat.RxControlled = true;
@@ -2422,7 +2422,7 @@ namespace MidaVex.GdtAnalysisSupport
 
                 if (this.ControlsR(vfeat, tol as GdtCompositeDistanceBetween, new GeoUnitVector(0, 1, 0)))
                 {
-                    bool isoverCon = true;
+                    bool accepted = true;
 
                     for (int i = 0; i < vfeat.RyControls.Count; i++)
                     {
@@ -2431,11 +2431,11 @@ namespace MidaVex.GdtAnalysisSupport
 
                         if (!compare1 || !compare2)
                         {
-                            isoverCon = false;
+                            accepted = false;
                         }
                     }
 
-                    if (isoverCon)
+                    if (accepted)
                     {
                         vfeat.RyControls.Add(tol);
                         vfeat.RyControlled = true;
@@ -2444,7 +2444,7 @@ namespace MidaVex.GdtAnalysisSupport
 
                 if (this.ControlsR(vfeat, tol as GdtCompositeDistanceBetween, new GeoUnitVector(0, 0, 1)))
                 {
-                    bool isoverCon = true;
+                    bool accepted = true;
 
                     for (int i = 0; i < vfeat.RzControls.Count; i++)
                     {
@@ -2453,11 +2453,11 @@ namespace MidaVex.GdtAnalysisSupport
 
                         if (!compare1 || !compare2)
                         {
-                            isoverCon = false;
+                            accepted = false;
                         }
                     }
 
-                    if (isoverCon)
+                    if (accepted)
                     {
                         vfeat.RzControls.Add(tol);
                         vfeat.RzControlled = true;
@@ -2483,7 +2483,7 @@ namespace MidaVex.GdtAnalysisSupport
                     }
                     else
                     {
-                        bool isoverCon = true;
+                        bool accepted = true;
 
                         for (int i = 0; i < vfeat.XControls.Count; i++)
                         {
@@ -2492,11 +2492,11 @@ namespace MidaVex.GdtAnalysisSupport
 
                             if (!compare1 || !compare2)
                             {
-                                isoverCon = false;
+                                accepted = false;
                             }
                         }
 
-                        if (isoverCon)
+                        if (accepted)
                         {
                             vfeat.XControls.Add(tol);
                             vfeat.XControlled = true;
@@ -2523,7 +2523,7 @@ namespace MidaVex.GdtAnalysisSupport
                     }
                     else
                     {
-                        bool isoverCon = true;
+                        bool accepted = true;
 
                         for (int i = 0; i < vfeat.YControls.Count; i++)
                         {
@@ -2532,11 +2532,11 @@ namespace MidaVex.GdtAnalysisSupport
 
                             if (!compare1 || !compare2)
                             {
-                                isoverCon = false;
+                                accepted = false;
                             }
                         }
 
-                        if (isoverCon)
+                        if (accepted)
                         {
                             vfeat.YControls.Add(tol);
                             vfeat.YControlled = true;
@@ -2561,7 +2561,7 @@ namespace MidaVex.GdtAnalysisSupport
                     }
                     else
                     {
-                        bool isoverCon = true;
+                        bool accepted = true;
 
                         for (int i = 0; i < vfeat.ZControls.Count; i++)
                         {
@@ -2570,11 +2570,11 @@ namespace MidaVex.GdtAnalysisSupport
 
                             if (!compare1 || !compare2)
                             {
-                                isoverCon = false;
+                                accepted = false;
                             }
                         }
 
-                        if (isoverCon)
+                        if (accepted)
                         {
                             vfeat.ZControls.Add(tol);
                             vfeat.ZControlled = true;
@@ -2590,7 +2590,7 @@ namespace MidaVex.GdtAnalysisSupport
                 // receives it.
                 if (this.ControlsR(vfeat, tol as GdtAngleBetween, new GeoUnitVector(1, 0, 0)))
                 {
-                    bool isoverCon = true;
+                    bool accepted = true;
 
                     for (int i = 0; i < vfeat.RxControls.Count; i++)
                     {
@@ -2599,11 +2599,11 @@ namespace MidaVex.GdtAnalysisSupport
 
                         if (!compare1 || !compare2)
                         {
-                            isoverCon = false;
+                            accepted = false;
                         }
                     }
 
-                    if (isoverCon)
+                    if (accepted)
                     {
                         vfeat.RxControls.Add(tol);
                         vfeat.RxControlled = true;
@@ -2612,7 +2612,7 @@ namespace MidaVex.GdtAnalysisSupport
 
                 if (this.ControlsR(vfeat, tol as GdtAngleBetween, new GeoUnitVector(0, 1, 0)))
                 {
-                    bool isoverCon = true;
+                    bool accepted = true;
 
                     for (int i = 0; i < vfeat.RyControls.Count; i++)
                     {
@@ -2621,11 +2621,11 @@ namespace MidaVex.GdtAnalysisSupport
 
                         if (!compare1 || !compare2)
                         {
-                            isoverCon = false;
+                            accepted = false;
                         }
                     }
 
-                    if (isoverCon)
+                    if (accepted)
                     {
                         vfeat.RyControls.Add(tol);
                         vfeat.RyControlled = true;
@@ -2634,7 +2634,7 @@ namespace MidaVex.GdtAnalysisSupport
 
                 if (this.ControlsR(vfeat, tol as GdtAngleBetween, new GeoUnitVector(0, 0, 1)))
                 {
-                    bool isoverCon = true;
+                    bool accepted = true;
 
                     for (int i = 0; i < vfeat.RzControls.Count; i++)
                     {
@@ -2643,11 +2643,11 @@ namespace MidaVex.GdtAnalysisSupport
 
                         if (!compare1 || !compare2)
                         {
-                            isoverCon = false;
+                            accepted = false;
                         }
                     }
 
-                    if (isoverCon)
+                    if (accepted)
                     {
                         vfeat.RzControls.Add(tol);
                         vfeat.RzControlled = true;
@@ -2659,7 +2659,7 @@ namespace MidaVex.GdtAnalysisSupport
                 // The circular angle variant also affects only the three rotation lists.
                 if (this.ControlsR(vfeat, tol as GdtAngleBetweenCircular, new GeoUnitVector(1, 0, 0)))
                 {
-                    bool isoverCon = true;
+                    bool accepted = true;
 
                     for (int i = 0; i < vfeat.RxControls.Count; i++)
                     {
@@ -2668,11 +2668,11 @@ namespace MidaVex.GdtAnalysisSupport
 
                         if (!compare1 || !compare2)
                         {
-                            isoverCon = false;
+                            accepted = false;
                         }
                     }
 
-                    if (isoverCon)
+                    if (accepted)
                     {
                         vfeat.RxControls.Add(tol);
                         vfeat.RxControlled = true;
@@ -2681,7 +2681,7 @@ namespace MidaVex.GdtAnalysisSupport
 
                 if (this.ControlsR(vfeat, tol as GdtAngleBetweenCircular, new GeoUnitVector(0, 1, 0)))
                 {
-                    bool isoverCon = true;
+                    bool accepted = true;
 
                     for (int i = 0; i < vfeat.RyControls.Count; i++)
                     {
@@ -2690,11 +2690,11 @@ namespace MidaVex.GdtAnalysisSupport
 
                         if (!compare1 || !compare2)
                         {
-                            isoverCon = false;
+                            accepted = false;
                         }
                     }
 
-                    if (isoverCon)
+                    if (accepted)
                     {
                         vfeat.RyControls.Add(tol);
                         vfeat.RyControlled = true;
@@ -2703,7 +2703,7 @@ namespace MidaVex.GdtAnalysisSupport
 
                 if (this.ControlsR(vfeat, tol as GdtAngleBetweenCircular, new GeoUnitVector(0, 0, 1)))
                 {
-                    bool isoverCon = true;
+                    bool accepted = true;
 
                     for (int i = 0; i < vfeat.RzControls.Count; i++)
                     {
@@ -2712,11 +2712,11 @@ namespace MidaVex.GdtAnalysisSupport
 
                         if (!compare1 || !compare2)
                         {
-                            isoverCon = false;
+                            accepted = false;
                         }
                     }
 
-                    if (isoverCon)
+                    if (accepted)
                     {
                         vfeat.RzControls.Add(tol);
                         vfeat.RzControlled = true;
@@ -2744,7 +2744,7 @@ namespace MidaVex.GdtAnalysisSupport
                     }
                     else
                     {
-                        bool isoverCon = true;
+                        bool accepted = true;
 
                         for (int i = 0; i < vfeat.XControls.Count; i++)
                         {
@@ -2753,11 +2753,11 @@ namespace MidaVex.GdtAnalysisSupport
 
                             if (!compare1 || !compare2)
                             {
-                                isoverCon = false;
+                                accepted = false;
                             }
                         }
 
-                        if (isoverCon)
+                        if (accepted)
                         {
                             vfeat.XControls.Add(tol);
                             vfeat.XControlled = true;
@@ -2786,7 +2786,7 @@ namespace MidaVex.GdtAnalysisSupport
                     }
                     else
                     {
-                        bool isoverCon = true;
+                        bool accepted = true;
 
                         for (int i = 0; i < vfeat.YControls.Count; i++)
                         {
@@ -2795,11 +2795,11 @@ namespace MidaVex.GdtAnalysisSupport
 
                             if (!compare1 || !compare2)
                             {
-                                isoverCon = false;
+                                accepted = false;
                             }
                         }
 
-                        if (isoverCon)
+                        if (accepted)
                         {
                             vfeat.YControls.Add(tol);
                             vfeat.YControlled = true;
@@ -2824,7 +2824,7 @@ namespace MidaVex.GdtAnalysisSupport
                     }
                     else
                     {
-                        bool isoverCon = true;
+                        bool accepted = true;
 
                         for (int i = 0; i < vfeat.ZControls.Count; i++)
                         {
@@ -2833,11 +2833,11 @@ namespace MidaVex.GdtAnalysisSupport
 
                             if (!compare1 || !compare2)
                             {
-                                isoverCon = false;
+                                accepted = false;
                             }
                         }
 
-                        if (isoverCon)
+                        if (accepted)
                         {
                             vfeat.ZControls.Add(tol);
                             vfeat.ZControlled = true;
@@ -2852,7 +2852,7 @@ namespace MidaVex.GdtAnalysisSupport
                 // A size constraint is compared only by DuplicateCompare, with no refinement
                 // check. SizeControlled is not read or changed here, so the loop runs even when
                 // the list is empty.
-                bool isoverCon = true;
+                bool accepted = true;
 
                 for (int i = 0; i < vfeat.SizeControls.Count; i++)
                 {
@@ -2860,11 +2860,11 @@ namespace MidaVex.GdtAnalysisSupport
 
                     if (!compare1)
                     {
-                        isoverCon = false;
+                        accepted = false;
                     }
                 }
 
-                if (isoverCon)
+                if (accepted)
                 {
                     vfeat.SizeControls.Add(tol);
 
@@ -2878,7 +2878,7 @@ namespace MidaVex.GdtAnalysisSupport
                 // as distance between.
                 if (this.ControlsSize(vfeat, tol as GdtThickness))
                 {
-                    bool isoverCon = true;
+                    bool accepted = true;
 
                     for (int i = 0; i < vfeat.SizeControls.Count; i++)
                     {
@@ -2887,11 +2887,11 @@ namespace MidaVex.GdtAnalysisSupport
 
                         if (!compare1 || !compare2)
                         {
-                            isoverCon = false;
+                            accepted = false;
                         }
                     }
 
-                    if (isoverCon)
+                    if (accepted)
                     {
                         vfeat.SizeControls.Add(tol);
                         vfeat.SizeControlled = true;
@@ -2902,7 +2902,7 @@ namespace MidaVex.GdtAnalysisSupport
                 // this branch.
                 if (this.ControlsR(vfeat, tol as GdtThickness, new GeoUnitVector(1, 0, 0)))
                 {
-                    bool isoverCon = true;
+                    bool accepted = true;
 
                     for (int i = 0; i < vfeat.RxControls.Count; i++)
                     {
@@ -2911,11 +2911,11 @@ namespace MidaVex.GdtAnalysisSupport
 
                         if (!compare1 || !compare2)
                         {
-                            isoverCon = false;
+                            accepted = false;
                         }
                     }
 
-                    if (isoverCon)
+                    if (accepted)
                     {
                         vfeat.RxControls.Add(tol);
                         vfeat.RxControlled = true;
@@ -2924,7 +2924,7 @@ namespace MidaVex.GdtAnalysisSupport
 
                 if (this.ControlsR(vfeat, tol as GdtThickness, new GeoUnitVector(0, 1, 0)))
                 {
-                    bool isoverCon = true;
+                    bool accepted = true;
 
                     for (int i = 0; i < vfeat.RyControls.Count; i++)
                     {
@@ -2933,11 +2933,11 @@ namespace MidaVex.GdtAnalysisSupport
 
                         if (!compare1 || !compare2)
                         {
-                            isoverCon = false;
+                            accepted = false;
                         }
                     }
 
-                    if (isoverCon)
+                    if (accepted)
                     {
                         vfeat.RyControls.Add(tol);
                         vfeat.RyControlled = true;
@@ -2963,7 +2963,7 @@ namespace MidaVex.GdtAnalysisSupport
                     }
                     else
                     {
-                        bool isoverCon = true;
+                        bool accepted = true;
 
                         for (int i = 0; i < vfeat.XControls.Count; i++)
                         {
@@ -2972,11 +2972,11 @@ namespace MidaVex.GdtAnalysisSupport
 
                             if (!compare1 || !compare2)
                             {
-                                isoverCon = false;
+                                accepted = false;
                             }
                         }
 
-                        if (isoverCon)
+                        if (accepted)
                         {
                             vfeat.XControls.Add(tol);
                             vfeat.XControlled = true;
@@ -3004,7 +3004,7 @@ namespace MidaVex.GdtAnalysisSupport
                     }
                     else
                     {
-                        bool isoverCon = true;
+                        bool accepted = true;
 
                         for (int i = 0; i < vfeat.YControls.Count; i++)
                         {
@@ -3013,11 +3013,11 @@ namespace MidaVex.GdtAnalysisSupport
 
                             if (!compare1 || !compare2)
                             {
-                                isoverCon = false;
+                                accepted = false;
                             }
                         }
 
-                        if (isoverCon)
+                        if (accepted)
                         {
                             vfeat.YControls.Add(tol);
                             vfeat.YControlled = true;
@@ -3044,7 +3044,7 @@ namespace MidaVex.GdtAnalysisSupport
                     }
                     else
                     {
-                        bool isoverCon = true;
+                        bool accepted = true;
 
                         for (int i = 0; i < vfeat.ZControls.Count; i++)
                         {
@@ -3053,11 +3053,11 @@ namespace MidaVex.GdtAnalysisSupport
 
                             if (!compare1 || !compare2)
                             {
-                                isoverCon = false;
+                                accepted = false;
                             }
                         }
 
-                        if (isoverCon)
+                        if (accepted)
                         {
                             vfeat.ZControls.Add(tol);
                             vfeat.ZControlled = true;
