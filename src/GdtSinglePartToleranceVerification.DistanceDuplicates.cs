@@ -20,15 +20,15 @@ namespace MidaVex.GdtAnalysisSupport
         {
             if (tol2 is GdtDistanceBetween)
             {
-                Boolean isLinear = false;
-                Boolean isRotational = false;
-                Boolean isCircular = false;
+                Boolean isDepth = false;
+                Boolean isWidth = false;
+                Boolean isLength = false;
                 GdtDistanceBetween distb2 = tol2 as GdtDistanceBetween;
                 // Each call overwrites the three flags, so after this condition they describe
                 // distb2 (or distb1 if the first call fails), never both. Branches that test a
                 // flag must call ControlsSize on distb1 alone.
-                if (ControlsSize(vfeat, distb1, ref isLinear, ref isRotational, ref isCircular)
-                    && ControlsSize(vfeat, distb2, ref isLinear, ref isRotational, ref isCircular))
+                if (ControlsSize(vfeat, distb1, ref isDepth, ref isWidth, ref isLength)
+                    && ControlsSize(vfeat, distb2, ref isDepth, ref isWidth, ref isLength))
                 {
                     // A fresh CultureInfo from the current UI culture name picks the resource
                     // translation. The formatted message is what gets deduplicated, so the same
@@ -212,12 +212,12 @@ namespace MidaVex.GdtAnalysisSupport
             }
             else if (tol2 is GdtWidth)
             {
-                Boolean isLinear = false;
-                Boolean isRotational = false;
-                Boolean isCircular = false;
+                Boolean isDepth = false;
+                Boolean isWidth = false;
+                Boolean isLength = false;
                 // Here the flags come from distb1 only. A width tolerance conflicts with a
-                // dimension that controls rotational size.
-                if (ControlsSize(vfeat, distb1, ref isLinear, ref isRotational, ref isCircular) && isRotational)
+                // dimension that controls width.
+                if (ControlsSize(vfeat, distb1, ref isDepth, ref isWidth, ref isLength) && isWidth)
                 {
                     CultureInfo info = new CultureInfo(CultureInfo.CurrentUICulture.Name);
                     String culturemsg = rm.GetString(errormsg, info);
@@ -233,11 +233,11 @@ namespace MidaVex.GdtAnalysisSupport
             }
             else if (tol2 is GdtLength)
             {
-                Boolean isLinear = false;
-                Boolean isRotational = false;
-                Boolean isCircular = false;
-                // A length tolerance conflicts with a dimension that controls circular size.
-                if (ControlsSize(vfeat, distb1, ref isLinear, ref isRotational, ref isCircular) && isCircular)
+                Boolean isDepth = false;
+                Boolean isWidth = false;
+                Boolean isLength = false;
+                // A length tolerance conflicts with a dimension that controls length.
+                if (ControlsSize(vfeat, distb1, ref isDepth, ref isWidth, ref isLength) && isLength)
                 {
                     CultureInfo info = new CultureInfo(CultureInfo.CurrentUICulture.Name);
                     String culturemsg = rm.GetString(errormsg, info);
@@ -253,11 +253,11 @@ namespace MidaVex.GdtAnalysisSupport
             }
             else if (tol2 is GdtDepth)
             {
-                Boolean isLinear = false;
-                Boolean isRotational = false;
-                Boolean isCircular = false;
-                // A depth tolerance conflicts with a dimension that controls linear size.
-                if (ControlsSize(vfeat, distb1, ref isLinear, ref isRotational, ref isCircular) && isLinear)
+                Boolean isDepth = false;
+                Boolean isWidth = false;
+                Boolean isLength = false;
+                // A depth tolerance conflicts with a dimension that controls depth.
+                if (ControlsSize(vfeat, distb1, ref isDepth, ref isWidth, ref isLength) && isDepth)
                 {
                     CultureInfo info = new CultureInfo(CultureInfo.CurrentUICulture.Name);
                     String culturemsg = rm.GetString(errormsg, info);

@@ -2176,14 +2176,14 @@ namespace MidaVex.GdtAnalysisSupport
             else if (tol is GdtDistanceBetween)
             {
                 // These start false and are passed by reference to ControlsSize.
-                bool isXSizeConstraint = false;
-                bool isYSizeConstraint = false;
-                bool isZSizeConstraint = false;
+                bool isDepth = false;
+                bool isWidth = false;
+                bool isLength = false;
 
                 // Here size control is gated only by ControlsSize. SizeControlled is not read
                 // first; it is raised only after a successful add.
-                if (this.ControlsSize(vfeat, tol as GdtDistanceBetween, ref isXSizeConstraint,
-                    ref isYSizeConstraint, ref isZSizeConstraint))
+                if (this.ControlsSize(vfeat, tol as GdtDistanceBetween, ref isDepth,
+                    ref isWidth, ref isLength))
                 {
                     bool accepted = true;
 

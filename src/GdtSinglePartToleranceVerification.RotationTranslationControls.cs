@@ -543,10 +543,10 @@ namespace MidaVex.GdtAnalysisSupport
 			{
 				return false;
 			}
-			bool bZeroX = false, bZeroY = false, bZeroZ = false;
+			bool isDepth = false, isWidth = false, isLength = false;
 			// When the tolerance controls this feature's size, it is not treated as a rotational
-			// constraint. The zero flags are filled but not used here.
-			if (ControlsSize(vfeat, tol, ref bZeroX, ref bZeroY, ref bZeroZ))
+			// constraint. The size flags are filled but not used here.
+			if (ControlsSize(vfeat, tol, ref isDepth, ref isWidth, ref isLength))
 			{
 				return false;
 			}
@@ -627,8 +627,8 @@ namespace MidaVex.GdtAnalysisSupport
 			{
 				return false;
 			}
-			bool bZeroX = false, bZeroY = false, bZeroZ = false;
-			if (ControlsSize(vfeat, tol, ref bZeroX, ref bZeroY, ref bZeroZ))
+			bool isDepth = false, isWidth = false, isLength = false;
+			if (ControlsSize(vfeat, tol, ref isDepth, ref isWidth, ref isLength))
 			{
 				return false;
 			}

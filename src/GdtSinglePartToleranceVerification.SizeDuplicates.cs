@@ -366,10 +366,10 @@ namespace MidaVex.GdtAnalysisSupport
             }
             
             if(tol2 is GdtDistanceBetween) {
-                // The axis flags are only outputs of ControlsSize and are not used here. Only the
+                // The size flags are only outputs of ControlsSize and are not used here. Only the
                 // yes/no result matters.
-                bool hasX = false, hasY = false, hasZ = false;
-                if(ControlsSize(vfeat, tol2 as GdtDistanceBetween, ref hasX, ref hasY, ref hasZ)) {
+                bool isDepth = false, isWidth = false, isLength = false;
+                if(ControlsSize(vfeat, tol2 as GdtDistanceBetween, ref isDepth, ref isWidth, ref isLength)) {
                     CultureInfo uiCultureInfo = new CultureInfo( CultureInfo.CurrentUICulture.Name );
 	                string msg = rm.GetString("DUPLICATE_CONTROL_SIZE", uiCultureInfo);
                     string err = string.Format(msg, (len1 as GdtObject).Name, (tol2 as GdtObject).Name);
@@ -402,10 +402,10 @@ namespace MidaVex.GdtAnalysisSupport
                     return false;
                 }
             } else if(tol2 is GdtDistanceBetween) {
-                bool hasX = false, hasY = false, hasZ = false;
+                bool isDepth = false, isWidth = false, isLength = false;
                 // Only the width's restriction is checked. A distance-between has no restricted
                 // portion in this test.
-                if(ControlsSize(vfeat, tol2 as GdtDistanceBetween, ref hasX, ref hasY, ref hasZ) && !HasRetrictedPortion(wid1)) {
+                if(ControlsSize(vfeat, tol2 as GdtDistanceBetween, ref isDepth, ref isWidth, ref isLength) && !HasRetrictedPortion(wid1)) {
                     CultureInfo uiCultureInfo = new CultureInfo( CultureInfo.CurrentUICulture.Name );
 	                string msg = rm.GetString("DUPLICATE_CONTROL_SIZE", uiCultureInfo);
                     string err = string.Format(msg, (wid1 as GdtObject).Name, (tol2 as GdtObject).Name);
