@@ -30,7 +30,7 @@ namespace MidaVex.GdtAnalysisSupport
                     // follows the UI language.
                     CultureInfo uiCultureInfo = new CultureInfo( CultureInfo.CurrentUICulture.Name );
 	                string msg = rm.GetString("DUPLICATE_CONTROL_SIZE", uiCultureInfo);
-                    string err = string.Format(msg, (rad1 as GdtObject).Name, (tol2 as GdtObject).Name);
+                    string err = string.Format(msg, rad1.Name, tol2.Name);
                     // _messages is shared across all features, so identical text is reported once
                     // overall. Only the feature that first produced the message lists it.
                     // OverConstrained is still set on every feature involved.
@@ -56,7 +56,7 @@ namespace MidaVex.GdtAnalysisSupport
                 if(same) {
                     CultureInfo uiCultureInfo = new CultureInfo( CultureInfo.CurrentUICulture.Name );
 	                string msg = rm.GetString("DUPLICATE_CONTROL_SIZE", uiCultureInfo);
-                    string err = string.Format(msg, (rad1 as GdtObject).Name, (tol2 as GdtObject).Name);
+                    string err = string.Format(msg, rad1.Name, tol2.Name);
 
                     if(!_messages.Contains(err)) {
                         _messages.Add(err);
@@ -110,7 +110,7 @@ namespace MidaVex.GdtAnalysisSupport
                     if(minDiaRefFeat != null && minDiaRefFeat.Equals(cb.ReferenceFeature) &&  !HasRetrictedPortion(cb)) {
                         CultureInfo uiCultureInfo = new CultureInfo( CultureInfo.CurrentUICulture.Name );
 	                    string msg = rm.GetString("DUPLICATE_CONTROL_SIZE", uiCultureInfo);
-                        string err = string.Format(msg, (rad1 as GdtObject).Name, (tol2 as GdtObject).Name);
+                        string err = string.Format(msg, rad1.Name, tol2.Name);
 
                         if(!_messages.Contains(err)) {
                             _messages.Add(err);
@@ -122,7 +122,7 @@ namespace MidaVex.GdtAnalysisSupport
                 } else if(!HasRetrictedPortion(cb)) {
                     CultureInfo uiCultureInfo = new CultureInfo( CultureInfo.CurrentUICulture.Name );
 	                string msg = rm.GetString("DUPLICATE_CONTROL_SIZE", uiCultureInfo);
-                    string err = string.Format(msg, (rad1 as GdtObject).Name, (tol2 as GdtObject).Name);
+                    string err = string.Format(msg, rad1.Name, tol2.Name);
 
                     if(!_messages.Contains(err)) {
                         _messages.Add(err);
@@ -136,7 +136,7 @@ namespace MidaVex.GdtAnalysisSupport
                 // is made.
                 CultureInfo uiCultureInfo = new CultureInfo( CultureInfo.CurrentUICulture.Name );
 	            string msg = rm.GetString("DUPLICATE_CONTROL_SIZE", uiCultureInfo);
-                string err = string.Format(msg, (rad1 as GdtObject).Name, (tol2 as GdtObject).Name);
+                string err = string.Format(msg, rad1.Name, tol2.Name);
 
                 if(!_messages.Contains(err)) {
                     _messages.Add(err);
@@ -159,7 +159,7 @@ namespace MidaVex.GdtAnalysisSupport
                    !HasRetrictedPortion(cb1) && !HasRetrictedPortion(cb2)) {
                     CultureInfo uiCultureInfo = new CultureInfo( CultureInfo.CurrentUICulture.Name );
 	                string msg = rm.GetString("DUPLICATE_CONTROL_SIZE", uiCultureInfo);
-                    string err = string.Format(msg, (cb1 as GdtObject).Name, (tol2 as GdtObject).Name);
+                    string err = string.Format(msg, cb1.Name, tol2.Name);
 
                     if(!_messages.Contains(err)) {
                         _messages.Add(err);
@@ -213,7 +213,7 @@ namespace MidaVex.GdtAnalysisSupport
                     if(minDiaRefFeat != null && minDiaRefFeat.Equals(cb1.ReferenceFeature) && !HasRetrictedPortion(cb1) && !retricted) {
                         CultureInfo uiCultureInfo = new CultureInfo( CultureInfo.CurrentUICulture.Name );
 	                    string msg = rm.GetString("DUPLICATE_CONTROL_SIZE", uiCultureInfo);
-                        string err = string.Format(msg, (cb1 as GdtObject).Name, (tol2 as GdtObject).Name);
+                        string err = string.Format(msg, cb1.Name, tol2.Name);
 
                         if(!_messages.Contains(err)) {
                             _messages.Add(err);
@@ -228,7 +228,7 @@ namespace MidaVex.GdtAnalysisSupport
                     // and the counterbore must reference this same feature.
                     CultureInfo uiCultureInfo = new CultureInfo( CultureInfo.CurrentUICulture.Name );
 	                string msg = rm.GetString("DUPLICATE_CONTROL_SIZE", uiCultureInfo);
-                    string err = string.Format(msg, (cb1 as GdtObject).Name, (tol2 as GdtObject).Name);
+                    string err = string.Format(msg, cb1.Name, tol2.Name);
 
                     if(!_messages.Contains(err)) {
                         _messages.Add(err);
@@ -251,7 +251,7 @@ namespace MidaVex.GdtAnalysisSupport
                 if(dia1.ReferenceFeature != null && dia1.ReferenceFeature.Equals(cb2.ReferenceFeature)) {
                     CultureInfo uiCultureInfo = new CultureInfo( CultureInfo.CurrentUICulture.Name );
 	                string msg = rm.GetString("DUPLICATE_CONTROL_SIZE", uiCultureInfo);
-                    string err = string.Format(msg, (dia1 as GdtObject).Name, (tol2 as GdtObject).Name);
+                    string err = string.Format(msg, dia1.Name, tol2.Name);
 
                     if(!_messages.Contains(err)) {
                         _messages.Add(err);
@@ -283,7 +283,7 @@ namespace MidaVex.GdtAnalysisSupport
                    ((dep1.ReferenceFeature != null && dep1.ReferenceFeature.Equals(dep2.ReferenceFeature)))) {
                     CultureInfo uiCultureInfo = new CultureInfo( CultureInfo.CurrentUICulture.Name );
 	                string msg = rm.GetString("DUPLICATE_CONTROL_SIZE", uiCultureInfo);
-                    string err = string.Format(msg, (dep1 as GdtObject).Name, (tol2 as GdtObject).Name);
+                    string err = string.Format(msg, dep1.Name, tol2.Name);
 
                     if(!_messages.Contains(err)) {
                         _messages.Add(err);
@@ -298,7 +298,7 @@ namespace MidaVex.GdtAnalysisSupport
                 if(vfeat.Feature is GdtPlane) {
                     CultureInfo uiCultureInfo = new CultureInfo( CultureInfo.CurrentUICulture.Name );
 	                string msg = rm.GetString("DUPLICATE_CONTROL_LOCATION", uiCultureInfo);
-                    string err = string.Format(msg, (dep1 as GdtObject).Name, (tol2 as GdtObject).Name);
+                    string err = string.Format(msg, dep1.Name, tol2.Name);
 
                     if(!_messages.Contains(err)) {
                         _messages.Add(err);
@@ -323,7 +323,7 @@ namespace MidaVex.GdtAnalysisSupport
                   (chm1.ChamferType == GdtChamferDimension.GdtChamferDimensionType.CX && chm2.ChamferType == GdtChamferDimension.GdtChamferDimensionType.XC) ) {
                     CultureInfo uiCultureInfo = new CultureInfo( CultureInfo.CurrentUICulture.Name );
 	                string msg = rm.GetString("DUPLICATE_CONTROL_SIZE", uiCultureInfo);
-                    string err = string.Format(msg, (chm1 as GdtObject).Name, (tol2 as GdtObject).Name);
+                    string err = string.Format(msg, chm1.Name, tol2.Name);
 
                     if(!_messages.Contains(err)) {
                         _messages.Add(err);
@@ -337,7 +337,7 @@ namespace MidaVex.GdtAnalysisSupport
                 // chamfer size.
                 CultureInfo uiCultureInfo = new CultureInfo( CultureInfo.CurrentUICulture.Name );
 	            string msg = rm.GetString("DUPLICATE_CONTROL_SIZE", uiCultureInfo);
-                string err = string.Format(msg, (chm1 as GdtObject).Name, (tol2 as GdtObject).Name);
+                string err = string.Format(msg, chm1.Name, tol2.Name);
 
                 if(!_messages.Contains(err)) {
                     _messages.Add(err);
@@ -355,7 +355,7 @@ namespace MidaVex.GdtAnalysisSupport
             if(len1.GetType() == tol2.GetType()) {
                 CultureInfo uiCultureInfo = new CultureInfo( CultureInfo.CurrentUICulture.Name );
 	            string msg = rm.GetString("DUPLICATE_CONTROL_SIZE", uiCultureInfo);
-                string err = string.Format(msg, (len1 as GdtObject).Name, (tol2 as GdtObject).Name);
+                string err = string.Format(msg, len1.Name, tol2.Name);
 
                 if(!_messages.Contains(err)) {
                     _messages.Add(err);
@@ -372,7 +372,7 @@ namespace MidaVex.GdtAnalysisSupport
                 if(ControlsSize(vfeat, tol2 as GdtDistanceBetween, ref isDepth, ref isWidth, ref isLength)) {
                     CultureInfo uiCultureInfo = new CultureInfo( CultureInfo.CurrentUICulture.Name );
 	                string msg = rm.GetString("DUPLICATE_CONTROL_SIZE", uiCultureInfo);
-                    string err = string.Format(msg, (len1 as GdtObject).Name, (tol2 as GdtObject).Name);
+                    string err = string.Format(msg, len1.Name, tol2.Name);
 
                     if(!_messages.Contains(err)) {
                         _messages.Add(err);
@@ -392,7 +392,7 @@ namespace MidaVex.GdtAnalysisSupport
                 if(!HasRetrictedPortion(wid1) && !HasRetrictedPortion(tol2 as GdtWidth)) {
                     CultureInfo uiCultureInfo = new CultureInfo( CultureInfo.CurrentUICulture.Name );
 	                string msg = rm.GetString("DUPLICATE_CONTROL_SIZE", uiCultureInfo);
-                    string err = string.Format(msg, (wid1 as GdtObject).Name, (tol2 as GdtObject).Name);
+                    string err = string.Format(msg, wid1.Name, tol2.Name);
 
                     if(!_messages.Contains(err)) {
                         _messages.Add(err);
@@ -408,7 +408,7 @@ namespace MidaVex.GdtAnalysisSupport
                 if(ControlsSize(vfeat, tol2 as GdtDistanceBetween, ref isDepth, ref isWidth, ref isLength) && !HasRetrictedPortion(wid1)) {
                     CultureInfo uiCultureInfo = new CultureInfo( CultureInfo.CurrentUICulture.Name );
 	                string msg = rm.GetString("DUPLICATE_CONTROL_SIZE", uiCultureInfo);
-                    string err = string.Format(msg, (wid1 as GdtObject).Name, (tol2 as GdtObject).Name);
+                    string err = string.Format(msg, wid1.Name, tol2.Name);
 
                     if(!_messages.Contains(err)) {
                         _messages.Add(err);
@@ -428,7 +428,7 @@ namespace MidaVex.GdtAnalysisSupport
             if(con1.GetType() == tol2.GetType()) {
                 CultureInfo uiCultureInfo = new CultureInfo( CultureInfo.CurrentUICulture.Name );
 	            string msg = rm.GetString("DUPLICATE_CONTROL_SIZE", uiCultureInfo);
-                string err = string.Format(msg, (con1 as GdtObject).Name, (tol2 as GdtObject).Name);
+                string err = string.Format(msg, con1.Name, tol2.Name);
 
                 if(!_messages.Contains(err)) {
                     _messages.Add(err);
@@ -439,7 +439,7 @@ namespace MidaVex.GdtAnalysisSupport
             } else if(tol2 is GdtCounterSinkAngle) {
                 CultureInfo uiCultureInfo = new CultureInfo( CultureInfo.CurrentUICulture.Name );
 	            string msg = rm.GetString("DUPLICATE_CONTROL_SIZE", uiCultureInfo);
-                string err = string.Format(msg, (con1 as GdtObject).Name, (tol2 as GdtObject).Name);
+                string err = string.Format(msg, con1.Name, tol2.Name);
 
                 if(!_messages.Contains(err)) {
                     _messages.Add(err);
@@ -450,7 +450,7 @@ namespace MidaVex.GdtAnalysisSupport
             } else if(tol2 is GdtAngleSize) {
                 CultureInfo uiCultureInfo = new CultureInfo( CultureInfo.CurrentUICulture.Name );
 	            string msg = rm.GetString("DUPLICATE_CONTROL_SIZE", uiCultureInfo);
-                string err = string.Format(msg, (con1 as GdtObject).Name, (tol2 as GdtObject).Name);
+                string err = string.Format(msg, con1.Name, tol2.Name);
 
                 if(!_messages.Contains(err)) {
                     _messages.Add(err);
@@ -472,7 +472,7 @@ namespace MidaVex.GdtAnalysisSupport
                 if(con1.ReferenceFeature != null && con1.ReferenceFeature.Equals(con2.ReferenceFeature)) {
                     CultureInfo uiCultureInfo = new CultureInfo( CultureInfo.CurrentUICulture.Name );
 	                string msg = rm.GetString("DUPLICATE_CONTROL_SIZE", uiCultureInfo);
-                    string err = string.Format(msg, (con1 as GdtObject).Name, (tol2 as GdtObject).Name);
+                    string err = string.Format(msg, con1.Name, tol2.Name);
 
                     if(!_messages.Contains(err)) {
                         _messages.Add(err);
@@ -484,7 +484,7 @@ namespace MidaVex.GdtAnalysisSupport
             } else if(tol2 is GdtConeAngle) {
                 CultureInfo uiCultureInfo = new CultureInfo( CultureInfo.CurrentUICulture.Name );
 	            string msg = rm.GetString("DUPLICATE_CONTROL_SIZE", uiCultureInfo);
-                string err = string.Format(msg, (con1 as GdtObject).Name, (tol2 as GdtObject).Name);
+                string err = string.Format(msg, con1.Name, tol2.Name);
 
                 if(!_messages.Contains(err)) {
                     _messages.Add(err);
@@ -495,7 +495,7 @@ namespace MidaVex.GdtAnalysisSupport
             } else if(tol2 is GdtAngleSize) {
                 CultureInfo uiCultureInfo = new CultureInfo( CultureInfo.CurrentUICulture.Name );
 	            string msg = rm.GetString("DUPLICATE_CONTROL_SIZE", uiCultureInfo);
-                string err = string.Format(msg, (con1 as GdtObject).Name, (tol2 as GdtObject).Name);
+                string err = string.Format(msg, con1.Name, tol2.Name);
 
                 if(!_messages.Contains(err)) {
                     _messages.Add(err);
@@ -514,7 +514,7 @@ namespace MidaVex.GdtAnalysisSupport
             if(con1.GetType() == tol2.GetType()) {
                 CultureInfo uiCultureInfo = new CultureInfo( CultureInfo.CurrentUICulture.Name );
 	            string msg = rm.GetString("DUPLICATE_CONTROL_SIZE", uiCultureInfo);
-                string err = string.Format(msg, (con1 as GdtObject).Name, (tol2 as GdtObject).Name);
+                string err = string.Format(msg, con1.Name, tol2.Name);
 
                 if(!_messages.Contains(err)) {
                     _messages.Add(err);
@@ -525,7 +525,7 @@ namespace MidaVex.GdtAnalysisSupport
             } else if(tol2 is GdtCounterSinkAngle) {
                 CultureInfo uiCultureInfo = new CultureInfo( CultureInfo.CurrentUICulture.Name );
 	            string msg = rm.GetString("DUPLICATE_CONTROL_SIZE", uiCultureInfo);
-                string err = string.Format(msg, (con1 as GdtObject).Name, (tol2 as GdtObject).Name);
+                string err = string.Format(msg, con1.Name, tol2.Name);
 
                 if(!_messages.Contains(err)) {
                     _messages.Add(err);
@@ -536,7 +536,7 @@ namespace MidaVex.GdtAnalysisSupport
             } else if(tol2 is GdtConeAngle) {
                 CultureInfo uiCultureInfo = new CultureInfo( CultureInfo.CurrentUICulture.Name );
 	            string msg = rm.GetString("DUPLICATE_CONTROL_SIZE", uiCultureInfo);
-                string err = string.Format(msg, (con1 as GdtObject).Name, (tol2 as GdtObject).Name);
+                string err = string.Format(msg, con1.Name, tol2.Name);
 
                 if(!_messages.Contains(err)) {
                     _messages.Add(err);
@@ -555,7 +555,7 @@ namespace MidaVex.GdtAnalysisSupport
             if(sc1.GetType() == tol2.GetType() && (tol2 as GdtSizeConstraint).ConstraintType == sc1.ConstraintType) {
                 CultureInfo uiCultureInfo = new CultureInfo( CultureInfo.CurrentUICulture.Name );
 	            string msg = rm.GetString("DUPLICATE_CONTROL_SIZE", uiCultureInfo);
-                string err = string.Format(msg, (sc1 as GdtObject).Name, (tol2 as GdtObject).Name);
+                string err = string.Format(msg, sc1.Name, tol2.Name);
 
                 if(!_messages.Contains(err)) {
                     _messages.Add(err);
