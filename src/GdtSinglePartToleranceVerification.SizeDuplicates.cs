@@ -83,21 +83,19 @@ namespace MidaVex.GdtAnalysisSupport
                     GdtAppliedFeatureCollection features = comp.GetSubFeatures();
 
                     // The start value 1e100 is larger than any real radius, so the first cylinder
-                    // always replaces it. The strict < keeps the first cylinder on a tie. The loop
-                    // compares nominal radii even though the names say diameter; the ordering is
-                    // the same either way.
-                    double minDia = 1e100;
-                    GdtSimpleCylinder minDiaRefFeat = null;
+                    // always replaces it. The strict < keeps the first cylinder on a tie.
+                    double rmin = 1e100;
+                    GdtSimpleCylinder cylMin = null;
 
                     for(int i = 0; i < features.Count; i++) {
                         if(features[i].Feature is GdtCylinder) {
                             GdtCylinder cyl = features[i].Feature as GdtCylinder;
                             GeoCylinder nomCyl = cyl.GetNomCylinder();
-                            if(nomCyl.R < minDia) {
-                                minDia = nomCyl.R;
+                            if(nomCyl.R < rmin) {
+                                rmin = nomCyl.R;
                                 // If the smallest cylinder is not a GdtSimpleCylinder, this stays
                                 // null and the test below never reports.
-                                minDiaRefFeat = features[i].Feature as GdtSimpleCylinder;
+                                cylMin = features[i].Feature as GdtSimpleCylinder;
                             }
                         }
                     }
@@ -107,7 +105,7 @@ namespace MidaVex.GdtAnalysisSupport
                     // restricted portion. Example: sub-cylinders with radii 5 and 8 select the
                     // radius-5 one, so a counterbore referencing the radius-8 cylinder is not
                     // reported.
-                    if(minDiaRefFeat != null && minDiaRefFeat.Equals(cb.ReferenceFeature) &&  !HasRetrictedPortion(cb)) {
+                    if(cylMin != null && cylMin.Equals(cb.ReferenceFeature) &&  !HasRetrictedPortion(cb)) {
                         CultureInfo uiCultureInfo = new CultureInfo( CultureInfo.CurrentUICulture.Name );
 	                    string msg = rm.GetString("DUPLICATE_CONTROL_SIZE", uiCultureInfo);
                         string err = string.Format(msg, rad1.Name, tol2.Name);
@@ -194,23 +192,23 @@ namespace MidaVex.GdtAnalysisSupport
                     GdtCompoundHole comp = cbFea as GdtCompoundHole;
                     GdtAppliedFeatureCollection features = comp.GetSubFeatures();
 
-                    double minDia = 1e100;
-                    GdtSimpleCylinder minDiaRefFeat = null;
+                    double rmin = 1e100;
+                    GdtSimpleCylinder cylMin = null;
 
                     for(int i = 0; i < features.Count; i++) {
                         if(features[i].Feature is GdtCylinder) {
                             GdtCylinder cyl = features[i].Feature as GdtCylinder;
                             GeoCylinder nomCyl = cyl.GetNomCylinder();
-                            if(nomCyl.R < minDia) {
-                                minDia = nomCyl.R;
-                                minDiaRefFeat = features[i].Feature as GdtSimpleCylinder;
+                            if(nomCyl.R < rmin) {
+                                rmin = nomCyl.R;
+                                cylMin = features[i].Feature as GdtSimpleCylinder;
                             }
                         }
                     }
 
                     // Both sides must be unrestricted. A restriction on either side means they
                     // size different portions.
-                    if(minDiaRefFeat != null && minDiaRefFeat.Equals(cb1.ReferenceFeature) && !HasRetrictedPortion(cb1) && !retricted) {
+                    if(cylMin != null && cylMin.Equals(cb1.ReferenceFeature) && !HasRetrictedPortion(cb1) && !retricted) {
                         CultureInfo uiCultureInfo = new CultureInfo( CultureInfo.CurrentUICulture.Name );
 	                    string msg = rm.GetString("DUPLICATE_CONTROL_SIZE", uiCultureInfo);
                         string err = string.Format(msg, cb1.Name, tol2.Name);
@@ -244,11 +242,11 @@ namespace MidaVex.GdtAnalysisSupport
         private bool DuplicateCompare(GdtVerifiedFeature vfeat, GdtCounterSinkDiameter dia1, GdtAnnotation tol2)
         {
             if(dia1.GetType() == tol2.GetType()) {
-                GdtCounterSinkDiameter cb2 = tol2 as GdtCounterSinkDiameter;
+                GdtCounterSinkDiameter dia2 = tol2 as GdtCounterSinkDiameter;
 
                 // Two countersink diameters conflict only when both reference the same feature.
                 // Restricted portions are not considered here.
-                if(dia1.ReferenceFeature != null && dia1.ReferenceFeature.Equals(cb2.ReferenceFeature)) {
+                if(dia1.ReferenceFeature != null && dia1.ReferenceFeature.Equals(dia2.ReferenceFeature)) {
                     CultureInfo uiCultureInfo = new CultureInfo( CultureInfo.CurrentUICulture.Name );
 	                string msg = rm.GetString("DUPLICATE_CONTROL_SIZE", uiCultureInfo);
                     string err = string.Format(msg, dia1.Name, tol2.Name);
