@@ -131,16 +131,16 @@ namespace MidaVex.GdtAnalysisSupport
                 GdtPosition pos2 = tol2 as GdtPosition;
                 // A nonzero result means one frame extends the other's datum reference, so the two
                 // controls can refine each other rather than duplicate.
-                int zoneExtra = DatumsRefinement(pos1, pos2);
-                if (zoneExtra != 0)
+                int refinement = DatumsRefinement(pos1, pos2);
+                if (refinement != 0)
                 {
                     // A refining pair passes when the zone shapes match, or when the cylindrical
-                    // zone sits on the side with more datums. For example, with zoneExtra = -1,
+                    // zone sits on the side with more datums. For example, with refinement = -1,
                     // pos2 has the extra datum, so a planar pos1 with a cylindrical pos2 passes.
                     // The mirrored pairing falls through to the checks below.
                     if (pos1.ZoneType == pos2.ZoneType ||
-                        (zoneExtra == -1 && pos1.ZoneType == GdtPosition.GdtPositionZoneType.Planar && pos2.ZoneType == GdtPosition.GdtPositionZoneType.Cylindrical) ||
-                        (zoneExtra == 1 && pos1.ZoneType == GdtPosition.GdtPositionZoneType.Cylindrical && pos2.ZoneType == GdtPosition.GdtPositionZoneType.Planar))
+                        (refinement == -1 && pos1.ZoneType == GdtPosition.GdtPositionZoneType.Planar && pos2.ZoneType == GdtPosition.GdtPositionZoneType.Cylindrical) ||
+                        (refinement == 1 && pos1.ZoneType == GdtPosition.GdtPositionZoneType.Cylindrical && pos2.ZoneType == GdtPosition.GdtPositionZoneType.Planar))
                     {
                         return true;
                     }
@@ -266,7 +266,7 @@ namespace MidaVex.GdtAnalysisSupport
             // Stays 0 when both tiers are equally undefined, or when both are defined but differ.
             // A refinement is only recognised while the frames agree up to the tier where one of
             // them stops.
-            int zoneExtra = 0;
+            int refinement = 0;
             GdtAppliedDatumCollection primarydc1 = pos1.GetPrimaryDatums();
             GdtAppliedDatumCollection primarydc2 = pos2.GetPrimaryDatums();
             if (HasDefinedDatum(primarydc1) && HasDefinedDatum(primarydc2) && DatumCollectionSame(primarydc1, primarydc2))
@@ -277,36 +277,36 @@ namespace MidaVex.GdtAnalysisSupport
                 {
                     GdtAppliedDatumCollection tertiarydc1 = pos1.GetTertiaryDatums();
                     GdtAppliedDatumCollection tertiarydc2 = pos2.GetTertiaryDatums();
-                    // Both tertiaries defined or both empty leaves zoneExtra at 0, even if the
+                    // Both tertiaries defined or both empty leaves refinement at 0, even if the
                     // defined tertiaries differ.
                     if (!HasDefinedDatum(tertiarydc1) && HasDefinedDatum(tertiarydc2))
                     {
-                        zoneExtra = -1;
+                        refinement = -1;
                     }
                     else if (HasDefinedDatum(tertiarydc1) && !HasDefinedDatum(tertiarydc2))
                     {
-                        zoneExtra = 1;
+                        refinement = 1;
                     }
                 }
                 else if (!HasDefinedDatum(secondarydc1) && HasDefinedDatum(secondarydc2))
                 {
-                    zoneExtra = -1;
+                    refinement = -1;
                 }
                 else if (HasDefinedDatum(secondarydc1) && !HasDefinedDatum(secondarydc2))
                 {
-                    zoneExtra = 1;
+                    refinement = 1;
                 }
             }
             else if (!HasDefinedDatum(primarydc1) && HasDefinedDatum(primarydc2))
             {
-                zoneExtra = -1;
+                refinement = -1;
             }
             else if (HasDefinedDatum(primarydc1) && !HasDefinedDatum(primarydc2))
             {
-                zoneExtra = 1;
+                refinement = 1;
             }
 
-            return zoneExtra;
+            return refinement;
         }
 
         /// <summary>
@@ -446,15 +446,15 @@ namespace MidaVex.GdtAnalysisSupport
             return true;
         }
 
-        private bool DuplicateCompare(GdtVerifiedFeature vfeat, GdtConcentricity pos1, GdtAnnotation tol2, string errormsg)
+        private bool DuplicateCompare(GdtVerifiedFeature vfeat, GdtConcentricity conc1, GdtAnnotation tol2, string errormsg)
         {
             // An exact type match is used here, so a subclass of concentricity would not be caught
             // by this branch. It would fall through to the checks below.
-            if (pos1.GetType() == tol2.GetType())
+            if (conc1.GetType() == tol2.GetType())
             {
                 System.Globalization.CultureInfo ci = new System.Globalization.CultureInfo(System.Globalization.CultureInfo.CurrentUICulture.Name);
                 string resstr = rm.GetString(errormsg, ci);
-                string msg = string.Format(resstr, pos1.Name, tol2.Name);
+                string msg = string.Format(resstr, conc1.Name, tol2.Name);
                 if (!_messages.Contains(msg))
                 {
                     _messages.Add(msg);
@@ -467,7 +467,7 @@ namespace MidaVex.GdtAnalysisSupport
             {
                 System.Globalization.CultureInfo ci = new System.Globalization.CultureInfo(System.Globalization.CultureInfo.CurrentUICulture.Name);
                 string resstr = rm.GetString(errormsg, ci);
-                string msg = string.Format(resstr, pos1.Name, tol2.Name);
+                string msg = string.Format(resstr, conc1.Name, tol2.Name);
                 if (!_messages.Contains(msg))
                 {
                     _messages.Add(msg);
@@ -480,7 +480,7 @@ namespace MidaVex.GdtAnalysisSupport
             {
                 System.Globalization.CultureInfo ci = new System.Globalization.CultureInfo(System.Globalization.CultureInfo.CurrentUICulture.Name);
                 string resstr = rm.GetString(errormsg, ci);
-                string msg = string.Format(resstr, pos1.Name, tol2.Name);
+                string msg = string.Format(resstr, conc1.Name, tol2.Name);
                 if (!_messages.Contains(msg))
                 {
                     _messages.Add(msg);
@@ -493,13 +493,13 @@ namespace MidaVex.GdtAnalysisSupport
             return true;
         }
 
-        private bool DuplicateCompare(GdtVerifiedFeature vfeat, GdtSymmetry pos1, GdtAnnotation tol2, string errormsg)
+        private bool DuplicateCompare(GdtVerifiedFeature vfeat, GdtSymmetry sym1, GdtAnnotation tol2, string errormsg)
         {
-            if (pos1.GetType() == tol2.GetType())
+            if (sym1.GetType() == tol2.GetType())
             {
                 System.Globalization.CultureInfo ci = new System.Globalization.CultureInfo(System.Globalization.CultureInfo.CurrentUICulture.Name);
                 string resstr = rm.GetString(errormsg, ci);
-                string msg = string.Format(resstr, pos1.Name, tol2.Name);
+                string msg = string.Format(resstr, sym1.Name, tol2.Name);
                 if (!_messages.Contains(msg))
                 {
                     _messages.Add(msg);
@@ -512,7 +512,7 @@ namespace MidaVex.GdtAnalysisSupport
             {
                 System.Globalization.CultureInfo ci = new System.Globalization.CultureInfo(System.Globalization.CultureInfo.CurrentUICulture.Name);
                 string resstr = rm.GetString(errormsg, ci);
-                string msg = string.Format(resstr, pos1.Name, tol2.Name);
+                string msg = string.Format(resstr, sym1.Name, tol2.Name);
                 if (!_messages.Contains(msg))
                 {
                     _messages.Add(msg);
@@ -525,7 +525,7 @@ namespace MidaVex.GdtAnalysisSupport
             {
                 System.Globalization.CultureInfo ci = new System.Globalization.CultureInfo(System.Globalization.CultureInfo.CurrentUICulture.Name);
                 string resstr = rm.GetString(errormsg, ci);
-                string msg = string.Format(resstr, pos1.Name, tol2.Name);
+                string msg = string.Format(resstr, sym1.Name, tol2.Name);
                 if (!_messages.Contains(msg))
                 {
                     _messages.Add(msg);

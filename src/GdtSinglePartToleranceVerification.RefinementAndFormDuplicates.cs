@@ -226,29 +226,30 @@ namespace MidaVex.GdtAnalysisSupport
                 // The result is read as a three-way value. 0 skips the message at the next test.
                 // -1 makes pos2 the candidate refinement of pos, and 1 makes pos the candidate
                 // refinement of pos2.
-                int dc = DatumsRefinement(pos, pos2);
+                int refinement = DatumsRefinement(pos, pos2);
                 // A mixed zone pair (one cylinder, one pair of planes) qualifies only when the
                 // datum ordering points the right way. Equal zone types qualify for either
                 // ordering.
                 if (pos2.ZoneType == pos.ZoneType ||
-                    ((dc == -1 &&
+                    ((refinement == -1 &&
                        pos2.ZoneType == GdtPosition.GdtPositionZoneType.GDT_CYLINDER &&
                        pos.ZoneType == GdtPosition.GdtPositionZoneType.GDT_TWO_PARALLEL_PLANES) ||
-                     (dc == 1 &&
+                     (refinement == 1 &&
                        pos2.ZoneType == GdtPosition.GdtPositionZoneType.GDT_TWO_PARALLEL_PLANES &&
                        pos.ZoneType == GdtPosition.GdtPositionZoneType.GDT_CYLINDER)))
                 {
-                    // The tolerance test is read in the same direction as dc. With dc == -1, pos
-                    // 0.2 against pos2 0.1 passes. With dc == 1, pos2 must be the looser one.
-                    bool rt = dc == -1 ? pos.Tolerance >= pos2.Tolerance : pos2.Tolerance >= pos.Tolerance;
-                    if (dc != 0 && rt &&
+                    // The tolerance test is read in the same direction as refinement. With
+                    // refinement == -1, pos 0.2 against pos2 0.1 passes. With refinement == 1, pos2
+                    // must be the looser one.
+                    bool rt = refinement == -1 ? pos.Tolerance >= pos2.Tolerance : pos2.Tolerance >= pos.Tolerance;
+                    if (refinement != 0 && rt &&
                         pos2.Modifier == pos.Modifier)
                     {
                         CultureInfo ci = new CultureInfo(CultureInfo.CurrentUICulture.Name);
                         String fmt = rm.GetString("REFINEMENT_TOLERANCE", ci);
-                        // The argument order stays pos2, pos whichever way dc points. The same
-                        // pair checked in reverse order therefore formats a different string and
-                        // is not deduplicated against this one.
+                        // The argument order stays pos2, pos whichever way refinement points. The
+                        // same pair checked in reverse order therefore formats a different string
+                        // and is not deduplicated against this one.
                         String msg = String.Format(fmt, pos2.Name, pos.Name);
                         if (!_messages.Contains(msg))
                         {
