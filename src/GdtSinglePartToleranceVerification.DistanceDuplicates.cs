@@ -50,8 +50,7 @@ namespace MidaVex.GdtAnalysisSupport
                 else
                 {
                     // Reached when at least one of the pair does not control size. The pair then
-                    // conflicts only if their directions lie within about ten degrees of each
-                    // other, judging by the name cos10.
+                    // conflicts only if their directions lie within ten degrees of each other.
                     GeoUnitVector distb1Dir = DistanceBetweenDirectionVector(distb1);
                     GeoUnitVector distb2Dir = DistanceBetweenDirectionVector(distb2);
                     // The absolute value treats opposite directions as the same axis, so a
