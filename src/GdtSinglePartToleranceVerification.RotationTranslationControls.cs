@@ -81,18 +81,18 @@ namespace MidaVex.GdtAnalysisSupport
 						// check below then skips every sub-feature, because none can have an index
 						// of -1 or less.
 						int thisFeatureIndex = _sortedFeatures.IndexOf(vfeat);
-						GdtPattern card = tol.Feature as GdtPattern;
-						GdtAppliedFeatureCollection col = card.GetSubFeatures();
-						foreach (GdtAppliedFeature card2 in col)
+						GdtPattern pattern = tol.Feature as GdtPattern;
+						GdtAppliedFeatureCollection col = pattern.GetSubFeatures();
+						foreach (GdtAppliedFeature sub in col)
 						{
-							int subFeatureIndex = _sortedFeatures.IndexOf(card2.Feature);
+							int subFeatureIndex = _sortedFeatures.IndexOf(sub.Feature);
 							// Only sub-features sorted at or before this one are looked at. A
 							// sibling that is fully fixed in X, Y and Z then makes the pattern
 							// tolerance apply to this feature, whatever the direction.
 							if (subFeatureIndex >= 0 && subFeatureIndex <= thisFeatureIndex)
 							{
-								GdtVerifiedFeature card3 = _sortedFeatures[subFeatureIndex];
-								if (card3.XControlled && card3.YControlled && card3.ZControlled)
+								GdtVerifiedFeature subVfeat = _sortedFeatures[subFeatureIndex];
+								if (subVfeat.XControlled && subVfeat.YControlled && subVfeat.ZControlled)
 								{
 									return true;
 								}
@@ -148,15 +148,15 @@ namespace MidaVex.GdtAnalysisSupport
 						if (tol.Feature is GdtPattern)
 						{
 							int thisFeatureIndex = _sortedFeatures.IndexOf(vfeat);
-							GdtPattern card = tol.Feature as GdtPattern;
-							GdtAppliedFeatureCollection col = card.GetSubFeatures();
-							foreach (GdtAppliedFeature card2 in col)
+							GdtPattern pattern = tol.Feature as GdtPattern;
+							GdtAppliedFeatureCollection col = pattern.GetSubFeatures();
+							foreach (GdtAppliedFeature sub in col)
 							{
-								int subFeatureIndex = _sortedFeatures.IndexOf(card2.Feature);
+								int subFeatureIndex = _sortedFeatures.IndexOf(sub.Feature);
 								if (subFeatureIndex >= 0 && subFeatureIndex <= thisFeatureIndex)
 								{
-									GdtVerifiedFeature card3 = _sortedFeatures[subFeatureIndex];
-									if (card3.XControlled && card3.YControlled && card3.ZControlled)
+									GdtVerifiedFeature subVfeat = _sortedFeatures[subFeatureIndex];
+									if (subVfeat.XControlled && subVfeat.YControlled && subVfeat.ZControlled)
 									{
 										return true;
 									}
@@ -508,15 +508,15 @@ namespace MidaVex.GdtAnalysisSupport
 				if (tol.Feature is GdtPattern)
 				{
 					int thisFeatureIndex = _sortedFeatures.IndexOf(vfeat);
-					GdtPattern card = tol.Feature as GdtPattern;
-					GdtAppliedFeatureCollection col = card.GetSubFeatures();
-					foreach (GdtAppliedFeature card2 in col)
+					GdtPattern pattern = tol.Feature as GdtPattern;
+					GdtAppliedFeatureCollection col = pattern.GetSubFeatures();
+					foreach (GdtAppliedFeature sub in col)
 					{
-						int subFeatureIndex = _sortedFeatures.IndexOf(card2.Feature);
+						int subFeatureIndex = _sortedFeatures.IndexOf(sub.Feature);
 						if (subFeatureIndex >= 0 && subFeatureIndex <= thisFeatureIndex)
 						{
-							GdtVerifiedFeature card3 = _sortedFeatures[subFeatureIndex];
-							if (card3.XControlled && card3.YControlled && card3.ZControlled)
+							GdtVerifiedFeature subVfeat = _sortedFeatures[subFeatureIndex];
+							if (subVfeat.XControlled && subVfeat.YControlled && subVfeat.ZControlled)
 							{
 								return true;
 							}
