@@ -798,15 +798,15 @@ namespace MidaVex.GdtAnalysisSupport {
                 // to.
                 bool isBlind = chFeature.IsBlind &&
                                (chFeature.GetBottomFeature() != null);
-                // When there are no subfeatures, isNotThreaded stays true, so no diameter is
+                // When there are no subfeatures, isThreaded stays true, so no diameter is
                 // required and the frame is left untouched.
-                bool isNotThreaded = true;
+                bool isThreaded = true;
                 int countCylinders = 0;
                 if (subfeatures != null) {
                     // With subfeatures present, a diameter is required unless a threaded cone or a
-                    // threaded cylinder sets isNotThreaded back to true.
-                    isNotThreaded = false;
-                    GdtSimpleCylinder lastCylinder = null;
+                    // threaded cylinder sets isThreaded back to true.
+                    isThreaded = false;
+                    GdtSimpleCylinder smallestCylinder = null;
                     // The starting radius is larger than any real radius, so the first cylinder
                     // always becomes the smallest so far.
                     double radius = 9.99999e+100;
@@ -828,7 +828,7 @@ namespace MidaVex.GdtAnalysisSupport {
                             // used for the frame.
                             if (nomCylinder.R < radius) {
                                 radius = nomCylinder.R;
-                                lastCylinder = cyl;
+                                smallestCylinder = cyl;
                             } else {
                                 // A cylinder not smaller than the current minimum but within 1e-05
                                 // of it is treated as the same bore and not counted. For example,
@@ -841,12 +841,12 @@ namespace MidaVex.GdtAnalysisSupport {
                         } else if (subfeatures[i].Feature is GdtCone &&
                                    (!subfeatures[i].Feature.Equals(
                                         chFeature.GetBottomFeature()))) {
-                            // isNotThreaded takes this cone's IsThreaded value. When it is true,
+                            // isThreaded takes this cone's IsThreaded value. When it is true,
                             // form and size are marked controlled; otherwise the cone is counted
                             // as a countersink. A later cone overwrites the value.
-                            isNotThreaded = ((GdtCone)
+                            isThreaded = ((GdtCone)
                                              (subfeatures[i].Feature)).IsThreaded;
-                            if (isNotThreaded) {
+                            if (isThreaded) {
                                 vfeat.FormControlled = true;
                                 vfeat.SizeControlled = true;
                             } else {
@@ -859,9 +859,9 @@ namespace MidaVex.GdtAnalysisSupport {
                             countCones = countCones + 1;
                         }
                     }
-                    if (lastCylinder != null) {
+                    if (smallestCylinder != null) {
                         GeoCylinder nomCylinder = 
-                            lastCylinder.GetNomCylinder();
+                            smallestCylinder.GetNomCylinder();
                     
                         GeoPoint origin = 
                             new GeoPoint ( nomCylinder.X,
@@ -913,20 +913,20 @@ namespace MidaVex.GdtAnalysisSupport {
 
                         vfeat.ZControlled = true;
                         vfeat.RzControlled = true;
-                        if (lastCylinder is GdtCylinder) {
+                        if (smallestCylinder is GdtCylinder) {
                             GdtCylinder nomCylinderFeature = 
-                                lastCylinder as GdtCylinder;
+                                smallestCylinder as GdtCylinder;
                             // A threaded main bore clears the diameter requirement. Form and size
                             // are marked controlled only when the scan finds no subfeature other
                             // than the main bore and GdtPlanes.
                             if (nomCylinderFeature.IsThreaded) {
-                                isNotThreaded = true;
+                                isThreaded = true;
                                 bool hasfemalefeature = false;
                                 for (int i=0; 
                                      (!hasfemalefeature && i<subfeatures.Count); 
                                      i++) {
                                     if (!(subfeatures[i].Feature is GdtPlane) &&
-                                        !lastCylinder.Equals(subfeatures[i].Feature)) {
+                                        !smallestCylinder.Equals(subfeatures[i].Feature)) {
                                         hasfemalefeature = true;
                                     }
                                 }
@@ -938,7 +938,7 @@ namespace MidaVex.GdtAnalysisSupport {
                         }
                     }
                 }
-                if (!isNotThreaded) {
+                if (!isThreaded) {
                     vfeat.RequiredSizeConstraint.Add(Type.GetType(
                      "MidaVex.GdtAnalysis.GdtDiameter,GDTAnalysis.NET"));
                 }
