@@ -18,10 +18,10 @@ namespace MidaVex.GdtAnalysisSupport
             bool result = tol is GdtWithDatums;
             if (result)
             {
-                GdtObjectCollection controllinMember = tol.GetControllingFeatures();
+                GdtObjectCollection controllingFeatures = tol.GetControllingFeatures();
                 // Reset so an empty controlling collection yields false.
                 result = false;
-                foreach (GdtObject controlling in controllinMember)
+                foreach (GdtObject controlling in controllingFeatures)
                 {
                     if (controlling.Equals(tol.Feature))
                     {
