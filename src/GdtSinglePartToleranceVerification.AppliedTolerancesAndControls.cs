@@ -119,20 +119,20 @@ public partial class GdtSinglePartToleranceVerification {
                         }
                     }
                     else if (applied[j] is GdtAnalysis.GdtCounterSinkAngle) {
-                        GdtAnalysis.GdtCounterSinkAngle cb = applied[j] as GdtAnalysis.GdtCounterSinkAngle;
-                        if (RemoveCompoundAnnotation(cb.ReferenceFeature, cb.Feature, feat, applied2[i] as GdtAnalysis.GdtCompoundHole)) {
+                        GdtAnalysis.GdtCounterSinkAngle csa = applied[j] as GdtAnalysis.GdtCounterSinkAngle;
+                        if (RemoveCompoundAnnotation(csa.ReferenceFeature, csa.Feature, feat, applied2[i] as GdtAnalysis.GdtCompoundHole)) {
                             applied.RemoveAt(j);
                         }
                     }
                     else if (applied[j] is GdtAnalysis.GdtCounterSinkDiameter) {
-                        GdtAnalysis.GdtCounterSinkDiameter cb = applied[j] as GdtAnalysis.GdtCounterSinkDiameter;
-                        if (RemoveCompoundAnnotation(cb.ReferenceFeature, cb.Feature, feat, applied2[i] as GdtAnalysis.GdtCompoundHole)) {
+                        GdtAnalysis.GdtCounterSinkDiameter csd = applied[j] as GdtAnalysis.GdtCounterSinkDiameter;
+                        if (RemoveCompoundAnnotation(csd.ReferenceFeature, csd.Feature, feat, applied2[i] as GdtAnalysis.GdtCompoundHole)) {
                             applied.RemoveAt(j);
                         }
                     }
                     else if (applied[j] is GdtAnalysis.GdtDepth) {
-                        GdtAnalysis.GdtDepth cb = applied[j] as GdtAnalysis.GdtDepth;
-                        if (RemoveCompoundAnnotation(cb.ReferenceFeature, cb.Feature, feat, applied2[i] as GdtAnalysis.GdtCompoundHole)) {
+                        GdtAnalysis.GdtDepth dep = applied[j] as GdtAnalysis.GdtDepth;
+                        if (RemoveCompoundAnnotation(dep.ReferenceFeature, dep.Feature, feat, applied2[i] as GdtAnalysis.GdtCompoundHole)) {
                             applied.RemoveAt(j);
                         }
                     }
