@@ -310,8 +310,7 @@ public partial class GdtSinglePartToleranceVerification {
     /// </summary>
     private bool ControlsSize(GdtVerifiedFeature vfeat, GdtAnalysis.GdtThickness tol) {
         // If verified feature is not the origin feature then the tolerance controls the size.
-        bool retval = !IsOriginFeature(vfeat.Feature, tol.OriginFeature);
-        return retval;
+        return !IsOriginFeature(vfeat.Feature, tol.OriginFeature);
     }
 
     /// <summary>

@@ -482,23 +482,20 @@ namespace MidaVex.GdtAnalysisSupport
         /// </summary>
         private bool HasRetrictedPortion(GdtDiameter dia)
         {
-            bool stat = HasRestrictedPortion(dia.GetIsoLowerCharacteristics()) ||
-                        HasRestrictedPortion(dia.GetIsoUpperCharacteristics());
-            return stat;
+            return HasRestrictedPortion(dia.GetIsoLowerCharacteristics()) ||
+                   HasRestrictedPortion(dia.GetIsoUpperCharacteristics());
         }
 
         private bool HasRetrictedPortion(GdtCounterBore cb)
         {
-            bool stat = HasRestrictedPortion(cb.GetIsoLowerCharacteristics()) ||
-                        HasRestrictedPortion(cb.GetIsoUpperCharacteristics());
-            return stat;
+            return HasRestrictedPortion(cb.GetIsoLowerCharacteristics()) ||
+                   HasRestrictedPortion(cb.GetIsoUpperCharacteristics());
         }
 
         private bool HasRetrictedPortion(GdtWidth wid)
         {
-            bool stat = HasRestrictedPortion(wid.GetIsoLowerCharacteristics()) ||
-                        HasRestrictedPortion(wid.GetIsoUpperCharacteristics());
-            return stat;
+            return HasRestrictedPortion(wid.GetIsoLowerCharacteristics()) ||
+                   HasRestrictedPortion(wid.GetIsoUpperCharacteristics());
         }
 
         /// <summary>
