@@ -44,7 +44,7 @@ namespace MidaVex.GdtAnalysisSupport
                 GdtDiameter dia2 = tol2 as GdtDiameter;
                 // A diameter that applies to a restricted portion only does not duplicate the
                 // thickness. Such a pair returns true.
-                if (!HasRetrictedPortion(dia2))
+                if (!HasRestrictedPortion(dia2))
                 {
                     System.Globalization.CultureInfo ci = new System.Globalization.CultureInfo(System.Globalization.CultureInfo.CurrentUICulture.Name);
                     // Size conflicts with a diameter or radius always use DUPLICATE_CONTROL_SIZE

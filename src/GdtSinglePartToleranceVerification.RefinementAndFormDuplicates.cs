@@ -480,19 +480,19 @@ namespace MidaVex.GdtAnalysisSupport
         /// <summary>
         /// A restricted portion on either the lower or the upper ISO characteristics counts.
         /// </summary>
-        private bool HasRetrictedPortion(GdtDiameter dia)
+        private bool HasRestrictedPortion(GdtDiameter dia)
         {
             return HasRestrictedPortion(dia.GetIsoLowerCharacteristics()) ||
                    HasRestrictedPortion(dia.GetIsoUpperCharacteristics());
         }
 
-        private bool HasRetrictedPortion(GdtCounterBore cb)
+        private bool HasRestrictedPortion(GdtCounterBore cb)
         {
             return HasRestrictedPortion(cb.GetIsoLowerCharacteristics()) ||
                    HasRestrictedPortion(cb.GetIsoUpperCharacteristics());
         }
 
-        private bool HasRetrictedPortion(GdtWidth wid)
+        private bool HasRestrictedPortion(GdtWidth wid)
         {
             return HasRestrictedPortion(wid.GetIsoLowerCharacteristics()) ||
                    HasRestrictedPortion(wid.GetIsoUpperCharacteristics());
@@ -522,7 +522,7 @@ namespace MidaVex.GdtAnalysisSupport
                 {
                     // A restricted portion limits size over only part of the feature, so two such
                     // diameters can both be needed.
-                    flag = !HasRetrictedPortion(dia1) && !HasRetrictedPortion(dia2);
+                    flag = !HasRestrictedPortion(dia1) && !HasRestrictedPortion(dia2);
                 }
                 if (flag)
                 {
@@ -542,7 +542,7 @@ namespace MidaVex.GdtAnalysisSupport
             {
                 GdtRadius r2 = tol2 as GdtRadius;
                 // Only dia1 is checked for restricted portions. The radius side is not examined.
-                bool flag = !HasRetrictedPortion(dia1);
+                bool flag = !HasRestrictedPortion(dia1);
                 if (vfeat.Feature is GdtTorus)
                 {
                     if (dia1.TorusDimensionType != r2.TorusDimensionType)
@@ -604,7 +604,7 @@ namespace MidaVex.GdtAnalysisSupport
                     // The diameter duplicates the counterbore only when the counterbore is
                     // referenced to the narrowest bore of the compound hole.
                     if (cylMin != null && cylMin.Equals(cb.ReferenceFeature)  &&
-                        !HasRetrictedPortion(dia1) && !HasRetrictedPortion(cb))
+                        !HasRestrictedPortion(dia1) && !HasRestrictedPortion(cb))
                     {
                         CultureInfo ci = new CultureInfo(CultureInfo.CurrentUICulture.Name);
                         String fmt = rm.GetString("DUPLICATE_CONTROL_SIZE", ci);
@@ -618,7 +618,7 @@ namespace MidaVex.GdtAnalysisSupport
                         return false;
                     }
                 }
-                else if (!HasRetrictedPortion(dia1) && !HasRetrictedPortion(cb))
+                else if (!HasRestrictedPortion(dia1) && !HasRestrictedPortion(cb))
                 {
                     CultureInfo ci = new CultureInfo(CultureInfo.CurrentUICulture.Name);
                     String fmt = rm.GetString("DUPLICATE_CONTROL_SIZE", ci);

@@ -46,7 +46,7 @@ namespace MidaVex.GdtAnalysisSupport
 
                 // A diameter limited to a restricted portion does not duplicate the radius,
                 // because it does not control the whole feature.
-                bool same = !HasRetrictedPortion(dia);
+                bool same = !HasRestrictedPortion(dia);
 
                 // The torus rule for diameters is the same as for two radii: the dimension types
                 // must match.
@@ -105,7 +105,7 @@ namespace MidaVex.GdtAnalysisSupport
                     // restricted portion. Example: sub-cylinders with radii 5 and 8 select the
                     // radius-5 one, so a counterbore referencing the radius-8 cylinder is not
                     // reported.
-                    if(cylMin != null && cylMin.Equals(cb.ReferenceFeature) &&  !HasRetrictedPortion(cb)) {
+                    if(cylMin != null && cylMin.Equals(cb.ReferenceFeature) &&  !HasRestrictedPortion(cb)) {
                         CultureInfo uiCultureInfo = new CultureInfo( CultureInfo.CurrentUICulture.Name );
 	                    string msg = rm.GetString("DUPLICATE_CONTROL_SIZE", uiCultureInfo);
                         string err = string.Format(msg, rad1.Name, tol2.Name);
@@ -117,7 +117,7 @@ namespace MidaVex.GdtAnalysisSupport
                         vfeat.OverConstrained = true;
                         return false;
                     }
-                } else if(!HasRetrictedPortion(cb)) {
+                } else if(!HasRestrictedPortion(cb)) {
                     CultureInfo uiCultureInfo = new CultureInfo( CultureInfo.CurrentUICulture.Name );
 	                string msg = rm.GetString("DUPLICATE_CONTROL_SIZE", uiCultureInfo);
                     string err = string.Format(msg, rad1.Name, tol2.Name);
@@ -154,7 +154,7 @@ namespace MidaVex.GdtAnalysisSupport
                 // Two counterbores conflict only if they reference the same feature and neither
                 // has a restricted portion. A null reference never matches.
                 if(cb1.ReferenceFeature != null && cb1.ReferenceFeature.Equals(cb2.ReferenceFeature) &&
-                   !HasRetrictedPortion(cb1) && !HasRetrictedPortion(cb2)) {
+                   !HasRestrictedPortion(cb1) && !HasRestrictedPortion(cb2)) {
                     CultureInfo uiCultureInfo = new CultureInfo( CultureInfo.CurrentUICulture.Name );
 	                string msg = rm.GetString("DUPLICATE_CONTROL_SIZE", uiCultureInfo);
                     string err = string.Format(msg, cb1.Name, tol2.Name);
@@ -180,9 +180,9 @@ namespace MidaVex.GdtAnalysisSupport
 
                 // Only a diameter can carry a restricted portion here. A radius is always treated
                 // as unrestricted.
-                bool retricted = false;
+                bool restricted = false;
                 if(tol2 is GdtDiameter) {
-                    retricted = HasRetrictedPortion(tol2 as GdtDiameter);
+                    restricted = HasRestrictedPortion(tol2 as GdtDiameter);
                 }
 
                 // For a compound hole, the radius or diameter clashes only if the counterbore
@@ -208,7 +208,7 @@ namespace MidaVex.GdtAnalysisSupport
 
                     // Both sides must be unrestricted. A restriction on either side means they
                     // size different portions.
-                    if(cylMin != null && cylMin.Equals(cb1.ReferenceFeature) && !HasRetrictedPortion(cb1) && !retricted) {
+                    if(cylMin != null && cylMin.Equals(cb1.ReferenceFeature) && !HasRestrictedPortion(cb1) && !restricted) {
                         CultureInfo uiCultureInfo = new CultureInfo( CultureInfo.CurrentUICulture.Name );
 	                    string msg = rm.GetString("DUPLICATE_CONTROL_SIZE", uiCultureInfo);
                         string err = string.Format(msg, cb1.Name, tol2.Name);
@@ -221,7 +221,7 @@ namespace MidaVex.GdtAnalysisSupport
                         return false;
                     }
                 } else if(tol2.Feature.Equals(vfeat.Feature) && cb1.ReferenceFeature != null && 
-                    cb1.ReferenceFeature.Equals(vfeat.Feature) && !HasRetrictedPortion(cb1) && !retricted) {
+                    cb1.ReferenceFeature.Equals(vfeat.Feature) && !HasRestrictedPortion(cb1) && !restricted) {
                     // Outside a compound hole, the radius or diameter must sit on this feature,
                     // and the counterbore must reference this same feature.
                     CultureInfo uiCultureInfo = new CultureInfo( CultureInfo.CurrentUICulture.Name );
@@ -387,7 +387,7 @@ namespace MidaVex.GdtAnalysisSupport
         {
             if(wid1.GetType() == tol2.GetType()) {
                 // Two widths conflict only if neither is restricted to a portion of the feature.
-                if(!HasRetrictedPortion(wid1) && !HasRetrictedPortion(tol2 as GdtWidth)) {
+                if(!HasRestrictedPortion(wid1) && !HasRestrictedPortion(tol2 as GdtWidth)) {
                     CultureInfo uiCultureInfo = new CultureInfo( CultureInfo.CurrentUICulture.Name );
 	                string msg = rm.GetString("DUPLICATE_CONTROL_SIZE", uiCultureInfo);
                     string err = string.Format(msg, wid1.Name, tol2.Name);
@@ -403,7 +403,7 @@ namespace MidaVex.GdtAnalysisSupport
                 bool isDepth = false, isWidth = false, isLength = false;
                 // Only the width's restriction is checked. A distance-between has no restricted
                 // portion in this test.
-                if(ControlsSize(vfeat, tol2 as GdtDistanceBetween, ref isDepth, ref isWidth, ref isLength) && !HasRetrictedPortion(wid1)) {
+                if(ControlsSize(vfeat, tol2 as GdtDistanceBetween, ref isDepth, ref isWidth, ref isLength) && !HasRestrictedPortion(wid1)) {
                     CultureInfo uiCultureInfo = new CultureInfo( CultureInfo.CurrentUICulture.Name );
 	                string msg = rm.GetString("DUPLICATE_CONTROL_SIZE", uiCultureInfo);
                     string err = string.Format(msg, wid1.Name, tol2.Name);
