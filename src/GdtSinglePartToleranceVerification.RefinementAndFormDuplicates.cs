@@ -226,29 +226,30 @@ namespace MidaVex.GdtAnalysisSupport
                 // The result is read as a three-way value. 0 skips the message at the next test.
                 // -1 makes pos2 the candidate refinement of pos, and 1 makes pos the candidate
                 // refinement of pos2.
-                int dc = DatumsRefinement(pos, pos2);
+                int refinement = DatumsRefinement(pos, pos2);
                 // A mixed zone pair (one cylinder, one pair of planes) qualifies only when the
                 // datum ordering points the right way. Equal zone types qualify for either
                 // ordering.
                 if (pos2.ZoneType == pos.ZoneType ||
-                    ((dc == -1 &&
+                    ((refinement == -1 &&
                        pos2.ZoneType == GdtPosition.GdtPositionZoneType.GDT_CYLINDER &&
                        pos.ZoneType == GdtPosition.GdtPositionZoneType.GDT_TWO_PARALLEL_PLANES) ||
-                     (dc == 1 &&
+                     (refinement == 1 &&
                        pos2.ZoneType == GdtPosition.GdtPositionZoneType.GDT_TWO_PARALLEL_PLANES &&
                        pos.ZoneType == GdtPosition.GdtPositionZoneType.GDT_CYLINDER)))
                 {
-                    // The tolerance test is read in the same direction as dc. With dc == -1, pos
-                    // 0.2 against pos2 0.1 passes. With dc == 1, pos2 must be the looser one.
-                    bool rt = dc == -1 ? pos.Tolerance >= pos2.Tolerance : pos2.Tolerance >= pos.Tolerance;
-                    if (dc != 0 && rt &&
+                    // The tolerance test is read in the same direction as refinement. With
+                    // refinement == -1, pos 0.2 against pos2 0.1 passes. With refinement == 1, pos2
+                    // must be the looser one.
+                    bool rt = refinement == -1 ? pos.Tolerance >= pos2.Tolerance : pos2.Tolerance >= pos.Tolerance;
+                    if (refinement != 0 && rt &&
                         pos2.Modifier == pos.Modifier)
                     {
                         CultureInfo ci = new CultureInfo(CultureInfo.CurrentUICulture.Name);
                         String fmt = rm.GetString("REFINEMENT_TOLERANCE", ci);
-                        // The argument order stays pos2, pos whichever way dc points. The same
-                        // pair checked in reverse order therefore formats a different string and
-                        // is not deduplicated against this one.
+                        // The argument order stays pos2, pos whichever way refinement points. The
+                        // same pair checked in reverse order therefore formats a different string
+                        // and is not deduplicated against this one.
                         String msg = String.Format(fmt, pos2.Name, pos.Name);
                         if (!_messages.Contains(msg))
                         {
@@ -479,25 +480,22 @@ namespace MidaVex.GdtAnalysisSupport
         /// <summary>
         /// A restricted portion on either the lower or the upper ISO characteristics counts.
         /// </summary>
-        private bool HasRetrictedPortion(GdtDiameter dia)
+        private bool HasRestrictedPortion(GdtDiameter dia)
         {
-            bool stat = HasRestrictedPortion(dia.GetIsoLowerCharacteristics()) ||
-                        HasRestrictedPortion(dia.GetIsoUpperCharacteristics());
-            return stat;
+            return HasRestrictedPortion(dia.GetIsoLowerCharacteristics()) ||
+                   HasRestrictedPortion(dia.GetIsoUpperCharacteristics());
         }
 
-        private bool HasRetrictedPortion(GdtCounterBore cb)
+        private bool HasRestrictedPortion(GdtCounterBore cb)
         {
-            bool stat = HasRestrictedPortion(cb.GetIsoLowerCharacteristics()) ||
-                        HasRestrictedPortion(cb.GetIsoUpperCharacteristics());
-            return stat;
+            return HasRestrictedPortion(cb.GetIsoLowerCharacteristics()) ||
+                   HasRestrictedPortion(cb.GetIsoUpperCharacteristics());
         }
 
-        private bool HasRetrictedPortion(GdtWidth wid)
+        private bool HasRestrictedPortion(GdtWidth wid)
         {
-            bool stat = HasRestrictedPortion(wid.GetIsoLowerCharacteristics()) ||
-                        HasRestrictedPortion(wid.GetIsoUpperCharacteristics());
-            return stat;
+            return HasRestrictedPortion(wid.GetIsoLowerCharacteristics()) ||
+                   HasRestrictedPortion(wid.GetIsoUpperCharacteristics());
         }
 
         /// <summary>
@@ -524,7 +522,7 @@ namespace MidaVex.GdtAnalysisSupport
                 {
                     // A restricted portion limits size over only part of the feature, so two such
                     // diameters can both be needed.
-                    flag = !HasRetrictedPortion(dia1) && !HasRetrictedPortion(dia2);
+                    flag = !HasRestrictedPortion(dia1) && !HasRestrictedPortion(dia2);
                 }
                 if (flag)
                 {
@@ -544,7 +542,7 @@ namespace MidaVex.GdtAnalysisSupport
             {
                 GdtRadius r2 = tol2 as GdtRadius;
                 // Only dia1 is checked for restricted portions. The radius side is not examined.
-                bool flag = !HasRetrictedPortion(dia1);
+                bool flag = !HasRestrictedPortion(dia1);
                 if (vfeat.Feature is GdtTorus)
                 {
                     if (dia1.TorusDimensionType != r2.TorusDimensionType)
@@ -606,7 +604,7 @@ namespace MidaVex.GdtAnalysisSupport
                     // The diameter duplicates the counterbore only when the counterbore is
                     // referenced to the narrowest bore of the compound hole.
                     if (cylMin != null && cylMin.Equals(cb.ReferenceFeature)  &&
-                        !HasRetrictedPortion(dia1) && !HasRetrictedPortion(cb))
+                        !HasRestrictedPortion(dia1) && !HasRestrictedPortion(cb))
                     {
                         CultureInfo ci = new CultureInfo(CultureInfo.CurrentUICulture.Name);
                         String fmt = rm.GetString("DUPLICATE_CONTROL_SIZE", ci);
@@ -620,7 +618,7 @@ namespace MidaVex.GdtAnalysisSupport
                         return false;
                     }
                 }
-                else if (!HasRetrictedPortion(dia1) && !HasRetrictedPortion(cb))
+                else if (!HasRestrictedPortion(dia1) && !HasRestrictedPortion(cb))
                 {
                     CultureInfo ci = new CultureInfo(CultureInfo.CurrentUICulture.Name);
                     String fmt = rm.GetString("DUPLICATE_CONTROL_SIZE", ci);

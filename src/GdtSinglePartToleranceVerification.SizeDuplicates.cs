@@ -30,7 +30,7 @@ namespace MidaVex.GdtAnalysisSupport
                     // follows the UI language.
                     CultureInfo uiCultureInfo = new CultureInfo( CultureInfo.CurrentUICulture.Name );
 	                string msg = rm.GetString("DUPLICATE_CONTROL_SIZE", uiCultureInfo);
-                    string err = string.Format(msg, (rad1 as GdtObject).Name, (tol2 as GdtObject).Name);
+                    string err = string.Format(msg, rad1.Name, tol2.Name);
                     // _messages is shared across all features, so identical text is reported once
                     // overall. Only the feature that first produced the message lists it.
                     // OverConstrained is still set on every feature involved.
@@ -46,7 +46,7 @@ namespace MidaVex.GdtAnalysisSupport
 
                 // A diameter limited to a restricted portion does not duplicate the radius,
                 // because it does not control the whole feature.
-                bool same = !HasRetrictedPortion(dia);
+                bool same = !HasRestrictedPortion(dia);
 
                 // The torus rule for diameters is the same as for two radii: the dimension types
                 // must match.
@@ -56,7 +56,7 @@ namespace MidaVex.GdtAnalysisSupport
                 if(same) {
                     CultureInfo uiCultureInfo = new CultureInfo( CultureInfo.CurrentUICulture.Name );
 	                string msg = rm.GetString("DUPLICATE_CONTROL_SIZE", uiCultureInfo);
-                    string err = string.Format(msg, (rad1 as GdtObject).Name, (tol2 as GdtObject).Name);
+                    string err = string.Format(msg, rad1.Name, tol2.Name);
 
                     if(!_messages.Contains(err)) {
                         _messages.Add(err);
@@ -83,21 +83,19 @@ namespace MidaVex.GdtAnalysisSupport
                     GdtAppliedFeatureCollection features = comp.GetSubFeatures();
 
                     // The start value 1e100 is larger than any real radius, so the first cylinder
-                    // always replaces it. The strict < keeps the first cylinder on a tie. The loop
-                    // compares nominal radii even though the names say diameter; the ordering is
-                    // the same either way.
-                    double minDia = 1e100;
-                    GdtSimpleCylinder minDiaRefFeat = null;
+                    // always replaces it. The strict < keeps the first cylinder on a tie.
+                    double rmin = 1e100;
+                    GdtSimpleCylinder cylMin = null;
 
                     for(int i = 0; i < features.Count; i++) {
                         if(features[i].Feature is GdtCylinder) {
                             GdtCylinder cyl = features[i].Feature as GdtCylinder;
                             GeoCylinder nomCyl = cyl.GetNomCylinder();
-                            if(nomCyl.R < minDia) {
-                                minDia = nomCyl.R;
+                            if(nomCyl.R < rmin) {
+                                rmin = nomCyl.R;
                                 // If the smallest cylinder is not a GdtSimpleCylinder, this stays
                                 // null and the test below never reports.
-                                minDiaRefFeat = features[i].Feature as GdtSimpleCylinder;
+                                cylMin = features[i].Feature as GdtSimpleCylinder;
                             }
                         }
                     }
@@ -107,10 +105,10 @@ namespace MidaVex.GdtAnalysisSupport
                     // restricted portion. Example: sub-cylinders with radii 5 and 8 select the
                     // radius-5 one, so a counterbore referencing the radius-8 cylinder is not
                     // reported.
-                    if(minDiaRefFeat != null && minDiaRefFeat.Equals(cb.ReferenceFeature) &&  !HasRetrictedPortion(cb)) {
+                    if(cylMin != null && cylMin.Equals(cb.ReferenceFeature) &&  !HasRestrictedPortion(cb)) {
                         CultureInfo uiCultureInfo = new CultureInfo( CultureInfo.CurrentUICulture.Name );
 	                    string msg = rm.GetString("DUPLICATE_CONTROL_SIZE", uiCultureInfo);
-                        string err = string.Format(msg, (rad1 as GdtObject).Name, (tol2 as GdtObject).Name);
+                        string err = string.Format(msg, rad1.Name, tol2.Name);
 
                         if(!_messages.Contains(err)) {
                             _messages.Add(err);
@@ -119,10 +117,10 @@ namespace MidaVex.GdtAnalysisSupport
                         vfeat.OverConstrained = true;
                         return false;
                     }
-                } else if(!HasRetrictedPortion(cb)) {
+                } else if(!HasRestrictedPortion(cb)) {
                     CultureInfo uiCultureInfo = new CultureInfo( CultureInfo.CurrentUICulture.Name );
 	                string msg = rm.GetString("DUPLICATE_CONTROL_SIZE", uiCultureInfo);
-                    string err = string.Format(msg, (rad1 as GdtObject).Name, (tol2 as GdtObject).Name);
+                    string err = string.Format(msg, rad1.Name, tol2.Name);
 
                     if(!_messages.Contains(err)) {
                         _messages.Add(err);
@@ -136,7 +134,7 @@ namespace MidaVex.GdtAnalysisSupport
                 // is made.
                 CultureInfo uiCultureInfo = new CultureInfo( CultureInfo.CurrentUICulture.Name );
 	            string msg = rm.GetString("DUPLICATE_CONTROL_SIZE", uiCultureInfo);
-                string err = string.Format(msg, (rad1 as GdtObject).Name, (tol2 as GdtObject).Name);
+                string err = string.Format(msg, rad1.Name, tol2.Name);
 
                 if(!_messages.Contains(err)) {
                     _messages.Add(err);
@@ -156,10 +154,10 @@ namespace MidaVex.GdtAnalysisSupport
                 // Two counterbores conflict only if they reference the same feature and neither
                 // has a restricted portion. A null reference never matches.
                 if(cb1.ReferenceFeature != null && cb1.ReferenceFeature.Equals(cb2.ReferenceFeature) &&
-                   !HasRetrictedPortion(cb1) && !HasRetrictedPortion(cb2)) {
+                   !HasRestrictedPortion(cb1) && !HasRestrictedPortion(cb2)) {
                     CultureInfo uiCultureInfo = new CultureInfo( CultureInfo.CurrentUICulture.Name );
 	                string msg = rm.GetString("DUPLICATE_CONTROL_SIZE", uiCultureInfo);
-                    string err = string.Format(msg, (cb1 as GdtObject).Name, (tol2 as GdtObject).Name);
+                    string err = string.Format(msg, cb1.Name, tol2.Name);
 
                     if(!_messages.Contains(err)) {
                         _messages.Add(err);
@@ -182,9 +180,9 @@ namespace MidaVex.GdtAnalysisSupport
 
                 // Only a diameter can carry a restricted portion here. A radius is always treated
                 // as unrestricted.
-                bool retricted = false;
+                bool restricted = false;
                 if(tol2 is GdtDiameter) {
-                    retricted = HasRetrictedPortion(tol2 as GdtDiameter);
+                    restricted = HasRestrictedPortion(tol2 as GdtDiameter);
                 }
 
                 // For a compound hole, the radius or diameter clashes only if the counterbore
@@ -194,26 +192,26 @@ namespace MidaVex.GdtAnalysisSupport
                     GdtCompoundHole comp = cbFea as GdtCompoundHole;
                     GdtAppliedFeatureCollection features = comp.GetSubFeatures();
 
-                    double minDia = 1e100;
-                    GdtSimpleCylinder minDiaRefFeat = null;
+                    double rmin = 1e100;
+                    GdtSimpleCylinder cylMin = null;
 
                     for(int i = 0; i < features.Count; i++) {
                         if(features[i].Feature is GdtCylinder) {
                             GdtCylinder cyl = features[i].Feature as GdtCylinder;
                             GeoCylinder nomCyl = cyl.GetNomCylinder();
-                            if(nomCyl.R < minDia) {
-                                minDia = nomCyl.R;
-                                minDiaRefFeat = features[i].Feature as GdtSimpleCylinder;
+                            if(nomCyl.R < rmin) {
+                                rmin = nomCyl.R;
+                                cylMin = features[i].Feature as GdtSimpleCylinder;
                             }
                         }
                     }
 
                     // Both sides must be unrestricted. A restriction on either side means they
                     // size different portions.
-                    if(minDiaRefFeat != null && minDiaRefFeat.Equals(cb1.ReferenceFeature) && !HasRetrictedPortion(cb1) && !retricted) {
+                    if(cylMin != null && cylMin.Equals(cb1.ReferenceFeature) && !HasRestrictedPortion(cb1) && !restricted) {
                         CultureInfo uiCultureInfo = new CultureInfo( CultureInfo.CurrentUICulture.Name );
 	                    string msg = rm.GetString("DUPLICATE_CONTROL_SIZE", uiCultureInfo);
-                        string err = string.Format(msg, (cb1 as GdtObject).Name, (tol2 as GdtObject).Name);
+                        string err = string.Format(msg, cb1.Name, tol2.Name);
 
                         if(!_messages.Contains(err)) {
                             _messages.Add(err);
@@ -223,12 +221,12 @@ namespace MidaVex.GdtAnalysisSupport
                         return false;
                     }
                 } else if(tol2.Feature.Equals(vfeat.Feature) && cb1.ReferenceFeature != null && 
-                    cb1.ReferenceFeature.Equals(vfeat.Feature) && !HasRetrictedPortion(cb1) && !retricted) {
+                    cb1.ReferenceFeature.Equals(vfeat.Feature) && !HasRestrictedPortion(cb1) && !restricted) {
                     // Outside a compound hole, the radius or diameter must sit on this feature,
                     // and the counterbore must reference this same feature.
                     CultureInfo uiCultureInfo = new CultureInfo( CultureInfo.CurrentUICulture.Name );
 	                string msg = rm.GetString("DUPLICATE_CONTROL_SIZE", uiCultureInfo);
-                    string err = string.Format(msg, (cb1 as GdtObject).Name, (tol2 as GdtObject).Name);
+                    string err = string.Format(msg, cb1.Name, tol2.Name);
 
                     if(!_messages.Contains(err)) {
                         _messages.Add(err);
@@ -244,14 +242,14 @@ namespace MidaVex.GdtAnalysisSupport
         private bool DuplicateCompare(GdtVerifiedFeature vfeat, GdtCounterSinkDiameter dia1, GdtAnnotation tol2)
         {
             if(dia1.GetType() == tol2.GetType()) {
-                GdtCounterSinkDiameter cb2 = tol2 as GdtCounterSinkDiameter;
+                GdtCounterSinkDiameter dia2 = tol2 as GdtCounterSinkDiameter;
 
                 // Two countersink diameters conflict only when both reference the same feature.
                 // Restricted portions are not considered here.
-                if(dia1.ReferenceFeature != null && dia1.ReferenceFeature.Equals(cb2.ReferenceFeature)) {
+                if(dia1.ReferenceFeature != null && dia1.ReferenceFeature.Equals(dia2.ReferenceFeature)) {
                     CultureInfo uiCultureInfo = new CultureInfo( CultureInfo.CurrentUICulture.Name );
 	                string msg = rm.GetString("DUPLICATE_CONTROL_SIZE", uiCultureInfo);
-                    string err = string.Format(msg, (dia1 as GdtObject).Name, (tol2 as GdtObject).Name);
+                    string err = string.Format(msg, dia1.Name, tol2.Name);
 
                     if(!_messages.Contains(err)) {
                         _messages.Add(err);
@@ -283,7 +281,7 @@ namespace MidaVex.GdtAnalysisSupport
                    ((dep1.ReferenceFeature != null && dep1.ReferenceFeature.Equals(dep2.ReferenceFeature)))) {
                     CultureInfo uiCultureInfo = new CultureInfo( CultureInfo.CurrentUICulture.Name );
 	                string msg = rm.GetString("DUPLICATE_CONTROL_SIZE", uiCultureInfo);
-                    string err = string.Format(msg, (dep1 as GdtObject).Name, (tol2 as GdtObject).Name);
+                    string err = string.Format(msg, dep1.Name, tol2.Name);
 
                     if(!_messages.Contains(err)) {
                         _messages.Add(err);
@@ -298,7 +296,7 @@ namespace MidaVex.GdtAnalysisSupport
                 if(vfeat.Feature is GdtPlane) {
                     CultureInfo uiCultureInfo = new CultureInfo( CultureInfo.CurrentUICulture.Name );
 	                string msg = rm.GetString("DUPLICATE_CONTROL_LOCATION", uiCultureInfo);
-                    string err = string.Format(msg, (dep1 as GdtObject).Name, (tol2 as GdtObject).Name);
+                    string err = string.Format(msg, dep1.Name, tol2.Name);
 
                     if(!_messages.Contains(err)) {
                         _messages.Add(err);
@@ -323,7 +321,7 @@ namespace MidaVex.GdtAnalysisSupport
                   (chm1.ChamferType == GdtChamferDimension.GdtChamferDimensionType.CX && chm2.ChamferType == GdtChamferDimension.GdtChamferDimensionType.XC) ) {
                     CultureInfo uiCultureInfo = new CultureInfo( CultureInfo.CurrentUICulture.Name );
 	                string msg = rm.GetString("DUPLICATE_CONTROL_SIZE", uiCultureInfo);
-                    string err = string.Format(msg, (chm1 as GdtObject).Name, (tol2 as GdtObject).Name);
+                    string err = string.Format(msg, chm1.Name, tol2.Name);
 
                     if(!_messages.Contains(err)) {
                         _messages.Add(err);
@@ -337,7 +335,7 @@ namespace MidaVex.GdtAnalysisSupport
                 // chamfer size.
                 CultureInfo uiCultureInfo = new CultureInfo( CultureInfo.CurrentUICulture.Name );
 	            string msg = rm.GetString("DUPLICATE_CONTROL_SIZE", uiCultureInfo);
-                string err = string.Format(msg, (chm1 as GdtObject).Name, (tol2 as GdtObject).Name);
+                string err = string.Format(msg, chm1.Name, tol2.Name);
 
                 if(!_messages.Contains(err)) {
                     _messages.Add(err);
@@ -355,7 +353,7 @@ namespace MidaVex.GdtAnalysisSupport
             if(len1.GetType() == tol2.GetType()) {
                 CultureInfo uiCultureInfo = new CultureInfo( CultureInfo.CurrentUICulture.Name );
 	            string msg = rm.GetString("DUPLICATE_CONTROL_SIZE", uiCultureInfo);
-                string err = string.Format(msg, (len1 as GdtObject).Name, (tol2 as GdtObject).Name);
+                string err = string.Format(msg, len1.Name, tol2.Name);
 
                 if(!_messages.Contains(err)) {
                     _messages.Add(err);
@@ -366,13 +364,13 @@ namespace MidaVex.GdtAnalysisSupport
             }
             
             if(tol2 is GdtDistanceBetween) {
-                // The axis flags are only outputs of ControlsSize and are not used here. Only the
+                // The size flags are only outputs of ControlsSize and are not used here. Only the
                 // yes/no result matters.
-                bool hasX = false, hasY = false, hasZ = false;
-                if(ControlsSize(vfeat, tol2 as GdtDistanceBetween, ref hasX, ref hasY, ref hasZ)) {
+                bool isDepth = false, isWidth = false, isLength = false;
+                if(ControlsSize(vfeat, tol2 as GdtDistanceBetween, ref isDepth, ref isWidth, ref isLength)) {
                     CultureInfo uiCultureInfo = new CultureInfo( CultureInfo.CurrentUICulture.Name );
 	                string msg = rm.GetString("DUPLICATE_CONTROL_SIZE", uiCultureInfo);
-                    string err = string.Format(msg, (len1 as GdtObject).Name, (tol2 as GdtObject).Name);
+                    string err = string.Format(msg, len1.Name, tol2.Name);
 
                     if(!_messages.Contains(err)) {
                         _messages.Add(err);
@@ -389,10 +387,10 @@ namespace MidaVex.GdtAnalysisSupport
         {
             if(wid1.GetType() == tol2.GetType()) {
                 // Two widths conflict only if neither is restricted to a portion of the feature.
-                if(!HasRetrictedPortion(wid1) && !HasRetrictedPortion(tol2 as GdtWidth)) {
+                if(!HasRestrictedPortion(wid1) && !HasRestrictedPortion(tol2 as GdtWidth)) {
                     CultureInfo uiCultureInfo = new CultureInfo( CultureInfo.CurrentUICulture.Name );
 	                string msg = rm.GetString("DUPLICATE_CONTROL_SIZE", uiCultureInfo);
-                    string err = string.Format(msg, (wid1 as GdtObject).Name, (tol2 as GdtObject).Name);
+                    string err = string.Format(msg, wid1.Name, tol2.Name);
 
                     if(!_messages.Contains(err)) {
                         _messages.Add(err);
@@ -402,13 +400,13 @@ namespace MidaVex.GdtAnalysisSupport
                     return false;
                 }
             } else if(tol2 is GdtDistanceBetween) {
-                bool hasX = false, hasY = false, hasZ = false;
+                bool isDepth = false, isWidth = false, isLength = false;
                 // Only the width's restriction is checked. A distance-between has no restricted
                 // portion in this test.
-                if(ControlsSize(vfeat, tol2 as GdtDistanceBetween, ref hasX, ref hasY, ref hasZ) && !HasRetrictedPortion(wid1)) {
+                if(ControlsSize(vfeat, tol2 as GdtDistanceBetween, ref isDepth, ref isWidth, ref isLength) && !HasRestrictedPortion(wid1)) {
                     CultureInfo uiCultureInfo = new CultureInfo( CultureInfo.CurrentUICulture.Name );
 	                string msg = rm.GetString("DUPLICATE_CONTROL_SIZE", uiCultureInfo);
-                    string err = string.Format(msg, (wid1 as GdtObject).Name, (tol2 as GdtObject).Name);
+                    string err = string.Format(msg, wid1.Name, tol2.Name);
 
                     if(!_messages.Contains(err)) {
                         _messages.Add(err);
@@ -428,7 +426,7 @@ namespace MidaVex.GdtAnalysisSupport
             if(con1.GetType() == tol2.GetType()) {
                 CultureInfo uiCultureInfo = new CultureInfo( CultureInfo.CurrentUICulture.Name );
 	            string msg = rm.GetString("DUPLICATE_CONTROL_SIZE", uiCultureInfo);
-                string err = string.Format(msg, (con1 as GdtObject).Name, (tol2 as GdtObject).Name);
+                string err = string.Format(msg, con1.Name, tol2.Name);
 
                 if(!_messages.Contains(err)) {
                     _messages.Add(err);
@@ -439,7 +437,7 @@ namespace MidaVex.GdtAnalysisSupport
             } else if(tol2 is GdtCounterSinkAngle) {
                 CultureInfo uiCultureInfo = new CultureInfo( CultureInfo.CurrentUICulture.Name );
 	            string msg = rm.GetString("DUPLICATE_CONTROL_SIZE", uiCultureInfo);
-                string err = string.Format(msg, (con1 as GdtObject).Name, (tol2 as GdtObject).Name);
+                string err = string.Format(msg, con1.Name, tol2.Name);
 
                 if(!_messages.Contains(err)) {
                     _messages.Add(err);
@@ -450,7 +448,7 @@ namespace MidaVex.GdtAnalysisSupport
             } else if(tol2 is GdtAngleSize) {
                 CultureInfo uiCultureInfo = new CultureInfo( CultureInfo.CurrentUICulture.Name );
 	            string msg = rm.GetString("DUPLICATE_CONTROL_SIZE", uiCultureInfo);
-                string err = string.Format(msg, (con1 as GdtObject).Name, (tol2 as GdtObject).Name);
+                string err = string.Format(msg, con1.Name, tol2.Name);
 
                 if(!_messages.Contains(err)) {
                     _messages.Add(err);
@@ -472,7 +470,7 @@ namespace MidaVex.GdtAnalysisSupport
                 if(con1.ReferenceFeature != null && con1.ReferenceFeature.Equals(con2.ReferenceFeature)) {
                     CultureInfo uiCultureInfo = new CultureInfo( CultureInfo.CurrentUICulture.Name );
 	                string msg = rm.GetString("DUPLICATE_CONTROL_SIZE", uiCultureInfo);
-                    string err = string.Format(msg, (con1 as GdtObject).Name, (tol2 as GdtObject).Name);
+                    string err = string.Format(msg, con1.Name, tol2.Name);
 
                     if(!_messages.Contains(err)) {
                         _messages.Add(err);
@@ -484,7 +482,7 @@ namespace MidaVex.GdtAnalysisSupport
             } else if(tol2 is GdtConeAngle) {
                 CultureInfo uiCultureInfo = new CultureInfo( CultureInfo.CurrentUICulture.Name );
 	            string msg = rm.GetString("DUPLICATE_CONTROL_SIZE", uiCultureInfo);
-                string err = string.Format(msg, (con1 as GdtObject).Name, (tol2 as GdtObject).Name);
+                string err = string.Format(msg, con1.Name, tol2.Name);
 
                 if(!_messages.Contains(err)) {
                     _messages.Add(err);
@@ -495,7 +493,7 @@ namespace MidaVex.GdtAnalysisSupport
             } else if(tol2 is GdtAngleSize) {
                 CultureInfo uiCultureInfo = new CultureInfo( CultureInfo.CurrentUICulture.Name );
 	            string msg = rm.GetString("DUPLICATE_CONTROL_SIZE", uiCultureInfo);
-                string err = string.Format(msg, (con1 as GdtObject).Name, (tol2 as GdtObject).Name);
+                string err = string.Format(msg, con1.Name, tol2.Name);
 
                 if(!_messages.Contains(err)) {
                     _messages.Add(err);
@@ -514,7 +512,7 @@ namespace MidaVex.GdtAnalysisSupport
             if(con1.GetType() == tol2.GetType()) {
                 CultureInfo uiCultureInfo = new CultureInfo( CultureInfo.CurrentUICulture.Name );
 	            string msg = rm.GetString("DUPLICATE_CONTROL_SIZE", uiCultureInfo);
-                string err = string.Format(msg, (con1 as GdtObject).Name, (tol2 as GdtObject).Name);
+                string err = string.Format(msg, con1.Name, tol2.Name);
 
                 if(!_messages.Contains(err)) {
                     _messages.Add(err);
@@ -525,7 +523,7 @@ namespace MidaVex.GdtAnalysisSupport
             } else if(tol2 is GdtCounterSinkAngle) {
                 CultureInfo uiCultureInfo = new CultureInfo( CultureInfo.CurrentUICulture.Name );
 	            string msg = rm.GetString("DUPLICATE_CONTROL_SIZE", uiCultureInfo);
-                string err = string.Format(msg, (con1 as GdtObject).Name, (tol2 as GdtObject).Name);
+                string err = string.Format(msg, con1.Name, tol2.Name);
 
                 if(!_messages.Contains(err)) {
                     _messages.Add(err);
@@ -536,7 +534,7 @@ namespace MidaVex.GdtAnalysisSupport
             } else if(tol2 is GdtConeAngle) {
                 CultureInfo uiCultureInfo = new CultureInfo( CultureInfo.CurrentUICulture.Name );
 	            string msg = rm.GetString("DUPLICATE_CONTROL_SIZE", uiCultureInfo);
-                string err = string.Format(msg, (con1 as GdtObject).Name, (tol2 as GdtObject).Name);
+                string err = string.Format(msg, con1.Name, tol2.Name);
 
                 if(!_messages.Contains(err)) {
                     _messages.Add(err);
@@ -555,7 +553,7 @@ namespace MidaVex.GdtAnalysisSupport
             if(sc1.GetType() == tol2.GetType() && (tol2 as GdtSizeConstraint).ConstraintType == sc1.ConstraintType) {
                 CultureInfo uiCultureInfo = new CultureInfo( CultureInfo.CurrentUICulture.Name );
 	            string msg = rm.GetString("DUPLICATE_CONTROL_SIZE", uiCultureInfo);
-                string err = string.Format(msg, (sc1 as GdtObject).Name, (tol2 as GdtObject).Name);
+                string err = string.Format(msg, sc1.Name, tol2.Name);
 
                 if(!_messages.Contains(err)) {
                     _messages.Add(err);
