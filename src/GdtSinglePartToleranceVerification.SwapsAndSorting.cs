@@ -602,7 +602,7 @@ namespace MidaVex.GdtAnalysisSupport
         /// not deduplicated: three datums with the same letter give three pairs and so three
         /// identical messages.
         /// </summary>
-        private void SameDatumIndentifier()
+        private void SameDatumIdentifier()
         {
             for (int i = 0; i < _part.Annotations.Count; i++)
             {

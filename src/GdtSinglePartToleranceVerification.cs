@@ -195,7 +195,7 @@ namespace MidaVex.GdtAnalysisSupport
                 this.VerifyTolerances();
                 // Indentifies by name the same datums 
                 // in the part.
-                this.SameDatumIndentifier();
+                this.SameDatumIdentifier();
                 // Sorts the datums by association.
                 this.SortFeatures();
                 // Multiple use of a datum in a feature.
@@ -396,7 +396,7 @@ namespace MidaVex.GdtAnalysisSupport
             GdtAnnotationCollection swaps = new GdtAnnotationCollection();
             GdtAnnotationCollection angles = new GdtAnnotationCollection();
             GdtAnnotationCollection tangencies = new GdtAnnotationCollection();
-            GdtAnnotationCollection thickenss = new GdtAnnotationCollection();
+            GdtAnnotationCollection thicknesses = new GdtAnnotationCollection();
 
             // Determines and takes all the between tolerances.
             for (int i = 0; _part != null && i < _part.Annotations.Count; i++)
@@ -443,7 +443,7 @@ namespace MidaVex.GdtAnalysisSupport
                     ((GdtThickness)_part.Annotations[i]).Feature != null &&
                     ((GdtThickness)_part.Annotations[i]).OriginFeature != null)
                 {
-                    thickenss.Add(_part.Annotations[i]);
+                    thicknesses.Add(_part.Annotations[i]);
                 }
             }
 
@@ -471,7 +471,7 @@ namespace MidaVex.GdtAnalysisSupport
                 GdtAngleBetweenCircular aBC = angles[i] as GdtAngleBetweenCircular;
                 // The angles list only holds these two types, so when aB is null, aBC is not.
                 GdtFeature ori = aB != null ? aB.OriginFeature : aBC.OriginFeature;
-                GdtFeature fea = aB != null ? ((GdtAnnotation)aB).Feature : ((GdtAnnotation)aBC).Feature;
+                GdtFeature fea = aB != null ? aB.Feature : aBC.Feature;
                 // Check that is initiated.
                 if (ori != null && fea != null)
                 {
@@ -572,7 +572,7 @@ namespace MidaVex.GdtAnalysisSupport
                         // that need to be swapped back for correct operation.
                         if (angleBcount2 == 0 && distBcount2 > 0)
                         {
-                            swaps.Add(angles[i] as GdtAnnotation);
+                            swaps.Add(angles[i]);
                         }
                         // This second try is the evadence of feximple tangency that
                         // needs to be swapped back always! If could be two subscases:
@@ -581,7 +581,7 @@ namespace MidaVex.GdtAnalysisSupport
                         // one side and the tangency is on the opossite.
                         else if (angleBcount2 > 0 && distBcount2 > 0 && distBFea > 1)
                         {
-                            swaps.Add(angles[i] as GdtAnnotation);
+                            swaps.Add(angles[i]);
                         }
                     }
                 }
@@ -599,14 +599,14 @@ namespace MidaVex.GdtAnalysisSupport
                     // Tolerances applied to origin.
                     GdtObjectCollection appliedOri = tg.OriginFeature.GetAppliedAnnotations();
                     // If tolerance is applied, swap will not be allowed.
-                    bool allowSwap = false;
+                    bool originHasTols = false;
                     // The scan stops at the first annotation of a listed type. The flag is true
                     // exactly when the origin carries such a tolerance or a datum.
-                    for (int j = 0; !allowSwap && j < appliedOri.Count; j++)
+                    for (int j = 0; !originHasTols && j < appliedOri.Count; j++)
                     {
                         // If true a tolerance is applied to the origin
                         // and swap will not be allowed.
-                        allowSwap = appliedOri[j] is GdtPosition ||
+                        originHasTols = appliedOri[j] is GdtPosition ||
                             appliedOri[j] is GdtProfile ||
                             appliedOri[j] is GdtTotalRunout ||
                             appliedOri[j] is GdtCircularRunout ||
@@ -623,7 +623,7 @@ namespace MidaVex.GdtAnalysisSupport
                     // necessary but hey! this is for be sure that if we
                     // are avoding usage of basic dimension what we do
                     // for being sure also!)
-                    if (!allowSwap)
+                    if (!originHasTols)
                     {
                         // Tolerances applied to non origin.
                         GdtObjectCollection appliedFea = tg.Feature.GetAppliedAnnotations();
@@ -655,24 +655,24 @@ namespace MidaVex.GdtAnalysisSupport
 
             // Doing nothing what would happend with tangencies is the same!
             // Thickness search.
-            for (int i = 0; i < thickenss.Count; i++)
+            for (int i = 0; i < thicknesses.Count; i++)
             {
                 // Type conversion.
-                GdtThickness th = thickenss[i] as GdtThickness;
+                GdtThickness th = thicknesses[i] as GdtThickness;
                 // Checks initialization.
                 if (th.OriginFeature != null && th.Feature != null)
                 {
                     // Tolerances applied to origin.
                     GdtObjectCollection appliedOri = th.OriginFeature.GetAppliedAnnotations();
                     // If tolerance is applied, swap will not be allowed.
-                    bool allowSwap = false;
+                    bool originHasTols = false;
                     // Thickness uses the same rule as tangency: the scan stops at the first listed
                     // type found on the origin.
-                    for (int j = 0; !allowSwap && j < appliedOri.Count; j++)
+                    for (int j = 0; !originHasTols && j < appliedOri.Count; j++)
                     {
                         // If true a tolerance is applied to the origin
                         // and swap will not be allowed.
-                        allowSwap = appliedOri[j] is GdtPosition ||
+                        originHasTols = appliedOri[j] is GdtPosition ||
                             appliedOri[j] is GdtProfile ||
                             appliedOri[j] is GdtTotalRunout ||
                             appliedOri[j] is GdtCircularRunout ||
@@ -689,7 +689,7 @@ namespace MidaVex.GdtAnalysisSupport
                     // necessary but hey! this is for be sure that if we
                     // are avoding usage of basic dimension what we do
                     // for being sure also!)
-                    if (!allowSwap)
+                    if (!originHasTols)
                     {
                         // Tolerances applied to non origin.
                         GdtObjectCollection appliedFea = th.Feature.GetAppliedAnnotations();
