@@ -33,8 +33,8 @@ namespace MidaVex.GdtAnalysisSupport
                 return;
             }
             GeoUnitVector distbDirectionVector = DistanceBetweenDirectionVector(distb);
-            int distbFescount = 0;
-            int distbOswcount = 0;
+            int featureSideCount = 0;
+            int originSideCount = 0;
             bool isTopDist = false;
 
             bool hasDone = false;
@@ -47,22 +47,22 @@ namespace MidaVex.GdtAnalysisSupport
                 
                 // Things get more confusing when one side is an ExtrudeSub and the other is not
                 //  in this case use either the extrud feature as the OriginFeat or the sketch feature as the OriginFeat
-                bool temporaryFlag = false;
+                bool oneSideExtrudeSub = false;
                 // When exactly one side is an extrude sub, the scan of other distances is skipped.
                 // If only the origin is an extrude sub, the distance is treated as a top distance
                 // and becomes a swap candidate.
                 if (isFeatureExtrudeSub && !isOriginExtrudeSub)
                 {
-                    temporaryFlag = true;
+                    oneSideExtrudeSub = true;
                 }
                 else if (!isFeatureExtrudeSub && isOriginExtrudeSub)
                 {
-                    temporaryFlag = true;
+                    oneSideExtrudeSub = true;
                     isTopDist = true;
                 }
 
-                // This loop runs only when the extrude-sub test above left temporaryFlag false.
-                for (int todoSwapIdx = 0; !temporaryFlag && todoSwapIdx < todos.Count; ++todoSwapIdx)
+                // This loop runs only when the extrude-sub test above left oneSideExtrudeSub false.
+                for (int todoSwapIdx = 0; !oneSideExtrudeSub && todoSwapIdx < todos.Count; ++todoSwapIdx)
                 {
                     GdtDistanceBetween otherDist = todos[todoSwapIdx] as GdtDistanceBetween;
                     if (otherDist.Feature == null || otherDist.OriginFeature == null)
@@ -91,9 +91,9 @@ namespace MidaVex.GdtAnalysisSupport
                         {
                             //try to find the top sketch
                             if (otherDist.Feature.Equals(distb.Feature) || otherDist.OriginFeature.Equals(distb.Feature))
-                                distbFescount++;
+                                featureSideCount++;
                             if (otherDist.Feature.Equals(distb.OriginFeature) || otherDist.OriginFeature.Equals(distb.OriginFeature))
-                                distbOswcount++;
+                                originSideCount++;
 
                             //count the number of done 
                             if (dones.Contains(otherDist))
@@ -130,7 +130,7 @@ namespace MidaVex.GdtAnalysisSupport
                 if (!hasSwap)
                     swaps.Add(distb);
             }
-            else if (distbFescount > distbOswcount)
+            else if (featureSideCount > originSideCount)
             {
                 string datumLetter;
                 // IsDatum also fills datumLetter. Here it serves only as the test that the origin
@@ -148,7 +148,7 @@ namespace MidaVex.GdtAnalysisSupport
                         swaps.Add(distb);
                 }
             }
-            else if (distbFescount == distbOswcount) // if booth origin and feature are equally top dimesions - e.a. center plane dist.
+            else if (featureSideCount == originSideCount) // if booth origin and feature are equally top dimesions - e.a. center plane dist.
             {
                 string datumLetter_org;
                 string datumLetter_feature;
@@ -180,38 +180,38 @@ namespace MidaVex.GdtAnalysisSupport
                     }
                     else if (distb.OriginFeature is GdtIntersectLine && !(distb.Feature is GdtIntersectLine))
                     {
-                        GdtIntersectLine coincidents = distb.OriginFeature as GdtIntersectLine;
-                        GdtAppliedFeature gldf1 = coincidents.GetPlaneFeature1();
-                        GdtAppliedFeature gldf2 = coincidents.GetPlaneFeature2();
+                        GdtIntersectLine intersectLine = distb.OriginFeature as GdtIntersectLine;
+                        GdtAppliedFeature plane1 = intersectLine.GetPlaneFeature1();
+                        GdtAppliedFeature plane2 = intersectLine.GetPlaneFeature2();
 
                         bool isEQ90deg = false;
-                        if (gldf1.Feature != null)
+                        if (plane1.Feature != null)
                         {
-                            GdtObjectCollection fooo = gldf1.Feature.GetAppliedAnnotations();
-                            for (int ff=0; ff < fooo.Count; ff++)
+                            GdtObjectCollection planeAnnos = plane1.Feature.GetAppliedAnnotations();
+                            for (int ff=0; ff < planeAnnos.Count; ff++)
                             {
-                                if (fooo[ff] is GdtAngleBetween || fooo[ff] is GdtAngleBetweenCircular)
+                                if (planeAnnos[ff] is GdtAngleBetween || planeAnnos[ff] is GdtAngleBetweenCircular)
                                 {
                                     isEQ90deg = true;
-                                    GdtObjectCollection sefoo = gldf1.Feature.GetAppliedFeatures();
+                                    GdtObjectCollection planeApplied = plane1.Feature.GetAppliedFeatures();
                                     GdtFeatureCollection plns = new GdtFeatureCollection();
-                                    plns.Add(gldf1.Feature);
-                                    foreach (GdtObject oob in sefoo)
+                                    plns.Add(plane1.Feature);
+                                    foreach (GdtObject applied in planeApplied)
                                     {
-                                        if (oob is GdtIntersectLine)
+                                        if (applied is GdtIntersectLine)
                                         {
-                                            GdtIntersectLine ill = oob as GdtIntersectLine;
-                                            GdtAppliedFeature gldf1_2 = ill.GetPlaneFeature1();
-                                            GdtAppliedFeature gldf2_2 = ill.GetPlaneFeature2();
-                                            if (gldf1_2 != null && gldf1_2.Feature != null)
+                                            GdtIntersectLine line = applied as GdtIntersectLine;
+                                            GdtAppliedFeature linePlane1 = line.GetPlaneFeature1();
+                                            GdtAppliedFeature linePlane2 = line.GetPlaneFeature2();
+                                            if (linePlane1 != null && linePlane1.Feature != null)
                                             {
-                                                if (!plns.Contains(gldf1_2.Feature))
-                                                    plns.Add(gldf1_2.Feature);
+                                                if (!plns.Contains(linePlane1.Feature))
+                                                    plns.Add(linePlane1.Feature);
                                             }
-                                            if (gldf2_2 != null && gldf2_2.Feature != null)
+                                            if (linePlane2 != null && linePlane2.Feature != null)
                                             {
-                                                if (!plns.Contains(gldf2_2.Feature))
-                                                    plns.Add(gldf2_2.Feature);
+                                                if (!plns.Contains(linePlane2.Feature))
+                                                    plns.Add(linePlane2.Feature);
                                             }
                                         }
                                     }
@@ -244,33 +244,33 @@ namespace MidaVex.GdtAnalysisSupport
                         }
                         // The second plane is examined only when the first plane did not already
                         // set isEQ90deg.
-                        if (!isEQ90deg && gldf2.Feature != null)
+                        if (!isEQ90deg && plane2.Feature != null)
                         {
-                            GdtObjectCollection fooo = gldf2.Feature.GetAppliedAnnotations();
-                            for (int ff = 0; ff < fooo.Count; ff++)
+                            GdtObjectCollection planeAnnos = plane2.Feature.GetAppliedAnnotations();
+                            for (int ff = 0; ff < planeAnnos.Count; ff++)
                             {
-                                if (fooo[ff] is GdtAngleBetween || fooo[ff] is GdtAngleBetweenCircular)
+                                if (planeAnnos[ff] is GdtAngleBetween || planeAnnos[ff] is GdtAngleBetweenCircular)
                                 {
                                     isEQ90deg = true;
-                                    GdtObjectCollection sefoo = gldf2.Feature.GetAppliedFeatures();
+                                    GdtObjectCollection planeApplied = plane2.Feature.GetAppliedFeatures();
                                     GdtFeatureCollection plns = new GdtFeatureCollection();
-                                    plns.Add(gldf2.Feature);
-                                    foreach (GdtObject oob in sefoo)
+                                    plns.Add(plane2.Feature);
+                                    foreach (GdtObject applied in planeApplied)
                                     {
-                                        if (oob is GdtIntersectLine)
+                                        if (applied is GdtIntersectLine)
                                         {
-                                            GdtIntersectLine ill = oob as GdtIntersectLine;
-                                            GdtAppliedFeature gldf1_2 = ill.GetPlaneFeature1();
-                                            GdtAppliedFeature gldf2_2 = ill.GetPlaneFeature2();
-                                            if (gldf1_2 != null && gldf1_2.Feature != null)
+                                            GdtIntersectLine line = applied as GdtIntersectLine;
+                                            GdtAppliedFeature linePlane1 = line.GetPlaneFeature1();
+                                            GdtAppliedFeature linePlane2 = line.GetPlaneFeature2();
+                                            if (linePlane1 != null && linePlane1.Feature != null)
                                             {
-                                                if (!plns.Contains(gldf1_2.Feature))
-                                                    plns.Add(gldf1_2.Feature);
+                                                if (!plns.Contains(linePlane1.Feature))
+                                                    plns.Add(linePlane1.Feature);
                                             }
-                                            if (gldf2_2 != null && gldf2_2.Feature != null)
+                                            if (linePlane2 != null && linePlane2.Feature != null)
                                             {
-                                                if (!plns.Contains(gldf2_2.Feature))
-                                                    plns.Add(gldf2_2.Feature);
+                                                if (!plns.Contains(linePlane2.Feature))
+                                                    plns.Add(linePlane2.Feature);
                                             }
                                         }
                                     }
@@ -298,12 +298,12 @@ namespace MidaVex.GdtAnalysisSupport
                     // choose the intersect line as the base
                     else if (!(distb.OriginFeature is GdtIntersectLine) && distb.Feature is GdtIntersectLine)
                     {
-                        GdtIntersectLine coincidents = distb.Feature as GdtIntersectLine;
-                        GdtAppliedFeature gldf1 = coincidents.GetPlaneFeature1();
-                        GdtAppliedFeature gldf2 = coincidents.GetPlaneFeature2();
+                        GdtIntersectLine intersectLine = distb.Feature as GdtIntersectLine;
+                        GdtAppliedFeature plane1 = intersectLine.GetPlaneFeature1();
+                        GdtAppliedFeature plane2 = intersectLine.GetPlaneFeature2();
 
-                        string literz;
-                        if (gldf1.Feature != null && gldf2.Feature != null && IsDatum(gldf1.Feature, out literz) && IsDatum(gldf2.Feature, out literz))
+                        string letter;
+                        if (plane1.Feature != null && plane2.Feature != null && IsDatum(plane1.Feature, out letter) && IsDatum(plane2.Feature, out letter))
                         {
                             swaps.Add(distb);
                         }
@@ -326,8 +326,8 @@ namespace MidaVex.GdtAnalysisSupport
         /// </summary>
         private GdtCompoundWidth IsCompoundWidthSub(GdtFeature feature)
         {
-            GdtObjectCollection ffss = feature.GetAppliedFeatures();
-            foreach (GdtObject oo in ffss)
+            GdtObjectCollection appliedFeats = feature.GetAppliedFeatures();
+            foreach (GdtObject oo in appliedFeats)
             {
                 if (oo is GdtCompoundWidth)
                 {
@@ -346,8 +346,8 @@ namespace MidaVex.GdtAnalysisSupport
         /// </summary>
         private GdtCompoundWedge IsCompoundWedgeSub(GdtFeature feature)
         {
-            GdtObjectCollection ffss = feature.GetAppliedFeatures();
-            foreach (GdtObject oo in ffss)
+            GdtObjectCollection appliedFeats = feature.GetAppliedFeatures();
+            foreach (GdtObject oo in appliedFeats)
             {
                 if (oo is GdtCompoundWedge)
                 {
@@ -370,8 +370,8 @@ namespace MidaVex.GdtAnalysisSupport
         private bool IsExtrudeSub(GdtFeature gdtFeature)
         {
             bool is_extrude_sub = false;
-            GdtObjectCollection ffss = gdtFeature.GetAppliedFeatures();
-            foreach (GdtObject ff in ffss)
+            GdtObjectCollection appliedFeats = gdtFeature.GetAppliedFeatures();
+            foreach (GdtObject ff in appliedFeats)
             {
                 if (ff is GdtExtrude)
                 {
@@ -387,11 +387,11 @@ namespace MidaVex.GdtAnalysisSupport
             // the coincidents timing
             if (!is_extrude_sub && gdtFeature is GdtIntersectLine)
             {
-                GdtIntersectLine coincidents = gdtFeature as GdtIntersectLine;
-                GdtAppliedFeature gldf1 = coincidents.GetPlaneFeature1();
-                GdtAppliedFeature gldf2 = coincidents.GetPlaneFeature2();
-                is_extrude_sub = gldf1.Feature != null &&
-                    gldf2.Feature != null && IsExtrudeSub(gldf1.Feature) && IsExtrudeSub(gldf2.Feature);
+                GdtIntersectLine intersectLine = gdtFeature as GdtIntersectLine;
+                GdtAppliedFeature plane1 = intersectLine.GetPlaneFeature1();
+                GdtAppliedFeature plane2 = intersectLine.GetPlaneFeature2();
+                is_extrude_sub = plane1.Feature != null &&
+                    plane2.Feature != null && IsExtrudeSub(plane1.Feature) && IsExtrudeSub(plane2.Feature);
             }
             return is_extrude_sub;
         }
@@ -403,18 +403,18 @@ namespace MidaVex.GdtAnalysisSupport
         private bool HasOtherLocationControl(GdtDistanceBetween distb, GdtFeature gdtFeature) 
         {
             bool has_loc_tol = false;
-            GdtObjectCollection ffss = gdtFeature.GetAppliedAnnotations();
-            for (int i = 0; !has_loc_tol && i < ffss.Count; i++)
+            GdtObjectCollection annos = gdtFeature.GetAppliedAnnotations();
+            for (int i = 0; !has_loc_tol && i < annos.Count; i++)
             {
-                if (!ffss[i].Equals(distb))
+                if (!annos[i].Equals(distb))
                 {
-                    has_loc_tol = ffss[i] is GdtPosition || 
-                        ffss[i] is GdtProfile ||
-                        ffss[i] is GdtTotalRunout ||
-                        ffss[i] is GdtCircularRunout|| 
-                        ffss[i] is GdtSymmetry||
-                        ffss[i] is GdtConcentricity|| 
-                        ffss[i] is GdtCompositePosition;
+                    has_loc_tol = annos[i] is GdtPosition || 
+                        annos[i] is GdtProfile ||
+                        annos[i] is GdtTotalRunout ||
+                        annos[i] is GdtCircularRunout|| 
+                        annos[i] is GdtSymmetry||
+                        annos[i] is GdtConcentricity|| 
+                        annos[i] is GdtCompositePosition;
                 }
             }
             return has_loc_tol;
@@ -630,13 +630,13 @@ namespace MidaVex.GdtAnalysisSupport
         {
             bool isDatum = false;
             letter = "";
-            GdtObjectCollection ffss = feature.GetAppliedAnnotations();
-            for (int j = 0; !isDatum && j < ffss.Count; j++)
+            GdtObjectCollection annos = feature.GetAppliedAnnotations();
+            for (int j = 0; !isDatum && j < annos.Count; j++)
             {
-                isDatum = ffss[j] is GdtDatum;
+                isDatum = annos[j] is GdtDatum;
                 if (isDatum)
                 {
-                    GdtDatum dat = ffss[j] as GdtDatum;
+                    GdtDatum dat = annos[j] as GdtDatum;
                     letter = dat.DatumIdentifier;
                 }
             }
@@ -651,37 +651,37 @@ namespace MidaVex.GdtAnalysisSupport
         private bool IsDatumOrOrigin(GdtFeature feature)
         {
             bool isDatum = false;
-            GdtObjectCollection ffss = feature.GetAppliedAnnotations();
-            for (int j = 0; !isDatum && j < ffss.Count; j++)
+            GdtObjectCollection annos = feature.GetAppliedAnnotations();
+            for (int j = 0; !isDatum && j < annos.Count; j++)
             {
-                isDatum = ffss[j] is GdtDatum;
+                isDatum = annos[j] is GdtDatum;
                 if (!isDatum)
                 {
                     // also consider the point's and distances as datums if the feature is an origin of the Distance - sort
-                    if (ffss[j] is GdtDistanceBetween)
+                    if (annos[j] is GdtDistanceBetween)
                     {
-                        GdtDistanceBetween distt = ffss[j] as GdtDistanceBetween;
-                        isDatum = feature.Equals(distt.OriginFeature);
+                        GdtDistanceBetween distb = annos[j] as GdtDistanceBetween;
+                        isDatum = feature.Equals(distb.OriginFeature);
                     }
-                    else if (ffss[j] is GdtAngleBetween)
+                    else if (annos[j] is GdtAngleBetween)
                     {
-                        GdtAngleBetween dolpvs = ffss[j] as GdtAngleBetween;
-                        isDatum = feature.Equals(dolpvs.OriginFeature);
+                        GdtAngleBetween angb = annos[j] as GdtAngleBetween;
+                        isDatum = feature.Equals(angb.OriginFeature);
                     }
-                    else if (ffss[j] is GdtAngleBetweenCircular)
+                    else if (annos[j] is GdtAngleBetweenCircular)
                     {
-                        GdtAngleBetweenCircular dolpvs = ffss[j] as GdtAngleBetweenCircular;
-                        isDatum = feature.Equals(dolpvs.OriginFeature);
+                        GdtAngleBetweenCircular angb = annos[j] as GdtAngleBetweenCircular;
+                        isDatum = feature.Equals(angb.OriginFeature);
                     }
-                    else if (ffss[j] is GdtCompositeDistanceBetween)
+                    else if (annos[j] is GdtCompositeDistanceBetween)
                     {
-                        GdtCompositeDistanceBetween dolpvs = ffss[j] as GdtCompositeDistanceBetween;
-                        isDatum = feature.Equals(dolpvs.OriginFeature);
+                        GdtCompositeDistanceBetween cdistb = annos[j] as GdtCompositeDistanceBetween;
+                        isDatum = feature.Equals(cdistb.OriginFeature);
                     }
-                    else if (ffss[j] is GdtTangency)
+                    else if (annos[j] is GdtTangency)
                     {
-                        GdtTangency gdtt = ffss[j] as GdtTangency;
-                        isDatum = feature.Equals(gdtt.OriginFeature);
+                        GdtTangency tangency = annos[j] as GdtTangency;
+                        isDatum = feature.Equals(tangency.OriginFeature);
                     }
                 }
             }
@@ -696,21 +696,21 @@ namespace MidaVex.GdtAnalysisSupport
         /// <returns></returns>
         private static GdtFeature IsCompoundSubFeature(GdtFeature feat)
         {
-            GdtFeature isCSW = null;
-            GdtObjectCollection ffss = feat.GetAppliedFeatures();
-            foreach (GdtObject oo in ffss)
+            GdtFeature compound = null;
+            GdtObjectCollection appliedFeats = feat.GetAppliedFeatures();
+            foreach (GdtObject oo in appliedFeats)
             {
                 if (oo is GdtCompoundClosedSlot3D || oo is GdtCompoundNotch || oo is GdtCompoundWidth || oo is GdtCompoundWedge)
                 {
-                    GdtObjectCollection gdd = ((GdtFeature)oo).GetNotRequiredReferenceFeatures();
-                    if (!gdd.Contains(feat))
+                    GdtObjectCollection notRequired = ((GdtFeature)oo).GetNotRequiredReferenceFeatures();
+                    if (!notRequired.Contains(feat))
                     {
-                        isCSW = oo as GdtFeature;
+                        compound = oo as GdtFeature;
                         break;
                     }
                 }
             }
-            return isCSW;
+            return compound;
         }
 
         /// <summary>
@@ -719,17 +719,17 @@ namespace MidaVex.GdtAnalysisSupport
         /// </summary>
         private bool IsConstructSubFeature(GdtFeature feat)
         {
-            bool isCSW = false;
-            GdtObjectCollection ffss = feat.GetAppliedFeatures();
-            foreach (GdtObject oo in ffss)
+            bool isConstructSub = false;
+            GdtObjectCollection appliedFeats = feat.GetAppliedFeatures();
+            foreach (GdtObject oo in appliedFeats)
             {
                 if (!(oo is IMeasurePoints) && !(oo is GdtPattern) && !(oo is GdtExtrude) && !(oo is GdtIntersectPlane) && !(oo is GdtIntersectLine) && !(oo is GdtIntersectPoint))
                 {
-                    isCSW = true;
+                    isConstructSub = true;
                     break;
                 }
             }
-            return isCSW;
+            return isConstructSub;
         }
 
     } // end class
