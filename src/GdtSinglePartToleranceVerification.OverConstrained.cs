@@ -16,7 +16,7 @@ namespace MidaVex.GdtAnalysisSupport
 		{
 			// Datum-capable features are counted here. This count later decides whether non-datum
 			// features may serve in the frame.
-			int NumberFeatures = 0;
+			int datumCapableCount = 0;
 			for (int i = 0; i < _sortedFeatures.Count; i++)
 			{
 				// Every feature's state is reset before selection, so flags from an earlier run
@@ -29,7 +29,7 @@ namespace MidaVex.GdtAnalysisSupport
 					_sortedFeatures[i].Feature
 				))
 				{
-					NumberFeatures++;		// The number of features that are datum capable
+					datumCapableCount++;		// The number of features that are datum capable
 				}
 			}
 
@@ -65,14 +65,14 @@ namespace MidaVex.GdtAnalysisSupport
 						// most two datum-capable features. Such parts can then get a reference
 						// frame from ordinary features.
 						bool goodToEvaluate = isDatumOrOrigin || (
-							NumberFeatures <= 2);
+							datumCapableCount <= 2);
 						// No candidate is taken as the primary unless it is datum-capable, or
 						// there are no datum-capable features at all. After the primary exists,
 						// any feature passing the earlier filters is considered.
 						if (
 							((primaryDatum != null)
 							|| isDatumOrOrigin)
-							|| (NumberFeatures <= 0)
+							|| (datumCapableCount <= 0)
 							)
 						{
 							// Skip a feature when it's related by angularity to the primary datum and is related by position to features with ordinal number less than i and it is not a datum
@@ -85,11 +85,11 @@ namespace MidaVex.GdtAnalysisSupport
 								if (
 									!IsDatum(
 										primaryDatum, 
-										out string feature
+										out string letter
 									)
 									|| !IsDatum(
 										_sortedFeatures[i].Feature, 
-										out feature
+										out letter
 									)
 									)
 								{
@@ -153,23 +153,23 @@ namespace MidaVex.GdtAnalysisSupport
 														if (y >= 0 && y < i)
 														{
 															GdtPosition gp = new GdtPosition();
-															GdtAppliedDatumCollection dms2 = new GdtAppliedDatumCollection();
-															GdtAppliedDatumCollection dms3 = new GdtAppliedDatumCollection();
+															GdtAppliedDatumCollection primaryDatums = new GdtAppliedDatumCollection();
+															GdtAppliedDatumCollection secondaryDatums = new GdtAppliedDatumCollection();
 															// Is some combination of primaryDatum, _sortedFeatures[y] and _sortedFeatures[i] a valid case?
 															GdtDatum prmDatum = new GdtDatum() { Feature = primaryDatum };
 															GdtDatum secDatum = new GdtDatum() { Feature = _sortedFeatures[y].Feature };
-															dms2.Add(
+															primaryDatums.Add(
 																new GdtAppliedDatum(prmDatum)
 															);
 															gp.SetPrimaryDatums(
-																dms2
+																primaryDatums
 															);
-															dms3.Add(
+															secondaryDatums.Add(
 																new GdtAppliedDatum(
 																	secDatum)
 															);
 															gp.SetSecondaryDatums(
-																dms3
+																secondaryDatums
 															);
 															// The temporary position control exists only to ask
 															// whether the primary datum and feature y form a
@@ -177,11 +177,11 @@ namespace MidaVex.GdtAnalysisSupport
 															// they do. It and both datums are removed from the
 															// part right after, so the check leaves no
 															// annotations behind.
-															GeoTransform primaryOrigin3 = gp.VerifyNominalDatums();
+															GeoTransform trialOrigin = gp.VerifyNominalDatums();
 															_part.RemoveAnnotation(gp);
 															_part.RemoveAnnotation(prmDatum);
 															_part.RemoveAnnotation(secDatum);
-															if (primaryOrigin3 != null)
+															if (trialOrigin != null)
 															{
 																// This rewinds the scan. After the for-loop
 																// increments i, the scan resumes at y + 1, so
@@ -203,12 +203,12 @@ namespace MidaVex.GdtAnalysisSupport
 									// perpendicular. Any other angle keeps the feature rejected.
 									if (!goodToEvaluate)
 									{// Verify that three planar features do not have all the same normal
-										GeoPoint primaryOrigin0 = new GeoPoint();
-										GeoUnitVector primaryOrigin0Normal = new GeoUnitVector();
-										GdtFeature.GdtDistanceBetweenOriginType d1 = primaryDatum.DistanceBetweenOriginData(GdtActualNominal.Nominal, primaryOrigin0, primaryOrigin0Normal);
-										GeoPoint priOrigin2 = new GeoPoint();
-										GeoUnitVector priOrigin2Normal = new GeoUnitVector();
-										GdtFeature.GdtDistanceBetweenOriginType d2 = _sortedFeatures[i].Feature.DistanceBetweenOriginData(GdtActualNominal.Nominal, priOrigin2, priOrigin2Normal);
+										GeoPoint primaryPoint = new GeoPoint();
+										GeoUnitVector primaryNormal = new GeoUnitVector();
+										GdtFeature.GdtDistanceBetweenOriginType d1 = primaryDatum.DistanceBetweenOriginData(GdtActualNominal.Nominal, primaryPoint, primaryNormal);
+										GeoPoint featurePoint = new GeoPoint();
+										GeoUnitVector featureNormal = new GeoUnitVector();
+										GdtFeature.GdtDistanceBetweenOriginType d2 = _sortedFeatures[i].Feature.DistanceBetweenOriginData(GdtActualNominal.Nominal, featurePoint, featureNormal);
 										// For slots, the comparison direction is taken as the
 										// cross product with the slot longitude, and the origin
 										// type is forced to none. If the nominal slot is null, the
@@ -220,8 +220,8 @@ namespace MidaVex.GdtAnalysisSupport
 											GeoClosedSlot csn = fe.GetNomClosedSlot();
 											if (csn != null)
 											{
-												priOrigin2.XYZ(csn.X, csn.Y, csn.Z);
-												priOrigin2Normal = priOrigin2Normal.Cross(
+												featurePoint.XYZ(csn.X, csn.Y, csn.Z);
+												featureNormal = featureNormal.Cross(
 													new GeoUnitVector(csn.LongitudeI, csn.LongitudeJ, csn.LongitudeK)
 												);
 											}
@@ -232,10 +232,10 @@ namespace MidaVex.GdtAnalysisSupport
 										if (d1 == GdtFeature.GdtDistanceBetweenOriginType.normal
 											&& d2 == GdtFeature.GdtDistanceBetweenOriginType.normal)
 										{
-											goodToEvaluate = (Math.Abs(primaryOrigin0Normal.Dot(priOrigin2Normal)) > 0.9999999999);
+											goodToEvaluate = (Math.Abs(primaryNormal.Dot(featureNormal)) > 0.9999999999);
 											if (!goodToEvaluate)
 											{
-												goodToEvaluate = (Math.Abs(primaryOrigin0Normal.Dot(priOrigin2Normal)) < 1.0E-10);
+												goodToEvaluate = (Math.Abs(primaryNormal.Dot(featureNormal)) < 1.0E-10);
 											}
 										}
 										else
@@ -243,7 +243,7 @@ namespace MidaVex.GdtAnalysisSupport
 											if (d1 == GdtFeature.GdtDistanceBetweenOriginType.none
 												&& d2 == GdtFeature.GdtDistanceBetweenOriginType.none)
 											{
-												goodToEvaluate = (Math.Abs(primaryOrigin0Normal.Dot(priOrigin2Normal)) < 1.0E-10);
+												goodToEvaluate = (Math.Abs(primaryNormal.Dot(featureNormal)) < 1.0E-10);
 											}
 											else
 											{
@@ -252,10 +252,10 @@ namespace MidaVex.GdtAnalysisSupport
 													|| d1 == GdtFeature.GdtDistanceBetweenOriginType.normal
 													&& d2 == GdtFeature.GdtDistanceBetweenOriginType.none)
 												{
-													goodToEvaluate = (Math.Abs(primaryOrigin0Normal.Dot(priOrigin2Normal)) > 0.9999999999);
+													goodToEvaluate = (Math.Abs(primaryNormal.Dot(featureNormal)) > 0.9999999999);
 													if (!goodToEvaluate)
 													{
-														goodToEvaluate = (Math.Abs(primaryOrigin0Normal.Dot(priOrigin2Normal)) < 1.0E-10);
+														goodToEvaluate = (Math.Abs(primaryNormal.Dot(featureNormal)) < 1.0E-10);
 													}
 												}
 											}
@@ -271,11 +271,11 @@ namespace MidaVex.GdtAnalysisSupport
 							{
 								if (!IsDatum(
 									secondaryDatum, 
-									out string feature
+									out string letter
 									)
 									|| !IsDatum(
 										_sortedFeatures[i].Feature,
-										out feature
+										out letter
 									)
 									)
 								{
@@ -324,45 +324,45 @@ namespace MidaVex.GdtAnalysisSupport
 														if (y >= 0 && y < i)
 														{
 															GdtPosition gp = new GdtPosition();
-															GdtAppliedDatumCollection dms2 = new GdtAppliedDatumCollection();
-															GdtAppliedDatumCollection dms3 = new GdtAppliedDatumCollection();
-															GdtAppliedDatumCollection dms4 = new GdtAppliedDatumCollection();
+															GdtAppliedDatumCollection primaryDatums = new GdtAppliedDatumCollection();
+															GdtAppliedDatumCollection secondaryDatums = new GdtAppliedDatumCollection();
+															GdtAppliedDatumCollection tertiaryDatums = new GdtAppliedDatumCollection();
 															// Is some combination of primaryDatum, secondaryDatum and _sortedFeatures[y] a valid case?
 															GdtDatum prmDatum = new GdtDatum() { Feature = primaryDatum };
 															GdtDatum sndDatum = new GdtDatum() { Feature = secondaryDatum };
 															GdtDatum terDatum = new GdtDatum() { Feature = _sortedFeatures[y].Feature };
-															dms2.Add(
+															primaryDatums.Add(
 																new GdtAppliedDatum(
 																	prmDatum)
 															);
 															gp.SetPrimaryDatums(
-																dms2
+																primaryDatums
 															);
-															dms3.Add(
+															secondaryDatums.Add(
 																new GdtAppliedDatum(
 																	sndDatum
 																)
 															);
 															gp.SetSecondaryDatums(
-																dms3
+																secondaryDatums
 															);
-															dms4.Add(
+															tertiaryDatums.Add(
 																new GdtAppliedDatum(
 																	terDatum
 																)
 															);
 															gp.SetTertiaryDatums(
-																dms4
+																tertiaryDatums
 															);
 															// This is the same throw-away trial as the secondary
 															// case, with three datums. The trial annotations are
 															// always removed, whether the result is null or not.
-															GeoTransform primaryOrigin3 = gp.VerifyNominalDatums();
+															GeoTransform trialOrigin = gp.VerifyNominalDatums();
 															_part.RemoveAnnotation(gp);
 															_part.RemoveAnnotation(prmDatum);
 															_part.RemoveAnnotation(sndDatum);
 															_part.RemoveAnnotation(terDatum);
-															if (primaryOrigin3 != null)
+															if (trialOrigin != null)
 															{
 																// This rewinds the scan to just after the earlier
 																// feature y, as in the secondary-datum case.
@@ -380,12 +380,12 @@ namespace MidaVex.GdtAnalysisSupport
 									}
 									if (!goodToEvaluate)
 									{// Verify that three planar features do not have all the same normal
-										GeoPoint primOrigin1 = new GeoPoint();
-										GeoUnitVector priOrigin1Normal = new GeoUnitVector();
-										GdtFeature.GdtDistanceBetweenOriginType d1 = primaryDatum.DistanceBetweenOriginData(GdtActualNominal.Nominal, primOrigin1, priOrigin1Normal);
-										GeoPoint primOrigin1b = new GeoPoint();
-										GeoUnitVector priOrigin2Normal = new GeoUnitVector();
-										GdtFeature.GdtDistanceBetweenOriginType d2 = _sortedFeatures[i].Feature.DistanceBetweenOriginData(GdtActualNominal.Nominal, primOrigin1b, priOrigin2Normal);
+										GeoPoint primaryPoint = new GeoPoint();
+										GeoUnitVector primaryNormal = new GeoUnitVector();
+										GdtFeature.GdtDistanceBetweenOriginType d1 = primaryDatum.DistanceBetweenOriginData(GdtActualNominal.Nominal, primaryPoint, primaryNormal);
+										GeoPoint featurePoint = new GeoPoint();
+										GeoUnitVector featureNormal = new GeoUnitVector();
+										GdtFeature.GdtDistanceBetweenOriginType d2 = _sortedFeatures[i].Feature.DistanceBetweenOriginData(GdtActualNominal.Nominal, featurePoint, featureNormal);
 										if (_sortedFeatures[i].Feature is GdtCompoundClosedSlot3D || _sortedFeatures[i].Feature is GdtClosedSlot3D)
 										{
 											d2 = GdtFeature.GdtDistanceBetweenOriginType.none;
@@ -393,8 +393,8 @@ namespace MidaVex.GdtAnalysisSupport
 											GeoClosedSlot csn = fe.GetNomClosedSlot();
 											if (csn != null)
 											{
-												primOrigin1b.XYZ(csn.X, csn.Y, csn.Z);
-												priOrigin2Normal = priOrigin2Normal.Cross(
+												featurePoint.XYZ(csn.X, csn.Y, csn.Z);
+												featureNormal = featureNormal.Cross(
 													new GeoUnitVector(csn.LongitudeI, csn.LongitudeJ, csn.LongitudeK)
 												);
 											}
@@ -406,14 +406,14 @@ namespace MidaVex.GdtAnalysisSupport
 										if (d1 == GdtFeature.GdtDistanceBetweenOriginType.none
 											&& d2 == GdtFeature.GdtDistanceBetweenOriginType.none)
 										{
-											goodToEvaluate = (Math.Abs(priOrigin1Normal.Dot(priOrigin2Normal)) < 1.0E-10);
+											goodToEvaluate = (Math.Abs(primaryNormal.Dot(featureNormal)) < 1.0E-10);
 										}
 										else
 										{
 											if (d1 == GdtFeature.GdtDistanceBetweenOriginType.normal
 												&& d2 == GdtFeature.GdtDistanceBetweenOriginType.none)
 											{
-												goodToEvaluate = (Math.Abs(priOrigin1Normal.Dot(priOrigin2Normal)) < 1.0E-10);
+												goodToEvaluate = (Math.Abs(primaryNormal.Dot(featureNormal)) < 1.0E-10);
 											}
 											else
 											{
@@ -422,10 +422,10 @@ namespace MidaVex.GdtAnalysisSupport
 													|| d1 == GdtFeature.GdtDistanceBetweenOriginType.none
 													&& d2 == GdtFeature.GdtDistanceBetweenOriginType.normal)
 												{
-													goodToEvaluate = (Math.Abs(priOrigin1Normal.Dot(priOrigin2Normal)) < 1.0E-10);
+													goodToEvaluate = (Math.Abs(primaryNormal.Dot(featureNormal)) < 1.0E-10);
 													if (!goodToEvaluate)
 													{
-														goodToEvaluate = (Math.Abs(priOrigin1Normal.Dot(priOrigin2Normal)) > 0.9999999999);
+														goodToEvaluate = (Math.Abs(primaryNormal.Dot(featureNormal)) > 0.9999999999);
 													}
 												}
 											}
@@ -506,8 +506,8 @@ namespace MidaVex.GdtAnalysisSupport
 									)
 								{
 									GdtPosition gp = new GdtPosition();
-									GdtAppliedDatumCollection dms2 = new GdtAppliedDatumCollection();
-									GdtAppliedDatumCollection dms3 = new GdtAppliedDatumCollection();
+									GdtAppliedDatumCollection primaryDatums = new GdtAppliedDatumCollection();
+									GdtAppliedDatumCollection secondaryDatums = new GdtAppliedDatumCollection();
 									GdtDatum prmDatum = new GdtDatum() { Feature = primaryDatum };
 									GdtDatum secDatum = new GdtDatum() {
 										Feature = _sortedFeatures[i].Feature,
@@ -515,7 +515,7 @@ namespace MidaVex.GdtAnalysisSupport
 									// A closed-slot primary is applied as a sliced dimension;
 									// anything else as a sliced surface. This choice affects which
 									// degrees of freedom NominalDOFs reports.
-									dms2.Add(
+									primaryDatums.Add(
 										new GdtAppliedDatum(
 											prmDatum,
 											GdtMCM.Regardless,
@@ -527,7 +527,7 @@ namespace MidaVex.GdtAnalysisSupport
 										)
 									);
 									gp.SetPrimaryDatums(
-										dms2
+										primaryDatums
 									);
 									// All six flags start true. NominalDOFs is called while only
 									// the primary datum is applied, so the flags it leaves
@@ -543,20 +543,20 @@ namespace MidaVex.GdtAnalysisSupport
 										ref rot2nd, 
 										ref rot3rd
 									);
-									dms3.Add(
+									secondaryDatums.Add(
 										new GdtAppliedDatum(
 											secDatum
 										)
 									);
 									gp.SetSecondaryDatums(
-										dms3
+										secondaryDatums
 									);
-									GeoTransform primaryOrigin3 = gp.VerifyNominalDatums();
+									GeoTransform trialOrigin = gp.VerifyNominalDatums();
 									int datumClass = 0;
-									bool b2 = false;
+									bool fullyConstrained = false;
 									gp.GetDatumClassInfo(
 										ref datumClass, 
-										ref b2
+										ref fullyConstrained
 									);
 									// The trial annotations are removed before the result is used.
 									// Otherwise every rejected candidate would leave a position
@@ -567,11 +567,11 @@ namespace MidaVex.GdtAnalysisSupport
 									// A null transform means the pairing does not make a valid
 									// frame. The candidate is not taken as secondary, and the scan
 									// moves on.
-									if (primaryOrigin3 != null)
+									if (trialOrigin != null)
 									{
 										_datumCase = datumClass;
 
-										primaryOrigin = primaryOrigin3;
+										primaryOrigin = trialOrigin;
 										secondaryDatum = _sortedFeatures[i].Feature;		// The secondary datum in the set
 										GeoUnitVector p1 = new GeoUnitVector(1, 0, 0);
 										GeoUnitVector p2 = new GeoUnitVector(0, 1, 0);
@@ -791,25 +791,25 @@ namespace MidaVex.GdtAnalysisSupport
 										)
 									{
 										GdtPosition gp = new GdtPosition();
-										GdtAppliedDatumCollection dms2 = new GdtAppliedDatumCollection();
-										GdtAppliedDatumCollection dms3 = new GdtAppliedDatumCollection();
+										GdtAppliedDatumCollection primaryDatums = new GdtAppliedDatumCollection();
+										GdtAppliedDatumCollection secondaryDatums = new GdtAppliedDatumCollection();
 										GdtDatum prmDatum = new GdtDatum() { Feature = primaryDatum };
 										GdtDatum sndDatum = new GdtDatum() { Feature = secondaryDatum };
-										dms2.Add(
+										primaryDatums.Add(
 											new GdtAppliedDatum(
 												prmDatum
 											)
 										);
-										dms3.Add(
+										secondaryDatums.Add(
 											new GdtAppliedDatum(
 												sndDatum
 											)
 										);
 										gp.SetPrimaryDatums(
-											dms2
+											primaryDatums
 										);
 										gp.SetSecondaryDatums(
-											dms3
+											secondaryDatums
 										);
 										// NominalDOFs is called after the primary and secondary
 										// datums are set but before the tertiary. The flags
@@ -825,21 +825,21 @@ namespace MidaVex.GdtAnalysisSupport
 											ref rot3rd
 										);
 										GdtDatum terDatum = new GdtDatum() { Feature = _sortedFeatures[i].Feature };
-										GdtAppliedDatumCollection dms4 = new GdtAppliedDatumCollection();
-										dms4.Add(
+										GdtAppliedDatumCollection tertiaryDatums = new GdtAppliedDatumCollection();
+										tertiaryDatums.Add(
 											new GdtAppliedDatum(
 												terDatum
 											)
 										);
 										gp.SetTertiaryDatums(
-											dms4
+											tertiaryDatums
 										);
-										GeoTransform primaryOrigin3 = gp.VerifyNominalDatums();
+										GeoTransform trialOrigin = gp.VerifyNominalDatums();
 										int datumClass = 0;
-										bool b1 = false;
+										bool fullyConstrained = false;
 										gp.GetDatumClassInfo(
 											ref datumClass, 
-											ref b1
+											ref fullyConstrained
 										);
 										// The trial annotations are removed on both outcomes for
 										// the same reason.
@@ -847,11 +847,11 @@ namespace MidaVex.GdtAnalysisSupport
 										_part.RemoveAnnotation(prmDatum);
 										_part.RemoveAnnotation(sndDatum);
 										_part.RemoveAnnotation(terDatum);
-										if (primaryOrigin3 != null)
+										if (trialOrigin != null)
 										{
 											_datumCase = datumClass;
 
-											primaryOrigin = primaryOrigin3;
+											primaryOrigin = trialOrigin;
 											tertiaryDatum = _sortedFeatures[i].Feature;		// The tertiary datum in the set
 											GeoUnitVector p1 = new GeoUnitVector(1, 0, 0);
 											GeoUnitVector p2 = new GeoUnitVector(0, 1, 0);
@@ -904,11 +904,11 @@ namespace MidaVex.GdtAnalysisSupport
 													}
 												}
 											}
-											// With datumClass 311 and b1 set, the Y and Z checks
+											// With datumClass 311 and fullyConstrained set, the Y and Z checks
 											// run even when trans2nd is false. The X check still
 											// needs trans2nd.
 											if (trans2nd
-												|| (datumClass == 311 && b1)
+												|| (datumClass == 311 && fullyConstrained)
 												)			//  Line feature
 											{
 												if (Math.Abs(p2.Dot(
@@ -1122,17 +1122,17 @@ namespace MidaVex.GdtAnalysisSupport
 			DatumFeatureIntraFeatureConstraint(
 				tertiaryDatum
 			);		// Propagate Tertiary Datum Compound Feature Constraints
-			int newer = UnconstrainedNumber();
-			// Setting stop one above newer forces the first pass to run even when the count is
+			int unconstrainedCount = UnconstrainedNumber();
+			// Setting previousCount one above unconstrainedCount forces the first pass to run even when the count is
 			// already zero.
-			int stop = newer + 1;	// Repeat while the number of unconstrained features keeps dropping.
+			int previousCount = unconstrainedCount + 1;	// Repeat while the number of unconstrained features keeps dropping.
 			// The loop stops on the first pass that removes no unconstrained feature. Because each
 			// pass can only add constraints, the count never rises, so the loop ends after at most
 			// one pass per feature. Example: counts of 5, 3, 3 give two passes that make progress
 			// and one that confirms nothing changed.
-			while (newer < stop)
+			while (unconstrainedCount < previousCount)
 			{	
-				stop = newer;
+				previousCount = unconstrainedCount;
 				for (int i = 0; i < _sortedFeatures.Count; i++)
 				{
 					FeatureConstraints(
@@ -1143,7 +1143,7 @@ namespace MidaVex.GdtAnalysisSupport
 						_sortedFeatures[i]
 					);
 				}
-				newer = UnconstrainedNumber();
+				unconstrainedCount = UnconstrainedNumber();
 			}
 		}
 	}
