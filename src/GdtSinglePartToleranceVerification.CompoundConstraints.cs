@@ -27,11 +27,11 @@ namespace MidaVex.GdtAnalysisSupport
 					// Gathers every tolerance applied to or received by the pattern. Any one of
 					// the four profile or position kinds below is enough to leave the pattern
 					// unchanged.
-					GdtObjectCollection tempList = new GdtObjectCollection();
-					AppliedTolerances(feat, tempList);
+					GdtObjectCollection appliedTols = new GdtObjectCollection();
+					AppliedTolerances(feat, appliedTols);
 					// Check the applied tolerances for a profile or position control
 					bool profileFound = false;
-					foreach (GdtObject obj in tempList)
+					foreach (GdtObject obj in appliedTols)
 					{
 						if (obj is GdtSurfaceProfile ||
 							obj is GdtPosition ||
@@ -117,20 +117,20 @@ namespace MidaVex.GdtAnalysisSupport
 		/// </summary>
 		private int UnconstrainedNumber()
 		{
-			int undefinedEndConditionCount = 0;
+			int unconstrainedCount = 0;
 
 			for (int i = 0; i < _sortedFeatures.Count; i++)
 			{
-				undefinedEndConditionCount += (false == _sortedFeatures[i].FormControlled) ? 1 : 0;
-				undefinedEndConditionCount += (false == _sortedFeatures[i].SizeControlled) ? 1 : 0;
-				undefinedEndConditionCount += (false == _sortedFeatures[i].XControlled) ? 1 : 0;
-				undefinedEndConditionCount += (false == _sortedFeatures[i].YControlled) ? 1 : 0;
-				undefinedEndConditionCount += (false == _sortedFeatures[i].ZControlled) ? 1 : 0;
-				undefinedEndConditionCount += (false == _sortedFeatures[i].RxControlled) ? 1 : 0;
-				undefinedEndConditionCount += (false == _sortedFeatures[i].RyControlled) ? 1 : 0;
-				undefinedEndConditionCount += (false == _sortedFeatures[i].RzControlled) ? 1 : 0;
+				unconstrainedCount += (false == _sortedFeatures[i].FormControlled) ? 1 : 0;
+				unconstrainedCount += (false == _sortedFeatures[i].SizeControlled) ? 1 : 0;
+				unconstrainedCount += (false == _sortedFeatures[i].XControlled) ? 1 : 0;
+				unconstrainedCount += (false == _sortedFeatures[i].YControlled) ? 1 : 0;
+				unconstrainedCount += (false == _sortedFeatures[i].ZControlled) ? 1 : 0;
+				unconstrainedCount += (false == _sortedFeatures[i].RxControlled) ? 1 : 0;
+				unconstrainedCount += (false == _sortedFeatures[i].RyControlled) ? 1 : 0;
+				unconstrainedCount += (false == _sortedFeatures[i].RzControlled) ? 1 : 0;
 			}
-			return (undefinedEndConditionCount);
+			return (unconstrainedCount);
 		}
 
 		/// <summary>
@@ -278,31 +278,31 @@ namespace MidaVex.GdtAnalysisSupport
 			// a simple cone sized through more than one intersecting circle or plane
 			if (vfeat.Feature is GdtSimpleCone)
 			{
-				// Intersect circles and intersect planes both count toward sizing the cone. circle
+				// Intersect circles and intersect planes both count toward sizing the cone. intersectName
 				// keeps the name of the last one found, and that name is used in the message.
 				GdtObjectCollection appliedFeatures = vfeat.Feature.GetAppliedFeatures();
-				string circle = "";
-				int coneCount = 0;
+				string intersectName = "";
+				int intersectCount = 0;
 				foreach (GdtObject obj in appliedFeatures)
 				{
 					if (obj is GdtIntersectCircle)
 					{
-						coneCount++;
-						circle = obj.Name;
+						intersectCount++;
+						intersectName = obj.Name;
 					}
 					if (obj is GdtIntersectPlane)
 					{
-						coneCount++;
-						circle = obj.Name;
+						intersectCount++;
+						intersectName = obj.Name;
 					}
 				}
 				// With two or more intersections, the cone is already sized. With no size
 				// annotation, it is marked controlled and the method returns. A size annotation
 				// added on top of that is reported as a duplicate.
-				if (coneCount > 1)
+				if (intersectCount > 1)
 				{
-					// Always true inside this block, since coneCount is greater than 1 here.
-					if (2 <= coneCount)
+					// Always true inside this block, since intersectCount is greater than 1 here.
+					if (2 <= intersectCount)
 					{
 						if (0 == vfeat.SizeControls.Count)
 						{
@@ -317,7 +317,7 @@ namespace MidaVex.GdtAnalysisSupport
 					// feature is still flagged over-constrained every time.
 					string formatSpecifier = rm.GetString("DUPLICATE_CONTROL_SIZE", culture);
 					string overconstrained = String.Format(formatSpecifier,
-						(vfeat.SizeControls[0] as GdtObject).Name, circle);
+						vfeat.SizeControls[0].Name, intersectName);
 					if (_messages.Contains(overconstrained) == false)
 					{
 						_messages.Add(overconstrained);
@@ -358,12 +358,12 @@ namespace MidaVex.GdtAnalysisSupport
 			}
 			else if (vfeat.Feature is GdtCompoundClosedSlot3D)
 			{
-				GdtCompoundClosedSlot3D cw = vfeat.Feature as GdtCompoundClosedSlot3D;
-				GdtPlane f1 = cw.GetPlaneFeature1();
-				GdtPlane f2 = cw.GetPlaneFeature2();
-				GdtFeature bottom = cw.GetBottomFeature();
-				IMeasurePoints e1 = cw.GetEndFeature1();
-				IMeasurePoints e2 = cw.GetEndFeature2();
+				GdtCompoundClosedSlot3D slot = vfeat.Feature as GdtCompoundClosedSlot3D;
+				GdtPlane f1 = slot.GetPlaneFeature1();
+				GdtPlane f2 = slot.GetPlaneFeature2();
+				GdtFeature bottom = slot.GetBottomFeature();
+				IMeasurePoints e1 = slot.GetEndFeature1();
+				IMeasurePoints e2 = slot.GetEndFeature2();
 				int indx = _sortedFeatures.IndexOf(f1);
 				if (indx >= 0)
 				{
@@ -401,7 +401,7 @@ namespace MidaVex.GdtAnalysisSupport
 					}
 				}
 				// If it is a blind feature, then the depth is constrained by the bottom feature
-				if (null != bottom && cw.IsBlind)
+				if (null != bottom && slot.IsBlind)
 				{
 					indx = _sortedFeatures.IndexOf(bottom);
 					if (indx >= 0)
@@ -412,11 +412,11 @@ namespace MidaVex.GdtAnalysisSupport
 			}
 			else if (vfeat.Feature is GdtCompoundNotch)
 			{
-				GdtCompoundNotch cw = vfeat.Feature as GdtCompoundNotch;
-				GdtPlane f1 = cw.GetPlaneFeature1();
-				GdtPlane f2 = cw.GetPlaneFeature2();
-				GdtFeature bottom = cw.GetBottomFeature();
-				IMeasurePoints e1 = cw.GetClosedEndFeature();
+				GdtCompoundNotch notch = vfeat.Feature as GdtCompoundNotch;
+				GdtPlane f1 = notch.GetPlaneFeature1();
+				GdtPlane f2 = notch.GetPlaneFeature2();
+				GdtFeature bottom = notch.GetBottomFeature();
+				IMeasurePoints e1 = notch.GetClosedEndFeature();
 				int indx = _sortedFeatures.IndexOf(f1);
 				if (indx >= 0)
 				{
@@ -440,7 +440,7 @@ namespace MidaVex.GdtAnalysisSupport
 					}
 				}
 				// If it is a blind feature, then the depth is constrained by the bottom feature
-				if (null != bottom && cw.IsBlind)
+				if (null != bottom && notch.IsBlind)
 				{
 					indx = _sortedFeatures.IndexOf(bottom);
 					if (indx >= 0)
@@ -451,9 +451,9 @@ namespace MidaVex.GdtAnalysisSupport
 			}
 			else if (vfeat.Feature is GdtCompoundWedge)
 			{
-				GdtCompoundWedge cw = vfeat.Feature as GdtCompoundWedge;
-				GdtFeature f1 = cw.GetPlaneFeature1();
-				GdtFeature f2 = cw.GetPlaneFeature2();
+				GdtCompoundWedge wedge = vfeat.Feature as GdtCompoundWedge;
+				GdtFeature f1 = wedge.GetPlaneFeature1();
+				GdtFeature f2 = wedge.GetPlaneFeature2();
 				int indx = _sortedFeatures.IndexOf(f1);
 				if (indx >= 0)
 				{
@@ -622,11 +622,11 @@ namespace MidaVex.GdtAnalysisSupport
 			}
 			else if (vfeat.Feature is GdtCompoundClosedSlot3D)
 			{
-				GdtCompoundClosedSlot3D cw = vfeat.Feature as GdtCompoundClosedSlot3D;
-				GdtPlane f1 = cw.GetPlaneFeature1();
-				GdtPlane f2 = cw.GetPlaneFeature2();
-				IMeasurePoints e1 = cw.GetEndFeature1();
-				IMeasurePoints e2 = cw.GetEndFeature2();
+				GdtCompoundClosedSlot3D slot = vfeat.Feature as GdtCompoundClosedSlot3D;
+				GdtPlane f1 = slot.GetPlaneFeature1();
+				GdtPlane f2 = slot.GetPlaneFeature2();
+				IMeasurePoints e1 = slot.GetEndFeature1();
+				IMeasurePoints e2 = slot.GetEndFeature2();
 				int indx = _sortedFeatures.IndexOf(f1);
 				if (indx >= 0)
 				{
@@ -654,17 +654,17 @@ namespace MidaVex.GdtAnalysisSupport
 				// adding anything.
 				FindAdditionalCompoundSize(e1 as GdtFeature, e2 as GdtFeature, annos);
 				FindAdditionalCompoundLocation(f1, f2, annos);
-				if (cw.IsBlind)
+				if (slot.IsBlind)
 				{
-					FindAdditionalCompoundDepth(cw.GetBottomFeature(), annos);
+					FindAdditionalCompoundDepth(slot.GetBottomFeature(), annos);
 				}
 			}
 			else if (vfeat.Feature is GdtCompoundNotch)
 			{
-				GdtCompoundNotch cw = vfeat.Feature as GdtCompoundNotch;
-				GdtPlane f1 = cw.GetPlaneFeature1();
-				GdtPlane f2 = cw.GetPlaneFeature2();
-				IMeasurePoints e1 = cw.GetClosedEndFeature();
+				GdtCompoundNotch notch = vfeat.Feature as GdtCompoundNotch;
+				GdtPlane f1 = notch.GetPlaneFeature1();
+				GdtPlane f2 = notch.GetPlaneFeature2();
+				IMeasurePoints e1 = notch.GetClosedEndFeature();
 				int indx = _sortedFeatures.IndexOf(f1);
 				if (indx >= 0)
 				{
@@ -685,27 +685,27 @@ namespace MidaVex.GdtAnalysisSupport
 				FindAdditionalCompoundSize(f1, f2, annos);
 				FindAdditionalCompoundLength(e1 as GdtFeature, annos);
 				FindAdditionalCompoundLocation(f1, f2, annos);
-				if (cw.IsBlind)
+				if (notch.IsBlind)
 				{
-					FindAdditionalCompoundDepth(cw.GetBottomFeature(), annos);
+					FindAdditionalCompoundDepth(notch.GetBottomFeature(), annos);
 				}
 			}
 			else if (vfeat.Feature is GdtCompoundHole)
 			{
-				GdtCompoundHole cw = vfeat.Feature as GdtCompoundHole;
+				GdtCompoundHole hole = vfeat.Feature as GdtCompoundHole;
 				// a blind hole is also controlled through its bottom feature
-				if (cw.IsBlind)
+				if (hole.IsBlind)
 				{
-					FindAdditionalCompoundDepth(cw.GetBottomFeature(), annos);
+					FindAdditionalCompoundDepth(hole.GetBottomFeature(), annos);
 				}
 			}
 			// This is a separate if rather than an else-if. A wedge is assumed not to match any of
 			// the earlier kinds.
 			if (vfeat.Feature is GdtCompoundWedge)
 			{
-				GdtCompoundWedge cw = vfeat.Feature as GdtCompoundWedge;
-				GdtFeature f1 = cw.GetPlaneFeature1();
-				GdtFeature f2 = cw.GetPlaneFeature2();
+				GdtCompoundWedge wedge = vfeat.Feature as GdtCompoundWedge;
+				GdtFeature f1 = wedge.GetPlaneFeature1();
+				GdtFeature f2 = wedge.GetPlaneFeature2();
 				int indx = _sortedFeatures.IndexOf(f1);
 				if (indx >= 0)
 				{
@@ -802,19 +802,19 @@ namespace MidaVex.GdtAnalysisSupport
 						 appliedFeat1[i] is GdtCompoundWidth)
 					{
 						GdtFeature loc1 = appliedFeat1[i] as GdtFeature;
-						GdtObjectCollection tempList = new GdtObjectCollection();
-						AppliedTolerances(loc1, tempList);
+						GdtObjectCollection compoundTols = new GdtObjectCollection();
+						AppliedTolerances(loc1, compoundTols);
 						// The shared compound is looked up again in f2's list, so both copies'
-						// tolerances are gathered in tempList.
+						// tolerances are gathered in compoundTols.
 						loc1 = appliedFeat2[appliedFeat2.IndexOf(appliedFeat1[i])] as GdtFeature;
-						AppliedTolerances(loc1, tempList);
-						foreach (GdtObject tempObj in tempList)
+						AppliedTolerances(loc1, compoundTols);
+						foreach (GdtObject tol in compoundTols)
 						{
-							if (tempObj is GdtWidth)
+							if (tol is GdtWidth)
 							{
-								if (false == annos.Contains(tempObj))
+								if (false == annos.Contains(tol))
 								{
-									annos.Add(tempObj);
+									annos.Add(tol);
 								}
 							}
 						}
@@ -837,11 +837,11 @@ namespace MidaVex.GdtAnalysisSupport
 				// by the compound slot construction
 				GdtFeature loc1 = obj as GdtFeature;
 				AppliedTolerances(loc1, appliedFeatureGTols);
-				foreach (GdtObject tempObj in appliedFeatureGTols)
+				foreach (GdtObject tol in appliedFeatureGTols)
 				{
-					if (tempObj is GdtDistanceBetween)
+					if (tol is GdtDistanceBetween)
 					{
-						GdtDistanceBetween db = tempObj as GdtDistanceBetween;
+						GdtDistanceBetween db = tol as GdtDistanceBetween;
 						// Matches either direction, so a distance measured from f2 to f1 counts
 						// the same as one from f1 to f2.
 						if (true == applied2.Contains(db.OriginFeature) && true == applied1.Contains(db.Feature) ||
@@ -883,17 +883,17 @@ namespace MidaVex.GdtAnalysisSupport
 						 appliedFeat1[i] is GdtCompoundWidth)
 					{
 						GdtFeature loc1 = appliedFeat1[i] as GdtFeature;
-						GdtObjectCollection tempList = new GdtObjectCollection();
-						AppliedTolerances(loc1, tempList);
+						GdtObjectCollection compoundTols = new GdtObjectCollection();
+						AppliedTolerances(loc1, compoundTols);
 						loc1 = appliedFeat2[appliedFeat2.IndexOf(appliedFeat1[i])] as GdtFeature;
-						AppliedTolerances(loc1, tempList);
-						foreach (GdtObject tempObj in tempList)
+						AppliedTolerances(loc1, compoundTols);
+						foreach (GdtObject tol in compoundTols)
 						{
-							if (tempObj is GdtDistanceBetween)
+							if (tol is GdtDistanceBetween)
 							{
-								if (false == annos.Contains(tempObj))
+								if (false == annos.Contains(tol))
 								{
-									annos.Add(tempObj);
+									annos.Add(tol);
 								}
 							}
 						}
