@@ -191,94 +191,94 @@ public partial class GdtSinglePartToleranceVerification
 			vfeat.XControlled = true;
 			vfeat.YControlled = true;
 			vfeat.ZControlled = true;
-			GdtFeatureCollection featIndices = new GdtFeatureCollection();
-            ExpandPattern(vfeat.Feature as GdtPattern, featIndices);
+			GdtFeatureCollection members = new GdtFeatureCollection();
+            ExpandPattern(vfeat.Feature as GdtPattern, members);
 			bool orientX = false;
 			bool orientY = false;
 			bool orientZ = false;
 			bool orientRx = false;
 			bool orientRy = false;
 			bool orientRz = false;
-			// bInterim is set only when X, Y or Z is controlled by a position, composite position
+			// positionOrProfile is set only when X, Y or Z is controlled by a position, composite position
 			// or profile, or when the form is controlled by a profile. Each loop stops at the
 			// first match.
-			bool bInterim = false;
+			bool positionOrProfile = false;
 			// Determine if pattern is position or profile
-			for(int i = 0; !bInterim && i < vfeat.XControls.Count; i++)
+			for(int i = 0; !positionOrProfile && i < vfeat.XControls.Count; i++)
 			{
 				if((vfeat.XControls[i] is GdtPosition) || 
 					(vfeat.XControls[i] is GdtCompositePosition) ||
 					(vfeat.XControls[i] is GdtProfile))
 				{
-					bInterim = true;
+					positionOrProfile = true;
 				}
 			}
-			for(int j = 0; !bInterim && j < vfeat.YControls.Count; j++)
+			for(int j = 0; !positionOrProfile && j < vfeat.YControls.Count; j++)
 			{
 				if((vfeat.YControls[j] is GdtPosition) || 
 					(vfeat.YControls[j] is GdtCompositePosition) ||
 					(vfeat.YControls[j] is GdtProfile))
 				{
-					bInterim = true;
+					positionOrProfile = true;
 				}
 			}
-			for(int k = 0; !bInterim && k < vfeat.ZControls.Count; k++)
+			for(int k = 0; !positionOrProfile && k < vfeat.ZControls.Count; k++)
 			{
 				if((vfeat.ZControls[k] is GdtPosition) || 
 					(vfeat.ZControls[k] is GdtCompositePosition) ||
 					(vfeat.ZControls[k] is GdtProfile))
 				{
-					bInterim = true;
+					positionOrProfile = true;
 				}
 			}
-			if(!bInterim)
+			if(!positionOrProfile)
 			{
-				for(int m = 0; !bInterim && m < vfeat.FormControls.Count; m++)
+				for(int m = 0; !positionOrProfile && m < vfeat.FormControls.Count; m++)
 					if(vfeat.FormControls[m] is GdtProfile)
-						bInterim = true;
+						positionOrProfile = true;
 			}
-			// When bInterim is set, an origin constraint on any member counts for the whole
+			// When positionOrProfile is set, an origin constraint on any member counts for the whole
 			// pattern. When it is not set, all the orient flags stay false and the members are
 			// left unchanged.
-			for(int i = 0; bInterim && i < featIndices.Count; i++)
+			for(int i = 0; positionOrProfile && i < members.Count; i++)
 			{
 				//	Determine orientation of patterns
-				GdtVerifiedFeature temp = _sortedFeatures[featIndices[i]];
+				GdtVerifiedFeature member = _sortedFeatures[members[i]];
 				// Lookups that return null are skipped, so they neither narrow the pattern nor
 				// take on origin control.
-				if(temp != null)
+				if(member != null)
 				{
-					orientX =  orientX || temp.XOriginConstraint;
-					orientY =  orientY || temp.YOriginConstraint;
-					orientZ =  orientZ || temp.ZOriginConstraint;
-					orientRx =  orientRx || temp.RxOriginConstraint;
-					orientRy =  orientRy || temp.RyOriginConstraint;
-					orientRz =  orientRz || temp.RzOriginConstraint;
+					orientX =  orientX || member.XOriginConstraint;
+					orientY =  orientY || member.YOriginConstraint;
+					orientZ =  orientZ || member.ZOriginConstraint;
+					orientRx =  orientRx || member.RxOriginConstraint;
+					orientRy =  orientRy || member.RyOriginConstraint;
+					orientRz =  orientRz || member.RzOriginConstraint;
 				}
 			}
 			// Members take on the pattern-wide origin control first, and only then are they ANDed
 			// into the pattern. This order lets shared origin control count toward the pattern's
 			// own X, Y, Z and rotation flags.
-			for(int i = 0; i < featIndices.Count; i++)
+			for(int i = 0; i < members.Count; i++)
 			{
-				GdtVerifiedFeature temp = _sortedFeatures[featIndices[i]];
-				if(temp != null)
+				GdtVerifiedFeature member = _sortedFeatures[members[i]];
+				if(member != null)
 				{
-					temp.XControlled = orientX || temp.XControlled;
-					temp.YControlled = orientY || temp.YControlled;
-					temp.ZControlled = orientZ || temp.ZControlled;
-					temp.RxControlled = orientRx || temp.RxControlled;
-					temp.RyControlled = orientRy || temp.RyControlled;
-					temp.RzControlled = orientRz || temp.RzControlled;
-					vfeat.FormControlled = (vfeat.FormControlled && temp.FormControlled);  // Inherit form control from sub-features
-					vfeat.RxControlled = (vfeat.RxControlled && temp.RxControlled);  // Inherit orientation control from sub-features
-					vfeat.RyControlled = (vfeat.RyControlled && temp.RyControlled);  // Inherit orientation control from sub-features
-					vfeat.RzControlled = (vfeat.RzControlled && temp.RzControlled);  // Inherit orientation control from sub-features
-					vfeat.SizeControlled = (vfeat.SizeControlled && temp.SizeControlled);  // Inherit sizing control from sub-features
-					vfeat.XControlled = (vfeat.XControlled && temp.XControlled);  // Inherit location control from sub-features
-					vfeat.YControlled = (vfeat.YControlled && temp.YControlled);  // Inherit location control from sub-features
-					vfeat.ZControlled = (vfeat.ZControlled && temp.ZControlled);  // Inherit location control from sub-features
-					vfeat.OverConstrained = (vfeat.OverConstrained || temp.OverConstrained);  // Inherit over-constraint from sub-features
+					member.XControlled = orientX || member.XControlled;
+					member.YControlled = orientY || member.YControlled;
+					member.ZControlled = orientZ || member.ZControlled;
+					member.RxControlled = orientRx || member.RxControlled;
+					member.RyControlled = orientRy || member.RyControlled;
+					member.RzControlled = orientRz || member.RzControlled;
+					vfeat.FormControlled = (vfeat.FormControlled && member.FormControlled);  // Inherit form control from sub-features
+					vfeat.RxControlled = (vfeat.RxControlled && member.RxControlled);  // Inherit orientation control from sub-features
+					vfeat.RyControlled = (vfeat.RyControlled && member.RyControlled);  // Inherit orientation control from sub-features
+					vfeat.RzControlled = (vfeat.RzControlled && member.RzControlled);  // Inherit orientation control from sub-features
+					vfeat.SizeControlled = (vfeat.SizeControlled && member.SizeControlled);  // Inherit sizing control from sub-features
+					vfeat.XControlled = (vfeat.XControlled && member.XControlled);  // Inherit location control from sub-features
+					vfeat.YControlled = (vfeat.YControlled && member.YControlled);  // Inherit location control from sub-features
+					vfeat.ZControlled = (vfeat.ZControlled && member.ZControlled);  // Inherit location control from sub-features
+					vfeat.OverConstrained = (vfeat.OverConstrained || member.OverConstrained);  // Inherit over-constraint from sub-features
 				}
 			}
 		}
@@ -304,8 +304,7 @@ public partial class GdtSinglePartToleranceVerification
 				int	i1 = _sortedFeatures.IndexOf(appFeats[i] as GdtFeature);
 				if(i1 >= 0)
 				{
-					GdtVerifiedFeature temp = _sortedFeatures[i1];
-					FeatureConstraints(temp, false, drf);
+					FeatureConstraints(_sortedFeatures[i1], false, drf);
 				}
 			}
 		}
