@@ -61,19 +61,19 @@ namespace MidaVex.GdtAnalysisSupport
                         // A tangency may name this feature either as Feature or as OriginFeature,
                         // so the partner is whichever end is not this plane. The lookup result can
                         // be null, and that case is skipped.
-                        GdtVerifiedFeature vfeat2 = vfeat.Feature.Equals(tangency.Feature) ? _sortedFeatures[tangency.OriginFeature] : _sortedFeatures[tangency.Feature];
-                        if (vfeat2 != null)
+                        GdtVerifiedFeature partner = vfeat.Feature.Equals(tangency.Feature) ? _sortedFeatures[tangency.OriginFeature] : _sortedFeatures[tangency.Feature];
+                        if (partner != null)
                         {
                             // A partner fixed in x, y and size counts as a full location reference
                             // for the plane.
-                            if (vfeat2.XControlled && vfeat2.YControlled && vfeat2.SizeControlled)
+                            if (partner.XControlled && partner.YControlled && partner.SizeControlled)
                             {
                                 tangenciesToRemoveX.Add(tangency);
                             }
-                            else if (vfeat2.XControlled || vfeat2.YControlled)
+                            else if (partner.XControlled || partner.YControlled)
                             {
                                 // Constrained in x- or y-direction
-                                if (vfeat2.SizeControlled && vfeat2.Feature is GdtCylinder)
+                                if (partner.SizeControlled && partner.Feature is GdtCylinder)
                                 {
                                     // Only counts a partially located, sized cylinder when the
                                     // controlled axis of the cylinder lies within about 10 degrees
@@ -83,31 +83,31 @@ namespace MidaVex.GdtAnalysisSupport
                                     GeoPlane nomPlane1 = plane1.GetNomPlane();
                                     GeoUnitVector normal1 = new GeoUnitVector(nomPlane1.I, nomPlane1.J, nomPlane1.K);
 
-                                    GeoUnitVector xDir2 = new GeoUnitVector(1.0, 0.0, 0.0).Transform(vfeat2.FeatureReferenceFrame);
-                                    GeoUnitVector yDir2 = new GeoUnitVector(0.0, 1.0, 0.0).Transform(vfeat2.FeatureReferenceFrame);
+                                    GeoUnitVector xDir2 = new GeoUnitVector(1.0, 0.0, 0.0).Transform(partner.FeatureReferenceFrame);
+                                    GeoUnitVector yDir2 = new GeoUnitVector(0.0, 1.0, 0.0).Transform(partner.FeatureReferenceFrame);
 
                                     // cos10 is compared against the absolute dot product, so a
                                     // normal pointing either way along the axis qualifies.
-                                    if (vfeat2.XControlled && Math.Abs(xDir2.Dot(normal1)) > cos10)
+                                    if (partner.XControlled && Math.Abs(xDir2.Dot(normal1)) > cos10)
                                     {
                                         // x-tangency
-                                        for (int j = 0; j < vfeat2.XControls.Count; j++)
+                                        for (int j = 0; j < partner.XControls.Count; j++)
                                         {
                                             // The tangency is added once, at the first
                                             // non-tangency x control of the partner.
-                                            if (!(vfeat2.XControls[j] is GdtTangency))
+                                            if (!(partner.XControls[j] is GdtTangency))
                                             {
                                                 tangenciesToRemoveX.Add(tangency);
                                                 break;
                                             }
                                         }
                                     }
-                                    else if (vfeat2.YControlled && Math.Abs(yDir2.Dot(normal1)) > cos10)
+                                    else if (partner.YControlled && Math.Abs(yDir2.Dot(normal1)) > cos10)
                                     {
                                         // y-tangency
-                                        for (int j = 0; j < vfeat2.YControls.Count; j++)
+                                        for (int j = 0; j < partner.YControls.Count; j++)
                                         {
-                                            if (!(vfeat2.YControls[j] is GdtTangency))
+                                            if (!(partner.YControls[j] is GdtTangency))
                                             {
                                                 tangenciesToRemoveX.Add(tangency);
                                                 break;
@@ -121,9 +121,9 @@ namespace MidaVex.GdtAnalysisSupport
                         // Recorded independently of the branch above; a sized cylinder partner is
                         // a candidate for the size check further down even if it was already added
                         // to tangenciesToRemoveX.
-                        if (vfeat2 != null && vfeat2.SizeControlled && vfeat2.Feature is GdtCylinder)
+                        if (partner != null && partner.SizeControlled && partner.Feature is GdtCylinder)
                         {
-                            cylinders.Add(vfeat2.Feature);
+                            cylinders.Add(partner.Feature);
                             tangenciesToRemoveSize.Add(tangency);
                         }
                     }
@@ -134,18 +134,18 @@ namespace MidaVex.GdtAnalysisSupport
                         // Exactly one locating tangency: the partner is looked up again from the
                         // stored tangency.
                         GdtTangency tangency2 = tangenciesToRemoveX[0] as GdtTangency;
-                        GdtVerifiedFeature vfeat2 = vfeat.Feature.Equals(tangency2.Feature) ? _sortedFeatures[tangency2.OriginFeature] : _sortedFeatures[tangency2.Feature];
+                        GdtVerifiedFeature partner = vfeat.Feature.Equals(tangency2.Feature) ? _sortedFeatures[tangency2.OriginFeature] : _sortedFeatures[tangency2.Feature];
 
-                        if (vfeat2 != null && (vfeat2.XControlled || vfeat2.YControlled) && vfeat2.SizeControlled)
+                        if (partner != null && (partner.XControlled || partner.YControlled) && partner.SizeControlled)
                         {
                             GeoPoint point = new GeoPoint();
                             GeoUnitVector direction = new GeoUnitVector();
                             // The call fills point and direction in place; only a partner whose
                             // origin is a line, such as a cylinder axis, fixes one rotation of the
                             // plane.
-                            if (vfeat2.Feature != null && vfeat2.Feature.DistanceBetweenOriginData(GdtActualNominal.gdtActualNominal, point, direction) == GdtFeature.GdtDistanceBetweenOriginType.DistanceBetweenOriginLines)
+                            if (partner.Feature != null && partner.Feature.DistanceBetweenOriginData(GdtActualNominal.gdtActualNominal, point, direction) == GdtFeature.GdtDistanceBetweenOriginType.DistanceBetweenOriginLines)
                             {
-                                if (vfeat2.XControlled || vfeat2.YControlled)
+                                if (partner.XControlled || partner.YControlled)
                                 {
                                     GeoUnitVector xDir = new GeoUnitVector(1.0, 0.0, 0.0).Transform(vfeat.FeatureReferenceFrame);
                                     // The rotation fixed is the one about the plane axis closest
@@ -239,20 +239,18 @@ namespace MidaVex.GdtAnalysisSupport
                                     // offset fixed.
                                     if (otherFeature != null && otherFeature is GdtPlane && !otherFeature.Equals(vfeat.Feature) && vf != null && vf.ZControlled)
                                     {
-                                        GeoPoint cylPoint = new GeoPoint();
-                                        GeoUnitVector cylNormal = new GeoUnitVector();
+                                        GeoPoint planePoint = new GeoPoint();
+                                        GeoUnitVector planeNormal = new GeoUnitVector();
                                         GeoPoint otherPoint = new GeoPoint();
                                         GeoUnitVector otherNormal = new GeoUnitVector();
-                                        // Despite the names, cylPoint and cylNormal hold the
-                                        // origin data of this plane, not of the cylinder.
-                                        if (vfeat.Feature.DistanceBetweenOriginData(GdtActualNominal.gdtActualNominal, cylPoint, cylNormal) == GdtFeature.GdtDistanceBetweenOriginType.DistanceBetweenOriginPlanes &&
+                                        if (vfeat.Feature.DistanceBetweenOriginData(GdtActualNominal.gdtActualNominal, planePoint, planeNormal) == GdtFeature.GdtDistanceBetweenOriginType.DistanceBetweenOriginPlanes &&
                                             otherFeature.DistanceBetweenOriginData(GdtActualNominal.gdtActualNominal, otherPoint, otherNormal) == GdtFeature.GdtDistanceBetweenOriginType.DistanceBetweenOriginPlanes)
                                         {
                                             GeoPlane plane = new GeoPlane();
                                             // Builds this plane as a geometric plane so the
                                             // distance to the other plane's origin point can be
                                             // measured.
-                                            plane.XYZIJK(cylPoint.X, cylPoint.Y, cylPoint.Z, cylNormal.I, cylNormal.J, cylNormal.K);
+                                            plane.XYZIJK(planePoint.X, planePoint.Y, planePoint.Z, planeNormal.I, planeNormal.J, planeNormal.K);
                                             GdtCylinder cylinder1 = cylinder as GdtCylinder;
                                             GeoCylinder nomCylinder = cylinder1.GetNomCylinder();
                                             // The two planes count as sandwiching the cylinder
@@ -260,7 +258,7 @@ namespace MidaVex.GdtAnalysisSupport
                                             // their gap equals the nominal diameter within 1e-5.
                                             // Example: a cylinder of R 12.5 needs a gap of 25.0
                                             // between the planes.
-                                            if (Math.Abs(cylNormal.Dot(otherNormal)) > cos10 && Math.Abs(plane.Distance(otherPoint) - nomCylinder.R * 2.0) < 1e-5)
+                                            if (Math.Abs(planeNormal.Dot(otherNormal)) > cos10 && Math.Abs(plane.Distance(otherPoint) - nomCylinder.R * 2.0) < 1e-5)
                                             {
                                                 vfeat.ZControlled = true;
                                                 if (!vfeat.ZControls.Contains(tangenciesToRemoveSize[i]))
@@ -294,23 +292,23 @@ namespace MidaVex.GdtAnalysisSupport
                                 // The partner of each tangency is found from whichever end is not
                                 // this cylinder.
                                 GdtTangency tangency = applications[i] as GdtTangency;
-                                GdtVerifiedFeature vfeatSub1 = vfeat.Feature.Equals(tangency.Feature) ? _sortedFeatures[tangency.OriginFeature] : _sortedFeatures[tangency.Feature];
+                                GdtVerifiedFeature partner1 = vfeat.Feature.Equals(tangency.Feature) ? _sortedFeatures[tangency.OriginFeature] : _sortedFeatures[tangency.Feature];
                                 tangency = applications[j] as GdtTangency;
-                                GdtVerifiedFeature vfeatSub2 = vfeat.Feature.Equals(tangency.Feature) ? _sortedFeatures[tangency.OriginFeature] : _sortedFeatures[tangency.Feature];
+                                GdtVerifiedFeature partner2 = vfeat.Feature.Equals(tangency.Feature) ? _sortedFeatures[tangency.OriginFeature] : _sortedFeatures[tangency.Feature];
 
                                 // If one partner's offset is fixed by a distance-between
                                 // annotation whose other end is the second partner, the two
                                 // partners are a known distance apart and the cylinder fitting
                                 // between them has a fixed size. A pair with a partner that is
                                 // not among the sorted features is skipped.
-                                if (vfeatSub1 != null && vfeatSub2 != null && vfeatSub1.ZControlled && vfeatSub1.ZControls.Count > 0)
+                                if (partner1 != null && partner2 != null && partner1.ZControlled && partner1.ZControls.Count > 0)
                                 {
-                                    for (int k = 0; k < vfeatSub1.ZControls.Count; k++)
+                                    for (int k = 0; k < partner1.ZControls.Count; k++)
                                     {
-                                        if (vfeatSub1.ZControls[k] is GdtDistanceBetween)
+                                        if (partner1.ZControls[k] is GdtDistanceBetween)
                                         {
-                                            GdtDistanceBetween distance = vfeatSub1.ZControls[k] as GdtDistanceBetween;
-                                            if (vfeatSub2.Feature.Equals(distance.OriginFeature) || vfeatSub2.Feature.Equals(distance.Feature))
+                                            GdtDistanceBetween distance = partner1.ZControls[k] as GdtDistanceBetween;
+                                            if (partner2.Feature.Equals(distance.OriginFeature) || partner2.Feature.Equals(distance.Feature))
                                             {
                                                 sizeDof = true;
                                             }
@@ -320,14 +318,14 @@ namespace MidaVex.GdtAnalysisSupport
 
                                 // Same test with the two partners swapped, since the distance
                                 // annotation may be recorded on either side.
-                                if (vfeatSub1 != null && vfeatSub2 != null && vfeatSub2.ZControlled && vfeatSub2.ZControls.Count > 0)
+                                if (partner1 != null && partner2 != null && partner2.ZControlled && partner2.ZControls.Count > 0)
                                 {
-                                    for (int k = 0; k < vfeatSub2.ZControls.Count; k++)
+                                    for (int k = 0; k < partner2.ZControls.Count; k++)
                                     {
-                                        if (vfeatSub2.ZControls[k] is GdtDistanceBetween)
+                                        if (partner2.ZControls[k] is GdtDistanceBetween)
                                         {
-                                            GdtDistanceBetween distance = vfeatSub2.ZControls[k] as GdtDistanceBetween;
-                                            if (vfeatSub1.Feature.Equals(distance.OriginFeature) || vfeatSub1.Feature.Equals(distance.Feature))
+                                            GdtDistanceBetween distance = partner2.ZControls[k] as GdtDistanceBetween;
+                                            if (partner1.Feature.Equals(distance.OriginFeature) || partner1.Feature.Equals(distance.Feature))
                                             {
                                                 sizeDof = true;
                                             }
@@ -335,25 +333,25 @@ namespace MidaVex.GdtAnalysisSupport
                                     }
                                 }
 
-                                if (!sizeDof && vfeatSub1 != null && vfeatSub2 != null)
+                                if (!sizeDof && partner1 != null && partner2 != null)
                                 {
                                     // Two partners that are members of the same compound width fix
                                     // size only when that width is itself size controlled.
-                                    GdtCompoundWidth compWidth1 = IsCompoundWidthSub(vfeatSub1.Feature);
-                                    GdtCompoundWidth compWidth2 = IsCompoundWidthSub(vfeatSub2.Feature);
+                                    GdtCompoundWidth compWidth1 = IsCompoundWidthSub(partner1.Feature);
+                                    GdtCompoundWidth compWidth2 = IsCompoundWidthSub(partner2.Feature);
                                     if (compWidth1 != null && compWidth1.Equals(compWidth2))
                                     {
-                                        GdtVerifiedFeature sizeControlled = _sortedFeatures[compWidth1];
-                                        if (sizeControlled != null)
+                                        GdtVerifiedFeature verifiedWidth = _sortedFeatures[compWidth1];
+                                        if (verifiedWidth != null)
                                         {
-                                            sizeDof = sizeControlled.SizeControlled;
+                                            sizeDof = verifiedWidth.SizeControlled;
                                         }
                                     }
                                     // Two partners belonging to the same compound wedge are taken
                                     // to fix size without further checks, and this can overwrite a
                                     // false result from the width test.
-                                    GdtCompoundWedge compWedge1 = IsCompoundWedgeSub(vfeatSub1.Feature);
-                                    GdtCompoundWedge compWedge2 = IsCompoundWedgeSub(vfeatSub2.Feature);
+                                    GdtCompoundWedge compWedge1 = IsCompoundWedgeSub(partner1.Feature);
+                                    GdtCompoundWedge compWedge2 = IsCompoundWedgeSub(partner2.Feature);
                                     if (compWedge1 != null && compWedge1.Equals(compWedge2))
                                     {
                                         sizeDof = true;
@@ -391,17 +389,17 @@ namespace MidaVex.GdtAnalysisSupport
                     for (int i = 0; i < applications.Count; i++)
                     {
                         GdtTangency tangency = applications[i] as GdtTangency;
-                        GdtVerifiedFeature vfeat2 = vfeat.Feature.Equals(tangency.Feature) ? _sortedFeatures[tangency.OriginFeature] : _sortedFeatures[tangency.Feature];
-                        if (vfeat2 != null && vfeat2.Feature is GdtPlane)
+                        GdtVerifiedFeature partner = vfeat.Feature.Equals(tangency.Feature) ? _sortedFeatures[tangency.OriginFeature] : _sortedFeatures[tangency.Feature];
+                        if (partner != null && partner.Feature is GdtPlane)
                         {
                             // A plane with both tilts fixed gives a known direction the cylinder
                             // rests against.
-                            if (vfeat2.RxControlled && vfeat2.RyControlled)
+                            if (partner.RxControlled && partner.RyControlled)
                             {
                                 tangencies.Add(tangency);
                                 GeoPoint point = new GeoPoint();
                                 GeoUnitVector normal = new GeoUnitVector();
-                                if (vfeat2.Feature != null && vfeat2.Feature.DistanceBetweenOriginData(GdtActualNominal.gdtActualNominal, point, normal) == GdtFeature.GdtDistanceBetweenOriginType.DistanceBetweenOriginPlanes)
+                                if (partner.Feature != null && partner.Feature.DistanceBetweenOriginData(GdtActualNominal.gdtActualNominal, point, normal) == GdtFeature.GdtDistanceBetweenOriginType.DistanceBetweenOriginPlanes)
                                 {
                                     if (paraX0Normal == null)
                                     {
@@ -415,7 +413,7 @@ namespace MidaVex.GdtAnalysisSupport
                             }
 
                             // Counted for every plane partner, whether or not its tilts are fixed.
-                            if (vfeat2.ZControlled)
+                            if (partner.ZControlled)
                             {
                                 zControlCount++;
                             }
@@ -423,12 +421,12 @@ namespace MidaVex.GdtAnalysisSupport
                             // A plane whose offset and tilts are fixed, or which carries a Z
                             // origin constraint, locates the cylinder sideways and also counts
                             // toward fixing its size.
-                            if (vfeat2.ZOriginConstraint || (vfeat2.ZControlled && vfeat2.RxControlled && vfeat2.RyControlled))
+                            if (partner.ZOriginConstraint || (partner.ZControlled && partner.RxControlled && partner.RyControlled))
                             {
                                 tangenciesRemovingSize.Add(tangency);
                                 GeoPoint point = new GeoPoint();
                                 GeoUnitVector normal = new GeoUnitVector();
-                                if (vfeat2.Feature != null && vfeat2.Feature.DistanceBetweenOriginData(GdtActualNominal.gdtActualNominal, point, normal) == GdtFeature.GdtDistanceBetweenOriginType.DistanceBetweenOriginPlanes)
+                                if (partner.Feature != null && partner.Feature.DistanceBetweenOriginData(GdtActualNominal.gdtActualNominal, point, normal) == GdtFeature.GdtDistanceBetweenOriginType.DistanceBetweenOriginPlanes)
                                 {
                                     GeoUnitVector xDir = new GeoUnitVector(1.0, 0.0, 0.0).Transform(vfeat.FeatureReferenceFrame);
                                     // Tangent planes are not precisely parallel
@@ -444,7 +442,7 @@ namespace MidaVex.GdtAnalysisSupport
                                         }
 
                                         // Overconstrained? Control location is duplicated?
-                                        if (vfeat.XControlled && vfeat.XControls.Count > 0 && vfeat2.ZControls.Count > 0)
+                                        if (vfeat.XControlled && vfeat.XControls.Count > 0 && partner.ZControls.Count > 0)
                                         {
                                             // The first x control that is neither tangency nor
                                             // profile is taken; any others are not compared.
@@ -459,7 +457,7 @@ namespace MidaVex.GdtAnalysisSupport
                                             }
 
                                             GdtAnnotation control2 = null;
-                                            foreach (GdtAnnotation ann in vfeat2.ZControls)
+                                            foreach (GdtAnnotation ann in partner.ZControls)
                                             {
                                                 if (!(ann is GdtTangency) && !(ann is GdtProfile))
                                                 {
@@ -474,10 +472,8 @@ namespace MidaVex.GdtAnalysisSupport
                                             // every time.
                                             if (control != null && control2 != null && !control.Equals(control2))
                                             {
-                                                // Despite its name, the culture follows the current
-                                                // UI culture.
-                                                CultureInfo enUsCultureInfo = new CultureInfo(CultureInfo.CurrentUICulture.Name);
-                                                string message = rm.GetString("DUPLICATE_CONTROL_LOCATION", enUsCultureInfo);
+                                                CultureInfo culture = new CultureInfo(CultureInfo.CurrentUICulture.Name);
+                                                string message = rm.GetString("DUPLICATE_CONTROL_LOCATION", culture);
                                                 string str = string.Format(message, control.Name, applications[0].Name);
                                                 if (!_messages.Contains(str))
                                                 {
@@ -507,7 +503,7 @@ namespace MidaVex.GdtAnalysisSupport
                                         }
 
                                         // Overconstrained? Control location is duplicated?
-                                        if (vfeat.YControlled && vfeat.YControls.Count > 0 && vfeat2.ZControls.Count > 0)
+                                        if (vfeat.YControlled && vfeat.YControls.Count > 0 && partner.ZControls.Count > 0)
                                         {
                                             GdtAnnotation control = null;
                                             foreach (GdtAnnotation ann in vfeat.YControls)
@@ -520,7 +516,7 @@ namespace MidaVex.GdtAnalysisSupport
                                             }
 
                                             GdtAnnotation control2 = null;
-                                            foreach (GdtAnnotation ann in vfeat2.ZControls)
+                                            foreach (GdtAnnotation ann in partner.ZControls)
                                             {
                                                 if (!(ann is GdtTangency) && !(ann is GdtProfile))
                                                 {
@@ -531,8 +527,8 @@ namespace MidaVex.GdtAnalysisSupport
 
                                             if (control != null && control2 != null && !control.Equals(control2))
                                             {
-                                                CultureInfo enUsCultureInfo = new CultureInfo(CultureInfo.CurrentUICulture.Name);
-                                                string message = rm.GetString("DUPLICATE_CONTROL_LOCATION", enUsCultureInfo);
+                                                CultureInfo culture = new CultureInfo(CultureInfo.CurrentUICulture.Name);
+                                                string message = rm.GetString("DUPLICATE_CONTROL_LOCATION", culture);
                                                 string str = string.Format(message, control.Name, applications[0].Name);
                                                 if (!_messages.Contains(str))
                                                 {
@@ -552,10 +548,10 @@ namespace MidaVex.GdtAnalysisSupport
                                 }
                             }
                         }
-                        else if (vfeat2 != null && vfeat2.Feature is GdtSphere)
+                        else if (partner != null && partner.Feature is GdtSphere)
                         {
                             // A sized sphere the cylinder touches fixes the cylinder's size too.
-                            if (vfeat2.SizeControlled)
+                            if (partner.SizeControlled)
                             {
                                 vfeat.SizeControlled = true;
                                 if (!vfeat.SizeControls.Contains(tangency))
@@ -569,17 +565,17 @@ namespace MidaVex.GdtAnalysisSupport
                             GeoUnitVector xDir0 = new GeoUnitVector(1.0, 0.0, 0.0);
                             GeoUnitVector yDir0 = new GeoUnitVector(0.0, 1.0, 0.0);
                             GeoUnitVector zDir0 = new GeoUnitVector(0.0, 0.0, 1.0);
-                            if (vfeat2.XControlled)
+                            if (partner.XControlled)
                             {
                                 // An axis of the sphere counts only when at least one of its
                                 // controls is not a tangency; a sphere placed only by tangencies
                                 // gives no measurable reference.
                                 bool dimControl = false;
                                 int j = 0;
-                                while (!dimControl && j < vfeat2.XControls.Count)
+                                while (!dimControl && j < partner.XControls.Count)
                                 {
                                     // if sizeControlled or dimension-to-dimension, assume size or dimension to be measured is available/available datum
-                                    if (!(vfeat2.XControls[j] is GdtTangency))
+                                    if (!(partner.XControls[j] is GdtTangency))
                                     {
                                         dimControl = true;
                                     }
@@ -589,7 +585,7 @@ namespace MidaVex.GdtAnalysisSupport
                                 {
                                     // The sphere axis is carried to world space by its frame and
                                     // then into this cylinder's frame.
-                                    GeoUnitVector v = xDir0.Transform(vfeat2.FeatureReferenceFrame).InverseTransform(vfeat.FeatureReferenceFrame);
+                                    GeoUnitVector v = xDir0.Transform(partner.FeatureReferenceFrame).InverseTransform(vfeat.FeatureReferenceFrame);
                                     // Ties go to x, and a sphere axis nearest the cylinder z axis
                                     // fixes nothing here.
                                     if (Math.Abs(v.Dot(xDir0)) >= Math.Abs(v.Dot(yDir0)) && Math.Abs(v.Dot(xDir0)) >= Math.Abs(v.Dot(zDir0)))
@@ -638,13 +634,13 @@ namespace MidaVex.GdtAnalysisSupport
                                 }
                             }
                             // Sphere y axis, handled by the same mapping as its x axis.
-                            if (vfeat2.YControlled)
+                            if (partner.YControlled)
                             {
                                 bool dimControl = false;
                                 int j = 0;
-                                while (!dimControl && j < vfeat2.YControls.Count)
+                                while (!dimControl && j < partner.YControls.Count)
                                 {
-                                    if (!(vfeat2.YControls[j] is GdtTangency))
+                                    if (!(partner.YControls[j] is GdtTangency))
                                     {
                                         dimControl = true;
                                     }
@@ -653,7 +649,7 @@ namespace MidaVex.GdtAnalysisSupport
 
                                 if (dimControl)
                                 {
-                                    GeoUnitVector v = yDir0.Transform(vfeat2.FeatureReferenceFrame).InverseTransform(vfeat.FeatureReferenceFrame);
+                                    GeoUnitVector v = yDir0.Transform(partner.FeatureReferenceFrame).InverseTransform(vfeat.FeatureReferenceFrame);
                                     if (Math.Abs(v.Dot(xDir0)) >= Math.Abs(v.Dot(yDir0)) && Math.Abs(v.Dot(xDir0)) >= Math.Abs(v.Dot(zDir0)))
                                     {
                                         if (!vfeat.XControlled)
@@ -695,13 +691,13 @@ namespace MidaVex.GdtAnalysisSupport
                                 }
                             }
                             // Sphere z axis, handled by the same mapping as its x axis.
-                            if (vfeat2.ZControlled)
+                            if (partner.ZControlled)
                             {
                                 bool dimControl = false;
                                 int j = 0;
-                                while (!dimControl && j < vfeat2.ZControls.Count)
+                                while (!dimControl && j < partner.ZControls.Count)
                                 {
-                                    if (!(vfeat2.ZControls[j] is GdtTangency))
+                                    if (!(partner.ZControls[j] is GdtTangency))
                                     {
                                         dimControl = true;
                                     }
@@ -710,7 +706,7 @@ namespace MidaVex.GdtAnalysisSupport
 
                                 if (dimControl)
                                 {
-                                    GeoUnitVector v = zDir0.Transform(vfeat2.FeatureReferenceFrame).InverseTransform(vfeat.FeatureReferenceFrame);
+                                    GeoUnitVector v = zDir0.Transform(partner.FeatureReferenceFrame).InverseTransform(vfeat.FeatureReferenceFrame);
                                     if (Math.Abs(v.Dot(xDir0)) >= Math.Abs(v.Dot(yDir0)) && Math.Abs(v.Dot(xDir0)) >= Math.Abs(v.Dot(zDir0)))
                                     {
                                         if (!vfeat.XControlled)
@@ -885,11 +881,11 @@ namespace MidaVex.GdtAnalysisSupport
                     for (int i = 0; i < applications.Count; i++)
                     {
                         GdtTangency tangency = applications[i] as GdtTangency;
-                        GdtVerifiedFeature vfeat2 = vfeat.Feature.Equals(tangency.Feature) ? _sortedFeatures[tangency.OriginFeature] : _sortedFeatures[tangency.Feature];
-                        if (vfeat2 != null && vfeat2.Feature is GdtCylinder)
+                        GdtVerifiedFeature partner = vfeat.Feature.Equals(tangency.Feature) ? _sortedFeatures[tangency.OriginFeature] : _sortedFeatures[tangency.Feature];
+                        if (partner != null && partner.Feature is GdtCylinder)
                         {
                             // A sized cylinder fixes the size of the sphere that touches it.
-                            if (vfeat2.SizeControlled)
+                            if (partner.SizeControlled)
                             {
                                 vfeat.SizeControlled = true;
                                 if (!vfeat.SizeControls.Contains(tangency))
@@ -900,9 +896,9 @@ namespace MidaVex.GdtAnalysisSupport
                             GeoUnitVector xDir0 = new GeoUnitVector(1.0, 0.0, 0.0);
                             GeoUnitVector yDir0 = new GeoUnitVector(0.0, 1.0, 0.0);
                             GeoUnitVector zDir0 = new GeoUnitVector(0.0, 0.0, 1.0);
-                            if (vfeat2.XControlled)
+                            if (partner.XControlled)
                             {
-                                GeoUnitVector v = xDir0.Transform(vfeat2.FeatureReferenceFrame).InverseTransform(vfeat.FeatureReferenceFrame);
+                                GeoUnitVector v = xDir0.Transform(partner.FeatureReferenceFrame).InverseTransform(vfeat.FeatureReferenceFrame);
                                 if (Math.Abs(v.Dot(xDir0)) >= Math.Abs(v.Dot(yDir0)) && Math.Abs(v.Dot(xDir0)) >= Math.Abs(v.Dot(zDir0)))
                                 {
                                     vfeat.XControlled = true;
@@ -928,9 +924,9 @@ namespace MidaVex.GdtAnalysisSupport
                                     }
                                 }
                             }
-                            if (vfeat2.YControlled)
+                            if (partner.YControlled)
                             {
-                                GeoUnitVector v = yDir0.Transform(vfeat2.FeatureReferenceFrame).InverseTransform(vfeat.FeatureReferenceFrame);
+                                GeoUnitVector v = yDir0.Transform(partner.FeatureReferenceFrame).InverseTransform(vfeat.FeatureReferenceFrame);
                                 if (Math.Abs(v.Dot(xDir0)) >= Math.Abs(v.Dot(yDir0)) && Math.Abs(v.Dot(xDir0)) >= Math.Abs(v.Dot(zDir0)))
                                 {
                                     vfeat.XControlled = true;
