@@ -85,11 +85,11 @@ namespace MidaVex.GdtAnalysisSupport
                                     if (idx1 >= 0 && idx2 >= 0)
                                     {
                                         GdtVerifiedFeature vpln = _sortedFeatures[idx1];
-                                        GdtVerifiedFeature vasm = _sortedFeatures[idx2];
+                                        GdtVerifiedFeature vconeOrCyl = _sortedFeatures[idx2];
                                         // Parent-to-subs runs first so flags it sets are seen by
                                         // the subs-to-parent step.
-                                        IntersectPointParent2Subs(vfeat, vpln, vasm);
-                                        IntersectPointSubs2Parent(vfeat, vpln, vasm);
+                                        IntersectPointParent2Subs(vfeat, vpln, vconeOrCyl);
+                                        IntersectPointSubs2Parent(vfeat, vpln, vconeOrCyl);
                                     }
                                 }
                             }
@@ -239,13 +239,13 @@ namespace MidaVex.GdtAnalysisSupport
                 {
                     if (intersect.XControls[i] is GdtDistanceBetween)
                     {
-                        GeoUnitVector tempnorm = DistanceBetweenDirectionVector(intersect.XControls[i] as GdtDistanceBetween);
+                        GeoUnitVector distDir = DistanceBetweenDirectionVector(intersect.XControls[i] as GdtDistanceBetween);
                         // Only Z controls on the plane can duplicate a distance-between control on
                         // the line, and only when the distance direction lies within the cos10
                         // cone of the plane normal.
                         if (pln1.ZControlled) // We only want to check the Z constraints
                             if (pln1.ZControls.Count > 0 || pln1.ZOriginConstraint) // If there are Z constraints for the plane
-                                if (Math.Abs(tempnorm.Dot(norm1)) > cos10)
+                                if (Math.Abs(distDir.Dot(norm1)) > cos10)
                                 {
                                     string name = "";
                                     // A Z origin constraint counts as an existing control even
@@ -268,23 +268,23 @@ namespace MidaVex.GdtAnalysisSupport
                                     if (constrained)
                                     {
                                         CultureInfo ci = new CultureInfo(CultureInfo.CurrentUICulture.Name);
-                                        string str = rm.GetString("DUPLICATE_CONTROL_LOCATION", ci);
-                                        string temp = string.Format(str, intersect.XControls[i].Name, name);
+                                        string format = rm.GetString("DUPLICATE_CONTROL_LOCATION", ci);
+                                        string message = string.Format(format, intersect.XControls[i].Name, name);
                                         // The same pair of control names can be met from several
                                         // features, so the text is added only once to _messages
                                         // and to this plane's messages; OverConstrained is still
                                         // set each time.
-                                        if (!_messages.Contains(temp))
+                                        if (!_messages.Contains(message))
                                         {
-                                            _messages.Add(temp);
-                                            pln1.Messages.Add(temp);
+                                            _messages.Add(message);
+                                            pln1.Messages.Add(message);
                                         }
                                         pln1.OverConstrained = true;
                                     }                                    
                                 }
                         if (pln2.ZControlled)
                             if (pln2.ZControls.Count > 0 || pln2.ZOriginConstraint)
-                                if (Math.Abs(tempnorm.Dot(norm2)) > cos10)
+                                if (Math.Abs(distDir.Dot(norm2)) > cos10)
                                 {
                                     string name = "";
                                     bool constrained = pln2.ZOriginConstraint;
@@ -302,12 +302,12 @@ namespace MidaVex.GdtAnalysisSupport
                                     if (constrained)
                                     {
                                         CultureInfo ci = new CultureInfo(CultureInfo.CurrentUICulture.Name);
-                                        string str = rm.GetString("DUPLICATE_CONTROL_LOCATION", ci);
-                                        string temp = string.Format(str, intersect.XControls[i].Name, name);
-                                        if (!_messages.Contains(temp))
+                                        string format = rm.GetString("DUPLICATE_CONTROL_LOCATION", ci);
+                                        string message = string.Format(format, intersect.XControls[i].Name, name);
+                                        if (!_messages.Contains(message))
                                         {
-                                            _messages.Add(temp);
-                                            pln2.Messages.Add(temp);
+                                            _messages.Add(message);
+                                            pln2.Messages.Add(message);
                                         }
                                         pln2.OverConstrained = true;
                                     }
@@ -321,12 +321,12 @@ namespace MidaVex.GdtAnalysisSupport
                 {
                     if (intersect.YControls[i] is GdtDistanceBetween)
                     {
-                        GeoUnitVector tempnorm = DistanceBetweenDirectionVector(intersect.YControls[i] as GdtDistanceBetween);
+                        GeoUnitVector distDir = DistanceBetweenDirectionVector(intersect.YControls[i] as GdtDistanceBetween);
                         // Unlike the X pass, a Z origin constraint alone does not qualify here;
                         // Count > 0 is required, though the origin constraint still counts once
                         // inside.
                         if (pln1.ZControlled && pln1.ZControls.Count > 0)
-                            if (Math.Abs(tempnorm.Dot(norm1)) > cos10)
+                            if (Math.Abs(distDir.Dot(norm1)) > cos10)
                             {
                                 string name = "";
                                 bool constrained = pln1.ZOriginConstraint;
@@ -344,18 +344,18 @@ namespace MidaVex.GdtAnalysisSupport
                                 if (constrained)
                                 {
                                     CultureInfo ci = new CultureInfo(CultureInfo.CurrentUICulture.Name);
-                                    string str = rm.GetString("DUPLICATE_CONTROL_LOCATION", ci);
-                                    string temp = string.Format(str, intersect.YControls[i].Name, name);
-                                    if (!_messages.Contains(temp))
+                                    string format = rm.GetString("DUPLICATE_CONTROL_LOCATION", ci);
+                                    string message = string.Format(format, intersect.YControls[i].Name, name);
+                                    if (!_messages.Contains(message))
                                     {
-                                        _messages.Add(temp);
-                                        pln1.Messages.Add(temp);
+                                        _messages.Add(message);
+                                        pln1.Messages.Add(message);
                                     }
                                     pln1.OverConstrained = true;
                                 }                                
                             }
                         if (pln2.ZControlled && pln2.ZControls.Count > 0)
-                            if (Math.Abs(tempnorm.Dot(norm2)) > cos10)
+                            if (Math.Abs(distDir.Dot(norm2)) > cos10)
                             {
                                 string name = "";
                                 bool constrained = pln2.ZOriginConstraint;
@@ -373,12 +373,12 @@ namespace MidaVex.GdtAnalysisSupport
                                 if (constrained)
                                 {
                                     CultureInfo ci = new CultureInfo(CultureInfo.CurrentUICulture.Name);
-                                    string str = rm.GetString("DUPLICATE_CONTROL_LOCATION", ci);
-                                    string temp = string.Format(str, intersect.YControls[i].Name, name);
-                                    if (!_messages.Contains(temp))
+                                    string format = rm.GetString("DUPLICATE_CONTROL_LOCATION", ci);
+                                    string message = string.Format(format, intersect.YControls[i].Name, name);
+                                    if (!_messages.Contains(message))
                                     {
-                                        _messages.Add(temp);
-                                        pln2.Messages.Add(temp);
+                                        _messages.Add(message);
+                                        pln2.Messages.Add(message);
                                     }
                                     pln2.OverConstrained = true;
                                 }                                
@@ -399,7 +399,7 @@ namespace MidaVex.GdtAnalysisSupport
                 // Look for the other intercept line that are not coaxial with the original intersect line and if it is movable into a position by being XY constrained, then the orientation and Z are good.
                 //    Check the other plane, see if it has Rx, Ry controls, go to sub-plane and see if XY constrained
                 // Also when the intersect line has XY constraints on it
-                GdtObjectCollection planeAF = (pln1.Feature as GdtFeature).GetAppliedFeatures();
+                GdtObjectCollection planeAF = pln1.Feature.GetAppliedFeatures();
                 for (int j = 0; j < planeAF.Count; j++)
                 {
                     // The line being checked is itself among the plane's applied features, so it
@@ -420,13 +420,13 @@ namespace MidaVex.GdtAnalysisSupport
                                 if (otherline != null)
                                 {
                                     GdtVerifiedFeature otherplane = null;
-                                    GdtIntersectLine iol = otherline.Feature as GdtIntersectLine;
-                                    GdtAppliedFeature iolpln = iol.GetPlaneFeature1();
+                                    GdtIntersectLine otherIntersect = otherline.Feature as GdtIntersectLine;
+                                    GdtAppliedFeature otherLinePlane = otherIntersect.GetPlaneFeature1();
                                     // The other plane is whichever of the other line's two planes
                                     // is not pln1; if both differ, the second one wins.
-                                    if (iolpln != null && iolpln.Feature != null && iolpln.Feature is GdtPlane && (!iolpln.Feature.Equals(pln1.Feature))) otherplane = _sortedFeatures[iolpln.Feature];
-                                    iolpln = iol.GetPlaneFeature2();
-                                    if (iolpln != null && iolpln.Feature != null && iolpln.Feature is GdtPlane && (!iolpln.Feature.Equals(pln1.Feature))) otherplane = _sortedFeatures[iolpln.Feature];
+                                    if (otherLinePlane != null && otherLinePlane.Feature != null && otherLinePlane.Feature is GdtPlane && (!otherLinePlane.Feature.Equals(pln1.Feature))) otherplane = _sortedFeatures[otherLinePlane.Feature];
+                                    otherLinePlane = otherIntersect.GetPlaneFeature2();
+                                    if (otherLinePlane != null && otherLinePlane.Feature != null && otherLinePlane.Feature is GdtPlane && (!otherLinePlane.Feature.Equals(pln1.Feature))) otherplane = _sortedFeatures[otherLinePlane.Feature];
                                     // && binds tighter than ||, so this reads as: the other line
                                     // has both X and Y controls, or else it has at least one of
                                     // X/Y, its other plane has Z controls, and this intersect line
@@ -504,7 +504,7 @@ namespace MidaVex.GdtAnalysisSupport
                             bool zpln2ctl = false;
                             bool xyctl = false;
                             string namepln1 = "";
-                            string namezyx = "";
+                            string lineControlName = "";
                             for (int i = 0; i < pln1.ZControls.Count; i++)
                             {
                                 if (pln1.ZControls[i] is GdtTangency)
@@ -533,7 +533,7 @@ namespace MidaVex.GdtAnalysisSupport
                                 else
                                 {
                                     xyctl = true;
-                                    namezyx = intersect.XControls[i].Name;
+                                    lineControlName = intersect.XControls[i].Name;
                                     break;
                                 }
                             }
@@ -544,7 +544,7 @@ namespace MidaVex.GdtAnalysisSupport
                                 else
                                 {
                                     xyctl = true;
-                                    namezyx = intersect.YControls[i].Name;
+                                    lineControlName = intersect.YControls[i].Name;
                                     break;
                                 }
                             }
@@ -554,19 +554,19 @@ namespace MidaVex.GdtAnalysisSupport
                             if (xyctl && zpln1ctl && zpln2ctl)
                             {
                                 CultureInfo ci = new CultureInfo(CultureInfo.CurrentUICulture.Name);
-                                string str = rm.GetString("DUPLICATE_CONTROL_LOCATION", ci);
-                                string temp = string.Format(str, namezyx, namepln1);
-                                if (!_messages.Contains(temp))
+                                string format = rm.GetString("DUPLICATE_CONTROL_LOCATION", ci);
+                                string message = string.Format(format, lineControlName, namepln1);
+                                if (!_messages.Contains(message))
                                 {
-                                    _messages.Add(temp);
-                                    intersect.Messages.Add(temp);
+                                    _messages.Add(message);
+                                    intersect.Messages.Add(message);
                                 }
                                 intersect.OverConstrained = true;
                             }
                         }
                     }
                 }
-                GdtObjectCollection pln2AF = (pln2.Feature as GdtFeature).GetAppliedFeatures();
+                GdtObjectCollection pln2AF = pln2.Feature.GetAppliedFeatures();
                 for (int j = 0; j < pln2AF.Count; j++)
                 {
                     if (pln2AF[j] is GdtIntersectLine && !pln2AF[j].Equals(intersect.Feature) && !IsCoaxial(intersect.Feature as GdtIntersectLine, pln2AF[j] as GdtIntersectLine)) // check the other possible intersect features that have been applied to plane
@@ -586,11 +586,11 @@ namespace MidaVex.GdtAnalysisSupport
                                     if (pln2.RxControlled && pln2.RxControls.Count > 0 && pln2.RyControlled && pln2.RyControls.Count > 0)
                                     {
                                         GdtVerifiedFeature otherplane = null;
-                                        GdtIntersectLine iol = otherline.Feature as GdtIntersectLine;
-                                        GdtAppliedFeature iolpln = iol.GetPlaneFeature1();
-                                        if (iolpln != null && iolpln.Feature != null && iolpln.Feature is GdtPlane && (!iolpln.Feature.Equals(pln2.Feature))) otherplane = _sortedFeatures[iolpln.Feature];
-                                        iolpln = iol.GetPlaneFeature2();
-                                        if (iolpln != null && iolpln.Feature != null && iolpln.Feature is GdtPlane && (!iolpln.Feature.Equals(pln2.Feature))) otherplane = _sortedFeatures[iolpln.Feature];
+                                        GdtIntersectLine otherIntersect = otherline.Feature as GdtIntersectLine;
+                                        GdtAppliedFeature otherLinePlane = otherIntersect.GetPlaneFeature1();
+                                        if (otherLinePlane != null && otherLinePlane.Feature != null && otherLinePlane.Feature is GdtPlane && (!otherLinePlane.Feature.Equals(pln2.Feature))) otherplane = _sortedFeatures[otherLinePlane.Feature];
+                                        otherLinePlane = otherIntersect.GetPlaneFeature2();
+                                        if (otherLinePlane != null && otherLinePlane.Feature != null && otherLinePlane.Feature is GdtPlane && (!otherLinePlane.Feature.Equals(pln2.Feature))) otherplane = _sortedFeatures[otherLinePlane.Feature];
 
                                         // Same grouping as the pln1 branch: && binds before ||, so
                                         // an other line with both X and Y controls passes on its
