@@ -26,17 +26,17 @@ namespace MidaVex.GdtAnalysisSupport
             GeoUnitVector U = (new GeoUnitVector(1, 0, 0)).Transform(intersect.FeatureReferenceFrame);
             GeoUnitVector V = (new GeoUnitVector(0, 1, 0)).Transform(intersect.FeatureReferenceFrame);
 
-            bool baNom = false;
-            // baNom is filled in by PlaneZControls and can make the plane count as a controller
+            bool zOriginConstraint = false;
+            // zOriginConstraint is filled in by PlaneZControls and can make the plane count as a controller
             // even when it has no rotational controls.
-            GdtAnnotationCollection rotControls = PlaneZControls(pln1, ref baNom);
+            GdtAnnotationCollection zControls = PlaneZControls(pln1, ref zOriginConstraint);
 
             bool bController = false;
-            bool baNom2;
-            GdtAnnotationCollection rotControls2;
+            bool zOriginConstraint2;
+            GdtAnnotationCollection zControls2;
             if(pln1.ZControlled){ //pln1 3 DFO
-                if((rotControls.Count > 0) || baNom){ //pln1 has rotational controls or it is on a neg plane sub
-                    foreach (GdtAnnotation ctrl in rotControls) { 
+                if((zControls.Count > 0) || zOriginConstraint){ //pln1 has rotational controls or it is on a neg plane sub
+                    foreach (GdtAnnotation ctrl in zControls) { 
                         if(!(ctrl is GdtTangency)) { //not a tangency control = a full constraint
                             bController = true;
                             break;
@@ -58,9 +58,9 @@ namespace MidaVex.GdtAnalysisSupport
                     }
 
                     // Tangency alone does not make the plane a controller. The plane qualifies
-                    // through a non-tangency Z, Rx or Ry control, through baNom, or through an Rx
+                    // through a non-tangency Z, Rx or Ry control, through zOriginConstraint, or through an Rx
                     // or Ry origin constraint.
-                    if (bController || baNom || pln1.RxOriginConstraint || pln1.RyOriginConstraint) { // pln1 is a controller
+                    if (bController || zOriginConstraint || pln1.RxOriginConstraint || pln1.RyOriginConstraint) { // pln1 is a controller
                         // The first controlling plane fills the first slot and the second fills
                         // the second slot. A plane already held in either slot is never stored
                         // again, so repeat calls for the same plane cannot fill both slots.
@@ -98,14 +98,14 @@ namespace MidaVex.GdtAnalysisSupport
             // pln2 goes through the same steps as pln1 but runs second. It can therefore find pln1
             // already in the first slot and become the second controller, which completes the full
             // X, Y, Rx, Ry location.
-            baNom2 = false;
-            rotControls2 = PlaneZControls(pln2, ref baNom2);
+            zOriginConstraint2 = false;
+            zControls2 = PlaneZControls(pln2, ref zOriginConstraint2);
 
             // bController is reset so that pln1's result cannot mark pln2 as a controller.
             bController = false;
             if(pln2.ZControlled){ //pln2 3 DFO
-                if((rotControls2.Count > 0) || baNom2){ //pln2 has rotational controls or it is on a neg plane sub
-                    foreach (GdtAnnotation ctrl in rotControls2) {
+                if((zControls2.Count > 0) || zOriginConstraint2){ //pln2 has rotational controls or it is on a neg plane sub
+                    foreach (GdtAnnotation ctrl in zControls2) {
                         if (!(ctrl is GdtTangency)) { 
                             bController = true;
                             break;
@@ -126,7 +126,7 @@ namespace MidaVex.GdtAnalysisSupport
                         }
                     }
 
-                    if(bController || baNom2 || pln2.RxOriginConstraint || pln2.RyOriginConstraint) { // pln2 is a controller
+                    if(bController || zOriginConstraint2 || pln2.RxOriginConstraint || pln2.RyOriginConstraint) { // pln2 is a controller
                         if (intersect.FirstIntersectLinePlaneControl==null) {
                             intersect.FirstIntersectLinePlaneControl = pln2.Feature;
                         } else if (!pln2.Feature.Equals(intersect.FirstIntersectLinePlaneControl) && !pln2.Feature.Equals(intersect.SecondIntersectLinePlaneControl)) {
@@ -426,19 +426,19 @@ namespace MidaVex.GdtAnalysisSupport
                 axis = new GeoUnitVector(GC2.I, GC2.J, GC2.K);
             }
             if (intfeat.Feature is GdtCylinder) {
-                GdtCylinder cone = intfeat.Feature as GdtCylinder;
-                GeoCylinder GC2 = cone.GetNomCylinder();
+                GdtCylinder cyl = intfeat.Feature as GdtCylinder;
+                GeoCylinder GC2 = cyl.GetNomCylinder();
                 axis = new GeoUnitVector(GC2.I, GC2.J, GC2.K);
             }
 
-            bool baNom = false;
+            bool planeJustifies = false;
             string origin = "Origin";
 
             // The first non-tangency Z control makes the plane a justification, and its name
             // becomes the origin used in messages.
             for (int n = 0; n < pln.ZControls.Count; n++) { //intersect point with more than 1 intersect line as a justification
                 if (!(pln.ZControls[n] is GdtTangency)) {
-                    baNom = true;
+                    planeJustifies = true;
                     origin = pln.ZControls[n].Name;
                     break;
                 }
@@ -447,12 +447,12 @@ namespace MidaVex.GdtAnalysisSupport
             // With no Z control, an angle or orientation control on Rx counts only when the plane
             // has an applied intersect line. Only the first matching Rx control is checked,
             // whatever the result.
-            if (!baNom) { //if there isn't an explicit z control
+            if (!planeJustifies) { //if there isn't an explicit z control
                 for (int n = 0; n < pln.RxControls.Count; n++) {
                     if (pln.RxControls[n] is GdtAngleBetween || pln.RxControls[n] is GdtOrientation || pln.RxControls[n] is GdtAngleBetweenCircular) {
                         foreach(GdtFeature feat in pln.Feature.GetAppliedFeatures()) {
                             if(feat is GdtIntersectLine) {
-                                baNom = true;
+                                planeJustifies = true;
                                 origin = pln.RxControls[n].Name;
                                 break;
                             }
@@ -463,17 +463,17 @@ namespace MidaVex.GdtAnalysisSupport
             }
 
             // Look for duplicate location controls
-            if (baNom || pln.ZOriginConstraint) { // Only for Intersection Lines as Controllers
+            if (planeJustifies || pln.ZOriginConstraint) { // Only for Intersection Lines as Controllers
                 string name = "Origin";
-                bool bNeg = false;
-                if (!bNeg && intersect.XControls.Count > 0) {
+                bool redundant = false;
+                if (!redundant && intersect.XControls.Count > 0) {
                     // if 2 or more distance between controls are aligned, it is redundant with the axis.
                     foreach (GdtAnnotation oc in intersect.XControls) {
                         if (oc is GdtDistanceBetween) {
                             GdtDistanceBetween dtb = oc as GdtDistanceBetween;
                             GeoUnitVector U = DistanceBetweenDirectionVector(dtb);
                             if (Math.Abs(U.Dot(planeVector)) > cos10) {
-                                bNeg = true;
+                                redundant = true;
                                 name = dtb.Name;
                                 break;
                             }
@@ -481,14 +481,14 @@ namespace MidaVex.GdtAnalysisSupport
                     }
                 }
 
-                if (!bNeg && intersect.YControls.Count > 0) {
+                if (!redundant && intersect.YControls.Count > 0) {
                     // if 2 or more distance between controls are aligned, it is redundant with the axis.
                     foreach (GdtAnnotation oc in intersect.YControls) {
                         if (oc is GdtDistanceBetween) {
                             GdtDistanceBetween dtb = oc as GdtDistanceBetween;
                             GeoUnitVector U = DistanceBetweenDirectionVector(dtb);
                             if (Math.Abs(U.Dot(planeVector)) > cos10) {
-                                bNeg = true;
+                                redundant = true;
                                 name = dtb.Name;
                                 break;
                             }
@@ -496,21 +496,21 @@ namespace MidaVex.GdtAnalysisSupport
                     }
                 }
 
-                if (!bNeg && intersect.ZControls.Count > 0) {
+                if (!redundant && intersect.ZControls.Count > 0) {
                     // if 2 or more distance between controls are aligned, it is redundant with the axis.
                     foreach (GdtAnnotation oc in intersect.ZControls) {
                         if (oc is GdtDistanceBetween) {
                             GdtDistanceBetween dtb = oc as GdtDistanceBetween;
                             GeoUnitVector U = DistanceBetweenDirectionVector(dtb);
                             if (Math.Abs(U.Dot(planeVector)) > cos10) {
-                                bNeg = true;
+                                redundant = true;
                                 name = dtb.Name;
                                 break;
                             }
                         }
                     }
                 }
-                if (bNeg) {
+                if (redundant) {
                     CultureInfo uiCulture = new CultureInfo(CultureInfo.CurrentUICulture.Name);
                     string msgFmt = rm.GetString("DUPLICATE_CONTROL_LOCATION", uiCulture);
                     string msg = string.Format(msgFmt, name, origin);
@@ -535,22 +535,22 @@ namespace MidaVex.GdtAnalysisSupport
                     pln.ZControlled = true;
                 }
                 else if (intersect.XControls.Count > 0 || intersect.XOriginConstraint || intersect.YControls.Count > 0 || intersect.YOriginConstraint || intersect.ZControls.Count > 0 || intersect.ZOriginConstraint) {
-                    if (baNom) { //plane is a NEG plane
+                    if (planeJustifies) { //plane is a NEG plane
 
-                        string _Xcontrol = "Origin";
+                        string controlName = "Origin";
                         // The message names the first control found in Z, then Y, then X order, or
                         // "Origin" when only origin constraints exist.
                         if (intersect.ZControls.Count > 0) {
-                            _Xcontrol = intersect.ZControls[0].Name;
+                            controlName = intersect.ZControls[0].Name;
                         } else if (intersect.YControls.Count > 0) {
-                            _Xcontrol = intersect.YControls[0].Name;
+                            controlName = intersect.YControls[0].Name;
                         } else if (intersect.XControls.Count > 0) {
-                            _Xcontrol = intersect.XControls[0].Name;
+                            controlName = intersect.XControls[0].Name;
                         }
 
                         CultureInfo uiCulture = new CultureInfo(CultureInfo.CurrentUICulture.Name);
                         string msgFmt = rm.GetString("DUPLICATE_CONTROL_LOCATION", uiCulture);
-                        string msg = string.Format(msgFmt, _Xcontrol, origin);
+                        string msg = string.Format(msgFmt, controlName, origin);
                         if (!_messages.Contains(msg)) {
                             _messages.Add(msg);
                             pln.Messages.Add(msg);
@@ -653,9 +653,8 @@ namespace MidaVex.GdtAnalysisSupport
         /// passes with true.
         /// </summary>
         private bool RefinementCompare(GdtVerifiedFeature vfeat, GdtCircularRunout cro, GdtAnnotation tol2) {
-            GdtAnnotation a = tol2;
-            if (a is GdtTotalRunout) {
-                GdtTotalRunout tro = a as GdtTotalRunout;
+            if (tol2 is GdtTotalRunout) {
+                GdtTotalRunout tro = tol2 as GdtTotalRunout;
                 // The message check makes each refinement warning appear at most once in _messages
                 // and in vfeat.Messages. The method still returns false on every call, so the
                 // caller sees the failure each time.
@@ -673,23 +672,22 @@ namespace MidaVex.GdtAnalysisSupport
             return true;
         }
         private bool RefinementCompare(GdtVerifiedFeature vfeat, GdtTotalRunout tro, GdtAnnotation tol2) {
-            GdtAnnotation a = tol2;
-            if (a is GdtCircularRunout) {
-                GdtCircularRunout tro2 = a as GdtCircularRunout;
+            if (tol2 is GdtCircularRunout) {
+                GdtCircularRunout cro = tol2 as GdtCircularRunout;
                 // Equality also fails here: a circular runout of 0.02 under a total runout of 0.02
                 // is reported. Only a refinement that is strictly smaller passes.
-                if (tro2.Tolerance >= tro.Tolerance) {
+                if (cro.Tolerance >= tro.Tolerance) {
                     CultureInfo uiCulture = new CultureInfo(CultureInfo.CurrentUICulture.Name);
                     string msgFmt = rm.GetString("REFINEMENT_TOLERANCE", uiCulture);
-                    string msg = string.Format(msgFmt, tro2.Name, tro.Name);
+                    string msg = string.Format(msgFmt, cro.Name, tro.Name);
                     if (!_messages.Contains(msg)) {
                         _messages.Add(msg);
                         vfeat.Messages.Add(msg);
                     }
                     return false;
                 }
-            } else if (a is GdtFlatness) {
-                GdtFlatness flat = a as GdtFlatness;
+            } else if (tol2 is GdtFlatness) {
+                GdtFlatness flat = tol2 as GdtFlatness;
                 // Flatness is held to the same rule as circular runout against the total runout.
                 // Flatness 0.01 under total runout 0.03 passes, and flatness 0.03 fails.
                 if (flat.Tolerance >= tro.Tolerance) {
