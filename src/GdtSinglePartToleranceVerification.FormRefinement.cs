@@ -376,17 +376,17 @@ namespace MidaVex.GdtAnalysisSupport
             // both are flatness
             if (other is GdtFlatness)
             {
-                GdtFlatness other_str = (other as GdtFlatness);
+                GdtFlatness other_flt = (other as GdtFlatness);
                 // The per unit area control is the refinement. When both or neither are per unit
                 // area, neither branch runs and the result is true.
-                if (flt.PerUnitArea && !other_str.PerUnitArea) // flt is per unit area, other is not
+                if (flt.PerUnitArea && !other_flt.PerUnitArea) // flt is per unit area, other is not
                 {
                     // flt can be a refinement if its tolerance value is macthed.
-                    if (flt.Tolerance >= other_str.Tolerance)
+                    if (flt.Tolerance >= other_flt.Tolerance)
                     {
                         CultureInfo ci = new CultureInfo(CultureInfo.CurrentUICulture.Name);
                         String resformat = rm.GetString("REFINEMENT_TOLERANCE", ci);
-                        String conflict = String.Format(resformat, flt.Name, other_str.Name);
+                        String conflict = String.Format(resformat, flt.Name, other_flt.Name);
                         if (!_messages.Contains(conflict))
                         {
                             _messages.Add(conflict);
@@ -395,10 +395,10 @@ namespace MidaVex.GdtAnalysisSupport
                         return false; // found refinement
                     }
                 }
-                else if (!flt.PerUnitArea && other_str.PerUnitArea) // other is per unit area, flt is not
+                else if (!flt.PerUnitArea && other_flt.PerUnitArea) // other is per unit area, flt is not
                 {
                     // other can be a refinement into flt if its tolerance value is matched.
-                    if (other_str.Tolerance >= flt.Tolerance)
+                    if (other_flt.Tolerance >= flt.Tolerance)
                     {
                         CultureInfo ci = new CultureInfo(CultureInfo.CurrentUICulture.Name);
                         String resformat = rm.GetString("REFINEMENT_TOLERANCE", ci);
@@ -503,12 +503,12 @@ namespace MidaVex.GdtAnalysisSupport
             }
             else if (other is GdtTotalRunout)
             {
-                GdtTotalRunout other_str = (other as GdtTotalRunout);
-                if (flt.Tolerance >= other_str.Tolerance)
+                GdtTotalRunout other_tro = (other as GdtTotalRunout);
+                if (flt.Tolerance >= other_tro.Tolerance)
                 {
                     CultureInfo ci = new CultureInfo(CultureInfo.CurrentUICulture.Name);
                     String resformat = rm.GetString("REFINEMENT_TOLERANCE", ci);
-                    String conflict = String.Format(resformat, flt.Name, other_str.Name);
+                    String conflict = String.Format(resformat, flt.Name, other_tro.Name);
                     if (!_messages.Contains(conflict))
                     {
                         _messages.Add(conflict);
@@ -529,12 +529,12 @@ namespace MidaVex.GdtAnalysisSupport
         {
             if (other is GdtCircularRunout)
             {
-                GdtCircularRunout other_str = (other as GdtCircularRunout);
-                if (cir.Tolerance >= other_str.Tolerance)
+                GdtCircularRunout other_cro = (other as GdtCircularRunout);
+                if (cir.Tolerance >= other_cro.Tolerance)
                 {
                     CultureInfo ci = new CultureInfo(CultureInfo.CurrentUICulture.Name);
                     String resformat = rm.GetString("REFINEMENT_TOLERANCE", ci);
-                    String conflict = String.Format(resformat, cir.Name, other_str.Name);
+                    String conflict = String.Format(resformat, cir.Name, other_cro.Name);
                     if (!_messages.Contains(conflict))
                     {
                         _messages.Add(conflict);
@@ -593,12 +593,12 @@ namespace MidaVex.GdtAnalysisSupport
             }
             else if (other is GdtTotalRunout)
             {
-                GdtTotalRunout other_str = (other as GdtTotalRunout);
-                if (cir.Tolerance >= other_str.Tolerance)
+                GdtTotalRunout other_tro = (other as GdtTotalRunout);
+                if (cir.Tolerance >= other_tro.Tolerance)
                 {
                     CultureInfo ci = new CultureInfo(CultureInfo.CurrentUICulture.Name);
                     String resformat = rm.GetString("REFINEMENT_TOLERANCE", ci);
-                    String conflict = String.Format(resformat, cir.Name, other_str.Name);
+                    String conflict = String.Format(resformat, cir.Name, other_tro.Name);
                     if (!_messages.Contains(conflict))
                     {
                         _messages.Add(conflict);
