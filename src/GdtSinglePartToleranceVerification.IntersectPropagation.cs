@@ -28,14 +28,14 @@ namespace MidaVex.GdtAnalysisSupport
 
             bool zOriginConstraint = false;
             // zOriginConstraint is filled in by PlaneZControls and can make the plane count as a controller
-            // even when it has no rotational controls.
+            // even when it has no Z controls.
             GdtAnnotationCollection zControls = PlaneZControls(pln1, ref zOriginConstraint);
 
             bool bController = false;
             bool zOriginConstraint2;
             GdtAnnotationCollection zControls2;
             if(pln1.ZControlled){ //pln1 3 DFO
-                if((zControls.Count > 0) || zOriginConstraint){ //pln1 has rotational controls or it is on a neg plane sub
+                if((zControls.Count > 0) || zOriginConstraint){ //pln1 has Z controls or it is on a neg plane sub
                     foreach (GdtAnnotation ctrl in zControls) { 
                         if(!(ctrl is GdtTangency)) { //not a tangency control = a full constraint
                             bController = true;
@@ -104,7 +104,7 @@ namespace MidaVex.GdtAnalysisSupport
             // bController is reset so that pln1's result cannot mark pln2 as a controller.
             bController = false;
             if(pln2.ZControlled){ //pln2 3 DFO
-                if((zControls2.Count > 0) || zOriginConstraint2){ //pln2 has rotational controls or it is on a neg plane sub
+                if((zControls2.Count > 0) || zOriginConstraint2){ //pln2 has Z controls or it is on a neg plane sub
                     foreach (GdtAnnotation ctrl in zControls2) {
                         if (!(ctrl is GdtTangency)) { 
                             bController = true;

@@ -7,15 +7,15 @@ namespace MidaVex.GdtAnalysisSupport
     using System.Globalization;
 
     /// <summary>
-    /// Описывает подсистему проверки отдельных допусков GD&amp;T.
+    /// The single-part GD&amp;T tolerance verification.
     /// </summary>
     public partial class GdtSinglePartToleranceVerification
     {
         /// <summary>
-        /// Определяет, не допускает ли присоединение допуска к указанному признаку переопределенности проектных решений.
+        /// Checks whether applying the tolerance to the given feature over-constrains it.
         /// </summary>
-        /// <param name="vfeat">верифицированная особенность, которая проверяется на переопределенность</param>
-        /// <param name="tol">присоединяемый допуск</param>
+        /// <param name="vfeat">the verified feature checked for over-constraint</param>
+        /// <param name="tol">the tolerance being applied</param>
         public void OverControlCompare(GdtVerifiedFeature vfeat, GdtAnnotation tol)
         {
             // Only the first branch whose type test matches runs. If one of these types derives
@@ -730,9 +730,9 @@ namespace MidaVex.GdtAnalysisSupport
                 // there is none is the callout compared with the stored X controls.
                 if (this.ControlsT(vfeat, tol as GdtCircularRunout, new GeoUnitVector(1, 0, 0)))
                 {
-                    // если XOriginConstraint - true,
-                    // и конструктивный элемент этого допуска == указанному признаку
-                    // и у этого допуска нет связи с удаленными допусками, то
+                    // if XOriginConstraint is true,
+                    // and this tolerance's feature is the given feature
+                    // and the tolerance is not controlled from its own feature, then
                     if (vfeat.XOriginConstraint && vfeat.Feature.Equals(tol.Feature) && !this.SelfControlled(tol))
                     {
                         // The culture is rebuilt from the current UI culture name on every call,
@@ -966,9 +966,9 @@ namespace MidaVex.GdtAnalysisSupport
                 // run.
                 if (this.ControlsT(vfeat, tol as GdtTotalRunout, new GeoUnitVector(1, 0, 0)))
                 {
-                    // если XOriginConstraint - true,
-                    // и конструктивный элемент этого допуска == указанному признаку
-                    // и у этого допуска нет связи с удаленными допусками, то
+                    // if XOriginConstraint is true,
+                    // and this tolerance's feature is the given feature
+                    // and the tolerance is not controlled from its own feature, then
                     if (vfeat.XOriginConstraint && vfeat.Feature.Equals(tol.Feature) && !this.SelfControlled(tol))
                     {
                         var culture = new CultureInfo(CultureInfo.CurrentUICulture.Name);
@@ -1164,9 +1164,9 @@ namespace MidaVex.GdtAnalysisSupport
                     // them still fall through to the list comparison below.
                     bool isOriginDuplicate = false;
 
-                    // если XOriginConstraint - true,
-                    // и конструктивный элемент этого допуска == указанному признаку
-                    // и у этого допуска нет связи с удаленными допусками, то
+                    // if XOriginConstraint is true,
+                    // and this tolerance's feature is the given feature
+                    // and the tolerance is not controlled from its own feature, then
                     if (vfeat.XOriginConstraint && vfeat.Feature.Equals(tol.Feature) && !this.SelfControlled(tol))
                     {
                         // A GdtSimplePoint is exempt from the origin warning when _datumCase is
@@ -1423,9 +1423,9 @@ namespace MidaVex.GdtAnalysisSupport
                 // SelfControlled.
                 if (this.ControlsT(vfeat, tol as GdtCompositePosition, new GeoUnitVector(1, 0, 0)))
                 {
-                    // если XOriginConstraint - true,
-                    // и конструктивный элемент этого допуска == указанному признаку
-                    // и у этого допуска нет связи с удаленными допусками, то
+                    // if XOriginConstraint is true,
+                    // and this tolerance's feature is the given feature
+                    // and the tolerance is not controlled from its own feature, then
                     if (vfeat.XOriginConstraint && vfeat.Feature.Equals(tol.Feature) && !this.SelfControlled(tol))
                     {
                         var culture = new CultureInfo(CultureInfo.CurrentUICulture.Name);

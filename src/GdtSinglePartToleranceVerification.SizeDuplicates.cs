@@ -129,7 +129,7 @@ namespace MidaVex.GdtAnalysisSupport
                     vfeat.OverConstrained = true;
                     return false;
                 }
-            } else if(tol2 is GdtThickness) {//厚さ
+            } else if(tol2 is GdtThickness) {
                 // A thickness always conflicts with a radius on the same feature. No further check
                 // is made.
                 CultureInfo uiCultureInfo = new CultureInfo( CultureInfo.CurrentUICulture.Name );
