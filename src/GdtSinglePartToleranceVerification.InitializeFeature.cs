@@ -628,8 +628,8 @@ namespace MidaVex.GdtAnalysisSupport {
                 AppliedTolerances(vfeat.Feature, annotations);
                 // Points track the first two valid dimension directions separately, because two
                 // directions can define the whole frame without the nominal normal.
-                GeoVector xVectorD = null;
-                GeoVector xVectorX = null;
+                GeoVector firstDimVector = null;
+                GeoVector secondDimVector = null;
                 
                 foreach (GdtAnnotation dimension in annotations) {
                     if (dimension is GdtDistanceBetween && 
@@ -642,30 +642,30 @@ namespace MidaVex.GdtAnalysisSupport {
                             new GeoVector ( xvectorasv.I,
                                             xvectorasv.J,
                                             xvectorasv.K );
-                        // The first valid direction fills xVectorD. The next valid one fills
-                        // xVectorX even if it is parallel to the first, and the scan then stops.
-                        if (xvectorasv.IsValid && xVectorD==null ) {
-                            xVectorD = xvector;
+                        // The first valid direction fills firstDimVector. The next valid one fills
+                        // secondDimVector even if it is parallel to the first, and the scan then stops.
+                        if (xvectorasv.IsValid && firstDimVector==null ) {
+                            firstDimVector = xvector;
                         } else if (xvectorasv.IsValid &&
-                                   xVectorX==null) {
-                            xVectorX = xvector;
+                                   secondDimVector==null) {
+                            secondDimVector = xvector;
                             break;
                         }
                     }
                 }
                 // Two non-parallel dimension directions give x = first and z = first × second. For
                 // example, (1,0,0) and (0,1,0) give z = (0,0,1).
-                if (xVectorD!=null && 
-                    xVectorX!=null && 
-                    xVectorD.Cross(xVectorX).Length() > 1e-06) {
+                if (firstDimVector!=null && 
+                    secondDimVector!=null && 
+                    firstDimVector.Cross(secondDimVector).Length() > 1e-06) {
                     // superfluous dimensions
-                    xVector = xVectorD;
-                    zVector = xVectorD.Cross(xVectorX);
-                } else if (xVectorD!=null &&
-                           xVectorD.Cross(zVector).Length() > 1e-06) {
+                    xVector = firstDimVector;
+                    zVector = firstDimVector.Cross(secondDimVector);
+                } else if (firstDimVector!=null &&
+                           firstDimVector.Cross(zVector).Length() > 1e-06) {
                     // normal along with one dimension
-                    xVector = xVectorD;
-                    zVector = xVectorD.Cross(zVector).Cross(xVectorD);
+                    xVector = firstDimVector;
+                    zVector = firstDimVector.Cross(zVector).Cross(firstDimVector);
                 }
                 GeoVector yVector = zVector.Cross(xVector);
                     
