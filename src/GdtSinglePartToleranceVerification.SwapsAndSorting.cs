@@ -10,7 +10,7 @@ namespace MidaVex.GdtAnalysisSupport
 	/// <summary>
 	/// Verification of a complete gdt part checking for various errors.
 	/// Use like this:
-	///    GDTSinglePartToleranceVerification verifyPart = new GDTSinglePartToleranceVerification();
+	///    GdtSinglePartToleranceVerification verifyPart = new GdtSinglePartToleranceVerification(part);
     ///    verifyPart.Verify();
     ///    for (int i = 0; i < verifyPart.Messages.Count; i++)
     ///      Console.WriteLine(verifyPart.Messages[i]);
